@@ -1,0 +1,9 @@
+namespace ChartDirector
+{
+    public class ScatterLayer : LineLayer
+    {
+        public ScatterLayer()
+        {
+        }
+    }
+}
