@@ -2561,6 +2561,11 @@ namespace ChartDirector
             {
                 this.values = values;
             }
+
+            public int Compare(int x, int y)
+            {
+                return values[x].CompareTo(values[y]);
+            }
         }
     }
 }

@@ -8,7 +8,7 @@ namespace ChartDirector.Internal
     //
     internal struct BoxKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             //Note -- Nearest Neighbour is a special cases.
             return 0.5;
@@ -21,7 +21,7 @@ namespace ChartDirector.Internal
 
     internal struct TriangleKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 1.0;
         }
@@ -35,7 +35,7 @@ namespace ChartDirector.Internal
 
     internal struct QuadraticBSplineKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 1.5;
         }
@@ -59,7 +59,7 @@ namespace ChartDirector.Internal
 
     internal struct CubicBSplineKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 2;
         }
@@ -81,7 +81,7 @@ namespace ChartDirector.Internal
 
     internal struct SmoothStepKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 1.0;
         }
@@ -98,7 +98,7 @@ namespace ChartDirector.Internal
 
     internal struct CatmullRomKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 2;
         }
@@ -117,7 +117,7 @@ namespace ChartDirector.Internal
 
     internal struct MitchellKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 2;
         }
@@ -136,7 +136,7 @@ namespace ChartDirector.Internal
 
     internal struct SincKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 4;
         }
@@ -161,7 +161,7 @@ namespace ChartDirector.Internal
 
     internal struct LanczosKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 3;
         }
@@ -178,7 +178,7 @@ namespace ChartDirector.Internal
 
     internal struct GaussianKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 1.25;
         }
@@ -191,7 +191,7 @@ namespace ChartDirector.Internal
 
     internal struct HannKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 1;
         }
@@ -203,7 +203,7 @@ namespace ChartDirector.Internal
 
     internal struct HammingKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 1;
         }
@@ -215,7 +215,7 @@ namespace ChartDirector.Internal
 
     internal struct BlackmanKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 1;
         }
@@ -228,7 +228,7 @@ namespace ChartDirector.Internal
 
     internal struct JincKernel : IValueRange
     {
-        public double a()
+        public double GetValue()
         {
             return 3.2383;
         }

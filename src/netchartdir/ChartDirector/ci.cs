@@ -606,7 +606,7 @@ namespace ChartDirector.Internal
                     lastUnderlineWidth);
         }
 
-        public override string h()
+        public override string ToString()
         {
             string recompose = "\"";
             for (int i = startIndex; i < endIndex; ++i)

@@ -84,7 +84,7 @@ namespace ChartDirector.Internal
             return this.count - 1;
         }
 
-        int IRegression.a()
+        int IRegression.DegreesOfFreedom()
         {
             return this.DegreesOfFreedom();
         }
@@ -279,7 +279,7 @@ namespace ChartDirector.Internal
             return this.count - 2;
         }
 
-        int IRegression.a()
+        int IRegression.DegreesOfFreedom()
         {
             return this.DegreesOfFreedom();
         }
@@ -849,7 +849,7 @@ namespace ChartDirector.Internal
             return this.xValues.Count - this.degree - 1;
         }
 
-        int IRegression.a()
+        int IRegression.DegreesOfFreedom()
         {
             return this.DegreesOfFreedom();
         }

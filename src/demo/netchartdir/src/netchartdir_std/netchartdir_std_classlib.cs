@@ -620,7 +620,7 @@ namespace ChartDirector.Internal
             return null;
         }
 
-        public override string g()
+        public override string ToString()
         {
             return "(Image, w=" + getWidth() + ", h=" + getHeight() + ")";
         }
@@ -1108,7 +1108,7 @@ namespace ChartDirector.Internal
             layoutItems = items;
         }
 
-        public override string i()
+        public override string ToString()
         {
             string result = "[";
             for (int index = 0; index < layoutItems.Count; index++)
