@@ -367,7 +367,7 @@ namespace ChartDirector
 
 			public double Evaluate(double[] window, int oldest)
 			{
-				return ArrayMath.PercentileOf(MathUtil.a(window), window.Length, percentile);
+				return ArrayMath.PercentileOf(MathUtil.a<double>(window), window.Length, percentile);
 			}
 		}
 
@@ -1345,6 +1345,10 @@ namespace ChartDirector
 						sumAA -= aWindow[oldest] * aWindow[oldest];
 						sumBB -= bWindow[oldest] * bWindow[oldest];
 						sumAB -= bWindow[oldest] * aWindow[oldest];
+					}
+					else
+					{
+						data[i] = 1.7E+308;
 					}
 				}
 			}

@@ -184,7 +184,7 @@ namespace ChartDirector
 		internal void SetLabelDrawn (bool value)
 		{
 			labelDrawn = true;
-			painter.b(value);
+			painter.SetInverted(value);
 		}
 
 		public virtual TextBox setLabelStyle (string font, 
@@ -447,7 +447,7 @@ namespace ChartDirector
 
 		internal void SetLayoutBox(int x, int y, int flags)
 		{
-			painter.a(x, y, flags);
+			painter.SetOrigin(x, y, flags);
 		}
 
 		internal void SetAlignmentCode(int code)
@@ -603,12 +603,12 @@ namespace ChartDirector
 
 		internal void SetAxisVisible(bool visible)
 		{
-			painter.a(visible);
+			painter.SetAlwaysDraw(visible);
 		}
 
 		internal bool HasCustomLabels()
 		{
-			return (painter.f() || (ticks.Count > 0));
+			return (painter.HasContent() || (ticks.Count > 0));
 		}
 
 		public virtual void setTickDensity(int majorTickSpacing, 
@@ -1372,12 +1372,12 @@ namespace ChartDirector
 
 		internal int GetLeft()
 		{
-			return painter.l();
+			return painter.GetX();
 		}
 
 		internal int GetTop()
 		{
-			return painter.k();
+			return painter.GetY();
 		}
 
 		public virtual int getX ()
@@ -1718,16 +1718,16 @@ namespace ChartDirector
 			writer.BeginObject();
 			int direction = painter.GetDirection();
 			bool horizontal = direction == 8 || direction == 2;
-			writer.AddIntProperty("x", painter.l()).AddIntProperty("y", painter.k()).AddIntProperty("l", GetLength())
+			writer.AddIntProperty("x", painter.GetX()).AddIntProperty("y", painter.GetY()).AddIntProperty("l", GetLength())
 					.AddIntProperty("dir", direction).AddIntProperty("th", getThickness())
 					.AddIntProperty("st", GetScaleType()).AddNumberProperty("minV", getMinValue())
 					.AddNumberProperty("maxV", getMaxValue()).AddIntProperty("minC",
 					(int)MathUtil.g(horizontal
-							? painter.l() + ToCoordinate(getMinValue())
-							: painter.k() - ToCoordinate(getMinValue())))
+							? painter.GetX() + ToCoordinate(getMinValue())
+							: painter.GetY() - ToCoordinate(getMinValue())))
 					.AddIntProperty("maxC", (int)MathUtil.g(horizontal
-							? painter.l() + ToCoordinate(getMaxValue())
-							: painter.k() - ToCoordinate(getMaxValue())));
+							? painter.GetX() + ToCoordinate(getMaxValue())
+							: painter.GetY() - ToCoordinate(getMaxValue())));
 			writer.WriteKey("labels").BeginObject();
 			foreach (KeyValuePair<double, LabelFormat> entry in ticks) {
 				LabelFormat tick = entry.Value;

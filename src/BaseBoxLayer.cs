@@ -121,10 +121,10 @@ namespace ChartDirector
             int r2 = radius2;
             int r3 = radius3;
             int r4 = radius4;
-            if (OwnerChart.xAxis().IsReversed())
+            if (OwnerChart.xAxis().IsReversedRange())
             {
-                MathUtil.Swap(ref r1, ref r2);
-                MathUtil.Swap(ref r4, ref r3);
+                MathUtil.a(ref r1, ref r2);
+                MathUtil.a(ref r4, ref r3);
             }
 
             computeBoxWidth();
@@ -211,7 +211,7 @@ namespace ChartDirector
                 Math.Min(PlotX + PlotWidth, xCoor + RightHalfWidth), bottomY };
             if (!SwapXY)
                 return coor;
-            return ImageMapUtil.TransposeRect(coor);
+            return ImageMapUtil.b(coor);
         }
 
         internal virtual bool formatExtraAttrs(TemplateParser p, string[] dsNames, string attr, int dataItem)
@@ -220,7 +220,7 @@ namespace ChartDirector
             {
                 if (attr.Equals(dsNames[i]))
                 {
-                    p.ReplaceCurrentTag(Formatter.FormatNumber(p.GetValue(), GetDataValue(i, dataItem)));
+                    p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), GetDataValue(i, dataItem)));
                     return true;
                 }
             }
@@ -306,8 +306,8 @@ namespace ChartDirector
             {
                 if (swapXY)
                 {
-                    MathUtil.Swap(ref x0, ref y0);
-                    MathUtil.Swap(ref x1, ref y1);
+                    MathUtil.a(ref x0, ref y0);
+                    MathUtil.a(ref x1, ref y1);
                 }
                 drawArea.line(x0, y0, x1, y1, color, width);
                 UpdateBounds(x0, y0);
@@ -342,14 +342,14 @@ namespace ChartDirector
 
                 if ((y0 > y1) ^ swapXY)
                 {
-                    MathUtil.Swap(ref r1, ref r4);
-                    MathUtil.Swap(ref r2, ref r3);
+                    MathUtil.a(ref r1, ref r4);
+                    MathUtil.a(ref r2, ref r3);
                 }
                 if (swapXY)
                 {
-                    MathUtil.Swap(ref x0, ref y0);
-                    MathUtil.Swap(ref x1, ref y1);
-                    MathUtil.Swap(ref r1, ref r3);
+                    MathUtil.a(ref x0, ref y0);
+                    MathUtil.a(ref x1, ref y1);
+                    MathUtil.a(ref r1, ref r3);
                 }
 
                 if (effect != 0)
@@ -375,10 +375,10 @@ namespace ChartDirector
                         if (x0 != x1 && y0 != y1)
                         {
                             // enlarge the box by one pixel to cover the omitted edge
-                            x0 += MathUtil.Sign(x0 - x1);
-                            x1 += MathUtil.Sign(x1 - x0);
-                            y0 += MathUtil.Sign(y0 - y1);
-                            y1 += MathUtil.Sign(y1 - y0);
+                            x0 += MathUtil.d(x0 - x1);
+                            x1 += MathUtil.d(x1 - x0);
+                            y0 += MathUtil.d(y0 - y1);
+                            y1 += MathUtil.d(y1 - y0);
                             edgeColor = Chart.Transparent;
                             if (r1 > 0)
                                 r1++;

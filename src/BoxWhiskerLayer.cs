@@ -30,8 +30,8 @@ namespace ChartDirector
         public virtual void setBoxColors(int[] colors, string[] names)
         {
             alignmentStyle = true ;
-            boxColor = MathUtil.CloneArray(colors) ;
-            boxUrl = MathUtil.CloneArray(names) ;
+            boxColor = MathUtil.a(colors) ;
+            boxUrl = MathUtil.a(names) ;
         }
 
         /// <ignore></ignore>
@@ -68,13 +68,13 @@ namespace ChartDirector
             if (a == null)
             {
                 a = new int[len] ;
-                MathUtil.Fill(a, value) ;
+                MathUtil.a(a, value) ;
                 return a ;
             }
             if ( a.Length > len )
                 return a ;
             int[ ] b = new int[len] ;
-            MathUtil.Fill(b, a.Length, b.Length, value) ;
+            MathUtil.a(b, a.Length, b.Length, value) ;
             Array.Copy(a, 0, b, 0, a.Length) ; 
             return b ;
         }
@@ -296,7 +296,7 @@ namespace ChartDirector
             internal override void Render(DrawArea d, int x, int y)
             {
                 BoxWhiskerLayer layer = (BoxWhiskerLayer)Source.OwnerLayer;
-                GetLegendBox().DrawKey(d, x, y, layer.GetBoxColor(itemNo), 0, null, null, Chart.Transparent);
+                GetLegend().DrawKey(d, x, y, layer.GetBoxColor(itemNo), 0, null, null, Chart.Transparent);
             }
         }
     }

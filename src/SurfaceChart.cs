@@ -719,7 +719,7 @@ namespace ChartDirector
                 for (int j = 0; j < x_size; ++j) {
                     double zValue = m_zData[realOffset + j];
                     if (zValue != 1.7e+308)
-                        m_points[j][i] = Projector.b(m_xCoor[j], zAxis().ToCoordinate(zValue), m_yCoor[i]);
+                        m_points[j][i] = Projector.AddPrimaryPoint(m_xCoor[j], zAxis().ToCoordinate(zValue), m_yCoor[i]);
                 }
             }
         }
@@ -734,10 +734,10 @@ namespace ChartDirector
             int y_size_minus_1 = m_points[0].Length - 1;
 
             // Find the viewer position so that the cells can be drawn from the farthest to the nearest
-            Matrix3 grView = Projector.b();
+            Matrix3 grView = Projector.GetTransform();
             Vector3 view_dir = grView.TransformVector(new Vector3(0, 1, 0));
 
-            double viewDist = Projector.c();
+            double viewDist = Projector.GetFocalDistance();
             if (0 == viewDist)
                 viewDist = PlotDepth * 100;
 
@@ -862,14 +862,14 @@ namespace ChartDirector
                     Vector3 p3 = m_points[x_index + 1][y_index];
                     Vector3 p4 = m_points[x_index + 1][y_index + 1];
 
-                    double x0 = Projector.a(p1.X);
-                    double y0 = Projector.c(p1.Y);
-                    double x1 = Projector.a(p2.X);
-                    double y1 = Projector.c(p2.Y);
-                    double x2 = Projector.a(p3.X);
-                    double y2 = Projector.c(p3.Y);
-                    double x3 = Projector.a(p4.X);
-                    double y3 = Projector.c(p4.Y);
+                    double x0 = Projector.MapX(p1.X);
+                    double y0 = Projector.MapY(p1.Y);
+                    double x1 = Projector.MapX(p2.X);
+                    double y1 = Projector.MapY(p2.Y);
+                    double x2 = Projector.MapX(p3.X);
+                    double y2 = Projector.MapY(p3.Y);
+                    double x3 = Projector.MapX(p4.X);
+                    double y3 = Projector.MapY(p4.Y);
                     double z0 = sortZ[y_index * (x_size_minus_1 + 1) + x_index];
                     double z2 = sortZ[y_index * (x_size_minus_1 + 1) + x_index + 1];
                     double z1 = sortZ[(y_index + 1) * (x_size_minus_1 + 1) + x_index];
@@ -1045,10 +1045,10 @@ namespace ChartDirector
                     Vector3 p3 = m_points[x_index + 1][y_index];
                     Vector3 p4 = m_points[x_index + 1][y_index + 1];
 
-                    double[] x = { Projector.a(p1.X), Projector.a(p2.X),
-                        Projector.a(p3.X), Projector.a(p4.X) };
-                    double[] y = { Projector.c(p1.Y), Projector.c(p2.Y),
-                        Projector.c(p3.Y), Projector.c(p4.Y) };
+                    double[] x = { Projector.MapX(p1.X), Projector.MapX(p2.X),
+                        Projector.MapX(p3.X), Projector.MapX(p4.X) };
+                    double[] y = { Projector.MapY(p1.Y), Projector.MapY(p2.Y),
+                        Projector.MapY(p3.Y), Projector.MapY(p4.Y) };
 
                     // Skip the cell if the pixel is outside its bounding box
                     bool is_max = true;
@@ -1136,7 +1136,7 @@ namespace ChartDirector
                 for (int x = 0; x < xCount; ++x)
                 {
                     if (zValues[row + x] != 1.7e+308)
-                        plane[x][y] = Projector.b(new Vector3(m_xCoor[x], planeY, m_yCoor[y]));
+                        plane[x][y] = Projector.ProjectPoint(new Vector3(m_xCoor[x], planeY, m_yCoor[y]));
                 }
             }
 
@@ -1152,14 +1152,14 @@ namespace ChartDirector
                     Vector3 p2 = plane[x][y + 1];
                     Vector3 p3 = plane[x + 1][y];
                     Vector3 p4 = plane[x + 1][y + 1];
-                    double x0 = Projector.a(p1.X);
-                    double y0 = Projector.c(p1.Y);
-                    double x1 = Projector.a(p2.X);
-                    double y1 = Projector.c(p2.Y);
-                    double x2 = Projector.a(p3.X);
-                    double y2 = Projector.c(p3.Y);
-                    double x3 = Projector.a(p4.X);
-                    double y3 = Projector.c(p4.Y);
+                    double x0 = Projector.MapX(p1.X);
+                    double y0 = Projector.MapY(p1.Y);
+                    double x1 = Projector.MapX(p2.X);
+                    double y1 = Projector.MapY(p2.Y);
+                    double x2 = Projector.MapX(p3.X);
+                    double y2 = Projector.MapY(p3.Y);
+                    double x3 = Projector.MapX(p4.X);
+                    double y3 = Projector.MapY(p4.Y);
                     int index = y * xCount + x;
                     double v0 = colorValues[index];
                     double v2 = colorValues[index + 1];
@@ -1213,7 +1213,7 @@ namespace ChartDirector
                         if ((x == m_points.Length) || (m_points[x][y] == null))
                         {
                             if ((start >= 0) && (x > start + 1))
-                                Projector.a(drawArea, plane[start][y], plane[x - 1][y], m_yDataGridColor, 1);
+                                Projector.DrawLine(drawArea, plane[start][y], plane[x - 1][y], m_yDataGridColor, 1);
 
                             start = -1;
                         }
@@ -1231,7 +1231,7 @@ namespace ChartDirector
                         if ((y == m_points[0].Length) || (m_points[x][y] == null))
                         {
                             if ((start >= 0) && (y > start + 1))
-                                Projector.a(drawArea, plane[x][start], plane[x][y - 1], m_xDataGridColor, 1);
+                                Projector.DrawLine(drawArea, plane[x][start], plane[x][y - 1], m_xDataGridColor, 1);
 
                             start = -1;
                         }
@@ -1475,10 +1475,10 @@ namespace ChartDirector
         private void drawDepthTestedLine(double x0, double y0, double x1, double y1,
             int[] depthBuffer, int bufferWidth, int depth, int color, int lineWidth, SegmentChainer chainer)
         {
-            x0 = Projector.a(x0);
-            y0 = Projector.c(y0);
-            x1 = Projector.a(x1);
-            y1 = Projector.c(y1);
+            x0 = Projector.MapX(x0);
+            y0 = Projector.MapY(y0);
+            x1 = Projector.MapX(x1);
+            y1 = Projector.MapY(y1);
 
             // Without depth buffer, simply draw the line
             if (depthBuffer == null) {
@@ -1673,7 +1673,7 @@ namespace ChartDirector
             int index = 0;
             while ((mark = axis.GetMarkAt(index)) != null) {
                 if (mark.drawOnTop && mark.IsInAxisRange() && mark.HasLine()) {
-                    double coor = axis.ToCoordinate(mark.sw);
+                    double coor = axis.ToCoordinate(mark.value);
                     if (axis == yAxis())
                         coor = yAxis().GetLength() - coor;
 
@@ -1705,10 +1705,10 @@ namespace ChartDirector
                 for (int i = 0; i <= points.Length; ++i) {
                     if ((i == points.Length) || (points[i][index] == null) || (points[i][index + 1] == null)) {
                         if ((start >= 0) && (i > start + 1)) {
-                            double x0 = Projector.a(rest * points[start][index].X + frac * points[start][index + 1].X);
-                            double y0 = Projector.c(rest * points[start][index].Y + frac * points[start][index + 1].Y);
-                            double x1 = Projector.a(rest * points[i - 1][index].X + frac * points[i - 1][index + 1].X);
-                            double y1 = Projector.c(rest * points[i - 1][index].Y + frac * points[i - 1][index + 1].Y);
+                            double x0 = Projector.MapX(rest * points[start][index].X + frac * points[start][index + 1].X);
+                            double y0 = Projector.MapY(rest * points[start][index].Y + frac * points[start][index + 1].Y);
+                            double x1 = Projector.MapX(rest * points[i - 1][index].X + frac * points[i - 1][index + 1].X);
+                            double y1 = Projector.MapY(rest * points[i - 1][index].Y + frac * points[i - 1][index + 1].Y);
                             drawArea.line(x0, y0, x1, y1, color, lineWidth);
                         }
                         start = -1;
@@ -1722,10 +1722,10 @@ namespace ChartDirector
             for (int j = 0; j <= points[0].Length; ++j) {
                 if ((j == points[0].Length) || (points[index][j] == null) || (points[index + 1][j] == null)) {
                     if ((first >= 0) && (j > first + 1)) {
-                        double x0 = Projector.a(rest * points[index][first].X + frac * points[index + 1][first].X);
-                        double y0 = Projector.c(rest * points[index][first].Y + frac * points[index + 1][first].Y);
-                        double x1 = Projector.a(rest * points[index][j - 1].X + frac * points[index + 1][j - 1].X);
-                        double y1 = Projector.c(rest * points[index][j - 1].Y + frac * points[index + 1][j - 1].Y);
+                        double x0 = Projector.MapX(rest * points[index][first].X + frac * points[index + 1][first].X);
+                        double y0 = Projector.MapY(rest * points[index][first].Y + frac * points[index + 1][first].Y);
+                        double x1 = Projector.MapX(rest * points[index][j - 1].X + frac * points[index + 1][j - 1].X);
+                        double y1 = Projector.MapY(rest * points[index][j - 1].Y + frac * points[index + 1][j - 1].Y);
                         drawArea.line(x0, y0, x1, y1, color, lineWidth);
                     }
                     first = -1;
@@ -1742,7 +1742,7 @@ namespace ChartDirector
             int index = 0;
             while ((mark = axis.GetMarkAt(index)) != null) {
                 if (mark.drawOnTop && mark.IsInAxisRange() && mark.HasLine()) {
-                    double coor = axis.ToCoordinate(mark.sw);
+                    double coor = axis.ToCoordinate(mark.value);
                     if (axis == yAxis())
                         coor = yAxis().GetLength() - coor;
 
@@ -1818,7 +1818,7 @@ namespace ChartDirector
             int index = 0;
             while ((mark = axis.GetMarkAt(index)) != null) {
                 if (mark.drawOnTop && mark.IsInAxisRange() && mark.HasLine()) {
-                    buildContourSegments(frontLines, backLines, mark.sw, 1.7e+308, data, points, cellDepth, primaryDepth, secondaryDepth, bufferWidth);
+                    buildContourSegments(frontLines, backLines, mark.value, 1.7e+308, data, points, cellDepth, primaryDepth, secondaryDepth, bufferWidth);
                     frontLines.DrawPolylines(drawArea, 0, 0, mark.lineColor, mark.lineWidth, 0, false, false);
                     backLines.DrawPolylines(drawArea, 0, 0, backSideColor(mark.lineColor), mark.lineWidth, 0, false, false);
                 }
@@ -2275,7 +2275,7 @@ namespace ChartDirector
         {
             if (m_dynamicColor == 0) {
                 m_dynamicColor = drawArea.dynamicColor();
-                drawArea.chartCanvas.a(m_dynamicColor, colorAxis());
+                drawArea.chartCanvas.SetColorAxisEffect(m_dynamicColor, colorAxis());
             }
 
             return m_dynamicColor;
@@ -2292,7 +2292,7 @@ namespace ChartDirector
             if ((0 == gradX) && (0 == gradY))
                 return colorAxis().getColor(offset);
 
-            drawArea.chartCanvas.a(getDynamicColor(), gradX, gradY, offset, 1);
+            drawArea.chartCanvas.ApplyColorAxisEffect(getDynamicColor(), gradX, gradY, offset, 1);
             return m_dynamicColor;
         }
 
@@ -2326,12 +2326,12 @@ namespace ChartDirector
 
             if (absDx >= absDy) {
                 double gradX = dv / dx;
-                drawArea.chartCanvas.a(getDynamicColor(), gradX, 0, v0 - gradX * x0, alpha);
+                drawArea.chartCanvas.ApplyColorAxisEffect(getDynamicColor(), gradX, 0, v0 - gradX * x0, alpha);
                 return m_dynamicColor;
             }
 
             double gradY = dv / dy;
-            drawArea.chartCanvas.a(getDynamicColor(), 0, gradY, v0 - gradY * y0, alpha);
+            drawArea.chartCanvas.ApplyColorAxisEffect(getDynamicColor(), 0, gradY, v0 - gradY * y0, alpha);
             return m_dynamicColor;
         }
 
@@ -2532,13 +2532,13 @@ namespace ChartDirector
 
                 if (m_backDiffuse == 1.7e+308) {
                     double bright = 2 * m_backAmbient;
-                    return Projector.a(normal, m_ambient * bright, -m_diffuse * bright, m_specular * bright, m_shininess);
+                    return Projector.ComputeLighting(normal, m_ambient * bright, -m_diffuse * bright, m_specular * bright, m_shininess);
                 }
 
-                return Projector.a(normal, m_backAmbient * 2, -m_backDiffuse * 2, m_backSpecular * 2, m_backShininess);
+                return Projector.ComputeLighting(normal, m_backAmbient * 2, -m_backDiffuse * 2, m_backSpecular * 2, m_backShininess);
             }
 
-            return Projector.a(normal, m_ambient * 2, m_diffuse * 2, m_specular * 2, m_shininess);
+            return Projector.ComputeLighting(normal, m_ambient * 2, m_diffuse * 2, m_specular * 2, m_shininess);
         }
 
         private class SurfaceLine {

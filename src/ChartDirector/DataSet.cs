@@ -371,7 +371,7 @@ namespace ChartDirector
 
         internal void WriteTo(ChartDirector.Internal.JsonWriter writer, int[] indices)
         {
-            writer.BeginObject().AddProperty("id", DataName).AddIntProperty("g", StackGroup).AddIntProperty("color", OwnerLayer.Drawing.getARGBColor(DataColor)).AddIntProperty("axis", OwnerLayer.OwnerChart.getPlotArea().c(getUseYAxis()));
+            writer.BeginObject().AddProperty("id", DataName).AddIntProperty("g", StackGroup).AddIntProperty("color", OwnerLayer.Drawing.getARGBColor(DataColor)).AddIntProperty("axis", OwnerLayer.OwnerChart.getPlotArea().GetAxisIndex(getUseYAxis()));
 
             if (indices == null || Values == null)
             {

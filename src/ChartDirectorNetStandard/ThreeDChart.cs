@@ -451,21 +451,21 @@ namespace ChartDirector
 			while ((mark = xAxisObj.GetMarkAt(xMarkIndex)) != null)
 			{
 				if (mark.IsInAxisRange() && mark.HasLine() && !mark.drawOnTop)
-					DrawXGridLine(mark.sw, nearest, mark.lineColor, mark.lineWidth);
+					DrawXGridLine(mark.value, nearest, mark.lineColor, mark.lineWidth);
 				++xMarkIndex;
 			}
 			int zMarkIndex = 0;
 			while ((mark = zAxisObj.GetMarkAt(zMarkIndex)) != null)
 			{
 				if (mark.IsInAxisRange() && mark.HasLine() && !mark.drawOnTop)
-					DrawZGridLine(mark.sw, nearest, mark.lineColor, mark.lineWidth);
+					DrawZGridLine(mark.value, nearest, mark.lineColor, mark.lineWidth);
 				++zMarkIndex;
 			}
 			int yMarkIndex = 0;
 			while ((mark = yAxisObj.GetMarkAt(yMarkIndex)) != null)
 			{
 				if (mark.IsInAxisRange() && mark.HasLine() && !mark.drawOnTop)
-					DrawYGridLine(mark.sw, nearest, mark.lineColor, mark.lineWidth);
+					DrawYGridLine(mark.value, nearest, mark.lineColor, mark.lineWidth);
 				++yMarkIndex;
 			}
 			if (xyWallVisible || zxWallVisible)

@@ -149,7 +149,7 @@ namespace ChartDirector
 			int extraMargin = 0;
 			if (needAdjustment)
 			{
-				if (Chart.o(bgColor))
+				if (ChartDirector.Chart.isFlatLighting(bgColor))
 					extraMargin = System.Math.Max(0, (dir * raisedLevel) - 1);
 				else
 					extraMargin = getRaisedMargin(raisedLevel);

@@ -39,7 +39,7 @@ namespace ChartDirector
             if (edgeColor == -1)
                 edgeColor = fillColor;
 
-            MeterPointer m = createPointer(MathUtil.b(value, 0), fillColor, edgeColor);
+            MeterPointer m = createPointer(MathUtil.b(value, 0.0), fillColor, edgeColor);
             addDrawObj(m);
             return m;
         }
@@ -703,7 +703,7 @@ namespace ChartDirector
                     return p.ApplyFormat(numberFormat);
 
                 if (id.Equals("value"))
-                    p.ReplaceCurrentTag(numberFormat.b(p.GetValue(), value));
+                    p.ReplaceCurrentTag(numberFormat.Format(p.GetValue(), value));
             }
         }
 

@@ -197,7 +197,7 @@ namespace ChartDirector
                 //
                 // Format the labels as strings.
                 //
-                if (MathUtil.isEmptyString(formatString))
+                if (MathUtil.b(formatString))
                     formatString = "{value}";
 
                 //
@@ -426,7 +426,7 @@ namespace ChartDirector
         //
         internal int getAngleIndex(double value)
         {
-            return (int)MathUtil.round(valueToAngle(value));
+            return (int)MathUtil.g(valueToAngle(value));
         }
 
         //
@@ -435,8 +435,8 @@ namespace ChartDirector
         internal double valueToAngle(double value)
         {
             double angle = (value - m_angularStart) / (m_angularEnd - m_angularStart) * 360;
-            return m_reverse ? MathUtil.mod(m_startAngle - angle, 360)
-                : MathUtil.mod(m_startAngle + angle, 360);
+            return m_reverse ? MathUtil.c(m_startAngle - angle, 360)
+                : MathUtil.c(m_startAngle + angle, 360);
         }
 
         //
@@ -444,8 +444,8 @@ namespace ChartDirector
         //
         internal double angleToValue(double angle)
         {
-            angle = m_reverse ? MathUtil.mod(m_startAngle - angle, 360)
-                : MathUtil.mod(angle - m_startAngle, 360);
+            angle = m_reverse ? MathUtil.c(m_startAngle - angle, 360)
+                : MathUtil.c(angle - m_startAngle, 360);
             return angle / 360.0 * (m_angularEnd - m_angularStart) + m_angularStart;
         }
 
@@ -464,7 +464,7 @@ namespace ChartDirector
         //
         private String getRawLabel(double pos)
         {
-            return MathUtil.lookupValue(m_angularPos as IDictionary<double, string>, pos, null);
+            return MathUtil.a(m_angularPos as IDictionary<double, string>, pos, null);
         }
 
         //
@@ -480,7 +480,7 @@ namespace ChartDirector
         //
         private String formatRawLabel(String format, double value, bool includeHidden)
         {
-            if (MathUtil.isEmptyString(format))
+            if (MathUtil.b(format))
                 return null;
 
             if (format.Equals("^"))
@@ -558,7 +558,7 @@ namespace ChartDirector
             foreach (KeyValuePair<double, string> keyValue in m_angularPos)
             {
                 string raw = keyValue.Value;
-                if (MathUtil.isEmptyString(raw) || raw.StartsWith("~~"))
+                if (MathUtil.b(raw) || raw.StartsWith("~~"))
                     continue;
 
                 char c = raw[0];
@@ -689,8 +689,8 @@ namespace ChartDirector
             if ((null != url) && url.Equals("{disable}"))
                 return null;
 
-            queryFormat = ImageMapUtil.getQueryFormat(queryFormat, getDefaultQueryFormat());
-            url = ImageMapUtil.getURL(url, queryFormat);
+            queryFormat = ImageMapUtil.b(queryFormat, getDefaultQueryFormat());
+            url = ImageMapUtil.c(url, queryFormat);
 
             //
             // Go through the labels to add hotspots for them.
@@ -699,10 +699,10 @@ namespace ChartDirector
             double[] labels = getTicks();
             for (int i = 0; i < labels.Length; ++i)
             {
-                TextBoxImpl2 labelBox = MathUtil.lookupValue(m_labelBoxCache as IDictionary<double,TextBoxImpl2>, labels[i], null);
+                TextBoxImpl2 labelBox = MathUtil.a(m_labelBoxCache as IDictionary<double,TextBoxImpl2>, labels[i], null);
                 if (null != labelBox)
                 {
-                    ImageMapUtil.appendHTMLImageMapArea(buffer, ImageMapUtil.getPolygon(labelBox.GetImageCorners(), offsetX, offsetY),
+                    ImageMapUtil.a(buffer, ImageMapUtil.a(labelBox.GetImageCorners(), offsetX, offsetY),
                         formatQuery(url, labels[i], 2), formatQuery(extraAttr, labels[i], 1));
                 }
             }
@@ -795,8 +795,8 @@ namespace ChartDirector
             if ((null != url) && url.Equals("{disable}"))
                 return null;
 
-            queryFormat = ImageMapUtil.getQueryFormat(queryFormat, getDefaultQueryFormat());
-            url = ImageMapUtil.getURL(url, queryFormat);
+            queryFormat = ImageMapUtil.b(queryFormat, getDefaultQueryFormat());
+            url = ImageMapUtil.c(url, queryFormat);
 
             //
             // Add the hotspots
@@ -810,15 +810,15 @@ namespace ChartDirector
             for (int i = 0; i < noOfSegments; ++i)
             {
                 double startAngle = m_startAngle + 360 * i / noOfSegments;
-                double endAngle = MathUtil.mod(startAngle + 360 / noOfSegments, 360);
+                double endAngle = MathUtil.c(startAngle + 360 / noOfSegments, 360);
 
                 // The label value to use for this hotspot.
-                double mapValue = MathUtil.normalized(angleToValue((startAngle + endAngle) / 2),
+                double mapValue = MathUtil.d(angleToValue((startAngle + endAngle) / 2),
                         maxWidthPerSeg);
 
-                int[] c = ImageMapUtil.getRectanglePoints(radius, radius, innerRadius, innerRadius,
-                    MathUtil.d2r(startAngle), MathUtil.d2r(endAngle));
-                ImageMapUtil.appendHTMLImageMapArea(buffer, ImageMapUtil.getPolygon(c, offsetX, offsetY),
+                int[] c = ImageMapUtil.a(radius, radius, innerRadius, innerRadius,
+                    MathUtil.k(startAngle), MathUtil.k(endAngle));
+                ImageMapUtil.a(buffer, ImageMapUtil.a(c, offsetX, offsetY),
                     formatQuery(url, mapValue, 2), formatQuery(extraAttr, mapValue, 1));
             }
 
@@ -902,7 +902,7 @@ namespace ChartDirector
                 for (int i = 0; i < ticks.Length; ++i)
                 {
                     string str = formatRawLabel(getRawLabel(ticks[i]), ticks[i], false);
-                    if (MathUtil.isEmptyString(str))
+                    if (MathUtil.b(str))
                         continue;
 
                     //
@@ -929,7 +929,7 @@ namespace ChartDirector
                     else
                         align = Chart.Bottom;
 
-                    angle = MathUtil.d2r(angle);
+                    angle = MathUtil.k(angle);
                     double posX = cx + (r + m_gap) * Math.Sin(angle);
                     double posY = cy - (r + m_gap) * Math.Cos(angle);
 
@@ -966,7 +966,7 @@ namespace ChartDirector
             // 
             // Ignore the grid while drawing the zone if the axis has too few tick positions.
             //
-            if (MathUtil.size(normalizedTickPos) < 3)
+            if (MathUtil.a((System.Array)normalizedTickPos) < 3)
             {
                 //
                 // There is no need to split the axis into small segments.
@@ -976,9 +976,9 @@ namespace ChartDirector
                     AxisZone z = m_zone[i];
 
                     // The radius if the region
-                    int innerR = (z.startRadius == Chart.NoValue) ? 0 : m_polarChart.radialAxis().posToPixel(z.startRadius);
+                    int innerR = (z.startRadius == Chart.NoValue) ? 0 : m_polarChart.radialAxis().ToPixel(z.startRadius);
                     int outerR = (z.endRadius == Chart.NoValue) ? r :
-                        m_polarChart.radialAxis().posToPixel(z.endRadius);
+                        m_polarChart.radialAxis().ToPixel(z.endRadius);
 
                     if (isDescending())
                     {
@@ -1052,7 +1052,7 @@ namespace ChartDirector
                 //
                 if ((nextStartIndex == nextEndIndex) && (endValue < startValue))
                 {
-                    double pos = MathUtil.d2r(valueToAngle(normalizedTickPos[nextStartIndex]));
+                    double pos = MathUtil.k(valueToAngle(normalizedTickPos[nextStartIndex]));
                     xArray[noOfVertexes] = Math.Sin(pos);
                     yArray[noOfVertexes] = -Math.Cos(pos);
                     ++noOfVertexes;
@@ -1066,7 +1066,7 @@ namespace ChartDirector
                 //
                 while (nextStartIndex != nextEndIndex)
                 {
-                    double pos = MathUtil.d2r(valueToAngle(normalizedTickPos[nextStartIndex]));
+                    double pos = MathUtil.k(valueToAngle(normalizedTickPos[nextStartIndex]));
                     xArray[noOfVertexes] = Math.Sin(pos);
                     yArray[noOfVertexes] = -Math.Cos(pos);
                     ++noOfVertexes;
@@ -1093,7 +1093,7 @@ namespace ChartDirector
                     //
                     // Use a vertex that exactly meets the end tick
                     //
-                    double pos = MathUtil.d2r(valueToAngle(normalizedTickPos[nextEndIndex]));
+                    double pos = MathUtil.k(valueToAngle(normalizedTickPos[nextEndIndex]));
 
                     xArray[noOfVertexes] = Math.Sin(pos);
                     yArray[noOfVertexes] = -Math.Cos(pos);
@@ -1101,8 +1101,8 @@ namespace ChartDirector
                 }
 
                 // The radius of the polygon.
-                int innerR = (z.startRadius == Chart.NoValue) ? 0 : m_polarChart.radialAxis().posToPixel(z.startRadius);
-                int outerR = (z.endRadius == Chart.NoValue) ? r : m_polarChart.radialAxis().posToPixel(z.endRadius);
+                int innerR = (z.startRadius == Chart.NoValue) ? 0 : m_polarChart.radialAxis().ToPixel(z.startRadius);
+                int outerR = (z.endRadius == Chart.NoValue) ? r : m_polarChart.radialAxis().ToPixel(z.endRadius);
 
                 double[] polygonX;
                 double[] polygonY;
@@ -1151,12 +1151,12 @@ namespace ChartDirector
         //
         private double normalizedPos(double value)
         {
-            if (MathUtil.between(m_angularStart, value, m_angularEnd))
+            if (MathUtil.b(m_angularStart, value, m_angularEnd))
                 return value;
 
             double min = Math.Min(m_angularStart, m_angularEnd);
             double range = Math.Abs(m_angularEnd - m_angularStart);
-            return MathUtil.mod(value - min, range) + min;
+            return MathUtil.c(value - min, range) + min;
         }
 
 
@@ -1167,14 +1167,14 @@ namespace ChartDirector
         private int addInterpolationVertex(double angle1, double angle2, double angle3, double[] xArray,
             double[] yArray, int noOfVertexes)
         {
-            double offsetAngle = MathUtil.mod(isDescending() ? angle2 - angle3 : angle3 - angle2, 360);
-            double spanAngle = MathUtil.mod(isDescending() ? angle1 - angle3 : angle3 - angle1, 360);
+            double offsetAngle = MathUtil.c(isDescending() ? angle2 - angle3 : angle3 - angle2, 360);
+            double spanAngle = MathUtil.c(isDescending() ? angle1 - angle3 : angle3 - angle1, 360);
             if (spanAngle <= 180)
             {
-                double lenFactor = Math.Cos(MathUtil.d2r(spanAngle / 2)) /
-                    Math.Cos(MathUtil.d2r(spanAngle / 2 - offsetAngle));
-                xArray[noOfVertexes] = lenFactor * Math.Sin(MathUtil.d2r(angle2));
-                yArray[noOfVertexes] = -lenFactor * Math.Cos(MathUtil.d2r(angle2));
+                double lenFactor = Math.Cos(MathUtil.k(spanAngle / 2)) /
+                    Math.Cos(MathUtil.k(spanAngle / 2 - offsetAngle));
+                xArray[noOfVertexes] = lenFactor * Math.Sin(MathUtil.k(angle2));
+                yArray[noOfVertexes] = -lenFactor * Math.Cos(MathUtil.k(angle2));
                 ++noOfVertexes;
             }
             return noOfVertexes;
@@ -1187,7 +1187,7 @@ namespace ChartDirector
         //
         private string formatValue(String format, double value, bool escapeMinus)
         {
-            if (MathUtil.isEmptyString(format))
+            if (MathUtil.b(format))
                 return null;
 
             TemplateParser parser = new TemplateParser(format, 0);
@@ -1221,7 +1221,7 @@ namespace ChartDirector
                 else if (token.Equals("label"))
                     queryFormat.ReplaceCurrentTag(getTickLabel(value));
                 else
-                    m_polarChart.formatCustomAttr(queryFormat, m_formatEvaluator, 0, (int)MathUtil.round(value), token);
+                    m_polarChart.formatCustomAttr(queryFormat, m_formatEvaluator, 0, (int)MathUtil.g(value), token);
             }
 
             return queryFormat.ApplyFormat(m_formatEvaluator);

@@ -105,7 +105,7 @@ namespace ChartDirector
                 lineYOffset = - lineYOffset;
             }
 
-            bool xAxisReversed = OwnerChart.xAxis().w();
+            bool xAxisReversed = OwnerChart.xAxis().IsReversedRange();
             //
             // Prepare the points for each line
             //
@@ -473,7 +473,7 @@ namespace ChartDirector
                         //
                         // No depth - just draw the line.
                         //
-                        painter.a(p1.X, p1.Y, p2.X, p2.Y, lineColor, lineWidth);
+                        painter.DrawLineWidth(p1.X, p1.Y, p2.X, p2.Y, lineColor, lineWidth);
                         continue;
                     }
                     bool sparse = ((p1.Y - p2.Y) * DepthX > (p2.X - p1.X) * DepthY) ^ SwapXY;
@@ -573,13 +573,13 @@ namespace ChartDirector
                                         LineLayer.LinePoint p3 = pts[k];
                                         LineLayer.LinePoint p4 = pts[k + 1];
 
-                                        painter.a(p3.X + depthX, p3.Y - depthY, p4.X + depthX, p4.Y - depthY, edgeColor, 1);
+                                        painter.DrawLineWidth(p3.X + depthX, p3.Y - depthY, p4.X + depthX, p4.Y - depthY, edgeColor, 1);
                                     }
                                     for (int k = segmentStart; k <= j; ++k)
                                     {
                                         LineLayer.LinePoint p3 = pts[k];
                                         LineLayer.LinePoint p4 = pts[k + 1];
-                                        painter.a(p3.X, p3.Y, p4.X, p4.Y, edgeColor, 1);
+                                        painter.DrawLineWidth(p3.X, p3.Y, p4.X, p4.Y, edgeColor, 1);
                                     }
                                 }
 
@@ -825,7 +825,7 @@ namespace ChartDirector
                         v = symbolScaleX[dataItem];
                     else if ((symbolScaleY != null) && (symbolScaleY.Length > dataItem))
                         v = symbolScaleY[dataItem];
-                    p.ReplaceCurrentTag(Formatter.b(p.GetValue(), v));
+                    p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), v));
                     return ;
                 }
 
@@ -834,7 +834,7 @@ namespace ChartDirector
                     v = 0;
                     if ((symbolScaleX != null) && (symbolScaleX.Length > dataItem))
                         v = symbolScaleX[dataItem];
-                    p.ReplaceCurrentTag(Formatter.b(p.GetValue(), v));
+                    p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), v));
                     return ;
                 }
 
@@ -843,7 +843,7 @@ namespace ChartDirector
                     v = 0;
                     if ((symbolScaleY != null) && (symbolScaleY.Length > dataItem))
                         v = symbolScaleY[dataItem];
-                    p.ReplaceCurrentTag(Formatter.b(p.GetValue(), v));
+                    p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), v));
                     return ;
                 }
             }
@@ -1265,19 +1265,19 @@ namespace ChartDirector
         internal override void  addLegendKey(int dataSetId)
         {
             DataSet ds = getDataSet(dataSetId);
-            OwnerChart.getLegend().a(getLegendZ(dataSetId), new Layer.LegendKeyProvider(this, dataSetId
+            OwnerChart.getLegend().AddEntry(getLegendZ(dataSetId), new Layer.LegendKeyProvider(this, dataSetId
                 ), ds.DataColor, ds.LineWidth, ds.getSymbol());
         }
 
         internal override void  addDummyKey(int dataSetId)
         {
             DataSet ds = getDataSet(dataSetId);
-            OwnerChart.getLegend().a(System.Int32.MaxValue, (ChartDirector.Internal.TextSource) null, ds.DataColor, ds.LineWidth, ds.getSymbol());
+            OwnerChart.getLegend().AddEntry(System.Int32.MaxValue, (ChartDirector.Internal.TextSource) null, ds.DataColor, ds.LineWidth, ds.getSymbol());
         }
 
         internal override int onGetIcon(int dataSetNo)
         {
-            return OwnerChart.mh.a(new LineLayer.SymbolIcon(getDataSet(dataSetNo)));
+            return OwnerChart.drawArea.AddRegisteredShape(new LineLayer.SymbolIcon(getDataSet(dataSetNo)));
         }
         private void paintSymbolsAndLabels()
         {
@@ -1310,7 +1310,7 @@ namespace ChartDirector
                         //
                         // The index into the data series
                         //
-                        int i = OwnerChart.xAxis().w() ? ds.Values.Length - j - 1 : j;
+                        int i = OwnerChart.xAxis().IsReversedRange() ? ds.Values.Length - j - 1 : j;
                         //
                         // Compute the data label
                         //
@@ -1348,7 +1348,7 @@ namespace ChartDirector
                             int width = symbolSize.Width;
                             int height = symbolSize.Height;
                             if ((width > 0) && (height > 0))
-                                ds.SymbolStyle.c(Drawing, xCoor, yCoor, width, height);
+                                ds.SymbolStyle.Draw(Drawing, xCoor, yCoor, width, height);
 
                             // Draw the data labels if any
                             if (label != null)
@@ -1431,7 +1431,7 @@ namespace ChartDirector
             if (clipArea == null)
             {
                 clipArea = new LineLayer.LineClipArea();
-                int[] plotArea = OwnerChart.getPlotArea().v();
+                int[] plotArea = OwnerChart.getPlotArea().GetClipRect();
                 if (plotArea == null)
                     clipArea.SetClipBounds(0, 0, OwnerChart.getWidth(), OwnerChart.getHeight());
                 else
@@ -1752,7 +1752,7 @@ namespace ChartDirector
             internal override void  Render(DrawArea d, int x, int y)
             {
                 DrawArea symbol = this.Source.getSymbol();
-                this.c().a(d, x, y, this.Source.DataColor, this.Source.LineWidth, symbol
+                this.GetLegend().DrawKey(d, x, y, this.Source.DataColor, this.Source.LineWidth, symbol
                      == null ?		(ChartDirector.Internal.DrawLayer) null : new ChartDirector.Internal.AreaTile(symbol)
                     , (TTFText) null, unchecked((int) 0xFF000000));
             }

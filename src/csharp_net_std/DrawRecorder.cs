@@ -2484,7 +2484,7 @@ namespace ChartDirector.Internal
                             DrawRecorder recorder = ((DrawRecorder)(symbols[symbol]));
                             DrawRecorder savedParent = recorder.parentRecorder;
                             recorder.parentRecorder = this;
-                            target.childCanvases[symbol] = recorder.drawArea.i();
+                            target.childCanvases[symbol] = recorder.drawArea.PrepareCanvas();
                             recorder.parentRecorder = savedParent;
                             break;
                         }
@@ -2848,10 +2848,10 @@ namespace ChartDirector.Internal
                             int y = commands.ReadInt();
                             string path = commands.ReadString();
                             if (bitmapScale != 1) {
-                                DrawArea area = drawArea.g(1, 1);
+                                DrawArea area = drawArea.CreateRotatedArea(1, 1);
                                 area.load(path);
 
-                                PixelCanvas image = area.i();
+                                PixelCanvas image = area.PrepareCanvas();
                                 target.a(colorId, image.m(), image.j(), image.i(), Scale(x), Scale(y));
                             } else {
                                 target.a(colorId, path, Scale(x), Scale(y));
@@ -2935,7 +2935,7 @@ namespace ChartDirector.Internal
                                         if (lastFont == null || run.CurrentGlyph == null) {
                                             scaledFont = null;
                                         } else {
-                                            System.Drawing.Font font = run.CurrentGlyph.a;
+                                            System.Drawing.Font font = run.CurrentGlyph.FontFace;
                                             string fontName = font.FontFamily.GetName(1033) + (font.Bold ? " Bold" : "") + (font.Italic ? " Italic" : "");
                                             double fontSize = Math.Max(1d, Scale(font.Size * 72d / 96d));
                                             scaledFont = FontLoader.openFont(fontName, 0, fontSize, fontSize);
@@ -2993,7 +2993,7 @@ namespace ChartDirector.Internal
                             DrawRecorder recorder = ((DrawRecorder)(symbols[symbol]));
                             DrawRecorder savedParent = recorder.parentRecorder;
                             recorder.parentRecorder = this;
-                            target.childCanvases[symbol] = recorder.drawArea.i();
+                            target.childCanvases[symbol] = recorder.drawArea.PrepareCanvas();
                             recorder.parentRecorder = savedParent;
                             break;
                         }
@@ -3505,22 +3505,22 @@ namespace ChartDirector.Internal
                             int color = commands.ReadInt();
                             bool option1 = commands.ReadBool();
                             bool option2 = commands.ReadBool();
-                            canvas.CurrentPath.a();
+                            canvas.CurrentPath.Clear();
 
                             while (commands.RemainingInRecord() > 0) {
                                 ShapeWriter.PathSegmentType type = (ShapeWriter.PathSegmentType)commands.ReadInt();
                                 switch (type) {
                                     case ShapeWriter.PathSegmentType.Line2: {
-                                            canvas.CurrentPath.a(commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadInt(), commands.ReadBool());
+                                            canvas.CurrentPath.AddLineSegment(commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadInt(), commands.ReadBool());
                                             break;
                                         }
                                     case ShapeWriter.PathSegmentType.Arc: {
-                                            canvas.CurrentPath.a(commands.ReadDouble(), commands.ReadDouble(), commands.ReadInt(), commands.ReadInt(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(),
+                                            canvas.CurrentPath.AddCurveSegment(commands.ReadDouble(), commands.ReadDouble(), commands.ReadInt(), commands.ReadInt(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(),
                                                 commands.ReadDouble(), commands.ReadInt());
                                             break;
                                         }
                                     case ShapeWriter.PathSegmentType.Arc2: {
-                                            canvas.CurrentPath.a(commands.ReadDouble(), commands.ReadDouble(), commands.ReadInt(), commands.ReadInt(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(),
+                                            canvas.CurrentPath.AddArcSegment(commands.ReadDouble(), commands.ReadDouble(), commands.ReadInt(), commands.ReadInt(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(),
                                                 commands.ReadDouble(), commands.ReadDouble(), commands.ReadDouble(), commands.ReadInt(), commands.ReadBool());
                                             break;
                                         }
@@ -3531,7 +3531,7 @@ namespace ChartDirector.Internal
                                 }
                             }
 
-                            canvas.CurrentPath.a(canvas, color, option1, option2);
+                            canvas.CurrentPath.DrawPath(canvas, color, option1, option2);
                             break;
                         }
                     case (int)OpCode.DefineSymbol: {

@@ -68,7 +68,7 @@ namespace ChartDirector
 
         internal bool IsInAxisRange()
         {
-            return this.axis.j(this.value);
+            return this.axis.InRange(this.value);
         }
 
         public virtual LineObj getLine()

@@ -1064,7 +1064,7 @@ namespace ChartDirector
                     break;
             }
 
-            return d.f(d.ResolveGradientColorScaled(brushedMetalGradient, null, getBaseColor(d, color & 0xFFFF),
+            return d.BrushedColor(d.ResolveGradientColorScaled(brushedMetalGradient, null, getBaseColor(d, color & 0xFFFF),
                 45 * ((color >> 16) & 3), 1.0, 0.0), texture);
         }
 

@@ -1072,7 +1072,7 @@ namespace ChartDirector.Internal
             if ((value == 1.7e+308) || double.IsNaN(value) || double.IsInfinity(value))
                 this.buffer.Append("null");
             else
-                this.buffer.Append(MathUtil.a(value));
+                this.buffer.Append(MathUtil.b(value));
             return this;
         }
 
@@ -1143,7 +1143,7 @@ namespace ChartDirector.Internal
 
         internal JsonWriter WriteNumberKey(double key)
         {
-            return this.WriteKey(MathUtil.a(key));
+            return this.WriteKey(MathUtil.b(key));
         }
 
         internal JsonWriter AddProperty(string key, string value)

@@ -1227,7 +1227,7 @@ namespace ChartDirector
             drawArea.setSize(chartWidth, chartHeight, -65536);
             if ((bgImage != null) && (0 < bgImage.Length))
             {
-                DrawArea image = drawArea.g(1, 1);
+                DrawArea image = drawArea.CreateRotatedArea(1, 1);
                 if (image.load(bgImage))
                 {
                     if (ChartDirector.Internal.MathUtil.b(1, bgImageAlign, 9))

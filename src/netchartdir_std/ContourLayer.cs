@@ -133,7 +133,7 @@ namespace ChartDirector
         private bool isInGrid(double x, double y)
         {
             return ChartDirector.Internal.MathUtil.b(0d, x, PlotWidth) && ChartDirector.Internal.MathUtil.b(0d, y, PlotHeight) &&
-                (ChartDirector.Internal.MathUtil.a(gridZ) > 0);
+                (ChartDirector.Internal.MathUtil.a((System.Array)gridZ) > 0);
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace ChartDirector
                 return;
 
             double[] yValues = dataSet.Values;
-            if ((ChartDirector.Internal.MathUtil.a(yValues) == 0) || (ChartDirector.Internal.MathUtil.a(zValues) == 0))
+            if ((ChartDirector.Internal.MathUtil.a((System.Array)yValues) == 0) || (ChartDirector.Internal.MathUtil.a((System.Array)zValues) == 0))
                 return;
 
             ChartDirector.Internal.ImageMapUtil.a(ref XValues, ref yValues, ref zValues);
@@ -357,7 +357,7 @@ namespace ChartDirector
             //
             // Scattered data points
             //
-            if ((long)ChartDirector.Internal.MathUtil.a(XValues) * (long)yValues.Length > zValues.Length)
+            if ((long)ChartDirector.Internal.MathUtil.a((System.Array)XValues) * (long)yValues.Length > zValues.Length)
             {
                 int count = Math.Min(XValues.Length, Math.Min(yValues.Length, zValues.Length));
                 int[] xs = new int[count];
@@ -382,7 +382,7 @@ namespace ChartDirector
             //
             // Grid data points
             //
-            bool noXData = ChartDirector.Internal.MathUtil.a(XValues) == 0;
+            bool noXData = ChartDirector.Internal.MathUtil.a((System.Array)XValues) == 0;
             int xCount = noXData ? zValues.Length / yValues.Length : XValues.Length;
             int yCount = (xCount == 0) ? 0 : Math.Min(yValues.Length, zValues.Length / xCount);
             if ((xCount == 0) || (yCount == 0))
@@ -533,8 +533,8 @@ namespace ChartDirector
             for (int i = 0; i < markCount; ++i)
             {
                 Mark mark = axis.GetMarkAt(i);
-                hasLines = hasLines || (mark.HasLine() && ChartDirector.Internal.MathUtil.a(gridMinZ, mark.sw, gridMaxZ));
-                markValues[i] = mark.sw;
+                hasLines = hasLines || (mark.HasLine() && ChartDirector.Internal.MathUtil.b(gridMinZ, mark.value, gridMaxZ));
+                markValues[i] = mark.value;
             }
 
             if (hasLines)
@@ -542,7 +542,7 @@ namespace ChartDirector
                 ChartDirector.Internal.ContourLayer2 tracer = new ChartDirector.Internal.ContourLayer2(gridZ, PlotWidth + 1);
 
                 // Clip to the plot area
-                int[] clip = Drawing.j();
+                int[] clip = Drawing.GetClipRect();
                 if (SwapXY)
                     Drawing.setClipRect(Math.Max(clip[0], PlotY), Math.Max(clip[1], PlotX),
                         Math.Min(clip[2], PlotY + PlotHeight - 1), Math.Min(clip[3], PlotX + PlotWidth - 1));
@@ -589,8 +589,8 @@ namespace ChartDirector
                 for (int i = 0; i < markCount; ++i)
                 {
                     Mark mark = axis.GetMarkAt(i);
-                    double level = mark.sw;
-                    if (mark.HasLine() && ChartDirector.Internal.MathUtil.a(gridMinZ, level, gridMaxZ))
+                    double level = mark.value;
+                    if (mark.HasLine() && ChartDirector.Internal.MathUtil.b(gridMinZ, level, gridMaxZ))
                     {
                         Drawing.SetColorTableEntry(axis.getColor(level), -65529);
                         int direction = 0;

@@ -134,8 +134,8 @@ namespace ChartDirector
 
             // The x-coordinates of the grid lines
             double[] xValues = this.XValues;
-            if ((ChartDirector.Internal.MathUtil.a(cellValues) <= 0) || (ChartDirector.Internal.MathUtil.a(xValues) < 2) ||
-                (ChartDirector.Internal.MathUtil.a(yValues) < 2))
+            if ((ChartDirector.Internal.MathUtil.a((System.Array)cellValues) <= 0) || (ChartDirector.Internal.MathUtil.a((System.Array)xValues) < 2) ||
+                (ChartDirector.Internal.MathUtil.a((System.Array)yValues) < 2))
                 return;
 
             //
@@ -269,8 +269,8 @@ namespace ChartDirector
         //
         internal override int[] getImageMap(int xIndex, int yIndex)
         {
-            int xCount = ChartDirector.Internal.MathUtil.a(xCoords) - 1;
-            int yCount = ChartDirector.Internal.MathUtil.a(yCoords) - 1;
+            int xCount = ChartDirector.Internal.MathUtil.a((System.Array)xCoords) - 1;
+            int yCount = ChartDirector.Internal.MathUtil.a((System.Array)yCoords) - 1;
             if ((xIndex >= 0) && (xIndex < xCount) && (yIndex >= 0) && (yIndex < yCount) &&
                 (ChartDirector.Internal.MathUtil.a(cellValues, yIndex * xCount + xIndex, 1.7E+308) != 1.7E+308))
                 return getCellRect(new int[4], xIndex, yIndex);
@@ -362,7 +362,7 @@ namespace ChartDirector
 
 
         internal override string onGetHTMLImageMap(string url, string extraAttr, int offsetX, int offsetY) {
-            if (ChartDirector.Internal.MathUtil.a(xCoords) <= 0)
+            if (ChartDirector.Internal.MathUtil.a((System.Array)xCoords) <= 0)
                 return "";
 
             //

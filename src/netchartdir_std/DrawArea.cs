@@ -267,27 +267,27 @@ namespace ChartDirector
 			internal ShapeBuilder(DrawArea area)
 			{
 				recorder = area.chartCanvas;
-				recorder.shapeEmitter.a();
+				recorder.shapeEmitter.Reset();
 			}
 
 			internal void AddLine(double x1, double y1, double x2, double y2, int color, bool connected)
 			{
-				recorder.shapeEmitter.a(x1, y1, x2, y2, color, connected);
+				recorder.shapeEmitter.AddLine(x1, y1, x2, y2, color, connected);
 			}
 
 			internal void AddEllipse(int cx, int cy, int rx, int ry, double startX, double startY, double endX, double endY, int color)
 			{
-				recorder.shapeEmitter.a((double)cx, (double)cy, rx, ry, startX, startY, endX, endY, color);
+				recorder.shapeEmitter.AddArc((double)cx, (double)cy, rx, ry, startX, startY, endX, endY, color);
 			}
 
 			internal void AddArc(int cx, int cy, int rx, int ry, double a1, double a2, double startX, double startY, double endX, double endY, int color, bool connected)
 			{
-				recorder.shapeEmitter.a((double)cx, (double)cy, rx, ry, a1, a2, startX, startY, endX, endY, color, connected);
+				recorder.shapeEmitter.AddArc2((double)cx, (double)cy, rx, ry, a1, a2, startX, startY, endX, endY, color, connected);
 			}
 
 			internal void Fill(int color, bool evenOdd, bool keepPath)
 			{
-				recorder.shapeEmitter.a(recorder, color, evenOdd, keepPath);
+				recorder.shapeEmitter.EmitShape(recorder, color, evenOdd, keepPath);
 			}
 		}
 
@@ -1492,7 +1492,7 @@ namespace ChartDirector
 			int glassType = highBits & 3;
 			int glassDir = (highBits >> 2) & 3;
 			int depth = effect & 0xFFF;
-			bool softEdge = Chart.o(effect);
+			bool softEdge = Chart.isFlatLighting(effect);
 			if (softEdge && depth == 0)
 			{
 				edgeColor = -16777216;

@@ -51,10 +51,10 @@ namespace ChartDirector {
         }
         internal override void formatAttr(ChartDirector.Internal.TemplateParser p, int i, string attr) {
             if (attr.Equals("dir")) {
-                p.ReplaceCurrentTag(base.valueFormatter.b(p.GetValue(), GetDirection(i)));
+                p.ReplaceCurrentTag(base.valueFormatter.Format(p.GetValue(), GetDirection(i)));
             }
             else if (attr.Equals("len")) {
-                p.ReplaceCurrentTag(base.valueFormatter.b(p.GetValue(), GetLength(i)));
+                p.ReplaceCurrentTag(base.valueFormatter.Format(p.GetValue(), GetLength(i)));
             }
             else {
                 base.formatAttr(p, i, attr);
@@ -93,13 +93,13 @@ namespace ChartDirector {
             if (base.borderColor == -1) {
                 base.borderColor = base.fillColor;
             }
-            dataSymbol.a(Canvas);
+            dataSymbol.Prepare(Canvas);
             if (base.PolarChart.getLegend() != null && !ChartDirector.Internal.MathUtil.b(base.dataSetName)) {
                 AddLegendEntry();
             }
         }
         private void AddLegendEntry() {
-            base.PolarChart.getLegend().a(getLegendZ(), (ChartDirector.Internal.TextSource)new PolarLayer.LegendLabelFormatter(this), base.fillColor, 0, arrowShape.CreateLayer(lineWidth, base.fillColor, base.borderColor, base.fillColor, base.borderColor));
+            base.PolarChart.getLegend().AddEntry(getLegendZ(), (ChartDirector.Internal.TextSource)new PolarLayer.LegendLabelFormatter(this), base.fillColor, 0, arrowShape.CreateLayer(lineWidth, base.fillColor, base.borderColor, base.fillColor, base.borderColor));
         }
         internal override void onPaint() {
             int count = ChartDirector.Internal.MathUtil.a((System.Array)base.values);
@@ -223,7 +223,7 @@ namespace ChartDirector {
                     double direction = ChartDirector.Internal.MathUtil.a<double>(vectorDirections, index, 1.7e+308);
                     double length = ChartDirector.Internal.MathUtil.a<double>(vectorLengths, index, 1.7e+308);
                     if (angle != 1.7e+308 && radius != 1.7e+308 && direction != 1.7e+308 && length != 1.7e+308) {
-                        angle = base.PolarChart.angularAxis().e(angle);
+                        angle = base.PolarChart.angularAxis().valueToAngle(angle);
                         if (arrowAlignment == 8) {
                             UpdateRadiusRange(radius, angle, -length, direction);
                         }

@@ -439,7 +439,7 @@ namespace ChartDirector
         internal int zoneColor(Layer layer, Axis axis, double threshold, int belowColor, int aboveColor)
         {
             int color = drawArea.dynamicColor();
-            drawArea.jp.a(color, this, layer, axis, threshold, belowColor, aboveColor);
+            drawArea.chartCanvas.SetZoneColor(color, this, layer, axis, threshold, belowColor, aboveColor);
             return color;
         }
 
@@ -508,10 +508,10 @@ namespace ChartDirector
         // Color scale object
         internal int scaleColor(Layer layer, Axis axis, double[] colorScale)
         {
-            if (MathUtil.a(colorScale) < 2) return unchecked((int) 0xff000000);
+            if (MathUtil.a((System.Array)colorScale) < 2) return unchecked((int) 0xff000000);
             if (colorScale.Length < 4) return MathUtil.f(colorScale[1]);
             int color = drawArea.dynamicColor();
-            drawArea.jp.a(color, this, layer, axis, colorScale);
+            drawArea.chartCanvas.SetDataPathColor(color, this, layer, axis, colorScale);
             return color;
         }
 
@@ -2192,16 +2192,16 @@ namespace ChartDirector
         {
             DiscreteHeatMapLayer layer = new DiscreteHeatMapLayer();
             initLayer((Layer) layer, 0, 0);
-            if (MathUtil.a(zData) > 0)
+            if (MathUtil.a((System.Array)zData) > 0)
             {
-                if (MathUtil.a(xGrid) < 2)
+                if (MathUtil.a((System.Array)xGrid) < 2)
                 {
-                    if (MathUtil.a(yGrid) < 2)
+                    if (MathUtil.a((System.Array)yGrid) < 2)
                         yGrid = makeIndexArray((int) Math.Floor(Math.Sqrt(zData.Length)) + 1);
                     xGrid = makeIndexArray((zData.Length + yGrid.Length - 2) / (yGrid.Length - 1) + 1);
                 }
 
-                if (MathUtil.a(yGrid) < 2) yGrid = makeIndexArray((zData.Length + xGrid.Length - 2) / (xGrid.Length - 1) + 1);
+                if (MathUtil.a((System.Array)yGrid) < 2) yGrid = makeIndexArray((zData.Length + xGrid.Length - 2) / (xGrid.Length - 1) + 1);
             }
 
             layer.addDataSet(yGrid);
@@ -2300,7 +2300,7 @@ namespace ChartDirector
         internal override void onJSONize(JsonWriter writer)
         {
             base.onJSONize(writer);
-            getPlotArea().a(writer);
+            getPlotArea().WriteJson(writer);
         }
 
         //

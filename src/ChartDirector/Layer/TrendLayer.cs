@@ -98,7 +98,7 @@ namespace ChartDirector {
             }
 
             internal override void Render(DrawArea d, int x, int y) {
-                c().a(d, x, y, Source.DataColor, Source.LineWidth, (Internal.DrawLayer)null, (TTFText)null,
+                GetLegend().DrawKey(d, x, y, Source.DataColor, Source.LineWidth, (Internal.DrawLayer)null, (TTFText)null,
                     unchecked((int)0xff000000));
             }
         }
@@ -425,7 +425,7 @@ namespace ChartDirector {
                 double[] lowerBand = new double[PlotWidth];
                 for (int bandId = bands.Count - 1; bandId >= 0; --bandId) {
                     Band bandData = bands[bandId];
-                    double zScore = Internal.MathUtil.c((1.0 + bandData.confidence) / 2,
+                    double zScore = Internal.MathUtil.StudentTQuantile((1.0 + bandData.confidence) / 2,
                         regression.DegreesOfFreedom());
 
                     // The upper and lower border is calculated with error = zScore * standard error. The
@@ -496,17 +496,17 @@ namespace ChartDirector {
         //
         internal override void formatAttr(Internal.TemplateParser p, string attr, int dataSet, int dataItem, double v) {
             if (attr.Equals("slope")) {
-                p.ReplaceCurrentTag(Formatter.b(p.GetValue(), getSlope()));
+                p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), getSlope()));
             } else if (attr.Equals("intercept")) {
-                p.ReplaceCurrentTag(Formatter.b(p.GetValue(), getIntercept()));
+                p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), getIntercept()));
             } else if (attr.Equals("corr")) {
-                p.ReplaceCurrentTag(Formatter.b(p.GetValue(), getCorrelation()));
+                p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), getCorrelation()));
             } else if (attr.Equals("stderr")) {
-                p.ReplaceCurrentTag(Formatter.b(p.GetValue(), getStdError()));
+                p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), getStdError()));
             } else {
                 int coefficientId = Internal.ImageMapUtil.a(attr, "coeff");
                 if (coefficientId >= 0) {
-                    p.ReplaceCurrentTag(Formatter.b(p.GetValue(), getCoefficient(coefficientId)));
+                    p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), getCoefficient(coefficientId)));
                 } else {
                     base.formatAttr(p, attr, dataSet, dataItem, v);
                 }
@@ -518,7 +518,7 @@ namespace ChartDirector {
         //
         internal override void addLegendKey(int dataSetId) {
             DataSet d = getDataSet(dataSetId);
-            OwnerChart.getLegend().a(getLegendZ(dataSetId), new Layer.LegendKeyProvider(this, dataSetId),
+            OwnerChart.getLegend().AddEntry(getLegendZ(dataSetId), new Layer.LegendKeyProvider(this, dataSetId),
                 d.DataColor, d.LineWidth);
         }
 
@@ -527,7 +527,7 @@ namespace ChartDirector {
         //
         internal override void addDummyKey(int dataSetId) {
             DataSet d = getDataSet(dataSetId);
-            OwnerChart.getLegend().a(int.MaxValue, (Internal.TextSource)null, d.DataColor, d.LineWidth,
+            OwnerChart.getLegend().AddEntry(int.MaxValue, (Internal.TextSource)null, d.DataColor, d.LineWidth,
                 (Internal.DrawLayer)null);
         }
 
@@ -535,7 +535,7 @@ namespace ChartDirector {
         // Draws a legend icon for a data set in this layer
         //
         internal override int onGetIcon(int dataSetNo) {
-            return OwnerChart.mh.a(new TrendLegendIcon(getDataSet(dataSetNo)));
+            return OwnerChart.drawArea.AddRegisteredShape(new TrendLegendIcon(getDataSet(dataSetNo)));
         }
 
         override internal string getDefaultQueryString() {

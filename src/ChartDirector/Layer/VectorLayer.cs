@@ -33,7 +33,7 @@ namespace ChartDirector {
 
             internal override void Render(DrawArea d, int x, int y) {
                 VectorLayer layer = (VectorLayer)Source.OwnerLayer;
-                c().a(d, x, y, Source.DataColor, 0, layer.arrowHead.CreateLayer(Source.LineWidth, Source.DataColor,
+                GetLegend().DrawKey(d, x, y, Source.DataColor, 0, layer.arrowHead.CreateLayer(Source.LineWidth, Source.DataColor,
                     Source.EdgeColor, Source.DataColor, Source.EdgeColor), (TTFText)null, unchecked((int)0xff000000));
             }
         }
@@ -242,7 +242,7 @@ namespace ChartDirector {
         //
         override internal void addLegendKey(int dataSetId) {
             DataSet d = getDataSet(dataSetId);
-            OwnerChart.getLegend().a(getLegendZ(dataSetId), new Layer.LegendKeyProvider(this, dataSetId),
+            OwnerChart.getLegend().AddEntry(getLegendZ(dataSetId), new Layer.LegendKeyProvider(this, dataSetId),
                 d.DataColor, 0, arrowHead.CreateLayer(d.LineWidth, d.DataColor, d.EdgeColor, d.DataColor,
                 d.EdgeColor));
         }
@@ -252,7 +252,7 @@ namespace ChartDirector {
         //
         override internal void addDummyKey(int dataSetId) {
             DataSet d = getDataSet(dataSetId);
-            OwnerChart.getLegend().a(int.MaxValue, (Internal.TextSource)null, d.DataColor, 0,
+            OwnerChart.getLegend().AddEntry(int.MaxValue, (Internal.TextSource)null, d.DataColor, 0,
                 arrowHead.CreateLayer(d.LineWidth, d.DataColor, d.EdgeColor, d.DataColor, d.EdgeColor));
         }
 
@@ -260,7 +260,7 @@ namespace ChartDirector {
         // Draws a legend icon for a data set in this layer.
         //
         override internal int onGetIcon(int dataSetNo) {
-            return OwnerChart.mh.a(new VectorLegendIcon(getDataSet(dataSetNo)));
+            return OwnerChart.drawArea.AddRegisteredShape(new VectorLegendIcon(getDataSet(dataSetNo)));
         }
 
         //
@@ -269,10 +269,10 @@ namespace ChartDirector {
         override internal void formatAttr(Internal.TemplateParser p, string attr, int dataSet, int dataItem, double v) {
             if (dataItem >= 0) {
                 if (attr.Equals("dir")) {
-                    p.ReplaceCurrentTag(Formatter.b(p.GetValue(), dir(dataItem)));
+                    p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), dir(dataItem)));
                     return;
                 } else if (attr.Equals("len")) {
-                    p.ReplaceCurrentTag(Formatter.b(p.GetValue(), len(dataItem)));
+                    p.ReplaceCurrentTag(Formatter.Format(p.GetValue(), len(dataItem)));
                     return;
                 }
             }

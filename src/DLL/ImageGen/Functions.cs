@@ -376,14 +376,14 @@ namespace ChartDirector.Internal
             this.mYY = yy;
             this.mY0 = y0;
 
-            outPoint.c = Math.Sqrt(xx * xx + xy * xy);
-            outPoint.d = Math.Sqrt(yx * yx + yy * yy);
+            outPoint.Right = Math.Sqrt(xx * xx + xy * xy);
+            outPoint.Bottom = Math.Sqrt(yx * yx + yy * yy);
         }
 
         internal override Bounds4 Map( int x, int y )
         {
-            outPoint.a = mXX * x + this.mXY * y + this.mX0;
-            outPoint.b = this.mYX * x + this.mYY * y + this.mY0;
+            outPoint.Left = mXX * x + this.mXY * y + this.mX0;
+            outPoint.Top = this.mYX * x + this.mYY * y + this.mY0;
             return outPoint;
         }
     }
@@ -433,10 +433,10 @@ namespace ChartDirector.Internal
             lastY = -1;
 
             //Parallele to Height is one pixel wide along horizontal axis
-            outPoint.c = 1;
+            outPoint.Right = 1;
 
             //Parallel to Width is one pixel tall along the vertical axis
-            outPoint.d = 1;
+            outPoint.Bottom = 1;
         }
 
         //
@@ -464,16 +464,16 @@ namespace ChartDirector.Internal
                 }
             }
 
-            if ((outPoint.b = this.rowY) < 0)
+            if ((outPoint.Top = this.rowY) < 0)
                 return outPoint;
 
-            outPoint.a = -1.0;
+            outPoint.Left = -1.0;
 
             ratio = (this.centerX - x) / this.rowRadius;
             if (ratio < -1.0 || ratio > 1.0)
                 return outPoint;
 
-            outPoint.a = this.centerX - scaleX * Math.Asin(ratio);
+            outPoint.Left = this.centerX - scaleX * Math.Asin(ratio);
 
             return outPoint;
         }
@@ -503,10 +503,10 @@ namespace ChartDirector.Internal
             lastY = -1;
 
             //Parallele to Height is one pixel wide along horizontal axis
-            outPoint.c = 1;
+            outPoint.Right = 1;
 
             //Parallel to Width is one pixel tall along the vertical axis
-            outPoint.d = 1;
+            outPoint.Bottom = 1;
         }
 
         internal override Bounds4 Map( int x, int y )
@@ -523,10 +523,10 @@ namespace ChartDirector.Internal
                 }
             }
 
-            if ((outPoint.b = this.rowY) < 0)
+            if ((outPoint.Top = this.rowY) < 0)
                 return outPoint;
 
-            outPoint.a = x;
+            outPoint.Left = x;
 
             return outPoint;
         }
@@ -566,18 +566,18 @@ namespace ChartDirector.Internal
             }
 
             //Parallele to Height is one pixel wide along horizontal axis
-            outPoint.c = 1;
+            outPoint.Right = 1;
 
             //Parallel to Width is one pixel tall along the vertical axis
-            outPoint.d = 1;
+            outPoint.Bottom = 1;
         }
 
         internal override Bounds4 Map( int x, int y )
         {
-            if ((outPoint.a = sourceX[x]) < 0)
+            if ((outPoint.Left = sourceX[x]) < 0)
                 return outPoint;
 
-            outPoint.b = y;
+            outPoint.Top = y;
 
             return outPoint;
         }
@@ -609,20 +609,20 @@ namespace ChartDirector.Internal
                 cos = ((depth +  y) / depth);
 
             if (cos < 0)
-                outPoint.a = -1;
+                outPoint.Left = -1;
             else if (cos == 0)
             {
-                outPoint.a = width / 2;
-                outPoint.c = width;
+                outPoint.Left = width / 2;
+                outPoint.Right = width;
             }
             else
             {
-                outPoint.c = 1/cos;
-                outPoint.a = (x - width * (1 - cos) / 2.0) * outPoint.c;
+                outPoint.Right = 1/cos;
+                outPoint.Left = (x - width * (1 - cos) / 2.0) * outPoint.Right;
             }
 
-            outPoint.b = y;
-            outPoint.d = 1;
+            outPoint.Top = y;
+            outPoint.Bottom = 1;
             return outPoint;
         }
     }
@@ -653,20 +653,20 @@ namespace ChartDirector.Internal
                 cos = ((depth + width - x) / depth);
 
             if (cos < 0)
-                outPoint.b = -1;
+                outPoint.Top = -1;
             else if (cos == 0)
             {
-                outPoint.b = height / 2;
-                outPoint.d = height;
+                outPoint.Top = height / 2;
+                outPoint.Bottom = height;
             }
             else
             {
-                outPoint.d = 1/cos;
-                outPoint.b = (y - height * (1 - cos) / 2.0) * outPoint.d;
+                outPoint.Bottom = 1/cos;
+                outPoint.Top = (y - height * (1 - cos) / 2.0) * outPoint.Bottom;
             }
 
-            outPoint.a = x;
-            outPoint.c = 1;
+            outPoint.Left = x;
+            outPoint.Right = 1;
             return outPoint;
         }
     }
@@ -687,21 +687,21 @@ namespace ChartDirector.Internal
             this.yOffset = yOffset;
             this.verticalParallels = verticalParallels;
 
-            outPoint.c = 1;
-            outPoint.d = 1;
+            outPoint.Right = 1;
+            outPoint.Bottom = 1;
         }
 
         internal override Bounds4 Map( int x, int y )
         {
             if (this.verticalParallels)
             {
-                outPoint.a = x - xOffset[x % xOffset.Length];
-                outPoint.b = y - yOffset[y % yOffset.Length];
+                outPoint.Left = x - xOffset[x % xOffset.Length];
+                outPoint.Top = y - yOffset[y % yOffset.Length];
             }
             else
             {
-                outPoint.a = x - xOffset[y % xOffset.Length];
-                outPoint.b = y - yOffset[x % yOffset.Length];
+                outPoint.Left = x - xOffset[y % xOffset.Length];
+                outPoint.Top = y - yOffset[x % yOffset.Length];
             }
 
             return outPoint;

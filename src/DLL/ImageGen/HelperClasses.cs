@@ -119,13 +119,13 @@ namespace ChartDirector.Internal
                     if (height % 2 == 0)
                         height++;
                 }
-                symbolArea = d.g(width, height);
+                symbolArea = d.CreateRotatedArea(width, height);
                 return;
             }
 
             if (imagePath != null && imagePath.Length > 0)
             {
-                symbolArea = d.g(1, 1);
+                symbolArea = d.CreateRotatedArea(1, 1);
                 symbolArea.load(imagePath);
             }
         }

@@ -93,7 +93,7 @@ namespace ChartDirector
                 result = shapes[dataItem].ToPolygon();
             }
 
-            return SwapXY ? ChartDirector.Internal.ImageMapUtil.SwapCoordinates(result) : result;
+            return SwapXY ? ChartDirector.Internal.ImageMapUtil.b(result) : result;
         }
 
         //
@@ -109,7 +109,7 @@ namespace ChartDirector
                     continue;
 
                 AreaVertex q = dataPoints[i];
-                painter.DrawThickLine(p.X, p.Y, q.X, q.Y, edgeColor, edgeWidth);
+                painter.DrawLineWidth(p.X, p.Y, q.X, q.Y, edgeColor, edgeWidth);
             }
         }
 
@@ -291,7 +291,7 @@ namespace ChartDirector
                 //
                 // Set the color used for the data set.
                 //
-                Drawing.SetColorMapping(dataSet.DataColor, SameAsMainColor);
+                Drawing.SetColorTableEntry(dataSet.DataColor, SameAsMainColor);
 
                 areaPainter.Begin(painter, deltaX, -deltaY, layerBaseY);
                 HotSpotShape[] areaDataList = areaData[i];
@@ -370,7 +370,7 @@ namespace ChartDirector
         private void stackedAreaLayer()
         {
             double[] sumValues = new double[PointCount];
-            ChartDirector.Internal.MathUtil.Fill<double>(sumValues, NoValue);
+            ChartDirector.Internal.MathUtil.a<double>(sumValues, NoValue);
 
             //
             // For percentage layers, compute the total at each position. If the total is not positive,
@@ -483,7 +483,7 @@ namespace ChartDirector
                         //
                         // Set the color used for the data set.
                         // 
-                        Drawing.SetColorMapping(dataSet.DataColor, SameAsMainColor);
+                        Drawing.SetColorTableEntry(dataSet.DataColor, SameAsMainColor);
 
                         // The area on the dataSet[i] layer
                         List<AreaVertex> layer = dataSetPoints[i];
@@ -526,7 +526,7 @@ namespace ChartDirector
                 //
                 // Set the color used for the data set.
                 // 
-                Drawing.SetColorMapping(dataSet.DataColor, SameAsMainColor);
+                Drawing.SetColorTableEntry(dataSet.DataColor, SameAsMainColor);
 
                 // The y coord of the bottom border of an area layer is the top border of the previous area layer
                 bool beginNewContour = false;
@@ -577,7 +577,7 @@ namespace ChartDirector
             for (int i = 0; i < DataSets.Count; ++i)
             {
                 DataSet dataSet = getDataSet(i);
-                Drawing.SetColorMapping(dataSet.DataColor, SameAsMainColor);
+                Drawing.SetColorTableEntry(dataSet.DataColor, SameAsMainColor);
                 drawEdge(painter, dataSetPoints[i], dataSet.EdgeColor, dataSet.LineWidth);
             }
 
@@ -587,14 +587,14 @@ namespace ChartDirector
             for (int i = 0; i < DataSets.Count; ++i)
             {
                 DataSet dataSet = getDataSet(i);
-                Drawing.SetColorMapping(dataSet.DataColor, SameAsMainColor);
+                Drawing.SetColorTableEntry(dataSet.DataColor, SameAsMainColor);
                 drawLabels(dataSetPoints[i], ((i > 0) ? dataSetPoints[i - 1] : null), i, dataSet.Values, baseY, true, DepthX, DepthY);
             }
 
             //
             // Draw the data label on the top area layer
             //
-            Drawing.SetColorMapping(getDataSet(DataSets.Count - 1).DataColor, SameAsMainColor);
+            Drawing.SetColorTableEntry(getDataSet(DataSets.Count - 1).DataColor, SameAsMainColor);
             drawLabels(dataSetPoints[dataSetPoints.Length - 1], null, -1, sumValues, baseY, false, DepthX, DepthY);
         }
 
@@ -943,11 +943,11 @@ namespace ChartDirector
                 }
                 else if (deltaY > 0 && y < bottomY && prevYHi >= bottomY || deltaY < 0 && y > bottomY && prevYHi <= bottomY)
                 {
-                    crossX = surfaceX = (int)ChartDirector.Internal.MathUtil.Round((x - prevX) * ((double)prevYHi - (double)bottomY) / (prevYHi - y)) + prevX;
+                    crossX = surfaceX = (int)ChartDirector.Internal.MathUtil.g((x - prevX) * ((double)prevYHi - (double)bottomY) / (prevYHi - y)) + prevX;
                 }
                 else if (deltaY > 0 && y >= bottomY && prevYHi < bottomY || deltaY < 0 && y <= bottomY && prevYHi > bottomY)
                 {
-                    int endX = (int)ChartDirector.Internal.MathUtil.Round((x - prevX) * ((double)prevYHi - (double)bottomY) / (prevYHi - y)) + prevX;
+                    int endX = (int)ChartDirector.Internal.MathUtil.g((x - prevX) * ((double)prevYHi - (double)bottomY) / (prevYHi - y)) + prevX;
                     if (crossX != endX)
                     {
                         if (surfaceX != prevX && painter.IsDistinctColor(surfaceColor, fillColor))
@@ -1055,14 +1055,14 @@ namespace ChartDirector
                     }
 
                     //perform approximation
-                    ChartDirector.Internal.ImageMapUtil.Approximate(polyXArray, polyYArray, 0, numOfPoints - 1, 0.25);
-                    ChartDirector.Internal.ImageMapUtil.Approximate(polyXArray, polyYArray, numOfPoints, numOfPolyPoints - 1, 0.25);
+                    ChartDirector.Internal.ImageMapUtil.a(polyXArray, polyYArray, 0, numOfPoints - 1, 0.25);
+                    ChartDirector.Internal.ImageMapUtil.a(polyXArray, polyYArray, numOfPoints, numOfPolyPoints - 1, 0.25);
 
                     //
                     //remove the duplicated points
                     //
                     // find number of new points using this.
-                    int newNumOfPolyPoints = ChartDirector.Internal.ImageMapUtil.RemoveDuplicates(polyXArray, polyYArray, 0, numOfPolyPoints - 1);
+                    int newNumOfPolyPoints = ChartDirector.Internal.ImageMapUtil.a(polyXArray, polyYArray, 0, numOfPolyPoints - 1);
 
                     if (newNumOfPolyPoints != numOfPolyPoints)
                     {

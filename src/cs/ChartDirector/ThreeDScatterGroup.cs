@@ -66,14 +66,14 @@ namespace ChartDirector {
                 //
                 // Default case - use symbol as legend icon
                 //
-                chart.getLegend().a(this.GetLegendKey(), new LegendTextFormatter(this),
+                chart.getLegend().AddEntry(this.GetLegendKey(), new LegendTextFormatter(this),
                     -16777216, 0, this.marker.GetArea());
             } else {
                 //
                 // Default height to same as width
                 //
                 int actualHeight = height < 0 ? width : height;
-                chart.getLegend().a(GetLegendKey(), new LegendTextFormatter(this),
+                chart.getLegend().AddEntry(GetLegendKey(), new LegendTextFormatter(this),
                     -16777216, 0, new ScatterLegendItem(this, width, actualHeight));
             }
         }

@@ -75,10 +75,10 @@ namespace ChartDirector {
             int[] colors) {
             this.children?.Clear();
 
-            int count = Math.Max(ChartDirector.Internal.MathUtil.a(data),
-                ChartDirector.Internal.MathUtil.a(labels));
+            int count = Math.Max(ChartDirector.Internal.MathUtil.a((System.Array)data),
+                ChartDirector.Internal.MathUtil.a((System.Array)labels));
             for (int i = 0; i < count; ++i) {
-                int color = ChartDirector.Internal.MathUtil.a(colors) > 0 ?
+                int color = ChartDirector.Internal.MathUtil.a((System.Array)colors) > 0 ?
                     colors[i % colors.Length] : -1;
                 AddChild(1073741823, ChartDirector.Internal.MathUtil.a < double > (data, i,
                     ChartDirector.Chart.NoValue), ChartDirector.Internal.MathUtil.a <

@@ -926,7 +926,7 @@ namespace ChartDirector
 
         public virtual void moveFront(Layer layer)
         {
-            this.OwnerChart.getPlotArea().a(this, layer);
+            this.OwnerChart.getPlotArea().MoveLayerBefore(this, layer);
         }
 
         public virtual void moveFront()
@@ -936,7 +936,7 @@ namespace ChartDirector
 
         public virtual void moveBack(Layer layer)
         {
-            this.OwnerChart.getPlotArea().b(this, layer);
+            this.OwnerChart.getPlotArea().MoveLayerAfter(this, layer);
         }
 
         public virtual void moveBack()
@@ -1986,7 +1986,7 @@ namespace ChartDirector
                     dataSet.LineWidth = this.LineWidth;
                 }
 
-                dataSet.SymbolStyle.a(this.Drawing);
+                dataSet.SymbolStyle.Prepare(this.Drawing);
             }
 
             // Add the legend areas of each datasets (if all layers and datasets are masked
@@ -2003,7 +2003,7 @@ namespace ChartDirector
             {
                 DataSet dataSet = this.getDataSet(i);
                 this.OwnerChart.setColor(-65529, dataSet.DataColor);
-                dataSet.SymbolStyle.a(this.Drawing, dataSet.DataColor, dataSet.EdgeColor);
+                dataSet.SymbolStyle.ResolveColors(this.Drawing, dataSet.DataColor, dataSet.EdgeColor);
             }
         }
 
@@ -2050,7 +2050,7 @@ namespace ChartDirector
 
             internal virtual int[] SetClipRect(int x, int y, int width, int height)
             {
-                int[] saved = this.area.j();
+                int[] saved = this.area.GetClipRect();
                 if (this.swapXY)
                 {
                     this.area.setClipRect(Math.Max(saved[0], y), Math.Max(saved[1], x), Math.Min(saved[2], y + height - 1), Math.Min(saved[3], x + width - 1));

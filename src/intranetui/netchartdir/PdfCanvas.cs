@@ -311,7 +311,7 @@ namespace ChartDirector.Internal
             image = this.RegisterXObject(image);
             int imageHeight = pixels.Length / imageWidth;
             PdfCanvas.ContentBuilder command = new PdfCanvas.ContentBuilder();
-            command.Clear().AppendToken("").AppendRounded(this.MapX((double)x)).AppendRounded(this.MapY((double)(y + imageHeight))).AppendToken("cm").AppendNumber(this.ScaleX((double)imageWidth)).AppendToken("0 0").AppendNumber(this.ScaleY((double)imageHeight)).AppendToken("0 0 cm").AppendToken("/X" + image.ToString()).AppendToken("Do Q");
+            command.Clear().AppendToken("q 1 0 0 1").AppendRounded(this.MapX((double)x)).AppendRounded(this.MapY((double)(y + imageHeight))).AppendToken("cm").AppendNumber(this.ScaleX((double)imageWidth)).AppendToken("0 0").AppendNumber(this.ScaleY((double)imageHeight)).AppendToken("0 0 cm").AppendToken("/X" + image.ToString()).AppendToken("Do Q");
             this.AppendOp(command.ToString());
         }
 
@@ -790,7 +790,7 @@ namespace ChartDirector.Internal
             {
                 TextRun run = runs[i];
                 int runColor = run.PaddingLeft == -1 ? defaultColor : run.PaddingLeft;
-                if (color != runColor || run.CurrentGlyph == null || (object)font != (object)run.CurrentGlyph.a || offset != run.Offset || baseline != run.Y + run.Limit)
+                if (color != runColor || run.CurrentGlyph == null || (object)font != (object)run.CurrentGlyph.FontFace || offset != run.Offset || baseline != run.Y + run.Limit)
                 {
                     if (color != -16777216)
                     {
@@ -800,7 +800,7 @@ namespace ChartDirector.Internal
                     offset = run.Offset;
                     baseline = run.Y + run.Limit;
                     color = run.CurrentGlyph == null ? -16777216 : runColor;
-                    font = run.CurrentGlyph == null ? null : run.CurrentGlyph.a;
+                    font = run.CurrentGlyph == null ? null : run.CurrentGlyph.FontFace;
                 }
             }
             if (runStart < end && color != -16777216)
@@ -817,7 +817,7 @@ namespace ChartDirector.Internal
                 TextRun run = runs[i];
                 if (run.CurrentGlyph != null)
                 {
-                    font = run.CurrentGlyph.a;
+                    font = run.CurrentGlyph.FontFace;
                     break;
                 }
             }
@@ -873,7 +873,7 @@ namespace ChartDirector.Internal
                 }
                 if (measure)
                 {
-                    int adjust = (int)MathUtil.g(advance - run.CurrentGlyph.b * scale);
+                    int adjust = (int)MathUtil.g(advance - run.CurrentGlyph.FontSize * scale);
                     if (adjust < -10 || adjust > 10)
                     {
                         text.AppendCharToken('>').AppendIntToken(adjust).AppendChar('<');
@@ -1488,7 +1488,7 @@ namespace ChartDirector.Internal
                         MemoryStream memoryStream = new MemoryStream((data.Length + 1) * 105 / 100);
                         DeflaterOutputStream deflater = new DeflaterOutputStream(memoryStream);
                         deflater.Write(data, 0, data.Length);
-                        deflater.b();
+                        deflater.Finish();
                         byte[] packed = memoryStream.ToArray();
                         if (this.compressed = (packed.Length < data.Length))
                         {

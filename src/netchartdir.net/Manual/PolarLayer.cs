@@ -176,13 +176,13 @@ namespace ChartDirector
                     {
                         angle = angles[i];
                     }
-                    @value = PolarChart.angularAxis().e(angle + @value / 2) - PolarChart.angularAxis().e(angle - @value / 2);
+                    @value = PolarChart.angularAxis().valueToAngle(angle + @value / 2) - PolarChart.angularAxis().valueToAngle(angle - @value / 2);
                     break;
 
                 case 2:
                     // Symbol scaling proportional to radius
                     double r = values[i];
-                    @value = PolarChart.radialAxis().g(r - @value / 2) - PolarChart.radialAxis().g(r + @value / 2);
+                    @value = PolarChart.radialAxis().ToCoordinate(r - @value / 2) - PolarChart.radialAxis().ToCoordinate(r + @value / 2);
                     break;
                 }
                 symbolWidth = (int)ChartDirector.Internal.MathUtil.g(System.Math.Abs(@value));
@@ -316,7 +316,7 @@ namespace ChartDirector
         /// entry in the legend. If omitted, this layer will not show in the legend.</param>
         public virtual void setData(double[] data, int color, string name)
         {
-            this.values = ChartDirector.Internal.MathUtil.c(ChartDirector.Internal.MathUtil.a(data), 1.7e308);
+            this.values = ChartDirector.Internal.MathUtil.c(ChartDirector.Internal.MathUtil.a<double>(data), 1.7e308);
             this.fillColor = color;
             this.dataSetName = name;
         }
@@ -350,7 +350,7 @@ namespace ChartDirector
         /// <param name="angles">The angles for the data points.</param>
         public virtual void setAngles(double[] angles)
         {
-            this.angles = ChartDirector.Internal.MathUtil.c(ChartDirector.Internal.MathUtil.a(angles), 1.7e308);
+            this.angles = ChartDirector.Internal.MathUtil.c(ChartDirector.Internal.MathUtil.a<double>(angles), 1.7e308);
         }
 
         /// <summary>
@@ -600,7 +600,7 @@ namespace ChartDirector
         /// <param name="scaleType">The type of scaling. If not specified, Chart.SameScale will be used.</param>
         public virtual void setSymbolScale(double[] zData, int scaleType)
         {
-            scaleData = ChartDirector.Internal.MathUtil.a(zData);
+            scaleData = ChartDirector.Internal.MathUtil.a<double>(zData);
             symbolScaleType = scaleType;
         }
 
@@ -1134,7 +1134,7 @@ namespace ChartDirector
                             angle = angles[i];
                         }
                     }
-                    p.ReplaceCurrentTag(PolarChart.angularAxis().d(angle));
+                    p.ReplaceCurrentTag(PolarChart.angularAxis().getTickLabel(angle));
                     return;
                 }
                 else if (attr.Equals("z"))
@@ -1170,7 +1170,7 @@ namespace ChartDirector
             // Add itself to legend if the layer has a name
             if ((PolarChart.getLegend() != null) && (dataSetName != null) && (dataSetName.Length > 0))
             {
-                PolarChart.getLegend().a(getLegendZ(), new LegendLabelFormatter(this), fillColor, lineWidth, dataSymbol.GetArea());
+                PolarChart.getLegend().AddEntry(getLegendZ(), new LegendLabelFormatter(this), fillColor, lineWidth, dataSymbol.GetArea());
             }
         }
 

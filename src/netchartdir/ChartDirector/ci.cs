@@ -553,7 +553,7 @@ namespace ChartDirector.Internal
             }
 
             // Draw all the characters
-            drawArea.a(runs, startIndex, endIndex, x, y, color);
+            drawArea.RemapTextRunColors(runs, startIndex, endIndex, x, y, color);
 
             // Draw underline segments. Adjacent segments of the same color and width are joined
             // and drawn together, so the lines look more continuous.

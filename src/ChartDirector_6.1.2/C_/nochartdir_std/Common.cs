@@ -38,7 +38,7 @@ namespace ChartDirector.Internal
 
 		internal MarkupWriter AppendDouble(double A_0)
 		{	// An double or inf or -inf
-			return this.AppendText(MathUtil.a(A_0));
+			return this.AppendText(MathUtil.b(A_0));
 		}
 
 		internal MarkupWriter AppendDouble(double A_0, int A_1)

@@ -49,7 +49,7 @@ namespace ChartDirector {
         ///<seealso cref='ChartDirector.ColorAxis.setColorGradient(bool,int[],int,int)'/>
         public virtual void setColorGradient(bool isContinuous, int[] colors, int underflowColor, int overflowColor) {
             this.isContinuous = isContinuous;
-            this.colors = MathUtil.copyArray(colors);
+            this.colors = MathUtil.a(colors);
             this.overflowColor = overflowColor;
             this.underflowColor = underflowColor;
         }
@@ -79,7 +79,7 @@ namespace ChartDirector {
             this.underflowColor = underflowColor;
             this.overflowColor = overflowColor;
 
-            if (MathUtil.length(colorStops) < 3) {
+            if (MathUtil.a((System.Array)colorStops) < 3) {
                 // The color scale must at least have a startValue and an endValue
                 gradient = null;
                 return;
@@ -361,7 +361,7 @@ namespace ChartDirector {
             if (gradient != null) {
                 if (GetScaleKind() == 0 || GetScaleKind() == 1) {
                     double[] colorStops = gradient.GetKnots();
-                    if (MathUtil.length(colorStops) >= 1) {
+                    if (MathUtil.a((System.Array)colorStops) >= 1) {
                         if (IsLogScale())
                             setLogScale2(colorStops[0], colorStops[colorStops.Length - 1], null);
                         else
@@ -471,9 +471,9 @@ namespace ChartDirector {
 
             // The underflow and overflow regions are before the start and after the end
             paletteIndexes[0] = 0;
-            paletteIndexes[1] = getColor(ToValue(realStart - MathUtil.toInt(scaleFactor)));
+            paletteIndexes[1] = getColor(ToValue(realStart - MathUtil.trunc(scaleFactor)));
             paletteIndexes[paletteIndexes.Length - 2] = 1000000;
-            paletteIndexes[paletteIndexes.Length - 1] = getColor(ToValue(realEnd + MathUtil.toInt(scaleFactor)));
+            paletteIndexes[paletteIndexes.Length - 1] = getColor(ToValue(realEnd + MathUtil.trunc(scaleFactor)));
 
             if (!gradient.IsDensified()) {
                 // Discrete colors change abruptly at each color stop
@@ -501,10 +501,10 @@ namespace ChartDirector {
             int start = (isHorizontal) ? GetLeft() : GetTop();
             double gap = (2 / scaleFactor);
             if (isHorizontal) {
-                return Area.setLinearPalette(start + realStart - gap, 0, start + realEnd + gap, 0, paletteIndexes,
+                return Area.LinearGradient(start + realStart - gap, 0, start + realEnd + gap, 0, paletteIndexes,
                     false);
             } else {
-                return Area.setLinearPalette(0, start - realStart + gap, 0, start - realEnd - gap, paletteIndexes,
+                return Area.LinearGradient(0, start - realStart + gap, 0, start - realEnd - gap, paletteIndexes,
                     false);
             }
         }

@@ -558,7 +558,7 @@ namespace ChartDirector
                 int actualEffect = getRaisedEffect();
                 bool softBorder = false;
 
-                if ((actualColor == GetFillColor()) && Chart.HasGlassOrLighting(actualEffect))
+                if ((actualColor == GetFillColor()) && ChartDirector.Chart.HasGlassOrLighting(actualEffect))
                 {
                     // Enlarge the box by one pixel and draw it without a visible edge
                     --x;

@@ -197,7 +197,7 @@ namespace ChartDirector
         //
         private int[] makeArcImageMap(double[] fx, double[] fy)
         {
-            ImageMapUtil.a(fx, fy, 0, fx.Length - 1, Math.Max(2d, api * 0.5));
+            ImageMapUtil.a(fx, fy, 0, fx.Length - 1, Math.Max(2d, hotSpotWidth * 0.5));
 
             int n = ImageMapUtil.a(fx, fy, 0, fx.Length - 1);
             if (n == 2)
@@ -209,9 +209,9 @@ namespace ChartDirector
                 int x2 = (x0+x1)/2;
                 int y2 = (y0+y1)/2;
 
-                if ((Math.Abs(x0 - x2) < api) && (Math.Abs(x1 - x2) < api) && (Math.Abs(y0 - y2) < api) && (Math.Abs(y1 - y2) < api))
+                if ((Math.Abs(x0 - x2) < hotSpotWidth) && (Math.Abs(x1 - x2) < hotSpotWidth) && (Math.Abs(y0 - y2) < hotSpotWidth) && (Math.Abs(y1 - y2) < hotSpotWidth))
                 {
-                    return ClipRectangle(x2 - api, y2 - api, x2 + api, y2 + api);
+                    return ClipRectangle(x2 - hotSpotWidth, y2 - hotSpotWidth, x2 + hotSpotWidth, y2 + hotSpotWidth);
                 }
             }
 
@@ -243,10 +243,10 @@ namespace ChartDirector
                 lastVDiff /= tmp;
                 lastHDiff /= tmp;
 
-                xPoly[xPolyIndex++] = fx[i] + lastVDiff * api;
-                xPoly[xPolyIndex++] = fy[i] + lastHDiff * api;
-                xPoly[xPoly.Length - xPolyIndex] = fx[i] - lastVDiff * api;
-                xPoly[xPoly.Length - xPolyIndex + 1] = fy[i] - lastHDiff * api;
+                xPoly[xPolyIndex++] = fx[i] + lastVDiff * hotSpotWidth;
+                xPoly[xPolyIndex++] = fy[i] + lastHDiff * hotSpotWidth;
+                xPoly[xPoly.Length - xPolyIndex] = fx[i] - lastVDiff * hotSpotWidth;
+                xPoly[xPoly.Length - xPolyIndex + 1] = fy[i] - lastHDiff * hotSpotWidth;
             }
 
             return ClipPolygon(xPoly);
@@ -474,8 +474,8 @@ namespace ChartDirector
                     //too few points - Spline does not make sense
                     return;
 
-                rightLimit = m_layer.OwnerChart.mf + maxIntegralError;
-                bottomLimit = m_layer.OwnerChart.mg + maxIntegralError;
+                rightLimit = m_layer.OwnerChart.chartWidth + maxIntegralError;
+                bottomLimit = m_layer.OwnerChart.chartHeight + maxIntegralError;
                 if (m_layer.SwapXY)
                 {
                     double bSave = rightLimit;

@@ -49,7 +49,7 @@ namespace ChartDirector
         internal override int[] makeImageMap(int leftX, int leftY, int midX, int midY,
             int rightX, int rightY)
         {
-            if (OwnerChart.xAxis().w())
+            if (OwnerChart.xAxis().IsReversedRange())
             {
                 MathUtil.a<int>(ref leftX, ref rightX);
                 MathUtil.a<int>(ref leftY, ref rightY);
@@ -79,7 +79,7 @@ namespace ChartDirector
             }
 
             if ((DepthX == 0) && (DepthY == 0))
-                return ClipRectangle(leftX, midY - api, rightX, midY + api);
+                return ClipRectangle(leftX, midY - hotSpotWidth, rightX, midY + hotSpotWidth);
             else
                 return BuildSegmentMap(leftX, midY, rightX, midY);
         }

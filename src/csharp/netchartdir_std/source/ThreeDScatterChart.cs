@@ -170,9 +170,9 @@ namespace ChartDirector
             for (int layerIndex = 0; layerIndex < groups.Count; ++layerIndex)
             {
                 ThreeDScatterGroup layer = groups[layerIndex];
-                double xDataLen = ChartDirector.Internal.MathUtil.a(layer.XData);
-                double yDataLen = ChartDirector.Internal.MathUtil.a(layer.YData);
-                double zDataLen = ChartDirector.Internal.MathUtil.a(layer.ZData);
+                double xDataLen = ChartDirector.Internal.MathUtil.a((System.Array)layer.XData);
+                double yDataLen = ChartDirector.Internal.MathUtil.a((System.Array)layer.YData);
+                double zDataLen = ChartDirector.Internal.MathUtil.a((System.Array)layer.ZData);
                 if (xDataLen > 0)
                 {
                     xMin = System.Math.Min(xMin, ArrayMath.MinOf(layer.XData));
@@ -218,9 +218,9 @@ namespace ChartDirector
             //
             // Get the actual data size
             //
-            int ax = ChartDirector.Internal.MathUtil.a(yData);
-            int ay = ChartDirector.Internal.MathUtil.a(zData);
-            int az = ChartDirector.Internal.MathUtil.a(xData);
+            int ax = ChartDirector.Internal.MathUtil.a((System.Array)yData);
+            int ay = ChartDirector.Internal.MathUtil.a((System.Array)zData);
+            int az = ChartDirector.Internal.MathUtil.a((System.Array)xData);
             bool ba = ((long)az) * ((long)ax) > ay;
             if (ba)
             {
@@ -316,8 +316,8 @@ namespace ChartDirector
             // Store the plot point for later rendering.
             // 
             ChartDirector.Internal.Vector3 screenPoint = (origin >= 0) ?
-                Projector.b(new ChartDirector.Internal.Vector3(x, (origin % 2) * PlotHeight, y)) : null;
-            points[pointCount++] = (ScatterPoint)Projector.b(new ScatterPoint(dataSetNo, dataItemNo, xValue, yValue, zValue, x, z, y, screenPoint));
+                Projector.ProjectPoint(new ChartDirector.Internal.Vector3(x, (origin % 2) * PlotHeight, y)) : null;
+            points[pointCount++] = (ScatterPoint)Projector.ProjectPoint(new ScatterPoint(dataSetNo, dataItemNo, xValue, yValue, zValue, x, z, y, screenPoint));
         }
 
         internal override void onPaintContents(int origin)
@@ -331,7 +331,7 @@ namespace ChartDirector
             {
                 ThreeDScatterGroup layer = groups[i];
                 hasDropLine = hasDropLine || layer.HasDropLine();
-                maxPoints += ChartDirector.Internal.MathUtil.a(layer.ZData);
+                maxPoints += ChartDirector.Internal.MathUtil.a((System.Array)layer.ZData);
             }
             //
             // Allocate points
@@ -387,10 +387,10 @@ namespace ChartDirector
                         ThreeDScatterGroup layer = groups[plotPoint.DataSetNo];
                         if (layer.HasDropLine())
                         {
-                            double x = Projector.a(plotPoint.ScreenPoint.X);
-                            double y = Projector.c(plotPoint.ScreenPoint.Y);
-                            double x2 = Projector.a(plotPoint.X);
-                            double y2 = Projector.c(plotPoint.Y);
+                            double x = Projector.MapX(plotPoint.ScreenPoint.X);
+                            double y = Projector.MapY(plotPoint.ScreenPoint.Y);
+                            double x2 = Projector.MapX(plotPoint.X);
+                            double y2 = Projector.MapY(plotPoint.Y);
                             layer.DrawDropLine(x2, y2, x, y, plotPoint.ZValue);
                         }
                     }
@@ -405,8 +405,8 @@ namespace ChartDirector
                 // Draw scatter symbol
                 //
                 ScatterPoint plotPoint2 = points[i];
-                double centerX = Projector.a(plotPoint2.X);
-                double centerY = Projector.c(plotPoint2.Y);
+                double centerX = Projector.MapX(plotPoint2.X);
+                double centerY = Projector.MapY(plotPoint2.Y);
                 groups[plotPoint2.DataSetNo].PlaceSymbol(centerX, centerY, plotPoint2.ZValue);
             }
         }
@@ -434,8 +434,8 @@ namespace ChartDirector
             {
                 ScatterPoint plotPoint = points[i];
 
-                int[] shape = groups[plotPoint.DataSetNo].GetSymbolBounds(Projector.a(plotPoint.X),
-                    Projector.c(plotPoint.Y));
+                int[] shape = groups[plotPoint.DataSetNo].GetSymbolBounds(Projector.MapX(plotPoint.X),
+                    Projector.MapY(plotPoint.Y));
 
                 if (shape != null)
                     ChartDirector.Internal.ImageMapUtil.a(ret, shape, offsetX, offsetY, formatPointText(urlExp, url, plotPoint, 2),
@@ -497,7 +497,7 @@ namespace ChartDirector
         private bool formatValue(ChartDirector.Internal.TemplateParser parser, string key, string name, double value)
         {
             if (!key.Equals(name)) return false;
-            parser.ReplaceCurrentTag(numberFormat.b(parser.GetValue(), value));
+            parser.ReplaceCurrentTag(numberFormat.Format(parser.GetValue(), value));
             return true;
         }
 

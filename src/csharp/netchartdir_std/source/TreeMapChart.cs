@@ -445,7 +445,7 @@ namespace ChartDirector
                 //
                 // We always clip the label to within the node boundary.
                 //
-                int[] oldClip = drawArea.j();
+                int[] oldClip = drawArea.GetClipRect();
                 drawArea.setClipRect(xMin, yMin, xMax, yMax);
 
                 //
@@ -515,14 +515,14 @@ namespace ChartDirector
             if (key.Equals("label"))
                 parser.ReplaceCurrentTag(node.getLabel());
             else if (key.Equals("value"))
-                parser.ReplaceCurrentTag(numberFormat.b(parser.GetValue(), node.getValue()));
+                parser.ReplaceCurrentTag(numberFormat.Format(parser.GetValue(), node.getValue()));
             else if (key.Equals("index"))
-                parser.ReplaceCurrentTag(numberFormat.b(parser.GetValue(), (double)node.order));
+                parser.ReplaceCurrentTag(numberFormat.Format(parser.GetValue(), (double)node.order));
             else if (key.StartsWith("parent."))
             {
                 if (node.parent != null) FormatNodeAttr(parser, node.parent, key.Substring(7));
             }
-            else if (!((node.parent != null) && (node.parent.ExtraFields != null) && node.parent.ExtraFields.a(parser, numberFormat, node.parent.order, node.order, key)))
+            else if (!((node.parent != null) && (node.parent.ExtraFields != null) && node.parent.ExtraFields.WriteField(parser, numberFormat, node.parent.order, node.order, key)))
                 formatCustomAttr(parser, numberFormat, (node.parent == null) ? -1 : node.parent.order, node.order, key);
         }
     }

@@ -221,30 +221,30 @@ namespace ChartDirector
             {
                 ChartDirector.Internal.LegendEntry key = nonKeyInfoList[ i];
                 ChartDirector.Internal.ClipFlags dim = key.MeasureItem(d);
-                if ((dim.c != 0) && (dim.d != 0))
+                if ((dim.Rotation != 0) && (dim.Offset != 0))
                 {
                     has_key = true;
-                    max_width = System.Math.Max(max_width, dim.c);
-                    max_height = System.Math.Max(max_height, dim.d);
-                    max_symbol_width = System.Math.Max(max_symbol_width, dim.c * (dim.a ? 2 : 1));
+                    max_width = System.Math.Max(max_width, dim.Rotation);
+                    max_height = System.Math.Max(max_height, dim.Offset);
+                    max_symbol_width = System.Math.Max(max_symbol_width, dim.Rotation * (dim.Swapped ? 2 : 1));
                 }
-                has_symbol = has_symbol || dim.a;
-                lineStyleKey |= (has_key && has_symbol) || dim.b;
+                has_symbol = has_symbol || dim.Swapped;
+                lineStyleKey |= (has_key && has_symbol) || dim.Flipped;
             }
 
             for (int i = 0; i < keyList.Count; i++)
             {
                 ChartDirector.Internal.LegendEntry key = keyList[ i];
                 ChartDirector.Internal.ClipFlags dim = key.MeasureItem(d);
-                if ((dim.c != 0) && (dim.d != 0))
+                if ((dim.Rotation != 0) && (dim.Offset != 0))
                 {
                     has_key = true;
-                    max_width = System.Math.Max(max_width, dim.c);
-                    max_height = System.Math.Max(max_height, dim.d);
-                    max_symbol_width = System.Math.Max(max_symbol_width, dim.c * (dim.a ? 2 : 1));
+                    max_width = System.Math.Max(max_width, dim.Rotation);
+                    max_height = System.Math.Max(max_height, dim.Offset);
+                    max_symbol_width = System.Math.Max(max_symbol_width, dim.Rotation * (dim.Swapped ? 2 : 1));
                 }
-                has_symbol = has_symbol || dim.a;
-                lineStyleKey |= (has_key && has_symbol) || dim.b;
+                has_symbol = has_symbol || dim.Swapped;
+                lineStyleKey |= (has_key && has_symbol) || dim.Flipped;
             }
             if (lineStyleKey && has_symbol)
                 max_width = max_symbol_width;

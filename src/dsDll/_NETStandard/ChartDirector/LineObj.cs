@@ -67,10 +67,10 @@ namespace ChartDirector
 		private static void DrawSegments(Layer.LayerPainter painter, double[] xs, double[] ys, int count, int color,
 			int lineWidth)
 		{
-			ImageMapUtil.SnapPoints(xs, ys, 0, count - 1, 0.3);
-			count = ImageMapUtil.RemoveRedundantPoints(xs, ys, 0, count - 1);
+			ImageMapUtil.a(xs, ys, 0, count - 1, 0.3);
+			count = ImageMapUtil.a(xs, ys, 0, count - 1);
 			for (int i = 1; i < count; i++)
-				painter.DrawSegment(xs[i - 1], ys[i - 1], xs[i], ys[i], color, lineWidth);
+				painter.DrawLineWidth(xs[i - 1], ys[i - 1], xs[i], ys[i], color, lineWidth);
 		}
 
 		internal static void DrawRegion(Layer.LayerPainter painter, LineObj line1, LineObj line2, int fillColor,

@@ -43,12 +43,12 @@ namespace ChartDirector.Internal
 		{
 			if (level < DeflateParams.MinLevel)
 				throw new ArgumentOutOfRangeException("level");
-			deflater.SetLevel(level);
+			deflater.a(level);
 		}
 
 		public int GetInputCount()
 		{
-			return deflater.GetInputCount();
+			return deflater.GetTotalIn();
 		}
 
 		public override void Finish()

@@ -184,18 +184,18 @@ namespace ChartDirector.Internal
 					this.bgColor = MathUtil.c(value,16);
 				else if(key.Equals("size"))
 				{
-					fontHeight = MathUtil.c(value);
+					fontHeight = MathUtil.e(value);
 					this.fontWidth = 0;
 					this.font = null;
 				}
 				else if(key.Equals("height"))
 				{
-					fontHeight = MathUtil.c(value);
+					fontHeight = MathUtil.e(value);
 					this.font = null;
 				}
 				else if(key.Equals("width"))
 				{
-					this.fontWidth = MathUtil.c(value);
+					this.fontWidth = MathUtil.e(value);
 					this.font = null;
 				}
 				else if(key.Equals("font"))

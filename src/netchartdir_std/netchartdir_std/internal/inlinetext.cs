@@ -50,16 +50,16 @@ namespace ChartDirector.Internal
             ClipFlags flags = new ClipFlags();
             if (this.shape != null)
             {
-                flags.c = this.shape.GetZOrder();
-                flags.d = this.shape.GetLayerCount();
+                flags.Rotation = this.shape.GetZOrder();
+                flags.Offset = this.shape.GetLayerCount();
             }
             else
             {
-                flags.c = 0;
-                flags.d = 0;
+                flags.Rotation = 0;
+                flags.Offset = 0;
             }
-            flags.a = this.edgeColor > 0;
-            flags.b = flags.a && (d.getARGBColor(this.fillColor) & unchecked((int)0xffff0000)) == unchecked((int)0xfffe0000);
+            flags.Swapped = this.edgeColor > 0;
+            flags.Flipped = flags.Swapped && (d.getARGBColor(this.fillColor) & unchecked((int)0xffff0000)) == unchecked((int)0xfffe0000);
             return flags;
         }
 

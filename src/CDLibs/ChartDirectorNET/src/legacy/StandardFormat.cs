@@ -39,7 +39,7 @@ namespace ChartDirector.Internal
 
         internal bool IsBlank()
         {
-            return MathUtil.isEmpty(text) && value == 1.7E+308 && HasFlag(FlagTilde);
+            return MathUtil.b(text) && value == 1.7E+308 && HasFlag(FlagTilde);
         }
 
         internal string GetText()
@@ -49,7 +49,7 @@ namespace ChartDirector.Internal
 
         internal void ParseText(string s)
         {
-            if (MathUtil.isEmpty(s))
+            if (MathUtil.b(s))
             {
                 flags |= FlagTilde;
             }
@@ -92,7 +92,7 @@ namespace ChartDirector.Internal
             }
 
             flags |= FlagParsed;
-            text = MathUtil.isEmpty(s) ? null : s;
+            text = MathUtil.b(s) ? null : s;
         }
 
         internal double GetValue()

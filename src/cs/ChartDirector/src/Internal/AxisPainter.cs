@@ -224,7 +224,7 @@ namespace ChartDirector.Internal
                 {
                     if (mark.IsInAxisRange())
                     {
-                        DrawTick(drawArea, axis.ToPixel(mark.sw), majorTickLength, mark.tickColor, mark.lineWidth);
+                        DrawTick(drawArea, axis.ToPixel(mark.value), majorTickLength, mark.tickColor, mark.lineWidth);
                         if (mark.HasText())
                         {
                             mark.PaintAligned(drawArea, GetEffectiveAlignment(mark, upper, horizontal));
@@ -244,7 +244,7 @@ namespace ChartDirector.Internal
                 Mark mark = marks[i];
                 if (mark.IsInAxisRange())
                 {
-                    DrawAngledTick(drawArea, axis.ToCoordinate(mark.sw), sin, cos, majorTickLength, mark.tickColor, mark.lineWidth);
+                    DrawAngledTick(drawArea, axis.ToCoordinate(mark.value), sin, cos, majorTickLength, mark.tickColor, mark.lineWidth);
                     if (mark.HasText())
                     {
                         mark.PaintAligned(drawArea, GetAngledAlignment(mark, offset));
@@ -263,7 +263,7 @@ namespace ChartDirector.Internal
                 Mark mark = marks[i];
                 if (mark.IsInAxisRange() && mark.HasText())
                 {
-                    DrawTick3D(scene, drawArea, (double)axis.ToPixel(mark.sw), majorTickLength, mark.tickColor, mark.lineWidth);
+                    DrawTick3D(scene, drawArea, (double)axis.ToPixel(mark.value), majorTickLength, mark.tickColor, mark.lineWidth);
                     mark.paint(drawArea);
                 }
             }
@@ -1117,7 +1117,7 @@ namespace ChartDirector.Internal
                 }
             }
 
-            for (int i = 0; i < ticks.Length; i++)
+            for (int i = 0; (drawArea != null) && (i < ticks.Length); i++)
             {
                 axis.FindTick(ticks[i]).SetOwner(null);
             }
@@ -1156,7 +1156,7 @@ namespace ChartDirector.Internal
                     {
                         if (mark.isLeftAligned)
                         {
-                            PlaceLabel(axis, mark, axis.ToPixel(mark.sw), labelDist, upper, horizontal, 0);
+                            PlaceLabel(axis, mark, axis.ToPixel(mark.value), labelDist, upper, horizontal, 0);
                         }
                         else
                         {
@@ -1165,7 +1165,7 @@ namespace ChartDirector.Internal
                             if (!horizontal)
                             {
                                 int x = Math.Max(Math.Max(0, lineSpan), labelDist);
-                                int y = -axis.ToPixel(mark.sw);
+                                int y = -axis.ToPixel(mark.value);
 
                                 switch (alignment)
                                 {
@@ -1184,7 +1184,7 @@ namespace ChartDirector.Internal
                             }
                             else
                             {
-                                int x = axis.ToPixel(mark.sw);
+                                int x = axis.ToPixel(mark.value);
                                 int y = Math.Max(Math.Max(0, lineSpan), labelDist);
                                 switch (alignment)
                                 {
@@ -1210,7 +1210,7 @@ namespace ChartDirector.Internal
             }
 
             // place the labels
-            double firstTick = axis.ad();
+            double firstTick = axis.GetIndentEdgeValue();
             if (labelBox.getTextColor() != -16777216)
             {
                 int labelAlignment = GetEffectiveAlignment(labelBox, upper, horizontal);
@@ -1231,13 +1231,13 @@ namespace ChartDirector.Internal
                             DrawTick(drawArea, axis.ToPixel(value - tickOffsetPx), false);
                         }
 
-                        if (axis.j(value + tickOffsetPx))
+                        if (axis.InRange(value + tickOffsetPx))
                         {
                             DrawTick(drawArea, axis.ToPixel(value + tickOffsetPx), format.HasFlag(1));
                         }
                     }
 
-                    if ((!format.HasFlag(4)) && (!MathUtil.b(format.GetText())) && (axis.j(value + labelOffset)))
+                    if ((!format.HasFlag(4)) && (!MathUtil.b(format.GetText())) && (axis.InRange(value + labelOffset)))
                     {
                         int pos = axis.ToPixel(value + labelOffset);
                         if ((!IsNearExcluded(horizontal ? GetX() + pos : GetY() - pos)) || (value != 0) || (!format.HasFlag(8)) || ((horizontal) && (pos != 0) && (pos != axis.GetLength())))
@@ -1666,7 +1666,7 @@ namespace ChartDirector.Internal
                 Mark mark = marks[i];
                 if (mark.isLeftAligned && mark.IsInAxisRange() && mark.HasText())
                 {
-                    double pos = axis.ToCoordinate(mark.sw);
+                    double pos = axis.ToCoordinate(mark.value);
                     PlaceAngledLabel(axis, mark, (int)(pos * sin + shiftX), (int)(-pos * cos + shiftY), tickOffset);
                 }
             }
@@ -1731,7 +1731,7 @@ namespace ChartDirector.Internal
                 }
             }
 
-            for (int i = 0; i < ticks.Length; i++)
+            for (int i = 0; (drawArea != null) && (i < ticks.Length); i++)
             {
                 axis.FindTick(ticks[i]).SetOwner(null);
             }
@@ -1766,12 +1766,12 @@ namespace ChartDirector.Internal
                 Mark mark = marks[i];
                 if (mark.IsInAxisRange() && mark.HasText())
                 {
-                    PlaceLabel3D(scene, axis, mark, (double)axis.ToPixel(mark.sw), (double)labelPos, extraLength);
+                    PlaceLabel3D(scene, axis, mark, (double)axis.ToPixel(mark.value), (double)labelPos, extraLength);
                     IncludeBoxProjected(bounds, mark, startX, startY, sin, cos);
                 }
             }
 
-            double firstTick = axis.ad();
+            double firstTick = axis.GetIndentEdgeValue();
             if (labelBox.getTextColor() != -16777216)
             {
                 TextBoxImpl2 box = null;
@@ -1787,13 +1787,13 @@ namespace ChartDirector.Internal
                             DrawTick3D(scene, drawArea, axis.ToCoordinate(value - tickOffsetPx), false, extraLength);
                         }
 
-                        if (axis.j(value + tickOffsetPx))
+                        if (axis.InRange(value + tickOffsetPx))
                         {
                             DrawTick3D(scene, drawArea, axis.ToCoordinate(value + tickOffsetPx), format.HasFlag(1), extraLength);
                         }
                     }
 
-                    if (!format.HasFlag(4) && !MathUtil.b(format.GetText()) && axis.j(value + labelOffset))
+                    if (!format.HasFlag(4) && !MathUtil.b(format.GetText()) && axis.InRange(value + labelOffset))
                     {
                         double pos = axis.ToCoordinate(value + labelOffset);
                         if (box == null)
@@ -2090,7 +2090,7 @@ namespace ChartDirector.Internal
         {
             Mark mark = new Mark(drawArea, axis);
 
-            mark.sw = value;
+            mark.value = value;
             mark.setMarkColor(color);
             mark.setText(text);
             mark.setFontStyle(font);
@@ -2137,7 +2137,7 @@ namespace ChartDirector.Internal
                 Mark mark = marks[i];
                 if ((mark.drawOnTop == onTop) && mark.IsInAxisRange())
                 {
-                    int pos = y - axis.ToPixel(mark.sw);
+                    int pos = y - axis.ToPixel(mark.value);
                     if (mark.HasLine())
                     {
                         if (!onTop)
@@ -2201,7 +2201,7 @@ namespace ChartDirector.Internal
                 Mark mark = marks[i];
                 if (mark.drawOnTop == onTop && mark.IsInAxisRange())
                 {
-                    int pos = x + axis.ToPixel(mark.sw);
+                    int pos = x + axis.ToPixel(mark.value);
                     if (mark.HasLine())
                     {
                         if (!onTop)
@@ -2265,7 +2265,7 @@ namespace ChartDirector.Internal
                 Mark mark = marks[i];
                 if (mark.drawOnTop == onTop && mark.IsInAxisRange())
                 {
-                    RadialAxis.a(drawArea, centerX, centerY, axis.ToPixel(mark.sw), angles, mark.lineColor, mark.lineWidth);
+                    RadialAxis.plotGrid(drawArea, centerX, centerY, axis.ToPixel(mark.value), angles, mark.lineColor, mark.lineWidth);
                 }
             }
         }
@@ -2307,7 +2307,7 @@ namespace ChartDirector.Internal
                 BandSpan band = bands[i];
                 int start = MathUtil.c(0, axis.ToPixel(band.Start), axis.GetLength());
                 int end = MathUtil.c(0, axis.ToPixel(band.End), axis.GetLength());
-                RadialAxis.a(drawArea, centerX, centerY, start, end, angles, band.Color);
+                RadialAxis.plotGrid(drawArea, centerX, centerY, start, end, angles, band.Color);
             }
         }
 

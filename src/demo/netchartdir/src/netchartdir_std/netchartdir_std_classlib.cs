@@ -189,11 +189,11 @@ namespace ChartDirector.Internal
                 }
                 else if (key.Equals("angle"))
                 {
-                    Angle = MathUtil.c(value);
+                    Angle = MathUtil.e(value);
                 }
                 else if (key.Equals("linespacing"))
                 {
-                    LineSpacing = MathUtil.c(value);
+                    LineSpacing = MathUtil.e(value);
                 }
                 else if (key.Equals("img"))
                 {
@@ -319,7 +319,7 @@ namespace ChartDirector.Internal
             {
                 if (!MathUtil.b(parts[index]))
                 {
-                    numbers[count++] = MathUtil.c(parts[index]);
+                    numbers[count++] = MathUtil.e(parts[index]);
                 }
             }
             return MathUtil.a(numbers, count, false);
@@ -532,7 +532,7 @@ namespace ChartDirector.Internal
                         }
                         if (image == null)
                         {
-                            image = area.g(1, 1);
+                            image = area.CreateRotatedArea(1, 1);
                             image.load(source);
                             if ((width != -1 && width != image.getWidth()) || (height != -1 && height != image.getHeight()))
                             {
@@ -556,7 +556,7 @@ namespace ChartDirector.Internal
             }
             if (image == null && shape == null)
             {
-                image = area.g(System.Math.Max(1, width), System.Math.Max(1, height));
+                image = area.CreateRotatedArea(System.Math.Max(1, width), System.Math.Max(1, height));
             }
         }
 
@@ -757,7 +757,7 @@ namespace ChartDirector.Internal
                 int padRight = 5;
                 int padTop = 5;
                 int padBottom = 5;
-                DrawArea d = area.g(innerWidth + padLeft + padRight, innerHeight + padTop + padBottom);
+                DrawArea d = area.CreateRotatedArea(innerWidth + padLeft + padRight, innerHeight + padTop + padBottom);
                 DrawContent(d, padLeft, padTop, color, alignment);
                 double arc = MathUtil.k(angle);
                 double sin = System.Math.Sin(arc);

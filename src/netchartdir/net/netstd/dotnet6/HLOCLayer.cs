@@ -65,7 +65,7 @@ namespace ChartDirector {
                     break;
             }
 
-            Drawing.e(c, -65529);
+            Drawing.SetColorTableEntry(c, -65529);
             if (high != Chart.NoValue && low != Chart.NoValue) {
                 int highPos = getYCoor(high, upperSide.YAxis);
                 int lowPos = getYCoor(low, upperSide.YAxis);
@@ -80,7 +80,7 @@ namespace ChartDirector {
 
             if (open != Chart.NoValue) {
                 int openPos = getYCoor(open, upperSide.YAxis);
-                int left = xCoor + (SwapXY != OwnerChart.xAxis().w() ? RightHalfWidth : -LeftHalfWidth);
+                int left = xCoor + (SwapXY != OwnerChart.xAxis().IsReversedRange() ? RightHalfWidth : -LeftHalfWidth);
                 int right = xCoor;
                 if ((left > right) != SwapXY) {
                     int tmp = left;
@@ -94,7 +94,7 @@ namespace ChartDirector {
             if (close != Chart.NoValue) {
                 int closePos = getYCoor(close, upperSide.YAxis);
                 int left = xCoor;
-                int right = xCoor + (SwapXY != OwnerChart.xAxis().w() ? -LeftHalfWidth : RightHalfWidth);
+                int right = xCoor + (SwapXY != OwnerChart.xAxis().IsReversedRange() ? -LeftHalfWidth : RightHalfWidth);
                 if ((left > right) != SwapXY) {
                     int tmp = left;
                     left = right;

@@ -110,7 +110,7 @@ namespace ChartDirector.Internal
 
         internal ColorGradient(double[] values, int[] palette, bool densify, int underflowColor, int overflowColor, bool logScale)
         {
-            if (MathUtil.a(values) == 0)
+            if (MathUtil.a((System.Array)values) == 0)
                 values = new double[1];
             knots = (double[])values.Clone();
             int segmentCount = values.Length - 1;

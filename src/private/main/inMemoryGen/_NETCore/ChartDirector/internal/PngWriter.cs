@@ -63,7 +63,7 @@ namespace ChartDirector.Internal
             if (this.interlaced)
             {
                 for (int pass = 0; pass < 7; pass++)
-                    this.WritePass(stream, pixels, Adam7Passes.ah[pass], Adam7Passes.ai[pass], Adam7Passes.aj[pass], Adam7Passes.ak[pass]);
+                    this.WritePass(stream, pixels, Adam7Passes.StartX[pass], Adam7Passes.StartY[pass], Adam7Passes.StepX[pass], Adam7Passes.StepY[pass]);
             }
             else
                 this.WritePass(stream, pixels, 0, 0, 1, 1);
@@ -76,7 +76,7 @@ namespace ChartDirector.Internal
             if (this.interlaced)
             {
                 for (int pass = 0; pass < 7; pass++)
-                    this.WritePass(stream, pixels, Adam7Passes.ah[pass], Adam7Passes.ai[pass], Adam7Passes.aj[pass], Adam7Passes.ak[pass]);
+                    this.WritePass(stream, pixels, Adam7Passes.StartX[pass], Adam7Passes.StartY[pass], Adam7Passes.StepX[pass], Adam7Passes.StepY[pass]);
             }
             else
                 this.WritePass(stream, pixels, 0, 0, 1, 1);
@@ -539,13 +539,13 @@ namespace ChartDirector.Internal
         private void BeginChunk(int type, int length)
         {
             this.RawInt32(length);
-            this.crc.a();
+            this.crc.Reset();
             this.PutInt32(type);
         }
 
         private void EndChunk()
         {
-            this.RawInt32((int)this.crc.b());
+            this.RawInt32((int)this.crc.GetValue());
         }
 
         private void PutInt32(int value)
@@ -564,7 +564,7 @@ namespace ChartDirector.Internal
 
         private void PutByte(int value)
         {
-            this.crc.a(value);
+            this.crc.Update(value);
             this.RawByte(value);
         }
 
@@ -572,7 +572,7 @@ namespace ChartDirector.Internal
         {
             if (length == 0)
                 return;
-            this.crc.a(data, offset, length);
+            this.crc.Update(data, offset, length);
             this.RawBytes(data, offset, length);
         }
 

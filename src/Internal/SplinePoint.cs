@@ -1,0 +1,22 @@
+namespace ChartDirector.Internal
+{
+    /// <summary>
+    /// A point on an interpolated spline curve.
+    /// </summary>
+    internal class SplinePoint
+    {
+        // The x and y pixel coordinates of the point
+        internal double a;
+        internal double b;
+
+        // True if the curve from this point to the next one crosses a gap in the data
+        internal bool c;
+
+        internal SplinePoint(double x, double y, bool isGap)
+        {
+            a = x;
+            b = y;
+            c = isGap;
+        }
+    }
+}
