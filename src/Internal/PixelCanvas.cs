@@ -1088,13 +1088,72 @@ namespace ChartDirector.Internal
                     sortKeys[i] = top[i];
                     order[i] = i;
                 }
-                Array.Sort(sortKeys, order, 0, count);
+                SortEdges(sortKeys, order, 0, count - 1);
                 activeCount = 0;
                 nextEdge = 0;
                 currentRow = rowFrom - 1;
                 lastStart = 0;
                 lastEnd = -1;
                 return true;
+            }
+
+            // Sorts the edges by their tops (quicksort, with insertion sort for short ranges).
+            private static void SortEdges(double[] keys, int[] items, int low, int high)
+            {
+                while (high - low > 16)
+                {
+                    double pivot = keys[(low + high) >> 1];
+                    int i = low;
+                    int j = high;
+                    while (i <= j)
+                    {
+                        while (keys[i] < pivot)
+                        {
+                            ++i;
+                        }
+                        while (keys[j] > pivot)
+                        {
+                            --j;
+                        }
+                        if (i <= j)
+                        {
+                            double key = keys[i];
+                            keys[i] = keys[j];
+                            keys[j] = key;
+                            int item = items[i];
+                            items[i] = items[j];
+                            items[j] = item;
+                            ++i;
+                            --j;
+                        }
+                    }
+
+                    // Recurse into the smaller part, loop on the larger one
+                    if (j - low < high - i)
+                    {
+                        SortEdges(keys, items, low, j);
+                        low = i;
+                    }
+                    else
+                    {
+                        SortEdges(keys, items, i, high);
+                        high = j;
+                    }
+                }
+                for (int i = low + 1; i <= high; ++i)
+                {
+                    double key = keys[i];
+                    int item = items[i];
+                    int j = i;
+                    while (j > low && keys[j - 1] > key)
+                    {
+                        keys[j] = keys[j - 1];
+                        items[j] = items[j - 1];
+                        --j;
+                    }
+                    keys[j] = key;
+                    items[j] = item;
+                }
             }
 
             // Scans the next row that has any coverage. Returns false when there is no more row.
@@ -1129,9 +1188,10 @@ namespace ChartDirector.Internal
                     }
                     RowStart = int.MaxValue;
                     RowEnd = int.MinValue;
-                    for (int s = 0; s < subRows; ++s)
+                    int rowSubRows = RowSubScanLines();
+                    for (int s = 0; s < rowSubRows; ++s)
                     {
-                        ScanLine(currentRow + (s + 0.5) / subRows, s);
+                        ScanLine(currentRow + (s + 0.5) / rowSubRows, s);
                     }
                     if (RowStart <= RowEnd)
                     {
@@ -1143,7 +1203,7 @@ namespace ChartDirector.Internal
                         }
                         else
                         {
-                            float scale = 1f / subRows;
+                            float scale = 1f / rowSubRows;
                             int run = 0;
                             for (int x = RowStart; x <= RowEnd; ++x)
                             {
@@ -1158,6 +1218,35 @@ namespace ChartDirector.Internal
                     }
                 }
                 return false;
+            }
+
+            //
+            // The number of sub-scanlines for the current row. The horizontal coverage of each
+            // sub-scanline is exact, so steep edges need fewer sub-scanlines than flat ones: half of
+            // the maximum number is used unless an edge in the row is flatter than 45 degrees.
+            //
+            private int RowSubScanLines()
+            {
+                if (maskMode || subRows <= 2)
+                {
+                    return subRows;
+                }
+                double rowBottom = currentRow + 1;
+                for (int k = 0; k < activeCount; ++k)
+                {
+                    if (Math.Abs(slope[active[k]]) > 1)
+                    {
+                        return subRows;
+                    }
+                }
+                for (int k = nextEdge; k < count && top[order[k]] < rowBottom; ++k)
+                {
+                    if (Math.Abs(slope[order[k]]) > 1)
+                    {
+                        return subRows;
+                    }
+                }
+                return subRows / 2;
             }
 
             private void ScanLine(double y, int subRow)
@@ -1175,6 +1264,7 @@ namespace ChartDirector.Internal
                 // The crossings of the active edges, kept in x order. The order changes little from
                 // one sub-scanline to the next, so an insertion sort is fast.
                 int m = 0;
+                int groupCount1 = 0;
                 for (int k = 0; k < activeCount; ++k)
                 {
                     int e = active[k];
@@ -1182,6 +1272,7 @@ namespace ChartDirector.Internal
                     {
                         continue;
                     }
+                    groupCount1 += group[e];
                     double x = startX[e] + (y - top[e]) * slope[e];
                     int j = m++;
                     while (j > 0 && activeX[j - 1] > x)
@@ -1194,24 +1285,66 @@ namespace ChartDirector.Internal
                     activeX[j] = x;
                 }
                 activeCount = m;
-                crossCount0 = 0;
-                crossCount1 = 0;
+                if (m == 0)
+                {
+                    return;
+                }
+                if (groupCount1 == 0)
+                {
+                    // Group 0 only: even-odd
+                    for (int k = 0; k + 1 < m; k += 2)
+                    {
+                        AddSpan(activeX[k], activeX[k + 1], subRow);
+                    }
+                    return;
+                }
+                if (groupCount1 == m)
+                {
+                    // Group 1 only: non-zero
+                    int wind = 0;
+                    double from = 0;
+                    for (int k = 0; k < m; ++k)
+                    {
+                        int previous = wind;
+                        wind += direction[active[k]];
+                        if (previous == 0)
+                        {
+                            from = activeX[k];
+                        }
+                        else if (wind == 0)
+                        {
+                            AddSpan(from, activeX[k], subRow);
+                        }
+                    }
+                    return;
+                }
+
+                // Both groups
+                if (crossX0.Length < m)
+                {
+                    crossX0 = new double[m * 2];
+                    crossDir0 = new int[m * 2];
+                    crossX1 = new double[m * 2];
+                    crossDir1 = new int[m * 2];
+                }
+                int n0 = 0;
+                int n1 = 0;
                 for (int k = 0; k < m; ++k)
                 {
                     int e = active[k];
                     if (group[e] == 0)
                     {
-                        AddCrossing(ref crossX0, ref crossDir0, ref crossCount0, activeX[k], direction[e]);
+                        crossX0[n0] = activeX[k];
+                        crossDir0[n0++] = direction[e];
                     }
                     else
                     {
-                        AddCrossing(ref crossX1, ref crossDir1, ref crossCount1, activeX[k], direction[e]);
+                        crossX1[n1] = activeX[k];
+                        crossDir1[n1++] = direction[e];
                     }
                 }
-                if (crossCount0 + crossCount1 == 0)
-                {
-                    return;
-                }
+                crossCount0 = n0;
+                crossCount1 = n1;
 
                 // Even-odd spans of group 0
                 int count0 = 0;
@@ -1295,37 +1428,34 @@ namespace ChartDirector.Internal
                 }
             }
 
-            // Adds a crossing
-            private static void AddCrossing(ref double[] xs, ref int[] dirs, ref int n, double x, int dir)
-            {
-                if (n == xs.Length)
-                {
-                    Array.Resize(ref xs, n * 2);
-                    Array.Resize(ref dirs, n * 2);
-                }
-                xs[n] = x;
-                dirs[n] = dir;
-                ++n;
-            }
-
             private void AddSpans(double[] spans, int n, int subRow)
             {
-                double low = colFrom;
-                double high = colTo + 1;
                 for (int i = 0; i < n; i += 2)
                 {
-                    double a = Math.Max(low, spans[i]);
-                    double b = Math.Min(high, spans[i + 1]);
-                    if (b > a)
+                    AddSpan(spans[i], spans[i + 1], subRow);
+                }
+            }
+
+            // Adds a span of a sub-scanline, limited to the columns of the scan.
+            private void AddSpan(double a, double b, int subRow)
+            {
+                if (a < colFrom)
+                {
+                    a = colFrom;
+                }
+                if (b > colTo + 1)
+                {
+                    b = colTo + 1;
+                }
+                if (b > a)
+                {
+                    if (maskMode)
                     {
-                        if (maskMode)
-                        {
-                            AddMaskSpan(a, b, subRow);
-                        }
-                        else
-                        {
-                            AddCoverSpan(a, b);
-                        }
+                        AddMaskSpan(a, b, subRow);
+                    }
+                    else
+                    {
+                        AddCoverSpan(a, b);
                     }
                 }
             }

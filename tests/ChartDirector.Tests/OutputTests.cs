@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
+using ChartDirector;
+using Xunit;
+
+namespace ChartDirector.Tests
+{
+    // Chart output formats. The chart: 400 x 300, plot area (50, 50) 300 x 200, y 0..100, two bars.
+    public class OutputTests
+    {
+        const string Title = "Sales Report";
+
+        static XYChart Make()
+        {
+            XYChart c = new XYChart(400, 300);
+            c.setBackground(c.linearGradientColor(0, 0, 0, 300, 0xffffff, 0x8080ff));
+            c.addTitle(Title, "Arial Bold", 16, 0xcc0000);
+            c.setPlotArea(50, 50, 300, 200, 0xffffff, -1, Chart.Transparent, Chart.Transparent, Chart.Transparent);
+            c.yAxis().setLinearScale(0, 100);
+            c.xAxis().setLabels(new[] { "A", "B" });
+            c.addBarLayer(new double[] { 50, 80 }, 0x3366cc);
+            return c;
+        }
+
+        [Fact]
+        public void MakeChart_Png_SameForSystemDrawingAndLoadPNG()
+        {
+            XYChart c = Make();
+            byte[] png = c.makeChart(Chart.PNG);
+            Bitmap b = Render.Decode(png);
+            // Bar A (slot centred at x = 125) reaches y = 250 - 2 * 50 = 150.
+            Assert.True(Render.Near(b, 125, 200, 0x3366cc));
+            Assert.True(Render.Near(b, 125, 130, 0xffffff));
+            Assert.True(Render.Near(b, 20, 5, 0xffffff, 30));      // gradient top
+            Assert.True(Render.Near(b, 20, 285, 0x8787ff, 30));    // gradient near the bottom
+            DrawArea d = new DrawArea();
+            d.loadPNG(new MemoryStream(png));
+            for (int y = 0; y < 300; ++y)
+                for (int x = 0; x < 400; ++x)
+                    Assert.Equal(Render.Rgb(b, x, y), d.getPixel(x, y) & 0xffffff);
+        }
+
+        [Fact]
+        public void MakeChart_FormatByCodeAndByExtension()
+        {
+            string[] ext = { "png", "gif", "jpg", "bmp", "wbmp", "svg", "svgz", "pdf", "xyz" };
+            int[] code = { Chart.PNG, Chart.GIF, Chart.JPG, Chart.BMP, Chart.WMP, Chart.SVG, Chart.SVGZ, Chart.PDF, -1 };
+            string[] magic = { "\x89PNG", "GIF8", "\xff\xd8\xff", "BM", "\0\0\x83\x10", "<?xm", "\x1f\x8b", "%PDF", "\x89PNG" };
+            for (int i = 0; i < ext.Length; ++i)
+            {
+                string path = Path.Combine(Path.GetTempPath(), "cd_output_test." + ext[i]);
+                Assert.True(Make().makeChart(path), ext[i]);
+                byte[] file = File.ReadAllBytes(path);
+                byte[] mem = Make().makeChart(code[i]);
+                foreach (byte[] data in new[] { file, mem })
+                    Assert.Equal(magic[i], Encoding.GetEncoding(28591).GetString(data, 0, magic[i].Length));
+            }
+        }
+
+        static string Svg(byte[] svg, out XmlDocument doc, out XmlNamespaceManager ns)
+        {
+            doc = new XmlDocument();
+            doc.LoadXml(Encoding.UTF8.GetString(svg));
+            ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("s", "http://www.w3.org/2000/svg");
+            Assert.Equal("svg", doc.DocumentElement.LocalName);
+            return doc.OuterXml;
+        }
+
+        static double Num(XmlNode n, string attribute)
+        {
+            return double.Parse(n.Attributes[attribute].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        [Fact]
+        public void Svg_OfChartAndOfDrawAreaText()
+        {
+            XmlDocument doc;
+            XmlNamespaceManager ns;
+            Svg(Make().makeChart(Chart.SVG), out doc, out ns);
+            Assert.Equal("400", doc.DocumentElement.GetAttribute("width").Replace("px", ""));
+            XmlNode title = doc.SelectSingleNode("//s:text[.='" + Title + "']", ns);
+            Assert.NotNull(title);
+            Assert.Equal("#cc0000", title.Attributes["fill"].Value);
+            Assert.InRange(Num(title, "y"), 5, 40);
+            // Bar A: a shape filled with the bar colour spanning y 150..250.
+            bool bar = false;
+            foreach (XmlNode n in doc.SelectNodes("//*[@fill='#3366cc']", ns))
+            {
+                string s = n.OuterXml;
+                if (n.LocalName == "rect")
+                    bar |= Math.Abs(Num(n, "y") - 150) <= 1 && Math.Abs(Num(n, "y") + Num(n, "height") - 250) <= 1;
+                else if (n.LocalName == "path" || n.LocalName == "polygon")
+                    bar |= s.Contains("150") && s.Contains("250");
+            }
+            Assert.True(bar, "bar shape");
+            // The background gradient: a linear gradient from white to 0x8080ff.
+            XmlNode g = doc.SelectSingleNode("//s:linearGradient", ns);
+            Assert.NotNull(g);
+            string stops = g.OuterXml.ToLowerInvariant();
+            Assert.Contains("#ffffff", stops);
+            Assert.Contains("#8080ff", stops);
+
+            DrawArea d = new DrawArea();
+            d.setSize(200, 100, 0xffffff);
+            d.text("A & B <text>", "Arial", 12, 30, 40, 0x00aa00);
+            Svg(d.outSVG2(), out doc, out ns);
+            XmlNode t = doc.SelectSingleNode("//s:text[.='A & B <text>']", ns);
+            Assert.NotNull(t);
+            Assert.Equal("#00aa00", t.Attributes["fill"].Value);
+            Assert.InRange(Num(t, "x"), 29, 33);
+            Assert.InRange(Num(t, "y"), 41, 60); // baseline below the top
+        }
+
+        // Checks the file structure and the drawing operators; returns the streams, inflated where compressed.
+        static List<string> Pdf(byte[] pdf)
+        {
+            string s = Encoding.GetEncoding(28591).GetString(pdf);
+            Assert.StartsWith("%PDF-1.", s);
+            Assert.EndsWith("%%EOF", s.TrimEnd());
+            int xref = int.Parse(Regex.Match(s, @"startxref\s+(\d+)").Groups[1].Value);
+            Assert.Equal("xref", s.Substring(xref, 4));
+            int count = int.Parse(Regex.Match(s.Substring(xref), @"xref\s+0 (\d+)\s+").Groups[1].Value);
+            MatchCollection entries = Regex.Matches(s.Substring(xref), @"(\d{10}) \d{5} n");
+            Assert.True(entries.Count >= count - 1 && count > 3);
+            foreach (Match e in entries)
+                Assert.Matches(@"^\d+ 0 obj", s.Substring(int.Parse(e.Groups[1].Value), 12));
+            Assert.Matches(@"trailer\s*<<[^>]*/Root \d+ 0 R", s);
+
+            List<string> streams = new List<string>();
+            foreach (Match m in Regex.Matches(s, @">>\nstream\n"))
+            {
+                int start = m.Index + m.Length;
+                string dict = s.Substring(s.LastIndexOf("obj", m.Index), m.Index - s.LastIndexOf("obj", m.Index));
+                int length = int.Parse(Regex.Match(dict, @".*/Length (\d+)", RegexOptions.Singleline).Groups[1].Value);
+                Assert.Equal("\nendstream", s.Substring(start + length, 10));
+                byte[] data = new byte[length];
+                Array.Copy(pdf, start, data, 0, length);
+                if (dict.Contains("/FlateDecode"))
+                {
+                    MemoryStream o = new MemoryStream();
+                    using (DeflateStream z = new DeflateStream(new MemoryStream(data, 2, length - 2), CompressionMode.Decompress))
+                        z.CopyTo(o);
+                    data = o.ToArray();
+                }
+                string text = Encoding.GetEncoding(28591).GetString(data);
+                streams.Add(text);
+                if (dict.Contains("/Length1") || dict.Contains("/Image") || dict.Contains("/FunctionType") || text.Contains("beginbfchar"))
+                    continue;
+                // Content: q and Q pair up, and each cm has its six numbers.
+                string[] tokens = Regex.Split(text.Trim(), @"\s+");
+                int depth = 0;
+                for (int i = 0; i < tokens.Length; ++i)
+                {
+                    depth += tokens[i] == "q" ? 1 : tokens[i] == "Q" ? -1 : 0;
+                    Assert.True(depth >= 0, "Q without q");
+                    if (tokens[i] == "cm")
+                        for (int j = i - 6; j < i; ++j)
+                            Assert.Matches(@"^-?[\d.]+$", j < 0 ? "" : tokens[j]);
+                }
+                Assert.Equal(0, depth);
+            }
+            return streams;
+        }
+
+        [Fact]
+        public void Pdf_IsValidEmbedsFontAndCarriesTitle()
+        {
+            byte[] pdf = Make().makeChart(Chart.PDF);
+            List<string> streams = Pdf(pdf);
+            Assert.Contains("/FontFile2", Encoding.GetEncoding(28591).GetString(pdf));
+
+            // The text is glyph ids (Identity-H) in TJ arrays; the ToUnicode maps turn them back to characters.
+            List<string> runs = new List<string>();
+            foreach (string st in streams)
+                foreach (Match m in Regex.Matches(st, @"\[<([^\]]*)>\]\s*TJ"))
+                    runs.Add(Regex.Replace(m.Groups[1].Value, @">\s*-?\d+\s*<|\s", ""));
+            bool found = false;
+            foreach (string st in streams)
+            {
+                if (!st.Contains("beginbfchar"))
+                    continue;
+                Dictionary<string, char> map = new Dictionary<string, char>();
+                foreach (Match m in Regex.Matches(st, @"<([0-9A-F]{4})> <([0-9A-F]{4})>"))
+                    map[m.Groups[1].Value] = (char)Convert.ToInt32(m.Groups[2].Value, 16);
+                foreach (string run in runs)
+                {
+                    StringBuilder text = new StringBuilder();
+                    for (int i = 0; i + 4 <= run.Length; i += 4)
+                    {
+                        char ch;
+                        text.Append(map.TryGetValue(run.Substring(i, 4).ToUpperInvariant(), out ch) ? ch : '?');
+                    }
+                    found |= text.ToString() == Title;
+                }
+            }
+            Assert.True(found, "title in the page content");
+
+            // As a bitmap: one image drawn to the page size.
+            XYChart c = Make();
+            c.setOutputOptions("bitmap");
+            pdf = c.makeChart(Chart.PDF);
+            Pdf(pdf);
+            Assert.Matches(@"/Subtype/Image/Width 400/Height 300", Encoding.GetEncoding(28591).GetString(pdf));
+        }
+    }
+}
