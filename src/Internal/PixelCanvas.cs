@@ -918,10 +918,8 @@ namespace ChartDirector.Internal
             // The crossings and spans of a sub-scanline
             private double[] crossX0 = new double[32];
             private int[] crossDir0 = new int[32];
-            private int crossCount0;
             private double[] crossX1 = new double[32];
             private int[] crossDir1 = new int[32];
-            private int crossCount1;
             private double[] spans0 = new double[32];
             private double[] spans1 = new double[32];
             private double[] spansMerged = new double[64];
@@ -1343,12 +1341,10 @@ namespace ChartDirector.Internal
                         crossDir1[n1++] = direction[e];
                     }
                 }
-                crossCount0 = n0;
-                crossCount1 = n1;
 
                 // Even-odd spans of group 0
                 int count0 = 0;
-                for (int i = 0; i + 1 < crossCount0; i += 2)
+                for (int i = 0; i + 1 < n0; i += 2)
                 {
                     EnsureSpans(ref spans0, count0 + 2);
                     spans0[count0++] = crossX0[i];
@@ -1359,7 +1355,7 @@ namespace ChartDirector.Internal
                 int count1 = 0;
                 int winding = 0;
                 double start = 0;
-                for (int i = 0; i < crossCount1; ++i)
+                for (int i = 0; i < n1; ++i)
                 {
                     int previous = winding;
                     winding += crossDir1[i];

@@ -404,6 +404,8 @@ namespace ChartDirector
             }
 
             int raisedEffect = (node.raisedEffect != -2147483647) ? node.raisedEffect : levelPrototype.raisedEffect;
+            if (raisedEffect == -2147483647)
+                raisedEffect = 0;
 
             drawArea.SetColorTableEntry(fillColor, -65529);
             TreeMapNode[] children = node.childCache;
