@@ -3061,7 +3061,9 @@ namespace ChartDirector.Internal
                         int alpha = image[source];
                         if (textAntiAlias == 0)
                         {
-                            alpha = (alpha < 128) ? 0 : 255;
+                            // No anti-alias: the glyph is drawn with 1 bit per pixel. The threshold is
+                            // below the middle, so that the thin strokes of an anti-aliased glyph stay.
+                            alpha = (alpha < 96) ? 0 : 255;
                         }
                         if (alpha == 0)
                         {
