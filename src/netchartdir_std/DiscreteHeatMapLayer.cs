@@ -170,7 +170,7 @@ namespace ChartDirector
                 for (int i = (xCoords.Length - 1) * (yi - 1), xi = 1; (xi < xCoords.Length) && (i < cellValues.Length); ++xi, ++i)
                     if (cellValues[i] != 1.7E+308)
                     {
-                        getCellRect(rect, xi - 1, yi - 1);
+                        rect = getCellRect(rect, xi - 1, yi - 1);
                         int color = cellColors[i];
                         base.Drawing.SetColorTableEntry(color, -65529);
                         base.Drawing.rect(rect[0], rect[1], rect[2], rect[3], edgeColor, color, lighting);
@@ -201,7 +201,7 @@ namespace ChartDirector
                         //
                         // Align the label to the cell according to the specified alignment
                         //
-                        getCellRect(rect, xi - 1, yi - 1);
+                        rect = getCellRect(rect, xi - 1, yi - 1);
                         int x;
                         switch (style.Alignment)
                         {

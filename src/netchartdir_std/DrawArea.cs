@@ -1142,7 +1142,7 @@ namespace ChartDirector
 
 		public virtual void move(double xOffset, double yOffset, int bgColor, int ft, double blur)
 		{
-			chartCanvas.AffineTransform2(1.0, 0.0, 0.0 - xOffset, 0.0, 1.0, yOffset, bgColor, ft, blur);
+			chartCanvas.AffineTransform2(1.0, 0.0, xOffset, 0.0, 1.0, yOffset, bgColor, ft, blur);
 		}
 
 		public virtual void move(double xOffset, double yOffset, int bgColor, int ft)

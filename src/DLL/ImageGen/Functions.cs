@@ -290,7 +290,7 @@ namespace ChartDirector.Internal
             int i;
             for(i=4; i>=0; i--)
             {
-               double z = 64 / x * x;
+               double z = 64 / (x * x);
                P = P*z+j1_pP[i];
                Q = Q*z+j1_pQ[i];
             }
@@ -314,7 +314,7 @@ namespace ChartDirector.Internal
             int i;
             for(i=4; i>=0; i--)
             {
-                 double z = 64d / x * x;
+                 double z = 64d / (x * x);
                  P = P*z+j1_qP[i];
                  Q = Q*z+j1_qQ[i];
             }
