@@ -271,5 +271,144 @@ namespace ChartDirector.Tests
                         ++dark;
             Assert.True(dark > 40, "watermark text pixels: " + dark);
         }
+
+        // Left half red, right half blue, a green 20 x 20 square at the centre (90 - 109, 65 - 84).
+        static DrawArea Halves()
+        {
+            DrawArea d = new DrawArea();
+            d.setSize(200, 150, White);
+            d.rect(0, 0, 99, 149, Chart.Transparent, 0xff0000);
+            d.rect(100, 0, 199, 149, Chart.Transparent, 0x0000ff);
+            d.rect(90, 65, 109, 84, Chart.Transparent, 0x00ff00);
+            return d;
+        }
+
+        [Fact]
+        public void Resize_KeepsTheColoursAtTheScaledPlaces()
+        {
+            DrawArea d = Halves();
+            d.resize(100, 75);
+            Assert.Equal(new[] { 100, 75 }, new[] { d.getWidth(), d.getHeight() });
+            Assert.Equal(new[] { 0xff0000, 0x00ff00, 0x0000ff }, new[] { d.getPixel(25, 20), d.getPixel(50, 37), d.getPixel(75, 20) });
+            d = Halves();
+            d.resize(400, 300, Chart.LinearFilter);
+            Assert.Equal(new[] { 0xff0000, 0x00ff00, 0x0000ff }, new[] { d.getPixel(100, 60), d.getPixel(200, 150), d.getPixel(300, 60) });
+            Bitmap b = Render.Decode(d.outPNG());
+            Assert.Equal(new[] { 400, 300 }, new[] { b.Width, b.Height });
+            Assert.True(Render.Near(b, 300, 250, 0x0000ff, 0));
+        }
+
+        [Fact]
+        public void Zoom_FilterSetsTheWidthOfTheBlendedEdge()
+        {
+            // Zoomed 4 times about the red-blue edge (source x 99.5 goes to x 98): a row has pure red,
+            // pure blue and the pixels whose source point lies within the kernel's reach of the edge.
+            int[] filters = { Chart.BoxFilter, Chart.LinearFilter, Chart.GaussianFilter, Chart.BSplineFilter };
+            int[] blended = { 0, 3, 7, 9 };
+            for (int i = 0; i < filters.Length; ++i)
+            {
+                DrawArea d = Halves();
+                d.affineTransform(4, 0, -300, 0, 4, 0, White, filters[i]);
+                int n = 0;
+                for (int x = 80; x < 120; ++x)
+                    if (!Near(d.getPixel(x, 20), 0xff0000, 2) && !Near(d.getPixel(x, 20), 0x0000ff, 2))
+                        ++n;
+                Assert.True(blended[i] == n, "filter " + filters[i] + ": " + n);
+                Assert.True(Near(d.getPixel(96, 20), 0xff0000, 2) == (i < 2), "source x 99: pure for the short kernels");
+            }
+        }
+
+        [Fact]
+        public void AffineFamily_PutsAMarkedBlockAtItsMappedPlace()
+        {
+            // A green 7 x 7 block centred at (150, 40) on white; where each transformation puts it.
+            Action<DrawArea>[] moves =
+            {
+                d => d.rotate(90), d => d.move(30, 20), d => d.affineTransform(2, 0, -200, 0, 2, -20),
+                d => d.rAffineTransform(0.5, 0, 100, 0, 0.5, 10), d => d.shearTransform(0.5), d => d.shearTransform(0, 0.5),
+                d => d.hFlip(), d => d.vFlip()
+            };
+            int[,] to = { { 65, 24 }, { 180, 60 }, { 100, 60 }, { 100, 60 }, { 170, 40 }, { 150, 115 }, { 49, 40 }, { 150, 109 } };
+            for (int i = 0; i < moves.Length; ++i)
+            {
+                DrawArea d = new DrawArea();
+                d.setSize(200, 150, White);
+                d.rect(147, 37, 153, 43, Chart.Transparent, 0x00ff00);
+                moves[i](d);
+                Assert.True(Near(d.getPixel(to[i, 0], to[i, 1]), 0x00ff00, 8), "transformation " + i);
+                Assert.True(Near(d.getPixel(150, 40), White, 8), "transformation " + i + " leaves no block behind");
+            }
+        }
+
+        [Fact]
+        public void Warps_TakeEachPixelFromTheirMappedSourcePoint()
+        {
+            // {x, y, colour} after each warp of Halves(), with a yellow background where the source is outside.
+            const int R = 0xff0000, G = 0x00ff00, B = 0x0000ff, Y = 0xffff00;
+            Action<DrawArea>[] warps =
+            {
+                d => d.sphereTransform(200, 150, Y), d => d.hCylinderTransform(150, Y), d => d.vCylinderTransform(200, Y),
+                d => d.vTriangleTransform(-1, Y), d => d.hTriangleTransform(-1, Y), d => d.waveTransform(40, 8, 0, 0, false, Y)
+            };
+            int[][] points =
+            {
+                new[] { 99, 74, G, 3, 3, Y, 30, 74, R, 170, 74, B },
+                new[] { 99, 62, G, 88, 74, R, 150, 3, B },      // rows near the centre stretched
+                new[] { 86, 74, G, 95, 62, R, 150, 3, B },      // columns likewise
+                new[] { 99, 74, G, 3, 3, Y, 60, 140, R },      // narrowing to the top centre
+                new[] { 99, 74, G, 196, 3, Y, 150, 140, Y },   // narrowing to the right middle
+                new[] { 91, 88, G, 91, 68, R, 108, 60, G, 108, 80, B, 10, 3, Y }  // rows shifted by 8 sin(2 pi x / 40)
+            };
+            for (int i = 0; i < warps.Length; ++i)
+            {
+                DrawArea d = Halves();
+                warps[i](d);
+                for (int k = 0; k < points[i].Length; k += 3)
+                    Assert.True(Near(d.getPixel(points[i][k], points[i][k + 1]), points[i][k + 2], 12),
+                        "warp " + i + " at " + points[i][k] + "," + points[i][k + 1] + ": " + d.getPixel(points[i][k], points[i][k + 1]).ToString("x"));
+            }
+        }
+
+        [Fact]
+        public void MergeAndTile_PlaceTheOtherAreaWithItsTransparency()
+        {
+            DrawArea d = new DrawArea(), s = new DrawArea(), t = new DrawArea();
+            d.setSize(200, 150, White);
+            s.setSize(40, 30, 0x0000ff);
+            d.merge(s, 50, 50, Chart.TopLeft, 128);      // half transparent at 50 - 89, 50 - 79
+            d.merge(s, 150, 100, Chart.Center, 0);       // opaque at 130 - 169, 85 - 114
+            d.merge(s, 10, 100, Chart.TopLeft, 255);     // fully transparent: nothing
+            Assert.True(Near(d.getPixel(60, 60), 0x8080ff, 4));
+            Assert.Equal(new[] { White, 0x0000ff, 0x0000ff, White, White }, new[] { d.getPixel(49, 60),
+                d.getPixel(131, 86), d.getPixel(168, 113), d.getPixel(129, 100), d.getPixel(20, 110) });
+            t.setSize(20, 20, 0xffff00);
+            t.rect(0, 0, 9, 9, Chart.Transparent, 0xff0000);
+            d.tile(t, 0);
+            Assert.Equal(new[] { 0xff0000, 0xffff00, 0xff0000, 0xffff00 }, new[] { d.getPixel(5, 5),
+                d.getPixel(15, 5), d.getPixel(185, 125), d.getPixel(195, 135) });
+        }
+
+        [Fact]
+        public void BmpScale_DrawsTheChartAtTwiceItsSize()
+        {
+            Func<string, Bitmap> chart = options =>
+            {
+                XYChart c = new XYChart(200, 150, White);
+                c.setPlotArea(20, 10, 160, 110, White, -1, Chart.Transparent, Chart.Transparent);
+                c.addBarLayer(new double[] { 1, 3, 2 }, 0xff0000);
+                c.yAxis().setLinearScale(0, 4);
+                if (options != null)
+                    c.setOutputOptions(options);
+                return Render.Png(c);
+            };
+            Bitmap one = chart(null), two = chart("bmpscale=2");
+            Assert.Equal(new[] { 400, 300 }, new[] { two.Width, two.Height });
+            // The middle bar (centre x 100, top edge at y 38) and the plot above it: drawn anew at
+            // twice the size, so the top edge stays sharp.
+            Assert.True(Render.Near(one, 100, 80, 0xff0000) && Render.Near(two, 200, 160, 0xff0000));
+            Assert.True(Render.Near(one, 100, 36, White) && Render.Near(one, 100, 40, 0xff0000, 0));
+            Assert.True(Render.Near(two, 200, 74, White, 0) && Render.Near(two, 200, 78, 0xff0000, 0));
+            Assert.True(Render.Near(two, 2, 296, 0xffff00));
+        }
     }
 }
