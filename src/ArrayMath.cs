@@ -367,7 +367,7 @@ namespace ChartDirector
 
 			public double Evaluate(double[] window, int oldest)
 			{
-				return ArrayMath.PercentileOf(MathUtil.a<double>(window), window.Length, percentile);
+				return ArrayMath.PercentileOf(MathUtil.CloneArray(window), window.Length, percentile);
 			}
 		}
 
@@ -729,10 +729,10 @@ namespace ChartDirector
 			{
 				if (data[i] != 1.7E+308 && data[i] != -1.7E+308)
 				{
-					long bucket = bucketer.Bucket((long)MathUtil.g(data[i]));
+					long bucket = bucketer.Bucket((long)MathUtil.Round(data[i]));
 					if (previous == -1)
 					{
-						previous = bucketer.Bucket((long)MathUtil.g(data[i] - initialMargin) - 1);
+						previous = bucketer.Bucket((long)MathUtil.Round(data[i] - initialMargin) - 1);
 					}
 					if (previous == bucket)
 					{
@@ -822,7 +822,7 @@ namespace ChartDirector
 		{
 			fillValue = MathUtil.b(fillValue, 1.7E+308);
 			ApplyWindow(offset + 1, default(CurrentWindow));
-			MathUtil.a(data, 0, System.Math.Min(offset, data.Length), fillValue);
+			MathUtil.Fill(data, 0, System.Math.Min(offset, data.Length), fillValue);
 			return this;
 		}
 
@@ -1147,7 +1147,7 @@ namespace ChartDirector
 			{
 				if (len >= 0)
 				{
-					double[] trimmed = new double[MathUtil.c(0, len, data.Length)];
+					double[] trimmed = new double[MathUtil.Clamp(0, len, data.Length)];
 					System.Array.Copy(data, 0, trimmed, 0, trimmed.Length);
 					data = trimmed;
 				}
@@ -1158,7 +1158,7 @@ namespace ChartDirector
 			}
 			else
 			{
-				double[] trimmed2 = new double[MathUtil.c(0, (len >= 0) ? len : (data.Length - startIndex), data.Length - startIndex)];
+				double[] trimmed2 = new double[MathUtil.Clamp(0, (len >= 0) ? len : (data.Length - startIndex), data.Length - startIndex)];
 				System.Array.Copy(data, startIndex, trimmed2, 0, trimmed2.Length);
 				data = trimmed2;
 			}
@@ -1210,7 +1210,7 @@ namespace ChartDirector
 					insertPoint = data.Length;
 				}
 				System.Array.Copy(data, 0, merged, 0, insertPoint);
-				MathUtil.a(merged, insertPoint, insertPoint + len, c);
+				MathUtil.Fill(merged, insertPoint, insertPoint + len, c);
 				System.Array.Copy(data, insertPoint, merged, insertPoint + len, data.Length - insertPoint);
 				data = merged;
 			}
@@ -1307,10 +1307,10 @@ namespace ChartDirector
 				}
 			}
 			int count = System.Math.Min(data.Length, b.Length);
-			MathUtil.a(data, count, data.Length, 1.7E+308);
+			MathUtil.Fill(data, count, data.Length, 1.7E+308);
 			if (interval <= 1)
 			{
-				MathUtil.a(data, 0, count, 1.0);
+				MathUtil.Fill(data, 0, count, 1.0);
 			}
 			else
 			{
@@ -1390,7 +1390,7 @@ namespace ChartDirector
 			int count = (b == null) ? 0 : System.Math.Min(b.Length, data.Length);
 			if (count <= 0)
 			{
-				MathUtil.a(data, 1.7E+308);
+				MathUtil.Fill(data, 1.7E+308);
 				return this;
 			}
 			double[] xs = new double[count];
@@ -1407,13 +1407,13 @@ namespace ChartDirector
 			}
 			if (valid == 0)
 			{
-				MathUtil.a(data, 1.7E+308);
+				MathUtil.Fill(data, 1.7E+308);
 				return this;
 			}
 			double[] fitted = new double[valid];
 			double[] robustWeights = new double[valid];
 			double[] work = new double[valid];
-			LowessFit(xs, ys, valid, MathUtil.c(0.0, smoothness, 1.0), MathUtil.c(0, iteration, 50), delta, fitted, robustWeights, work);
+			LowessFit(xs, ys, valid, MathUtil.Clamp(0.0, smoothness, 1.0), MathUtil.Clamp(0, iteration, 50), delta, fitted, robustWeights, work);
 			int next = 0;
 			for (int j = 0; j < count; j++)
 			{
@@ -1426,7 +1426,7 @@ namespace ChartDirector
 					data[j] = 1.7E+308;
 				}
 			}
-			MathUtil.a(data, count, data.Length, 1.7E+308);
+			MathUtil.Fill(data, count, data.Length, 1.7E+308);
 			return this;
 		}
 
@@ -1635,7 +1635,7 @@ namespace ChartDirector
 			{
 				return values[0];
 			}
-			double position = (double)(count - 1) * MathUtil.c(0.0, percentile, 100.0) / 100.0;
+			double position = (double)(count - 1) * MathUtil.Clamp(0.0, percentile, 100.0) / 100.0;
 			int index = (int)System.Math.Floor(position);
 			NthElement(values, 0, index, count);
 			double lowerValue = values[index];

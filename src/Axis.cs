@@ -154,9 +154,9 @@ namespace ChartDirector
 		{
 			double[] majorTicks = autoScaler.GetMajorTicks();
 			double[] minorTicks = autoScaler.GetMinorTicks();
-			if ((MathUtil.a((Array)majorTicks) == 2)
+			if ((MathUtil.ArrayLength((Array)majorTicks) == 2)
 					&& (((majorTicks[0] * majorTicks[1]) < 0))
-					&& (MathUtil.a((Array)minorTicks) == 0)
+					&& (MathUtil.ArrayLength((Array)minorTicks) == 0)
 					&& autoScaler.GetScaleType() == 1) {
 				double span = majorTicks[1] - majorTicks[0];
 				int length = axisLength - marginTop - marginBottom;
@@ -235,7 +235,7 @@ namespace ChartDirector
 				if ((v = tick.GetValue()) == NoValue)
 					return tick.GetText(); 
 			}
-			if (MathUtil.b(formatString)
+			if (MathUtil.IsNullOrEmpty(formatString)
 					&& v != NoValue && v >= 5.67709344e+10 && 
 					v <= 6.93937152e+10) {
 				formatString = ((v % 86400.0) == 0) ? "mmm dd, yyyy" : "mmm dd, yyyy hh:nn:ss";
@@ -320,7 +320,7 @@ namespace ChartDirector
 					double operand)
 		{
 			multiFormat = true;
-			if (!MathUtil.b(condition) 
+			if (!MathUtil.IsNullOrEmpty(condition) 
 					&& operand != NoValue) {
 				formatRules.Add(new FormatRule(condition.Trim(), operand));
 			}
@@ -726,7 +726,7 @@ namespace ChartDirector
 				for (int i = 0; i < labels.Length; i++) {
 					LabelFormat tick = AddTick(i, labels[i], 0);
 					if (tick != null && 
-							!MathUtil.b(formatString)) {
+							!MathUtil.IsNullOrEmpty(formatString)) {
 						tick.ParseText(FormatValue(labels[i], formatString));
 					}
 				}
@@ -819,7 +819,7 @@ namespace ChartDirector
 			}
 			LabelFormat tick = FindTick(value);
 			if (tick == null || tick.HasFlag(4) 
-					|| MathUtil.b(tick.GetText())) {
+					|| MathUtil.IsNullOrEmpty(tick.GetText())) {
 				return null;
 			}
 			return tick;
@@ -839,7 +839,7 @@ namespace ChartDirector
 		public virtual void setLinearScale (string formatString)
 		{
 			scaler.SetScaleType(1);
-			if (!MathUtil.b(formatString)) {
+			if (!MathUtil.IsNullOrEmpty(formatString)) {
 				setLabelFormat(formatString);
 			}
 		}
@@ -930,7 +930,7 @@ namespace ChartDirector
 		public virtual void setLogScale (string formatString)
 		{
 			scaler.SetScaleType(3);
-			if (!MathUtil.b(formatString)) {
+			if (!MathUtil.IsNullOrEmpty(formatString)) {
 				setLabelFormat(formatString);
 			}
 		}
@@ -1065,7 +1065,7 @@ namespace ChartDirector
 		public virtual void setDateScale (string formatString)
 		{
 			scaler.SetScaleType(2);
-			if (!MathUtil.b(formatString)) {
+			if (!MathUtil.IsNullOrEmpty(formatString)) {
 				setLabelFormat(formatString);
 			}
 		}
@@ -1254,9 +1254,9 @@ namespace ChartDirector
 		internal int ToPixel (double value)
 		{
 			if (IsVertical()) {
-				return -(int)MathUtil.g(-ToCoordinate(value));
+				return -(int)MathUtil.Round(-ToCoordinate(value));
 			}
-			return (int)MathUtil.g(ToCoordinate(value));
+			return (int)MathUtil.Round(ToCoordinate(value));
 		}
 
 		internal double ToCoordinate (double value)
@@ -1440,7 +1440,7 @@ namespace ChartDirector
 
 		internal bool IsRelativeOffset (double value)
 		{
-			return MathUtil.b(1E+194, Math.Abs(value), 1E+206);
+			return MathUtil.IsBetween(1E+194, Math.Abs(value), 1E+206);
 		}
 
 		internal double GetIndentEdgeValue ()
@@ -1619,7 +1619,7 @@ namespace ChartDirector
 
 		private LabelFormat PutTick(double pos, LabelFormat tick)
 		{
-			if ((MathUtil.b(tick.GetText()) &&
+			if ((MathUtil.IsNullOrEmpty(tick.GetText()) &&
 				tick.GetValue() == NoValue && tick.HasFlag(2))) {
 				ticks.Remove(pos);
 				return null;
@@ -1639,7 +1639,7 @@ namespace ChartDirector
 
 		private LabelFormat SetTickLabel (double pos, string label)
 		{
-			if (MathUtil.b(label)) {
+			if (MathUtil.IsNullOrEmpty(label)) {
 				ticks.Remove(pos);
 				return null;
 			}
@@ -1722,10 +1722,10 @@ namespace ChartDirector
 					.AddIntProperty("dir", direction).AddIntProperty("th", getThickness())
 					.AddIntProperty("st", GetScaleType()).AddNumberProperty("minV", getMinValue())
 					.AddNumberProperty("maxV", getMaxValue()).AddIntProperty("minC",
-					(int)MathUtil.g(horizontal
+					(int)MathUtil.Round(horizontal
 							? painter.GetX() + ToCoordinate(getMinValue())
 							: painter.GetY() - ToCoordinate(getMinValue())))
-					.AddIntProperty("maxC", (int)MathUtil.g(horizontal
+					.AddIntProperty("maxC", (int)MathUtil.Round(horizontal
 							? painter.GetX() + ToCoordinate(getMaxValue())
 							: painter.GetY() - ToCoordinate(getMaxValue())));
 			writer.WriteKey("labels").BeginObject();
@@ -1739,7 +1739,7 @@ namespace ChartDirector
 
 		internal LabelFormat FindTick(double pos)
 		{
-			return MathUtil.a<double, LabelFormat>((IDictionary<double, LabelFormat>)ticks, pos, (LabelFormat)null);
+			return MathUtil.lookupValue<double, LabelFormat>((IDictionary<double, LabelFormat>)ticks, pos, (LabelFormat)null);
 		}
 
 		private void ClearTicks()
@@ -1756,7 +1756,7 @@ namespace ChartDirector
 				return "-";
 			}
 			bool isDefault = format != null && format.Equals("@");
-			if (isDefault || MathUtil.b(format) || 
+			if (isDefault || MathUtil.IsNullOrEmpty(format) || 
 						format.Equals("{value}")) {
 				string text = Formatter.Format(isDefault ? "@" : null, value);
 				if (text[0] != '-') {
@@ -1792,7 +1792,7 @@ namespace ChartDirector
 				} else if (tag.Equals("label")) {
 					template.ReplaceCurrentTag(FormatTickLabel(param, value));
 				} else {
-					Chart.formatCustomAttr(template, Formatter, 0, (int)MathUtil.g(value), 
+					Chart.formatCustomAttr(template, Formatter, 0, (int)MathUtil.Round(value), 
 						tag);
 				}
 			}
@@ -1806,9 +1806,9 @@ namespace ChartDirector
 				return (string)null;
 			}
 			string label;
-			if (MathUtil.b(format)) {
+			if (MathUtil.IsNullOrEmpty(format)) {
 				label = tick.GetText();
-				if (MathUtil.b(label)) {
+				if (MathUtil.IsNullOrEmpty(label)) {
 					double value = tick.GetValue();
 					if (value != NoValue) {
 						if (ImageMapUtil.b(value)) {
@@ -1846,13 +1846,13 @@ namespace ChartDirector
 				}
 				return false;
 			}
-			if (MathUtil.b(-2.147483647e+09, interval, 2.147483647e+09) && 
+			if (MathUtil.IsBetween(-2.147483647e+09, interval, 2.147483647e+09) && 
 					Math.Floor(interval) == interval) {
 				return value % interval == 0;
 			}
 			double remainder = Math.Abs(value) % Math.Abs(interval);
 			double tolerance = interval / 1E+08;
-			if (MathUtil.b(tolerance, remainder, interval - 
+			if (MathUtil.IsBetween(tolerance, remainder, interval - 
 				tolerance)) {
 				return false;
 			}
@@ -1897,7 +1897,7 @@ namespace ChartDirector
 			int[] formatIndex = new int[values.Length];
 			bool[] covered = new bool[values.Length];
 			bool[] active = new bool[formatRules.Count];
-			MathUtil.a<int>(formatIndex, -1);
+			MathUtil.Fill<int>(formatIndex, -1);
 			bool condition = true;
 			for (int i = 0; i < formatRules.Count; i++) {
 				FormatRule rule = formatRules[i];
@@ -1916,7 +1916,7 @@ namespace ChartDirector
 					}
 				} else {
 					active[i] = condition;
-					if (condition && !MathUtil.b(rule.Format)) {
+					if (condition && !MathUtil.IsNullOrEmpty(rule.Format)) {
 						double[] filtered = ChartDirector.Chart.FilterValues(rule.Filter, values);
 						if (filtered == null) {
 							filtered = values;
@@ -1936,7 +1936,7 @@ namespace ChartDirector
 									formatIndex[j] = int.MaxValue;
 								} else {
 									formatIndex[j] = i;
-									MathUtil.a<bool>(covered, start, end, true);
+									MathUtil.Fill<bool>(covered, start, end, true);
 								}
 							}
 						}

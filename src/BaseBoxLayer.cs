@@ -123,8 +123,8 @@ namespace ChartDirector
             int r4 = radius4;
             if (OwnerChart.xAxis().IsReversedRange())
             {
-                MathUtil.a(ref r1, ref r2);
-                MathUtil.a(ref r4, ref r3);
+                MathUtil.Swap(ref r1, ref r2);
+                MathUtil.Swap(ref r4, ref r3);
             }
 
             computeBoxWidth();
@@ -306,8 +306,8 @@ namespace ChartDirector
             {
                 if (swapXY)
                 {
-                    MathUtil.a(ref x0, ref y0);
-                    MathUtil.a(ref x1, ref y1);
+                    MathUtil.Swap(ref x0, ref y0);
+                    MathUtil.Swap(ref x1, ref y1);
                 }
                 drawArea.line(x0, y0, x1, y1, color, width);
                 UpdateBounds(x0, y0);
@@ -342,14 +342,14 @@ namespace ChartDirector
 
                 if ((y0 > y1) ^ swapXY)
                 {
-                    MathUtil.a(ref r1, ref r4);
-                    MathUtil.a(ref r2, ref r3);
+                    MathUtil.Swap(ref r1, ref r4);
+                    MathUtil.Swap(ref r2, ref r3);
                 }
                 if (swapXY)
                 {
-                    MathUtil.a(ref x0, ref y0);
-                    MathUtil.a(ref x1, ref y1);
-                    MathUtil.a(ref r1, ref r3);
+                    MathUtil.Swap(ref x0, ref y0);
+                    MathUtil.Swap(ref x1, ref y1);
+                    MathUtil.Swap(ref r1, ref r3);
                 }
 
                 if (effect != 0)
@@ -375,10 +375,10 @@ namespace ChartDirector
                         if (x0 != x1 && y0 != y1)
                         {
                             // enlarge the box by one pixel to cover the omitted edge
-                            x0 += MathUtil.d(x0 - x1);
-                            x1 += MathUtil.d(x1 - x0);
-                            y0 += MathUtil.d(y0 - y1);
-                            y1 += MathUtil.d(y1 - y0);
+                            x0 += MathUtil.Sign(x0 - x1);
+                            x1 += MathUtil.Sign(x1 - x0);
+                            y0 += MathUtil.Sign(y0 - y1);
+                            y1 += MathUtil.Sign(y1 - y0);
                             edgeColor = Chart.Transparent;
                             if (r1 > 0)
                                 r1++;

@@ -30,8 +30,8 @@ namespace ChartDirector
         public virtual void setBoxColors(int[] colors, string[] names)
         {
             alignmentStyle = true ;
-            boxColor = MathUtil.a(colors) ;
-            boxUrl = MathUtil.a(names) ;
+            boxColor = MathUtil.CloneArray(colors) ;
+            boxUrl = MathUtil.CloneArray(names) ;
         }
 
         /// <ignore></ignore>
@@ -68,13 +68,13 @@ namespace ChartDirector
             if (a == null)
             {
                 a = new int[len] ;
-                MathUtil.a(a, value) ;
+                MathUtil.Fill(a, value) ;
                 return a ;
             }
             if ( a.Length > len )
                 return a ;
             int[ ] b = new int[len] ;
-            MathUtil.a(b, a.Length, b.Length, value) ;
+            MathUtil.Fill(b, a.Length, b.Length, value) ;
             Array.Copy(a, 0, b, 0, a.Length) ; 
             return b ;
         }

@@ -198,7 +198,7 @@ namespace ChartDirector
             {
                 ChartPoint delta = charts[i];
                 String s = delta.Chart.getHTMLImageMap(url, queryFormat, extraAttr, offsetX + delta.X, offsetY + delta.Y);
-                if (!(MathUtil.b(s)))
+                if (!(MathUtil.IsNullOrEmpty(s)))
                     ret.Append(s);
             }
 

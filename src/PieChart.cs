@@ -284,7 +284,7 @@ namespace ChartDirector
                 for (int i = 0; i < data.Length; ++i)
                 {
                     Sector s = sectors[i];
-                    if ((data[i] != NoValue) && !MathUtil.b(s.Text))
+                    if ((data[i] != NoValue) && !MathUtil.IsNullOrEmpty(s.Text))
                         legendBox.AddEntry((i + 1) * 10000, new PieTextResolver(this, i), s.FillColor);
                 }
             }
@@ -309,9 +309,9 @@ namespace ChartDirector
             int depth = !is3D ? 0 : ((depth3D < 0) ? pieRadius / 5 : depth3D);
             double angle = (viewAngle3D < 0) ? 45 : viewAngle3D;
             int radiusX = pieRadius;
-            int radiusY = (!is3D || shadowMode) ? pieRadius : (int)MathUtil.g(pieRadius * Math.Cos(angle * Math.PI / 180));
+            int radiusY = (!is3D || shadowMode) ? pieRadius : (int)MathUtil.Round(pieRadius * Math.Cos(angle * Math.PI / 180));
             int innerRadiusX = pieInnerRadius;
-            int innerRadiusY = (radiusX == 0) ? 0 : (int)MathUtil.g((double)pieInnerRadius * radiusY / radiusX);
+            int innerRadiusY = (radiusX == 0) ? 0 : (int)MathUtil.Round((double)pieInnerRadius * radiusY / radiusX);
 
             // The depth goes downwards from the top surface. The sides seen are those facing the
             // viewAngle, which is the bottom of the pie, or the lower right in shadow mode.
@@ -457,7 +457,7 @@ namespace ChartDirector
                 else if (field.Equals("percent"))
                 {
                     string percentFormat = p.GetValue();
-                    if (MathUtil.b(percentFormat))
+                    if (MathUtil.IsNullOrEmpty(percentFormat))
                         percentFormat = "2";
                     p.ReplaceCurrentTag(numberFormat.Format(percentFormat, Math.Abs(value) * 100 / totalValue));
                 }

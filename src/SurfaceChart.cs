@@ -479,14 +479,14 @@ namespace ChartDirector
         /// </summary>
         public virtual void setData(double[] xData, double[] yData, double[] zData, double[] cData)
         {
-            m_xData = MathUtil.c(MathUtil.a<double>(xData), 1.7e+308);
-            m_yData = MathUtil.c(MathUtil.a<double>(yData), 1.7e+308);
-            m_zData = MathUtil.c(MathUtil.a<double>(zData), 1.7e+308);
+            m_xData = MathUtil.c(MathUtil.CloneArray<double>(xData), 1.7e+308);
+            m_yData = MathUtil.c(MathUtil.CloneArray<double>(yData), 1.7e+308);
+            m_zData = MathUtil.c(MathUtil.CloneArray<double>(zData), 1.7e+308);
             m_cData = null;
 
-            if (MathUtil.a((Array)cData) > 0)
+            if (MathUtil.ArrayLength((Array)cData) > 0)
             {
-                m_cData = MathUtil.a<double>(cData, MathUtil.a((Array)zData), true);
+                m_cData = MathUtil.a<double>(cData, MathUtil.ArrayLength((Array)zData), true);
 
                 for (int i = 0; i < m_cData.Length; i++)
                 {
@@ -549,9 +549,9 @@ namespace ChartDirector
         {
             m_points = null;
 
-            int y_size = MathUtil.a((Array)m_yData);
-            int z_size = MathUtil.a((Array)m_zData);
-            int x_size = MathUtil.a((Array)m_xData);
+            int y_size = MathUtil.ArrayLength((Array)m_yData);
+            int z_size = MathUtil.ArrayLength((Array)m_zData);
+            int x_size = MathUtil.ArrayLength((Array)m_xData);
 
             if (((x_size < 2) && (y_size < 2)) || (z_size < 3))
                 return;
@@ -621,9 +621,9 @@ namespace ChartDirector
 
                 normalizeData();
 
-                y_size = MathUtil.a((Array)m_yData);
-                z_size = MathUtil.a((Array)m_zData);
-                x_size = MathUtil.a((Array)m_xData);
+                y_size = MathUtil.ArrayLength((Array)m_yData);
+                z_size = MathUtil.ArrayLength((Array)m_zData);
+                x_size = MathUtil.ArrayLength((Array)m_xData);
                 if ((x_size < 2) || (y_size < 2) || (z_size < 3))
                     return;
                 need_interpolation = Array.IndexOf(m_zData, 1.7e+308) != -1;
@@ -634,12 +634,12 @@ namespace ChartDirector
                 if (m_xSamples > 1)
                     x_size = m_xSamples;
                 else if (sample_over_range)
-                    x_size = MathUtil.c(2, PlotWidth / 8, MaxSmoothResolution);
+                    x_size = MathUtil.Clamp(2, PlotWidth / 8, MaxSmoothResolution);
 
                 if (m_ySamples > 1)
                     y_size = m_ySamples;
                 else if (sample_over_range)
-                    y_size = MathUtil.c(2, PlotDepth / 8, MaxSmoothResolution);
+                    y_size = MathUtil.Clamp(2, PlotDepth / 8, MaxSmoothResolution);
 
                 // Interpolate the data set onto the sample grid
                 double[] new_z_buf = new double[x_size * y_size];
@@ -668,7 +668,7 @@ namespace ChartDirector
             zAxis().RefreshLabels(zMin, zMax);
 
             // Calculate the color range
-            bool hasColor = (MathUtil.a((Array)m_cData) > 0);
+            bool hasColor = (MathUtil.ArrayLength((Array)m_cData) > 0);
             if (hasColor) {
                 double colorMin = ArrayMath.MinOf(m_cData);
                 double colorMax = ArrayMath.MaxOf(m_cData);
@@ -691,7 +691,7 @@ namespace ChartDirector
                 for (int i = 0; i < m_zData.Length; ++i) {
                     double v = m_zData[i];
                     if (v != 1.7e+308)
-                        m_zData[i] = MathUtil.c(new_z_min, v, new_z_max);
+                        m_zData[i] = MathUtil.Clamp(new_z_min, v, new_z_max);
                 }
             }
 
@@ -707,8 +707,8 @@ namespace ChartDirector
                     int index2 = (y_size - i - 1) * x_size;
                     for (int j = 0; j < x_size; ++j) {
                         if (hasColor)
-                            MathUtil.a<double>(ref m_cData[index1], ref m_cData[index2]);
-                        MathUtil.a<double>(ref m_zData[index1++], ref m_zData[index2++]);
+                            MathUtil.Swap<double>(ref m_cData[index1], ref m_cData[index2]);
+                        MathUtil.Swap<double>(ref m_zData[index1++], ref m_zData[index2++]);
                     }
                 }
             }
@@ -750,8 +750,8 @@ namespace ChartDirector
             m_viewCenterZ = center.Z + PlotDepth / 2d;
 
             // Sort the cells by distance from the viewer, from back to front
-            double center_x = MathUtil.c(0d, m_viewCenterX, (double)PlotWidth);
-            double center_y = MathUtil.c(0d, m_viewCenterZ, (double)PlotDepth);
+            double center_x = MathUtil.Clamp(0d, m_viewCenterX, (double)PlotWidth);
+            double center_y = MathUtil.Clamp(0d, m_viewCenterZ, (double)PlotDepth);
             int x_offset = nearSideOffset(m_xCoor, center_x);
             int y_offset = nearSideOffset(m_yCoor, center_y);
             m_cellOrder = new long[x_size_minus_1 * y_size_minus_1];
@@ -766,7 +766,7 @@ namespace ChartDirector
                         // The squared distance is sufficient for sorting.
                         double dx = center_x - m_xCoor[x_index + x_offset];
                         double dy = center_y - m_yCoor[y_index + y_offset];
-                        long dist = (long)MathUtil.g(dx * dx + dy * dy);
+                        long dist = (long)MathUtil.Round(dx * dx + dy * dy);
 
                         // Merge the distance, x index and y index into a sortable key
                         m_cellOrder[y_index * x_size_minus_1 + x_index] = (dist << 32) | (uint)(x_index << 16) | (uint)y_index;
@@ -790,13 +790,13 @@ namespace ChartDirector
             bool useDepth = isVisible(m_majorXGridColor, 1) || isVisible(m_minorXGridColor, 1) || isVisible(m_majorYGridColor, 1) ||
                 isVisible(m_minorYGridColor, 1) || isVisible(m_contourColor, 1) || isVisible(m_minorContourColor, 1) ||
                 hasGridMarks(xAxis()) || hasGridMarks(yAxis()) || hasGridMarks(zAxis()) || m_surfaceLines.Count > 0
-                || ((MathUtil.a((Array)m_cData) > 0) && (isVisible(m_wContourColor, 1) || isVisible(m_minorWContourColor, 1) || hasGridMarks(colorAxis())));
+                || ((MathUtil.ArrayLength((Array)m_cData) > 0) && (isVisible(m_wContourColor, 1) || isVisible(m_minorWContourColor, 1) || hasGridMarks(colorAxis())));
 
             if (useDepth) {
                 primaryDepth = new int[width * height];
                 secondaryDepth = new int[width * height];
                 cellDepth = new int[x_size_minus_1 * y_size_minus_1];
-                MathUtil.a<int>(cellDepth, 2);
+                MathUtil.Fill<int>(cellDepth, 2);
             }
 
             int gridCol = drawArea.getARGBColor(m_xDataGridColor);
@@ -848,7 +848,7 @@ namespace ChartDirector
                 }
             }
 
-            double[] sortZ = ((MathUtil.a((Array)m_cData) > 0) ? m_cData : m_zData);
+            double[] sortZ = ((MathUtil.ArrayLength((Array)m_cData) > 0) ? m_cData : m_zData);
 
             // Scan the sorted cells from far to near, drawing them one by one to render the surface.
             for (int j1 = 0; j1 < m_cellOrder.Length; ++j1) {
@@ -1000,7 +1000,7 @@ namespace ChartDirector
             if (m_cData != null)
                 drawContours(m_points, colorAxis(), m_cData, m_wContourColor, m_minorWContourColor, 1, 1, cellDepth, primaryDepth, secondaryDepth, width);
 
-            if (useDepth && MathUtil.a((Array)m_xCoor) > 0 && MathUtil.a((Array)m_yCoor) > 0) {
+            if (useDepth && MathUtil.ArrayLength((Array)m_xCoor) > 0 && MathUtil.ArrayLength((Array)m_yCoor) > 0) {
                 // Sort the coordinates in ascending order
                 double[] sorted_x = m_xCoor;
                 if (sorted_x[0] > sorted_x[m_xCoor.Length - 1]) {
@@ -1030,7 +1030,7 @@ namespace ChartDirector
         /// is not on the surface.
         /// </summary>
         public virtual double[] getValuesAtPixel(int pixelX, int pixelY) {
-            if (MathUtil.a((Array)m_cellOrder) <= 0)
+            if (MathUtil.ArrayLength((Array)m_cellOrder) <= 0)
                 return null;
 
             // Scan from the nearest cell to the farthest
@@ -1105,7 +1105,7 @@ namespace ChartDirector
                                     double xx = xAxis().ToValue(x_f * rxs[order[0]] + y_f * rxs[order[1]] + z_f * rxs[order[2]]);
                                     double yy = yAxis().ToValue(PlotDepth - (x_f * rys[order[0]] + y_f * rys[order[1]] + z_f * rys[order[2]]));
                                     double zz = x_f * m_zData[di1] + y_f * m_zData[di2] + z_f * m_zData[di3];
-                                    double cc = MathUtil.a((Array)m_cData) <= 0 ? zz : x_f * m_cData[di1] + y_f * m_cData[di2] + z_f * m_cData[di3];
+                                    double cc = MathUtil.ArrayLength((Array)m_cData) <= 0 ? zz : x_f * m_cData[di1] + y_f * m_cData[di2] + z_f * m_cData[di3];
 
                                     return new double[] { xx, yy, zz, cc };
                                 }
@@ -1244,7 +1244,7 @@ namespace ChartDirector
             if (m_cData != null)
                 drawContours(plane, colorAxis(), m_cData, m_wContourColor, m_minorWContourColor, 1, 1, null, null, null, 0);
 
-            if (MathUtil.a((Array)m_xCoor) > 0 && MathUtil.a((Array)m_yCoor) > 0) {
+            if (MathUtil.ArrayLength((Array)m_xCoor) > 0 && MathUtil.ArrayLength((Array)m_yCoor) > 0) {
                 // Sort the coordinates in ascending order
                 double[] sorted_x = m_xCoor;
                 if (sorted_x[0] > sorted_x[m_xCoor.Length - 1]) {
@@ -1301,7 +1301,7 @@ namespace ChartDirector
         // measured from the next grid line, otherwise 0.
         private int nearSideOffset(double[] coords, double value)
         {
-            if (MathUtil.a((Array)coords) < 2)
+            if (MathUtil.ArrayLength((Array)coords) < 2)
                 return 0;
 
             int nearest = 0;
@@ -1385,18 +1385,18 @@ namespace ChartDirector
         {
             // Sort the points by y
             if (y0 > y1) {
-                MathUtil.a<double>(ref x1, ref x0);
-                MathUtil.a<double>(ref y1, ref y0);
+                MathUtil.Swap<double>(ref x1, ref x0);
+                MathUtil.Swap<double>(ref y1, ref y0);
             }
 
             if (y1 > y2) {
-                MathUtil.a<double>(ref x2, ref x1);
-                MathUtil.a<double>(ref y2, ref y1);
+                MathUtil.Swap<double>(ref x2, ref x1);
+                MathUtil.Swap<double>(ref y2, ref y1);
             }
 
             if (y0 > y1) {
-                MathUtil.a<double>(ref x1, ref x0);
-                MathUtil.a<double>(ref y1, ref y0);
+                MathUtil.Swap<double>(ref x1, ref x0);
+                MathUtil.Swap<double>(ref y1, ref y0);
             }
 
             bool middleOnLeft = ((y1 - y0) * (x2 - x0) >= (x1 - x0) * (y2 - y0));
@@ -1404,11 +1404,11 @@ namespace ChartDirector
             // Inverse slopes of the edges, clipped to +/-10000000.
             double slope01 = (y1 == y0) ? (x1 - x0) * 1000 : (x1 - x0) / (y1 - y0);
             double slope02 = (y2 == y0) ? (x2 - x0) * 1000 : (x2 - x0) / (y2 - y0);
-            slope01 = MathUtil.c(-1e+07, slope01, 1e+07);
-            slope02 = MathUtil.c(-1e+07, slope02, 1e+07);
+            slope01 = MathUtil.Clamp(-1e+07, slope01, 1e+07);
+            slope02 = MathUtil.Clamp(-1e+07, slope02, 1e+07);
 
             if (!middleOnLeft)
-                MathUtil.a<double>(ref slope01, ref slope02);
+                MathUtil.Swap<double>(ref slope01, ref slope02);
 
             int start_index = Math.Max(0, (int)Math.Floor(y0));
             int mid_index = Math.Max(0, (int)Math.Ceiling(y1));
@@ -1422,11 +1422,11 @@ namespace ChartDirector
                     // Switch to the third edge at the middle point
                     if (middleOnLeft) {
                         slope01 = (y2 == y1) ? (x2 - x1) * 1000 : (x2 - x1) / (y2 - y1);
-                        slope01 = MathUtil.c(-1e+07, slope01, 1e+07);
+                        slope01 = MathUtil.Clamp(-1e+07, slope01, 1e+07);
                         min_x = x1 + 0.5 + (line - y1) * slope01;
                     } else {
                         slope02 = (y2 == y1) ? (x2 - x1) * 1000 : (x2 - x1) / (y2 - y1);
-                        slope02 = MathUtil.c(-1e+07, slope02, 1e+07);
+                        slope02 = MathUtil.Clamp(-1e+07, slope02, 1e+07);
                         max_x = x1 + 0.5 + (line - y1) * slope02;
                     }
                 }
@@ -1447,8 +1447,8 @@ namespace ChartDirector
         // or if the pixel is outside the buffer.
         private bool isPixelHidden(int[] depthBuffer, int width, int height, double x, double y, int depth)
         {
-            int int_x = (int)MathUtil.g(x);
-            int int_y = (int)MathUtil.g(y);
+            int int_x = (int)MathUtil.Round(x);
+            int int_y = (int)MathUtil.Round(y);
             if ((int_x < 0) || (int_y < 0) || (int_x >= width) || (int_y >= height))
                 return true;
 
@@ -1498,21 +1498,21 @@ namespace ChartDirector
             if (bufferWidth <= 0)
                 return;
 
-            int height = MathUtil.a((Array)depthBuffer) / bufferWidth;
+            int height = MathUtil.ArrayLength((Array)depthBuffer) / bufferWidth;
             if (height <= 0)
                 return;
 
             // Scan along the direction with the larger delta
             bool swap = Math.Abs(dx) < Math.Abs(dy);
             if (swap) {
-                MathUtil.a<double>(ref x0, ref y0);
-                MathUtil.a<double>(ref x1, ref y1);
-                MathUtil.a<double>(ref dx, ref dy);
+                MathUtil.Swap<double>(ref x0, ref y0);
+                MathUtil.Swap<double>(ref x1, ref y1);
+                MathUtil.Swap<double>(ref dx, ref dy);
             }
 
             if (dx < 0) {
-                MathUtil.a<double>(ref x0, ref x1);
-                MathUtil.a<double>(ref y0, ref y1);
+                MathUtil.Swap<double>(ref x0, ref x1);
+                MathUtil.Swap<double>(ref y0, ref y1);
             }
 
             double slope = dy / dx;
@@ -1546,13 +1546,13 @@ namespace ChartDirector
                     double end_sub_x = (end_x == x1) ? y1 : intercept + slope * end_x;
 
                     if (dx < 0) {
-                        MathUtil.a<double>(ref start_x, ref end_x);
-                        MathUtil.a<double>(ref start_sub_x, ref end_sub_x);
+                        MathUtil.Swap<double>(ref start_x, ref end_x);
+                        MathUtil.Swap<double>(ref start_sub_x, ref end_sub_x);
                     }
 
                     if (swap) {
-                        MathUtil.a<double>(ref start_x, ref start_sub_x);
-                        MathUtil.a<double>(ref end_x, ref end_sub_x);
+                        MathUtil.Swap<double>(ref start_x, ref start_sub_x);
+                        MathUtil.Swap<double>(ref end_x, ref end_sub_x);
                     }
 
                     if (chainer == null)
@@ -1620,9 +1620,9 @@ namespace ChartDirector
                     int depth = cellDepth[xi + yi * (points.Length - 1)];
                     int otherDepth = depth + ((depth & 1) == 0 ? -1 : 1);
                     if (isYAxis) {
-                        MathUtil.a<int>(ref depth, ref otherDepth);
-                        MathUtil.a<int[]>(ref upperBuffer, ref lowerBuffer);
-                        MathUtil.a<Vector3>(ref p2, ref p3);
+                        MathUtil.Swap<int>(ref depth, ref otherDepth);
+                        MathUtil.Swap<int[]>(ref upperBuffer, ref lowerBuffer);
+                        MathUtil.Swap<Vector3>(ref p2, ref p3);
                     }
 
                     if (lowerBuffer != null) {
@@ -1791,7 +1791,7 @@ namespace ChartDirector
                 double[] values = (double[])ticks[0];
                 bool[] isMinorFlags = (bool[])ticks[1];
 
-                if (MathUtil.b((Array)values))
+                if (MathUtil.isEmpty((Array)values))
                     return;
 
                 int majorBackColor = backSideColor(majorColor);
@@ -1835,8 +1835,8 @@ namespace ChartDirector
             frontLines.Clear();
             backLines.Clear();
 
-            int xCount = MathUtil.a((Array)points);
-            int yCount = xCount <= 0 ? 0 : MathUtil.a((Array)points[0]);
+            int xCount = MathUtil.ArrayLength((Array)points);
+            int yCount = xCount <= 0 ? 0 : MathUtil.ArrayLength((Array)points[0]);
 
             for (int x = 0; x < xCount - 1; ++x) {
                 for (int y = 0; y < yCount - 1; ++y) {
@@ -2084,7 +2084,7 @@ namespace ChartDirector
         // Returns the indexes of the valid values, sorted by value
         private int[] sortedValidIndexes(double[] values)
         {
-            int count = MathUtil.a((Array)values) - countNoValue(values);
+            int count = MathUtil.ArrayLength((Array)values) - countNoValue(values);
             if (count == 0)
                 return null;
 
@@ -2104,7 +2104,7 @@ namespace ChartDirector
         // Remove missing x and y values and sort the data by x and y
         private void normalizeData()
         {
-            int zCount = MathUtil.a((Array)m_zData);
+            int zCount = MathUtil.ArrayLength((Array)m_zData);
 
             if (((countNoValue(m_xData) == 0) && isMonotonic(m_xData) && (countNoValue(m_yData) == 0) && isMonotonic(m_yData)) || (zCount == 0))
                 return;
@@ -2112,7 +2112,7 @@ namespace ChartDirector
             int[] idx_x = sortedValidIndexes(m_xData);
             int[] idx_y = sortedValidIndexes(m_yData);
 
-            if ((MathUtil.a((Array)idx_x) == 0) || (MathUtil.a((Array)idx_y) == 0)) {
+            if ((MathUtil.ArrayLength((Array)idx_x) == 0) || (MathUtil.ArrayLength((Array)idx_y) == 0)) {
                 // The data set is empty.
                 m_xData = null;
                 m_yData = null;
@@ -2121,7 +2121,7 @@ namespace ChartDirector
                 return;
             }
 
-            bool hasColor = MathUtil.a((Array)m_cData) > 0;
+            bool hasColor = MathUtil.ArrayLength((Array)m_cData) > 0;
             double[] new_x = new double[idx_x.Length];
             double[] new_y = new double[idx_y.Length];
             double[] new_z = new double[idx_x.Length * idx_y.Length];
@@ -2151,7 +2151,7 @@ namespace ChartDirector
         // Interpolate the data onto a regular grid
         private bool smoothSurface(double[] grid, int columns, int scale)
         {
-            if ((MathUtil.a((Array)m_xData) == 0) || (MathUtil.a((Array)m_yData) == 0) || (MathUtil.a((Array)m_zData) == 0) || (MathUtil.a((Array)grid) == 0) || (columns == 0))
+            if ((MathUtil.ArrayLength((Array)m_xData) == 0) || (MathUtil.ArrayLength((Array)m_yData) == 0) || (MathUtil.ArrayLength((Array)m_zData) == 0) || (MathUtil.ArrayLength((Array)grid) == 0) || (columns == 0))
                 return false;
 
             int rows = grid.Length / columns;
@@ -2177,10 +2177,10 @@ namespace ChartDirector
             double yMin = Math.Min(OrgMinY, OrgMaxY);
 
             // Erase the grid to undefined
-            MathUtil.a<double>(grid, 1.7e+308);
-            bool hasColor = MathUtil.a((Array)m_cData) > 0;
+            MathUtil.Fill<double>(grid, 1.7e+308);
+            bool hasColor = MathUtil.ArrayLength((Array)m_cData) > 0;
 
-            if ((long)MathUtil.a((Array)m_xData) * m_yData.Length > m_zData.Length) {
+            if ((long)MathUtil.ArrayLength((Array)m_xData) * m_yData.Length > m_zData.Length) {
                 // Scattered data - the x, y and z arrays are point lists
                 int fieldSize = Math.Min(m_xData.Length, Math.Min(m_yData.Length, m_zData.Length));
                 int[] x_index = new int[fieldSize];
@@ -2189,8 +2189,8 @@ namespace ChartDirector
                 int index = 0;
                 for (int i = 0; i < fieldSize; ++i) {
                     if ((m_xData[i] != 1.7e+308) && (m_yData[i] != 1.7e+308) && (m_zData[i] != 1.7e+308)) {
-                        x_index[index] = (int)MathUtil.g(xScale * (xAxis().ToCoordinate(m_xData[i]) - xMin));
-                        y_index[index] = (int)MathUtil.g(yScale * (yAxis().ToCoordinate(m_yData[i]) - yMin));
+                        x_index[index] = (int)MathUtil.Round(xScale * (xAxis().ToCoordinate(m_xData[i]) - xMin));
+                        y_index[index] = (int)MathUtil.Round(yScale * (yAxis().ToCoordinate(m_yData[i]) - yMin));
                         z_value[index] = m_zData[i];
                         ++index;
                     }
@@ -2212,10 +2212,10 @@ namespace ChartDirector
                 int[] x_index = new int[x_size];
                 int[] y_index = new int[y_size];
                 for (int x = 0; x < x_size; ++x)
-                    x_index[x] = (int)MathUtil.g(xScale * (xAxis().ToCoordinate(m_xData[x]) - xMin));
+                    x_index[x] = (int)MathUtil.Round(xScale * (xAxis().ToCoordinate(m_xData[x]) - xMin));
 
                 for (int y = 0; y < y_size; ++y)
-                    y_index[y] = (int)MathUtil.g(yScale * (yAxis().ToCoordinate(m_yData[y]) - yMin));
+                    y_index[y] = (int)MathUtil.Round(yScale * (yAxis().ToCoordinate(m_yData[y]) - yMin));
 
                 int undefined_count = countNoValue(m_zData);
                 if (undefined_count > 0) {
@@ -2321,7 +2321,7 @@ namespace ChartDirector
             if (isConstant) {
                 if (alpha == 1)
                     return minColor;
-                return DrawArea.ScaleColorBrightness(minColor, (int)MathUtil.g(alpha * 1024));
+                return DrawArea.ScaleColorBrightness(minColor, (int)MathUtil.Round(alpha * 1024));
             }
 
             if (absDx >= absDy) {
@@ -2384,11 +2384,11 @@ namespace ChartDirector
             if (Math.Abs(det) < 1e-09) {
                 // Degenerated triangle - widen it slightly
                 if (Math.Abs(ax) + Math.Abs(bx) > Math.Abs(ay) + Math.Abs(by)) {
-                    ay += MathUtil.d(bx) * 0.2;
-                    by -= MathUtil.d(ax) * 0.2;
+                    ay += MathUtil.Sign(bx) * 0.2;
+                    by -= MathUtil.Sign(ax) * 0.2;
                 } else {
-                    ax += MathUtil.d(by) * 0.2;
-                    bx -= MathUtil.d(ay) * 0.2;
+                    ax += MathUtil.Sign(by) * 0.2;
+                    bx -= MathUtil.Sign(ay) * 0.2;
                 }
 
                 det = ax * by - bx * ay;
@@ -2508,13 +2508,13 @@ namespace ChartDirector
 
             // Move the vertex on its own side of the contour to the first position
             if (sign1 != sum) {
-                MathUtil.a<double>(ref x0, ref x1);
-                MathUtil.a<double>(ref y0, ref y1);
-                MathUtil.a<double>(ref d0, ref d1);
+                MathUtil.Swap<double>(ref x0, ref x1);
+                MathUtil.Swap<double>(ref y0, ref y1);
+                MathUtil.Swap<double>(ref d0, ref d1);
             } else if (sign2 != sum) {
-                MathUtil.a<double>(ref x0, ref x2);
-                MathUtil.a<double>(ref y0, ref y2);
-                MathUtil.a<double>(ref d0, ref d2);
+                MathUtil.Swap<double>(ref x0, ref x2);
+                MathUtil.Swap<double>(ref y0, ref y2);
+                MathUtil.Swap<double>(ref d0, ref d2);
             }
 
             double t1 = d0 / (d0 - d1);

@@ -292,13 +292,13 @@ namespace ChartDirector
 		{
 			if (Projector == null)
 				return 0;
-			return (int)MathUtil.g(Projector.MapX(ToProjected(xValue, yValue, zValue).X));
+			return (int)MathUtil.Round(Projector.MapX(ToProjected(xValue, yValue, zValue).X));
 		}
 		public virtual int getYCoor(double xValue, double yValue, double zValue)
 		{
 			if (Projector == null)
 				return 0;
-			return (int)MathUtil.g(Projector.MapY(ToProjected(xValue, yValue, zValue).Y));
+			return (int)MathUtil.Round(Projector.MapY(ToProjected(xValue, yValue, zValue).Y));
 		}
 		internal override void onLayoutLegend()
 		{
@@ -313,7 +313,7 @@ namespace ChartDirector
 			else
 				if (ax == 270)
 					ax = 269.999;
-			Matrix3 ay = new Matrix3().RotateZ(MathUtil.k(- twistAngle)).RotateX(MathUtil.k(- ax)).RotateY(MathUtil.k(- rotationAngle));
+			Matrix3 ay = new Matrix3().RotateZ(MathUtil.toRadians(- twistAngle)).RotateX(MathUtil.toRadians(- ax)).RotateY(MathUtil.toRadians(- rotationAngle));
 			Projector.SetTransform(ay);
 			double az = ComputeFocalDistance();
 			if (az != 0)
@@ -382,8 +382,8 @@ namespace ChartDirector
 			Vector3 xyOffset = xyDepth != 0 ? corner4.Clone().AddScaled(corner5, - 1).Normalize().Scale(xyDepth) : null;
 			Vector3 zxOffset = zxDepth != 0 ? corner4.Clone().AddScaled(corner6, - 1).Normalize().Scale(zxDepth) : null;
 			Vector3 yzOffset = yzDepth != 0 ? corner2.Clone().AddScaled(corner6, - 1).Normalize().Scale(yzDepth) : null;
-			int elevation = (int)MathUtil.c(elevationAngle, 360);
-			bool edgeFirst = elevation < 45 || elevation > 315 || MathUtil.b(135, elevationAngle, 225);
+			int elevation = (int)MathUtil.Mod(elevationAngle, 360);
+			bool edgeFirst = elevation < 45 || elevation > 315 || MathUtil.IsBetween(135, elevationAngle, 225);
 			if (edgeFirst)
 				DrawWallEdges(corner5, corner1, corner3, zxOffset, yzOffset, zxWallColor, yzWallColor, zxYzBrightness);
 			if (corners[nearest ^ 4].Z <= corners[nearest ^ 2].Z)
@@ -620,7 +620,7 @@ namespace ChartDirector
 		}
 		private void DrawPolyline(Vector3[] A_0, int A_1, int A_2)
 		{
-			if (MathUtil.a((Array)A_0) == 0 || A_1 == Chart.Transparent || A_2 <= 0)
+			if (MathUtil.ArrayLength((Array)A_0) == 0 || A_1 == Chart.Transparent || A_2 <= 0)
 				return ;
 			Vector3 ax = Projector.ProjectPoint(A_0[0].Clone());
 			for (int ay = 1; ay < A_0.Length; ++ay)

@@ -108,13 +108,13 @@ namespace ChartDirector.Internal
 		//
 		private string FormatDateTime(string format, double value)
 		{
-			if (MathUtil.b(format) || (value == NoValue))
+			if (MathUtil.IsNullOrEmpty(format) || (value == NoValue))
 				return null;
 
 			StringBuilder buffer = new StringBuilder();
 			long seconds = (long)value;
 			ChartDateTime date = new ChartDateTime(seconds);
-			long fraction = MathUtil.c(0, (int)System.Math.Round((value - seconds) * 10000), 9999);
+			long fraction = MathUtil.Clamp(0, (int)System.Math.Round((value - seconds) * 10000), 9999);
 			int hour = HasUnquotedAmPm(format) ? (date.Hour() + 11) % 12 + 1 : date.Hour();
 			char quote = '\0';
 
@@ -178,7 +178,7 @@ namespace ChartDirector.Internal
 						if (yearRepeat == 0)
 							buffer.Append(MathUtil.a((long)date.Year()));
 						else
-							buffer.Append(MathUtil.a((long)(date.Year() % (int)MathUtil.g(System.Math.Pow(10, (yearRepeat + 1)))), (yearRepeat + 1)));
+							buffer.Append(MathUtil.a((long)(date.Year() % (int)MathUtil.Round(System.Math.Pow(10, (yearRepeat + 1)))), (yearRepeat + 1)));
 						pos += yearRepeat;
 						break;
 					case 'w':
@@ -216,7 +216,7 @@ namespace ChartDirector.Internal
 			char prefix = '\0';
 			bool negative;
 
-			if (!(MathUtil.b(format)))
+			if (!(MathUtil.IsNullOrEmpty(format)))
 			{
 				char c = format[0];
 				char ch;
@@ -335,7 +335,7 @@ namespace ChartDirector.Internal
 					trimZeros = true;
 					if (precision < 0)
 						precision = 3;
-					precision = MathUtil.c(0, precision - exponent, precision);
+					precision = MathUtil.Clamp(0, precision - exponent, precision);
 					break;
 				}
 
@@ -403,8 +403,8 @@ namespace ChartDirector.Internal
 			if (((precision > 0) && ((!trimZeros) || (fracPart > 0))) || ((precision < 0) && (fracPart > 0)))
 			{
 				int digits = (precision > 0) ? precision : 6;
-				long scale = (long)MathUtil.g(System.Math.Pow(10.0, digits));
-				string fraction = MathUtil.a((long)MathUtil.g(fracPart * scale) % scale, digits);
+				long scale = (long)MathUtil.Round(System.Math.Pow(10.0, digits));
+				string fraction = MathUtil.a((long)MathUtil.Round(fracPart * scale) % scale, digits);
 
 				if ((precision < 0) || trimZeros)
 				{
@@ -480,10 +480,10 @@ namespace ChartDirector.Internal
 		//
 		internal string Format(string format, double value)
 		{
-			bool raw = (!MathUtil.b(format)) && ((format[0]) == RawFormatMarker);
+			bool raw = (!MathUtil.IsNullOrEmpty(format)) && ((format[0]) == RawFormatMarker);
 			if (raw)
 				format = format.Substring(1);
-			char first = MathUtil.b(format) ? '\0' : format[0];
+			char first = MathUtil.IsNullOrEmpty(format) ? '\0' : format[0];
 
 			if ((NumberFormatOperators.IndexOf(first) == -1) && (((first >= 'A') && (first <= 'Z')) || ((first >= 'a') && (first <= 'z'))))
 				return FormatDateTime(format, value);

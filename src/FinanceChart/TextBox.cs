@@ -139,7 +139,7 @@ namespace ChartDirector
 
 			int bgColor = getRaisedEffect();
 			// the sign of the raised effect gives its direction
-			int dir = MathUtil.d((double)bgColor);
+			int dir = MathUtil.Sign((double)bgColor);
 			bgColor = System.Math.Abs(bgColor);
 			// lower 12 bits amount contain the raised effect level
 			int raisedLevel = bgColor & 0xFFF;

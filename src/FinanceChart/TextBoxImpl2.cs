@@ -163,7 +163,7 @@ namespace ChartDirector
 		//
 		public override void setFontAngle(double angle, bool vertical)
 		{
-			fontAngle = MathUtil.c(angle, 360.0);
+			fontAngle = MathUtil.Mod(angle, 360.0);
 			this.vertical = vertical;
 			invalidate();
 		}
@@ -481,7 +481,7 @@ namespace ChartDirector
 				return null;
 
 			double angle = getTextAngle();
-			if (!MathUtil.b(10, angle % 90, 80) || IsEmpty())
+			if (!MathUtil.IsBetween(10, angle % 90, 80) || IsEmpty())
 			{
 				int boxLeft = getLeftX();
 				int boxTop = getTopY();
@@ -489,7 +489,7 @@ namespace ChartDirector
 			}
 
 			// Rotated Text
-			double radians = MathUtil.k(angle);
+			double radians = MathUtil.toRadians(angle);
 			double cos = System.Math.Cos(radians);
 			double sin = System.Math.Sin(radians);
 			int left = GetAdjustedLeftMargin();
@@ -508,21 +508,21 @@ namespace ChartDirector
 			double dy0;
 			double dx1;
 			double dy1;
-			if (MathUtil.b(0, angle, 90))
+			if (MathUtil.IsBetween(0, angle, 90))
 			{
 				dx0 = 0;
 				dy0 = lineSin;
 				dx1 = lineCos;
 				dy1 = 0;
 			}
-			else if (MathUtil.b(90, angle, 180))
+			else if (MathUtil.IsBetween(90, angle, 180))
 			{
 				dx0 = lineCos;
 				dy0 = textHeight;
 				dx1 = 0;
 				dy1 = textHeight - lineSin;
 			}
-			else if (MathUtil.b(180, angle, 270))
+			else if (MathUtil.IsBetween(180, angle, 270))
 			{
 				dx0 = textWidth;
 				dy0 = textHeight - lineSin;
@@ -537,14 +537,14 @@ namespace ChartDirector
 				dy1 = lineSin;
 			}
 			return new int[] {
-				(int) MathUtil.g(textX - left * cos - top * sin + dx0),
-				(int) MathUtil.g(textY + left * sin - top * cos + dy0),
-				(int) MathUtil.g(textX + right * cos - top * sin + dx1),
-				(int) MathUtil.g(textY - right * sin - top * cos + dy1),
-				(int) MathUtil.g(textX + right * cos + bottom * sin + textWidth - dx0),
-				(int) MathUtil.g(textY - right * sin + bottom * cos + textHeight - dy0),
-				(int) MathUtil.g(textX - left * cos + bottom * sin + textWidth - dx1),
-				(int) MathUtil.g(textY + left * sin + bottom * cos + textHeight - dy1)
+				(int) MathUtil.Round(textX - left * cos - top * sin + dx0),
+				(int) MathUtil.Round(textY + left * sin - top * cos + dy0),
+				(int) MathUtil.Round(textX + right * cos - top * sin + dx1),
+				(int) MathUtil.Round(textY - right * sin - top * cos + dy1),
+				(int) MathUtil.Round(textX + right * cos + bottom * sin + textWidth - dx0),
+				(int) MathUtil.Round(textY - right * sin + bottom * cos + textHeight - dy0),
+				(int) MathUtil.Round(textX - left * cos + bottom * sin + textWidth - dx1),
+				(int) MathUtil.Round(textY + left * sin + bottom * cos + textHeight - dy1)
 			};
 		}
 
@@ -658,7 +658,7 @@ namespace ChartDirector
 		//
 		internal bool IsEmpty()
 		{
-			return MathUtil.b(getText()) || (drawArea == null);
+			return MathUtil.IsNullOrEmpty(getText()) || (drawArea == null);
 		}
 
 		//

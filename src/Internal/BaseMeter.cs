@@ -207,7 +207,7 @@ namespace ChartDirector
             MaxValue = upperLimit;
             Labels.Clear();
             if (labels != null) {
-                if (MathUtil.b(formatString))
+                if (MathUtil.IsNullOrEmpty(formatString))
                     formatString = "{value}";
 
                 double spacing = (upperLimit - lowerLimit) / Math.Max(1, (isCircular() ? labels.Length :
@@ -282,7 +282,7 @@ namespace ChartDirector
         //
         public virtual void addLabel(double pos, string label)
         {
-            if (MathUtil.b(label))
+            if (MathUtil.IsNullOrEmpty(label))
                 Labels.Remove(pos);
             else
                 Labels[pos] = label;
@@ -298,7 +298,7 @@ namespace ChartDirector
         //
         public virtual string getLabel(double i)
         {
-            return MathUtil.a<double, string>(Labels, i, null);
+            return MathUtil.lookupValue<double, string>(Labels, i, null);
         }
 
 
@@ -427,7 +427,7 @@ namespace ChartDirector
         //
         public virtual void setTickLength(int majorLen, int minorLen)
         {
-            setTickLength(majorLen, minorLen, (int)MathUtil.g(minorLen * 0.5));
+            setTickLength(majorLen, minorLen, (int)MathUtil.Round(minorLen * 0.5));
         }
 
 
@@ -437,7 +437,7 @@ namespace ChartDirector
         //
         public virtual void setTickLength(int majorLen)
         {
-            setTickLength(majorLen, (int)MathUtil.g(majorLen * 0.6), (int)MathUtil.g(majorLen * 0.3));
+            setTickLength(majorLen, (int)MathUtil.Round(majorLen * 0.6), (int)MathUtil.Round(majorLen * 0.3));
         }
 
 
@@ -609,7 +609,7 @@ namespace ChartDirector
         //
         public virtual int getCoor(double v)
         {
-            return (int)MathUtil.g(getExactCoor(v));
+            return (int)MathUtil.Round(getExactCoor(v));
         }
 
 
@@ -661,7 +661,7 @@ namespace ChartDirector
             {
                 string label = getLabel(labelPos[i]);
 
-                if (!MathUtil.b(label))
+                if (!MathUtil.IsNullOrEmpty(label))
                 {
                     char first = label[0];
                     if (first == '-')
@@ -675,7 +675,7 @@ namespace ChartDirector
                         first = label[1];
                     label = label.Substring((first == '-' || first == '~' || first == ':') ? 1 : 0);
 
-                    if (!MathUtil.b(label))
+                    if (!MathUtil.IsNullOrEmpty(label))
                     {
                         TextBoxImpl t = (TextBoxImpl)LabelStyle.Clone();
                         t.Text = format(label, labelPos[i]);
@@ -692,7 +692,7 @@ namespace ChartDirector
             if (formatString.Equals("^"))
             {
                 formatString = LabelStyle.Text;
-                if (MathUtil.b(formatString))
+                if (MathUtil.IsNullOrEmpty(formatString))
                     formatString = "{value}";
             }
 

@@ -26,7 +26,6 @@ namespace ChartDirector.Internal
 
         private int level;
         private bool noHeader;
-        private Mode strategy;
 
         private MemoryStream pending = new MemoryStream();
         private int pendingPos;
@@ -46,7 +45,6 @@ namespace ChartDirector.Internal
         {
             this.level = level;
             this.noHeader = noHeader;
-            this.strategy = Mode.Standard;
         }
 
         // Sets the compression level. It applies to a compressor that has not received input yet.
@@ -56,10 +54,9 @@ namespace ChartDirector.Internal
         }
 
         // Sets the strategy (Standard, or Alternate for filtered data such as palette images). The
-        // framework's DeflateStream chooses its strategy itself, so this is only recorded.
+        // framework's DeflateStream chooses its strategy itself, so the setting has no effect.
         internal void a(Mode strategy)
         {
-            this.strategy = strategy;
         }
 
         // Compresses the data

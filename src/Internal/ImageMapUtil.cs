@@ -255,12 +255,7 @@ namespace ChartDirector.Internal
         //
         internal static double d(double angle)
         {
-            angle %= TwoPI;
-            if (angle < 0)
-            {
-                angle += TwoPI;
-            }
-            return angle;
+            return MathUtil.Mod(angle, TwoPI);
         }
 
         //

@@ -17,7 +17,7 @@ namespace ChartDirector.Internal
         //
 
         // Swaps two variables.
-        internal static void a<T>(ref T x, ref T y)
+        internal static void Swap<T>(ref T x, ref T y)
         {
             T temp = x;
             x = y;
@@ -25,19 +25,19 @@ namespace ChartDirector.Internal
         }
 
         // The length of an array, 0 for null.
-        internal static int a(Array array)
+        internal static int ArrayLength(Array array)
         {
             return (array == null) ? 0 : array.Length;
         }
 
         // Whether the array is null or has no elements.
-        internal static bool b(Array array)
+        internal static bool isEmpty(Array array)
         {
             return (array == null) || (array.Length == 0);
         }
 
         // A copy of an array (null stays null).
-        internal static T[] a<T>(T[] array)
+        internal static T[] CloneArray<T>(T[] array)
         {
             return (array == null) ? null : (T[])array.Clone();
         }
@@ -59,13 +59,13 @@ namespace ChartDirector.Internal
         }
 
         // Fills the whole array with a value.
-        internal static void a<T>(T[] array, T value)
+        internal static void Fill<T>(T[] array, T value)
         {
-            a(array, 0, array.Length, value);
+            Fill(array, 0, array.Length, value);
         }
 
         // Fills the elements from start (inclusive) to end (exclusive) with a value.
-        internal static void a<T>(T[] array, int start, int end, T value)
+        internal static void Fill<T>(T[] array, int start, int end, T value)
         {
             for (int i = start; i < end; i++)
             {
@@ -74,9 +74,9 @@ namespace ChartDirector.Internal
         }
 
         // Whether the index is a valid index of the array.
-        internal static bool a(Array array, int index)
+        internal static bool IsValidIndex(Array array, int index)
         {
-            return a(a(array), index);
+            return a(ArrayLength(array), index);
         }
 
         // Whether the index is in the range 0 to count - 1.
@@ -86,13 +86,13 @@ namespace ChartDirector.Internal
         }
 
         // The element at the index, or the default value if the array is null or the index is out of range.
-        internal static T a<T>(T[] array, int index, T defaultValue)
+        internal static T get<T>(T[] array, int index, T defaultValue)
         {
-            return a((Array)array, index) ? array[index] : defaultValue;
+            return IsValidIndex((Array)array, index) ? array[index] : defaultValue;
         }
 
         // The value stored under the key, or the default value if there is none.
-        internal static V a<K, V>(IDictionary<K, V> map, K key, V defaultValue)
+        internal static V lookupValue<K, V>(IDictionary<K, V> map, K key, V defaultValue)
         {
             V value;
             return ((map != null) && map.TryGetValue(key, out value)) ? value : defaultValue;
@@ -139,7 +139,7 @@ namespace ChartDirector.Internal
         // The indexes of the values sorted by value, with the NoValue entries placed first.
         internal static int[] a(double[] values)
         {
-            int[] indexes = new int[a((Array)values)];
+            int[] indexes = new int[ArrayLength((Array)values)];
             for (int i = 0; i < indexes.Length; i++)
             {
                 indexes[i] = i;
@@ -198,7 +198,7 @@ namespace ChartDirector.Internal
         //
 
         // Whether the value is between the two bounds (inclusive, in either order).
-        internal static bool b(double bound1, double value, double bound2)
+        internal static bool IsBetween(double bound1, double value, double bound2)
         {
             return ((bound1 <= value) && (value <= bound2)) || ((bound2 <= value) && (value <= bound1));
         }
@@ -214,13 +214,13 @@ namespace ChartDirector.Internal
         }
 
         // The value limited to the range min to max.
-        internal static int c(int min, int value, int max)
+        internal static int Clamp(int min, int value, int max)
         {
             return (value < min) ? min : ((value > max) ? max : value);
         }
 
         // The value limited to the range min to max.
-        internal static double c(double min, double value, double max)
+        internal static double Clamp(double min, double value, double max)
         {
             return (value < min) ? min : ((value > max) ? max : value);
         }
@@ -228,11 +228,11 @@ namespace ChartDirector.Internal
         // The value limited to the range -limit to limit.
         internal static double e(double value, double limit)
         {
-            return c(-limit, value, limit);
+            return Clamp(-limit, value, limit);
         }
 
         // The remainder of value / modulus, in the range 0 to modulus (e.g. an angle normalized to 0 - 360).
-        internal static double c(double value, double modulus)
+        internal static double Mod(double value, double modulus)
         {
             double result = value % modulus;
             return (result < 0) ? (result + modulus) : result;
@@ -250,7 +250,7 @@ namespace ChartDirector.Internal
         //
 
         // The sign of the value: 1, -1 or 0.
-        internal static int d(double value)
+        internal static int Sign(double value)
         {
             return (value > 0) ? 1 : ((value < 0) ? -1 : 0);
         }
@@ -262,7 +262,7 @@ namespace ChartDirector.Internal
         }
 
         // The value rounded to the nearest integral value (halves round up).
-        internal static double g(double value)
+        internal static double Round(double value)
         {
             return Math.Floor(value + 0.5);
         }
@@ -270,7 +270,7 @@ namespace ChartDirector.Internal
         // The value rounded to the nearest integer (halves round up).
         internal static int f(double value)
         {
-            return (int)(long)g(value);
+            return (int)(long)Round(value);
         }
 
         // The value rounded up to an integral value.
@@ -292,9 +292,9 @@ namespace ChartDirector.Internal
         }
 
         // The value rounded to the nearest multiple of step (unchanged if step is 0).
-        internal static double d(double value, double step)
+        internal static double normalized(double value, double step)
         {
-            return (step == 0) ? value : (g(value / step) * step);
+            return (step == 0) ? value : (Round(value / step) * step);
         }
 
         // Whether the value is an integral multiple of step, within the given tolerance of the ratio
@@ -302,7 +302,7 @@ namespace ChartDirector.Internal
         internal static bool compareDouble(double value, double step, double tolerance)
         {
             double ratio = value / step;
-            return Math.Abs(ratio - g(ratio)) <= tolerance;
+            return Math.Abs(ratio - Round(ratio)) <= tolerance;
         }
 
         // The square root, 0 for values that are not positive (as rounding errors can make them).
@@ -403,7 +403,7 @@ namespace ChartDirector.Internal
         //
 
         // Degrees to radians.
-        internal static double k(double degrees)
+        internal static double toRadians(double degrees)
         {
             return degrees * Math.PI / 180;
         }
@@ -415,21 +415,21 @@ namespace ChartDirector.Internal
         }
 
         // The cosine of an angle in degrees.
-        internal static double h(double degrees)
+        internal static double CosDeg(double degrees)
         {
-            return Math.Cos(k(degrees));
+            return Math.Cos(toRadians(degrees));
         }
 
         // The sine of an angle in degrees.
-        internal static double i(double degrees)
+        internal static double SinDeg(double degrees)
         {
-            return Math.Sin(k(degrees));
+            return Math.Sin(toRadians(degrees));
         }
 
         // The angle (0 - 360 degrees) of the direction (x, y), measured from the y axis towards the x axis.
         internal static double h(double x, double y)
         {
-            return c(j(Math.Atan2(x, y)), 360);
+            return Mod(j(Math.Atan2(x, y)), 360);
         }
 
         //
@@ -437,7 +437,7 @@ namespace ChartDirector.Internal
         //
 
         // Whether the text is null or empty.
-        internal static bool b(string text)
+        internal static bool IsNullOrEmpty(string text)
         {
             return (text == null) || (text.Length == 0);
         }
@@ -465,7 +465,7 @@ namespace ChartDirector.Internal
             if (decimals < 0)
             {
                 double unit = Math.Pow(10, -decimals);
-                value = g(value / unit) * unit;
+                value = Round(value / unit) * unit;
                 decimals = 0;
             }
             string text = value.ToString("F" + decimals, CultureInfo.InvariantCulture);

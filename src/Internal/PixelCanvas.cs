@@ -75,9 +75,6 @@ namespace ChartDirector.Internal
         // True if the dynamic colors not defined here are looked up in the parent canvas
         private bool frozen;
 
-        // The last message reported by the command parser
-        private string lastMessage;
-
         // The pending polyline (consecutive segments are drawn as one path, so that the joints are
         // painted once)
         private List<double> linePoints = new List<double>();
@@ -194,10 +191,10 @@ namespace ChartDirector.Internal
             clipBottom = h - 1;
         }
 
-        // Records a message of the command parser (such as an unknown command that is skipped).
+        // A message of the command parser (such as an unknown command that is skipped). A bitmap has
+        // no place to show it, so it is dropped.
         internal void b(string message)
         {
-            lastMessage = message;
         }
 
         // Makes the dynamic colors not defined in this canvas come from the parent canvas, as the
@@ -942,11 +939,6 @@ namespace ChartDirector.Internal
                 count = 0;
                 minX = minY = double.MaxValue;
                 maxX = maxY = double.MinValue;
-            }
-
-            internal bool IsEmpty()
-            {
-                return count == 0;
             }
 
             private void AddEdge(double x0, double y0, double x1, double y1, int g, int sign)
@@ -1778,7 +1770,7 @@ namespace ChartDirector.Internal
         // pattern has 4 bytes: dash, gap, dash, gap (from the high byte). If any of them is zero, it
         // is a single dash and gap.
         //
-        private static double[] DashPattern(int dash)
+        internal static double[] DashPattern(int dash)
         {
             if (dash == 0)
             {
@@ -2145,9 +2137,7 @@ namespace ChartDirector.Internal
             // Adds an arc going clockwise from a start point to an end point on an ellipse.
             internal void a(double cx, double cy, double rx, double ry, double startX, double startY, double endX, double endY, int color)
             {
-                Segments.Add(FlattenArc(cx, cy, rx, ry, PointAngle(cx, cy, rx, ry, startX, startY), PointAngle(cx, cy, rx, ry, endX, endY),
-                    startX, startY, endX, endY));
-                Colors.Add(color);
+                a(cx, cy, rx, ry, PointAngle(cx, cy, rx, ry, startX, startY), PointAngle(cx, cy, rx, ry, endX, endY), startX, startY, endX, endY, color, false);
             }
 
             //
@@ -2187,8 +2177,7 @@ namespace ChartDirector.Internal
             // The angle of a point on an ellipse
             private static double PointAngle(double cx, double cy, double rx, double ry, double x, double y)
             {
-                double angle = Math.Atan2((x - cx) / ((rx == 0) ? 1 : rx), (cy - y) / ((ry == 0) ? 1 : ry)) * 180 / Math.PI;
-                return (angle < 0) ? angle + 360 : angle;
+                return MathUtil.h((x - cx) / ((rx == 0) ? 1 : rx), (cy - y) / ((ry == 0) ? 1 : ry));
             }
 
             // The points of an arc, as (x, y) pairs
@@ -2358,15 +2347,11 @@ namespace ChartDirector.Internal
         {
             if (x0 > x1)
             {
-                double t = x0;
-                x0 = x1;
-                x1 = t;
+                MathUtil.Swap(ref x0, ref x1);
             }
             if (y0 > y1)
             {
-                double t = y0;
-                y0 = y1;
-                y1 = t;
+                MathUtil.Swap(ref y0, ref y1);
             }
             r1 = Math.Max(0, r1);
             r2 = Math.Max(0, r2);
@@ -2388,6 +2373,17 @@ namespace ChartDirector.Internal
                 }
                 return;
             }
+            PathBuilder path = RoundRectPath(x0, y0, x1, y1, r1, r2, r3, r4, c1, c2, c3, c4);
+            PaintPath(path.Segments, path.Colors, fillColor, !uniform || c1 == fillColor || c1 == Transparent, false);
+        }
+
+        //
+        // The path of a rectangle with the corner radii r1 - r4 (top left, top right, bottom right,
+        // bottom left). The top edge and its corners have the color c1, the left edge c2, the bottom
+        // edge and its corners c3, and the right edge c4.
+        //
+        private static PathBuilder RoundRectPath(double x0, double y0, double x1, double y1, int r1, int r2, int r3, int r4, int c1, int c2, int c3, int c4)
+        {
             PathBuilder path = new PathBuilder();
             path.a(x0, y1 - r4, x0, y0 + r1, c2, true);
             if (r1 > 0)
@@ -2409,7 +2405,7 @@ namespace ChartDirector.Internal
             {
                 path.a(x0 + r4, y1 - r4, r4, r4, x0 + r4, y1, x0, y1 - r4, c3);
             }
-            PaintPath(path.Segments, path.Colors, fillColor, !uniform || c1 == fillColor || c1 == Transparent, false);
+            return path;
         }
 
         //
@@ -2719,31 +2715,7 @@ namespace ChartDirector.Internal
         internal void b(int r1, int r2, int r3, int r4, int color)
         {
             Flush();
-            PathBuilder path = new PathBuilder();
-            double x0 = -0.5;
-            double y0 = -0.5;
-            double x1 = width - 0.5;
-            double y1 = height - 0.5;
-            path.a(x0, y1 - r4, x0, y0 + r1, color, true);
-            if (r1 > 0)
-            {
-                path.a(x0 + r1, y0 + r1, r1, r1, x0, y0 + r1, x0 + r1, y0, color);
-            }
-            path.a(x0 + r1, y0, x1 - r2, y0, color, true);
-            if (r2 > 0)
-            {
-                path.a(x1 - r2, y0 + r2, r2, r2, x1 - r2, y0, x1, y0 + r2, color);
-            }
-            path.a(x1, y0 + r2, x1, y1 - r3, color, true);
-            if (r3 > 0)
-            {
-                path.a(x1 - r3, y1 - r3, r3, r3, x1, y1 - r3, x1 - r3, y1, color);
-            }
-            path.a(x1 - r3, y1, x0 + r4, y1, color, true);
-            if (r4 > 0)
-            {
-                path.a(x0 + r4, y1 - r4, r4, r4, x0 + r4, y1, x0, y1 - r4, color);
-            }
+            PathBuilder path = RoundRectPath(-0.5, -0.5, width - 0.5, height - 0.5, r1, r2, r3, r4, color, color, color, color);
             raster.Clear();
             AddContours(path.Segments);
 
@@ -2861,40 +2833,35 @@ namespace ChartDirector.Internal
             float[] line = new float[Math.Max(w, h)];
             for (int y = 0; y < h; ++y)
             {
-                for (int x = 0; x < w; ++x)
-                {
-                    float sum = 0;
-                    for (int i = -radius; i <= radius; ++i)
-                    {
-                        int xx = x + i;
-                        if (xx >= 0 && xx < w)
-                        {
-                            sum += plane[y * w + xx] * weights[i + radius];
-                        }
-                    }
-                    line[x] = sum;
-                }
-                Array.Copy(line, 0, plane, y * w, w);
+                BlurLine(plane, y * w, 1, w, weights, line);
             }
             for (int x = 0; x < w; ++x)
             {
-                for (int y = 0; y < h; ++y)
+                BlurLine(plane, x, w, h, weights, line);
+            }
+        }
+
+        // Blurs the count values of a plane at start, start + step, start + 2 * step ... with the
+        // weights (centered on the middle one), using line as the buffer.
+        private static void BlurLine(float[] plane, int start, int step, int count, float[] weights, float[] line)
+        {
+            int radius = weights.Length / 2;
+            for (int n = 0; n < count; ++n)
+            {
+                float sum = 0;
+                for (int i = -radius; i <= radius; ++i)
                 {
-                    float sum = 0;
-                    for (int i = -radius; i <= radius; ++i)
+                    int m = n + i;
+                    if (m >= 0 && m < count)
                     {
-                        int yy = y + i;
-                        if (yy >= 0 && yy < h)
-                        {
-                            sum += plane[yy * w + x] * weights[i + radius];
-                        }
+                        sum += plane[start + m * step] * weights[i + radius];
                     }
-                    line[y] = sum;
                 }
-                for (int y = 0; y < h; ++y)
-                {
-                    plane[y * w + x] = line[y];
-                }
+                line[n] = sum;
+            }
+            for (int n = 0; n < count; ++n)
+            {
+                plane[start + n * step] = line[n];
             }
         }
 
@@ -3941,16 +3908,16 @@ namespace ChartDirector.Internal
                     if (ditherMethod == 1)
                     {
                         int offset = (BayerMatrix[(y & 3) * 4 + (x & 3)] * 2 - 15) * 3 / 2;
-                        r = Clamp255(r + offset);
-                        g = Clamp255(g + offset);
-                        b = Clamp255(b + offset);
+                        r = MathUtil.Clamp(0, r + offset, 255);
+                        g = MathUtil.Clamp(0, g + offset, 255);
+                        b = MathUtil.Clamp(0, b + offset, 255);
                     }
                     else if (ditherMethod == 2)
                     {
                         int e = (x + 1) * 3;
-                        r = Clamp255(r + errors[e] / 16);
-                        g = Clamp255(g + errors[e + 1] / 16);
-                        b = Clamp255(b + errors[e + 2] / 16);
+                        r = MathUtil.Clamp(0, r + errors[e] / 16, 255);
+                        g = MathUtil.Clamp(0, g + errors[e + 1] / 16, 255);
+                        b = MathUtil.Clamp(0, b + errors[e + 2] / 16, 255);
                     }
                     int index = palette.a((r << 16) | (g << 8) | b);
                     indexes[n] = (byte)index;
@@ -3974,11 +3941,6 @@ namespace ChartDirector.Internal
                 Array.Clear(nextErrors, 0, nextErrors.Length);
             }
             return indexes;
-        }
-
-        private static int Clamp255(int value)
-        {
-            return (value < 0) ? 0 : (value > 255) ? 255 : value;
         }
 
         //

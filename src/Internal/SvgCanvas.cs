@@ -1062,27 +1062,11 @@ namespace ChartDirector.Internal
         // The dash pattern has the lengths of dash, gap, dash, gap in its 4 bytes
         private static void WriteDashPattern(MarkupWriter img, int dash)
         {
-            int dash1 = dash >> 24 & 255;
-            int gap1 = dash >> 16 & 255;
-            int dash2 = dash >> 8 & 255;
-            int gap2 = dash & 255;
-            if (dash1 == 0 || gap1 == 0 || dash2 == 0 || gap2 == 0)
+            double[] pattern = PixelCanvas.DashPattern(dash);
+            if (pattern != null)
             {
-                dash2 += dash1;
-                gap2 += gap1;
-                dash1 = 0;
-                gap1 = 0;
+                img.AppendAttribute("stroke-dasharray", string.Join(",", Array.ConvertAll(pattern, length => length.ToString(CultureInfo.InvariantCulture))));
             }
-            if (gap2 == 0 || dash2 == 0)
-            {
-                return;
-            }
-            string pattern = dash2.ToString(CultureInfo.InvariantCulture) + "," + gap2.ToString(CultureInfo.InvariantCulture);
-            if (dash1 != 0 && gap1 != 0)
-            {
-                pattern = dash1.ToString(CultureInfo.InvariantCulture) + "," + gap1.ToString(CultureInfo.InvariantCulture) + "," + pattern;
-            }
-            img.AppendAttribute("stroke-dasharray", pattern);
         }
 
         private static string ColorText(int color)
@@ -1298,18 +1282,12 @@ namespace ChartDirector.Internal
                 this.reversed = reversed;
             }
 
-            private static double Normalize(double angle)
-            {
-                angle %= 360.0;
-                return (angle < 0.0) ? (angle + 360.0) : angle;
-            }
-
             // The arc goes clockwise from the start angle to the end angle, or the other way round
             // if it is reversed.
             internal override void AppendSegment(StringBuilder output)
             {
-                double start = Normalize(this.startAngle);
-                double sweep = Normalize(Normalize(this.endAngle) - start);
+                double start = MathUtil.Mod(this.startAngle, 360.0);
+                double sweep = MathUtil.Mod(MathUtil.Mod(this.endAngle, 360.0) - start, 360.0);
                 if ((this.radiusX == 0.0 && this.radiusY == 0.0) || sweep == 0.0)
                 {
                     output.Append(" L").Append(Num(this.EndX, 3)).Append(' ').Append(Num(this.EndY, 3));
@@ -1371,14 +1349,7 @@ namespace ChartDirector.Internal
             /// </summary>
             internal void a(double centerX, double centerY, int radiusX, int radiusY, double startX, double startY, double endX, double endY, int color)
             {
-                centerX += 0.5;
-                centerY += 0.5;
-                startX += 0.5;
-                startY += 0.5;
-                endX += 0.5;
-                endY += 0.5;
-                this.TrackColor(color);
-                this.segments.Add(new SvgCanvas.ArcSegment(centerX, centerY, radiusX, radiusY, ArcAngle(startX - centerX, centerY - startY, radiusX, radiusY), ArcAngle(endX - centerX, centerY - endY, radiusX, radiusY), startX, startY, endX, endY, color, false));
+                this.a(centerX, centerY, radiusX, radiusY, ArcAngle(startX - centerX, centerY - startY, radiusX, radiusY), ArcAngle(endX - centerX, centerY - endY, radiusX, radiusY), startX, startY, endX, endY, color, false);
             }
 
             /// <summary>

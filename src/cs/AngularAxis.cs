@@ -197,7 +197,7 @@ namespace ChartDirector
                 //
                 // Format the labels as strings.
                 //
-                if (MathUtil.b(formatString))
+                if (MathUtil.IsNullOrEmpty(formatString))
                     formatString = "{value}";
 
                 //
@@ -426,7 +426,7 @@ namespace ChartDirector
         //
         internal int getAngleIndex(double value)
         {
-            return (int)MathUtil.g(valueToAngle(value));
+            return (int)MathUtil.Round(valueToAngle(value));
         }
 
         //
@@ -435,8 +435,8 @@ namespace ChartDirector
         internal double valueToAngle(double value)
         {
             double angle = (value - m_angularStart) / (m_angularEnd - m_angularStart) * 360;
-            return m_reverse ? MathUtil.c(m_startAngle - angle, 360)
-                : MathUtil.c(m_startAngle + angle, 360);
+            return m_reverse ? MathUtil.Mod(m_startAngle - angle, 360)
+                : MathUtil.Mod(m_startAngle + angle, 360);
         }
 
         //
@@ -444,8 +444,8 @@ namespace ChartDirector
         //
         internal double angleToValue(double angle)
         {
-            angle = m_reverse ? MathUtil.c(m_startAngle - angle, 360)
-                : MathUtil.c(angle - m_startAngle, 360);
+            angle = m_reverse ? MathUtil.Mod(m_startAngle - angle, 360)
+                : MathUtil.Mod(angle - m_startAngle, 360);
             return angle / 360.0 * (m_angularEnd - m_angularStart) + m_angularStart;
         }
 
@@ -464,7 +464,7 @@ namespace ChartDirector
         //
         private String getRawLabel(double pos)
         {
-            return MathUtil.a(m_angularPos as IDictionary<double, string>, pos, null);
+            return MathUtil.lookupValue(m_angularPos as IDictionary<double, string>, pos, null);
         }
 
         //
@@ -480,7 +480,7 @@ namespace ChartDirector
         //
         private String formatRawLabel(String format, double value, bool includeHidden)
         {
-            if (MathUtil.b(format))
+            if (MathUtil.IsNullOrEmpty(format))
                 return null;
 
             if (format.Equals("^"))
@@ -558,7 +558,7 @@ namespace ChartDirector
             foreach (KeyValuePair<double, string> keyValue in m_angularPos)
             {
                 string raw = keyValue.Value;
-                if (MathUtil.b(raw) || raw.StartsWith("~~"))
+                if (MathUtil.IsNullOrEmpty(raw) || raw.StartsWith("~~"))
                     continue;
 
                 char c = raw[0];
@@ -699,7 +699,7 @@ namespace ChartDirector
             double[] labels = getTicks();
             for (int i = 0; i < labels.Length; ++i)
             {
-                TextBoxImpl2 labelBox = MathUtil.a(m_labelBoxCache as IDictionary<double,TextBoxImpl2>, labels[i], null);
+                TextBoxImpl2 labelBox = MathUtil.lookupValue(m_labelBoxCache as IDictionary<double,TextBoxImpl2>, labels[i], null);
                 if (null != labelBox)
                 {
                     ImageMapUtil.a(buffer, ImageMapUtil.a(labelBox.GetImageCorners(), offsetX, offsetY),
@@ -810,14 +810,14 @@ namespace ChartDirector
             for (int i = 0; i < noOfSegments; ++i)
             {
                 double startAngle = m_startAngle + 360 * i / noOfSegments;
-                double endAngle = MathUtil.c(startAngle + 360 / noOfSegments, 360);
+                double endAngle = MathUtil.Mod(startAngle + 360 / noOfSegments, 360);
 
                 // The label value to use for this hotspot.
-                double mapValue = MathUtil.d(angleToValue((startAngle + endAngle) / 2),
+                double mapValue = MathUtil.normalized(angleToValue((startAngle + endAngle) / 2),
                         maxWidthPerSeg);
 
                 int[] c = ImageMapUtil.a(radius, radius, innerRadius, innerRadius,
-                    MathUtil.k(startAngle), MathUtil.k(endAngle));
+                    MathUtil.toRadians(startAngle), MathUtil.toRadians(endAngle));
                 ImageMapUtil.a(buffer, ImageMapUtil.a(c, offsetX, offsetY),
                     formatQuery(url, mapValue, 2), formatQuery(extraAttr, mapValue, 1));
             }
@@ -902,7 +902,7 @@ namespace ChartDirector
                 for (int i = 0; i < ticks.Length; ++i)
                 {
                     string str = formatRawLabel(getRawLabel(ticks[i]), ticks[i], false);
-                    if (MathUtil.b(str))
+                    if (MathUtil.IsNullOrEmpty(str))
                         continue;
 
                     //
@@ -929,7 +929,7 @@ namespace ChartDirector
                     else
                         align = Chart.Bottom;
 
-                    angle = MathUtil.k(angle);
+                    angle = MathUtil.toRadians(angle);
                     double posX = cx + (r + m_gap) * Math.Sin(angle);
                     double posY = cy - (r + m_gap) * Math.Cos(angle);
 
@@ -966,7 +966,7 @@ namespace ChartDirector
             // 
             // Ignore the grid while drawing the zone if the axis has too few tick positions.
             //
-            if (MathUtil.a((System.Array)normalizedTickPos) < 3)
+            if (MathUtil.ArrayLength(normalizedTickPos) < 3)
             {
                 //
                 // There is no need to split the axis into small segments.
@@ -1052,7 +1052,7 @@ namespace ChartDirector
                 //
                 if ((nextStartIndex == nextEndIndex) && (endValue < startValue))
                 {
-                    double pos = MathUtil.k(valueToAngle(normalizedTickPos[nextStartIndex]));
+                    double pos = MathUtil.toRadians(valueToAngle(normalizedTickPos[nextStartIndex]));
                     xArray[noOfVertexes] = Math.Sin(pos);
                     yArray[noOfVertexes] = -Math.Cos(pos);
                     ++noOfVertexes;
@@ -1066,7 +1066,7 @@ namespace ChartDirector
                 //
                 while (nextStartIndex != nextEndIndex)
                 {
-                    double pos = MathUtil.k(valueToAngle(normalizedTickPos[nextStartIndex]));
+                    double pos = MathUtil.toRadians(valueToAngle(normalizedTickPos[nextStartIndex]));
                     xArray[noOfVertexes] = Math.Sin(pos);
                     yArray[noOfVertexes] = -Math.Cos(pos);
                     ++noOfVertexes;
@@ -1093,7 +1093,7 @@ namespace ChartDirector
                     //
                     // Use a vertex that exactly meets the end tick
                     //
-                    double pos = MathUtil.k(valueToAngle(normalizedTickPos[nextEndIndex]));
+                    double pos = MathUtil.toRadians(valueToAngle(normalizedTickPos[nextEndIndex]));
 
                     xArray[noOfVertexes] = Math.Sin(pos);
                     yArray[noOfVertexes] = -Math.Cos(pos);
@@ -1151,12 +1151,12 @@ namespace ChartDirector
         //
         private double normalizedPos(double value)
         {
-            if (MathUtil.b(m_angularStart, value, m_angularEnd))
+            if (MathUtil.IsBetween(m_angularStart, value, m_angularEnd))
                 return value;
 
             double min = Math.Min(m_angularStart, m_angularEnd);
             double range = Math.Abs(m_angularEnd - m_angularStart);
-            return MathUtil.c(value - min, range) + min;
+            return MathUtil.Mod(value - min, range) + min;
         }
 
 
@@ -1167,14 +1167,14 @@ namespace ChartDirector
         private int addInterpolationVertex(double angle1, double angle2, double angle3, double[] xArray,
             double[] yArray, int noOfVertexes)
         {
-            double offsetAngle = MathUtil.c(isDescending() ? angle2 - angle3 : angle3 - angle2, 360);
-            double spanAngle = MathUtil.c(isDescending() ? angle1 - angle3 : angle3 - angle1, 360);
+            double offsetAngle = MathUtil.Mod(isDescending() ? angle2 - angle3 : angle3 - angle2, 360);
+            double spanAngle = MathUtil.Mod(isDescending() ? angle1 - angle3 : angle3 - angle1, 360);
             if (spanAngle <= 180)
             {
-                double lenFactor = Math.Cos(MathUtil.k(spanAngle / 2)) /
-                    Math.Cos(MathUtil.k(spanAngle / 2 - offsetAngle));
-                xArray[noOfVertexes] = lenFactor * Math.Sin(MathUtil.k(angle2));
-                yArray[noOfVertexes] = -lenFactor * Math.Cos(MathUtil.k(angle2));
+                double lenFactor = Math.Cos(MathUtil.toRadians(spanAngle / 2)) /
+                    Math.Cos(MathUtil.toRadians(spanAngle / 2 - offsetAngle));
+                xArray[noOfVertexes] = lenFactor * Math.Sin(MathUtil.toRadians(angle2));
+                yArray[noOfVertexes] = -lenFactor * Math.Cos(MathUtil.toRadians(angle2));
                 ++noOfVertexes;
             }
             return noOfVertexes;
@@ -1187,7 +1187,7 @@ namespace ChartDirector
         //
         private string formatValue(String format, double value, bool escapeMinus)
         {
-            if (MathUtil.b(format))
+            if (MathUtil.IsNullOrEmpty(format))
                 return null;
 
             TemplateParser parser = new TemplateParser(format, 0);
@@ -1221,7 +1221,7 @@ namespace ChartDirector
                 else if (token.Equals("label"))
                     queryFormat.ReplaceCurrentTag(getTickLabel(value));
                 else
-                    m_polarChart.formatCustomAttr(queryFormat, m_formatEvaluator, 0, (int)MathUtil.g(value), token);
+                    m_polarChart.formatCustomAttr(queryFormat, m_formatEvaluator, 0, (int)MathUtil.Round(value), token);
             }
 
             return queryFormat.ApplyFormat(m_formatEvaluator);

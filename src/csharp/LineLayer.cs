@@ -120,7 +120,7 @@ namespace ChartDirector
                 int yOffset = lineYOffset * i;
 
                 DataSet ds = getDataSet(i);
-                int noOfPoints = ChartDirector.Internal.MathUtil.a((Array) ds.Values);
+                int noOfPoints = ChartDirector.Internal.MathUtil.ArrayLength((Array) ds.Values);
 
                 // If fast line mode is disabled or if datapoints are expected to be too close for it
                 // to be useful, we add all the data points without doing any optimization.
@@ -193,7 +193,7 @@ namespace ChartDirector
                         if (yValue != Chart.NoValue)
                             yValue = getExactYCoor(yValue, ds.YAxis) - yOffset;
                         int newX = (xValue != Chart.NoValue && yValue != Chart.NoValue) ?
-                            (int)ChartDirector.Internal.MathUtil.g(xValue) : -Int32.MaxValue;
+                            (int)ChartDirector.Internal.MathUtil.Round(xValue) : -Int32.MaxValue;
 
                         if (newX == curX)
                         {
@@ -240,9 +240,9 @@ namespace ChartDirector
                                 //
                                 if ((! xAxisReversed) ? minYIndex < maxYIndex : (minYIndex > maxYIndex))
                                 {
-                                    ChartDirector.Internal.MathUtil.a(ref maxYAtX, ref minYAtX);
-                                    ChartDirector.Internal.MathUtil.a(ref maxY, ref minY);
-                                    ChartDirector.Internal.MathUtil.a(ref maxYIndex, ref minYIndex);
+                                    ChartDirector.Internal.MathUtil.Swap(ref maxYAtX, ref minYAtX);
+                                    ChartDirector.Internal.MathUtil.Swap(ref maxY, ref minY);
+                                    ChartDirector.Internal.MathUtil.Swap(ref maxYIndex, ref minYIndex);
                                 }
 
                                 //
@@ -610,10 +610,10 @@ namespace ChartDirector
                         // The coordinates are cast to integer and limited to 1073741823 in absolute
                         // values to avoid runtime errors.
                         // 
-                        int xxx1a = (int)ChartDirector.Internal.MathUtil.c(- 1073741823, p1.X, 1073741823);
-                        int yyy1a = (int)ChartDirector.Internal.MathUtil.c(- 1073741823, p1.Y, 1073741823);
-                        int xxx2a = (int)ChartDirector.Internal.MathUtil.c(- 1073741823, p2.X, 1073741823);
-                        int yyy2a = (int)ChartDirector.Internal.MathUtil.c(- 1073741823, p2.Y, 1073741823);
+                        int xxx1a = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p1.X, 1073741823);
+                        int yyy1a = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p1.Y, 1073741823);
+                        int xxx2a = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p2.X, 1073741823);
+                        int yyy2a = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p2.Y, 1073741823);
                         
                         painter.DrawSurface(xxx1a, yyy1a, xxx2a, yyy2a, edgeColor, lineColor);
                     }
@@ -1034,8 +1034,8 @@ namespace ChartDirector
                 dx = - dy;
                 dy = - temp;
             }
-            int side1 = ChartDirector.Internal.MathUtil.d((double)((y0 - y1) * dx + (x0 - x1) * dy));
-            side2 = ChartDirector.Internal.MathUtil.d((double)((y1 - y2) * dx + (x1 - x2) * dy));
+            int side1 = ChartDirector.Internal.MathUtil.Sign((double)((y0 - y1) * dx + (x0 - x1) * dy));
+            side2 = ChartDirector.Internal.MathUtil.Sign((double)((y1 - y2) * dx + (x1 - x2) * dy));
             if ((side1 * side2) < 0)
             {
                 double[] poly1 = new double[] {x0, y0, x1, y1, x1 + dx, y1 - dy, x0 + dx, y0 - dy}
@@ -1444,8 +1444,8 @@ namespace ChartDirector
         {
             if (SwapXY)
             {
-                ChartDirector.Internal.MathUtil.a(ref x1, ref y1);
-                ChartDirector.Internal.MathUtil.a(ref x2, ref y2);
+                ChartDirector.Internal.MathUtil.Swap(ref x1, ref y1);
+                ChartDirector.Internal.MathUtil.Swap(ref x2, ref y2);
             }
             return getClipArea().ClipSegment(x1, y1, x2, y2);
         }
@@ -1468,7 +1468,7 @@ namespace ChartDirector
                 // Swap the x and y coordinates
                 //
                 for (int i = 0; i < count; i += 2)
-                    ChartDirector.Internal.MathUtil.a(ref points[i], ref points[i + 1]);
+                    ChartDirector.Internal.MathUtil.Swap(ref points[i], ref points[i + 1]);
             }
             //
             // Clip polygon
@@ -1480,7 +1480,7 @@ namespace ChartDirector
             count = clipper.GetCount();
             arry = new int[count];
             for (int j = 0; j < count; ++j)
-                arry[j] = (int)ChartDirector.Internal.MathUtil.g(points[j]);
+                arry[j] = (int)ChartDirector.Internal.MathUtil.Round(points[j]);
             return arry;
         }
 
@@ -1500,9 +1500,9 @@ namespace ChartDirector
             //
             // The width and height of the symbol.
             //
-            int width = (ChartDirector.Internal.MathUtil.a((Array) symbolScaleX) <= index) ?
+            int width = (ChartDirector.Internal.MathUtil.ArrayLength((Array) symbolScaleX) <= index) ?
                 - 1 : getSymbolSize(ds, index, symbolScaleX[index], symbolScaleTypeX);
-            int height = (ChartDirector.Internal.MathUtil.a((Array) symbolScaleY) <= index) ?
+            int height = (ChartDirector.Internal.MathUtil.ArrayLength((Array) symbolScaleY) <= index) ?
                 - 1 : getSymbolSize(ds, index, symbolScaleY[index], symbolScaleTypeY);
             if (SwapXY)
             {
@@ -1557,7 +1557,7 @@ namespace ChartDirector
                 double yValue = ds.Values[index];
                 size = getYCoor(yValue - size / 2, ds.YAxis) - getYCoor(yValue + size / 2, ds.YAxis);
             }
-            return (int)ChartDirector.Internal.MathUtil.g(Math.Abs(size));
+            return (int)ChartDirector.Internal.MathUtil.Round(Math.Abs(size));
         }
 
         private class PointBuffer : LineLayer.IPointSink
@@ -1637,7 +1637,7 @@ namespace ChartDirector
             public void  AddPoint(double x, double y)
             {
                 if (this.swapXY)
-                    ChartDirector.Internal.MathUtil.a(ref x, ref y);
+                    ChartDirector.Internal.MathUtil.Swap(ref x, ref y);
                 if (!double.IsNaN(firstX))
                 {
                     //
@@ -1728,7 +1728,7 @@ namespace ChartDirector
                 {
                     return null;
                 }
-                return new int[] {ChartDirector.Internal.MathUtil.c(left, x1, right), ChartDirector.Internal.MathUtil.c(top, y1, bottom), ChartDirector.Internal.MathUtil.c(left, x2, right), ChartDirector.Internal.MathUtil.c(top, y2, bottom)}
+                return new int[] {ChartDirector.Internal.MathUtil.Clamp(left, x1, right), ChartDirector.Internal.MathUtil.Clamp(top, y1, bottom), ChartDirector.Internal.MathUtil.Clamp(left, x2, right), ChartDirector.Internal.MathUtil.Clamp(top, y2, bottom)}
                 ;
             }
 

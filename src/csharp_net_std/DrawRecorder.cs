@@ -121,7 +121,7 @@ namespace ChartDirector.Internal
 
             internal RotatedFillEffect(int colorId, int[] colors, double angle, double length, double offset)
             {
-                angle = MathUtil.k(angle);
+                angle = MathUtil.toRadians(angle);
                 this.colorId = colorId;
                 this.colors = colors;
                 dx = length * System.Math.Sin(-angle);
@@ -146,7 +146,7 @@ namespace ChartDirector.Internal
 
             internal ShadedPatternEffect(int colorId, int[] colors, int baseColor, double angle, double length, double offset)
             {
-                angle = MathUtil.k(angle);
+                angle = MathUtil.toRadians(angle);
                 this.colorId = colorId;
                 this.baseColor = baseColor;
                 this.colors = colors;
@@ -220,7 +220,7 @@ namespace ChartDirector.Internal
 
                     if (axis.IsReversedRange() ^ vertical) {
                         // reverse sides
-                        MathUtil.a(ref belowColor, ref aboveColor);
+                        MathUtil.Swap(ref belowColor, ref aboveColor);
                     }
                 }
 
@@ -293,7 +293,7 @@ namespace ChartDirector.Internal
                 stops[stops.Length - 1] = endColor;
                 if (!isPairs) {
                     for (int i = 0; i < count; ++i) {
-                        int stop = 1 + (int)MathUtil.g((ToCoor(values[i * 2 + 2]) - startCoor) * scale);
+                        int stop = 1 + (int)MathUtil.Round((ToCoor(values[i * 2 + 2]) - startCoor) * scale);
                         int color = MathUtil.f(values[i * 2 + 1]);
                         int index = (i * 4 + 2);
                         stops[index] = (stops[index - 2] + 1);
@@ -303,7 +303,7 @@ namespace ChartDirector.Internal
                     }
                 } else {
                     for (int i = 0; i < values.Length; i += 2) {
-                        stops[i + 2] = 1 + (int)MathUtil.g((ToCoor(values[i]) - startCoor) * scale);
+                        stops[i + 2] = 1 + (int)MathUtil.Round((ToCoor(values[i]) - startCoor) * scale);
                         stops[i + 3] = MathUtil.f(values[i + 1]);
                     }
                 }
@@ -411,7 +411,7 @@ namespace ChartDirector.Internal
                 if (!colorAxis.isContinuousScale()) {
                     for (int i = 0; i < stops.Length; i++) {
                         double value = stops[i];
-                        int position = ((i == stops.Length - 1 ? 0 : -1) + 2 + (int)MathUtil.g((value - minValue) * scale));
+                        int position = ((i == stops.Length - 1 ? 0 : -1) + 2 + (int)MathUtil.Round((value - minValue) * scale));
                         int index = (i * 2 + 1) * 2;
                         table[index] = position;
                         table[index + 1] = table[index - 1];
@@ -420,7 +420,7 @@ namespace ChartDirector.Internal
                     }
                 } else {
                     for (int i = 0; i < stops.Length; i++) {
-                        table[i * 2 + 2] = 2 + (int)MathUtil.g((stops[i] - minValue) * scale);
+                        table[i * 2 + 2] = 2 + (int)MathUtil.Round((stops[i] - minValue) * scale);
                         table[i * 2 + 3] = colorAxis.getColor(stops[i]);
                     }
                 }
@@ -1536,8 +1536,8 @@ namespace ChartDirector.Internal
             double maxY = height - 0.5;
             for (int i = 0; i < n; ++i) {
                 xs[i] += offsetX;
-                top[i] = MathUtil.c(0.5, top[i], maxY) + offsetY;
-                bottom[i] = MathUtil.c(0.5, bottom[i], maxY) + offsetY;
+                top[i] = MathUtil.Clamp(0.5, top[i], maxY) + offsetY;
+                bottom[i] = MathUtil.Clamp(0.5, bottom[i], maxY) + offsetY;
             }
 
             double[] xs2 = (double[])xs.Clone();
@@ -2071,7 +2071,7 @@ namespace ChartDirector.Internal
         internal void ParseOptions(string config)
         {
             options.Clear();
-            if (MathUtil.b(config)) {
+            if (MathUtil.IsNullOrEmpty(config)) {
                 return;
             }
 
@@ -2079,7 +2079,7 @@ namespace ChartDirector.Internal
             for (int i = 0; i < entries.Length; ++i) {
                 string[] pair = entries[i].Split(new char[] { '=' }, 2);
                 string key = pair[0].Trim();
-                if (!MathUtil.b(key)) {
+                if (!MathUtil.IsNullOrEmpty(key)) {
                     string value = (pair.Length > 1) ? pair[1].Trim() : "";
                     options[key] = value;
                 }
@@ -2543,7 +2543,7 @@ namespace ChartDirector.Internal
         // Scales a coordinate by the "bmpscale" option
         private double Scale(double value)
         {
-            return MathUtil.d(bitmapScale * value, 0.1);
+            return MathUtil.normalized(bitmapScale * value, 0.1);
         }
 
         // Scales a length by the "bmpscale" option
@@ -3124,7 +3124,7 @@ namespace ChartDirector.Internal
             if (parentRecorder != null) {
                 return parentRecorder.FindOption(name);
             }
-            return MathUtil.a(options, name, null);
+            return MathUtil.lookupValue(options, name, null);
         }
 
         //
@@ -3139,7 +3139,7 @@ namespace ChartDirector.Internal
         {
             string text = FindOption(name);
             double value;
-            return (!MathUtil.b(text) && System.Double.TryParse(text,
+            return (!MathUtil.IsNullOrEmpty(text) && System.Double.TryParse(text,
                 System.Globalization.NumberStyles.Float, System.Globalization.NumberFormatInfo.InvariantInfo,
                 out value)) ? value : defaultValue;
         }

@@ -73,8 +73,8 @@ namespace ChartDirector
             {
                 return null;
             }
-            width = MathUtil.c(1, width, this.colCount - col);
-            height = MathUtil.c(1, height, this.rowCount - row);
+            width = MathUtil.Clamp(1, width, this.colCount - col);
+            height = MathUtil.Clamp(1, height, this.rowCount - row);
             TableCell cell = this.GetCellAt(col, row);
             if (cell == null)
             {
@@ -153,7 +153,7 @@ namespace ChartDirector
 
         public virtual TextBox insertRow(int row)
         {
-            row = MathUtil.c(0, row, this.rowCount);
+            row = MathUtil.Clamp(0, row, this.rowCount);
             TableCell[] destinationArray = new TableCell[(this.rowCount + 1) * this.colCount];
             Array.Copy(this.cells, 0, destinationArray, 0, row * this.colCount);
             Array.Copy(this.cells, row * this.colCount, destinationArray, (row + 1) * this.colCount, this.cells.Length - (row * this.colCount));
@@ -206,7 +206,7 @@ namespace ChartDirector
 
         public virtual TextBox insertCol(int col)
         {
-            col = MathUtil.c(0, col, this.colCount);
+            col = MathUtil.Clamp(0, col, this.colCount);
             TableCell[] destinationArray = new TableCell[(this.colCount + 1) * this.rowCount];
             for (int i = 0; i < this.rowCount; i++)
             {
@@ -334,8 +334,8 @@ namespace ChartDirector
 
         private TextBoxImpl2 GetInheritedStyle()
         {
-            TableCell colStyle = MathUtil.a(this.colStyles, this.styleCol) ? this.colStyles[this.styleCol] : null;
-            TableCell rowStyle = MathUtil.a(this.rowStyles, this.styleRow) ? this.rowStyles[this.styleRow] : null;
+            TableCell colStyle = MathUtil.IsValidIndex(this.colStyles, this.styleCol) ? this.colStyles[this.styleCol] : null;
+            TableCell rowStyle = MathUtil.IsValidIndex(this.rowStyles, this.styleRow) ? this.rowStyles[this.styleRow] : null;
             if ((colStyle == null) || (rowStyle == null))
             {
                 this.styleCol = this.styleRow = -1;
@@ -821,7 +821,7 @@ namespace ChartDirector
                 {
                     return impl2.maxWidth;
                 }
-                if (!MathUtil.b(5.0, MathUtil.c(this.getTextAngle(), 180.0), 175.0))
+                if (!MathUtil.IsBetween(5.0, MathUtil.Mod(this.getTextAngle(), 180.0), 175.0))
                 {
                     int num = this.GetExplicitWidth();
                     if (num > 0)

@@ -259,7 +259,7 @@ namespace ChartDirector
                 radius = m_radius;
             }
 
-            int data_count = (MathUtil.a((Array)gradient) / 2) * 2;
+            int data_count = (MathUtil.ArrayLength((Array)gradient) / 2) * 2;
             if ((gradient == null) || (data_count < 2))
             {
                 return Chart.Transparent;
@@ -268,14 +268,14 @@ namespace ChartDirector
             // The range of the radial gradient is 0 to (gradient square width). We need to scale the
             // gradient to the radius of the meter.
             double squareWidth = gradient[data_count - 2];
-            int width = (int)MathUtil.g(radius * squareWidth);
+            int width = (int)MathUtil.Round(radius * squareWidth);
             if ((data_count == 2) || (width < 1))
             {
                 return MathUtil.f(gradient[data_count - 1]);
             }
 
             // Compute the palette width and the palette ratio.
-            int paletteWidth = MathUtil.c(256, (data_count > 4) ? width * 2 : 0, 4096);
+            int paletteWidth = MathUtil.Clamp(256, (data_count > 4) ? width * 2 : 0, 4096);
             double paletteRatio = paletteWidth / squareWidth;
 
             // Convert the position in the data form the 0 to squareWidth range to the palette range,
@@ -284,7 +284,7 @@ namespace ChartDirector
             int[] paletteData = new int[data_count];
             for (i = 0; i < data_count; i += 2)
             {
-                paletteData[i] = (int)MathUtil.c(0, gradient[i] * paletteRatio, paletteWidth);
+                paletteData[i] = (int)MathUtil.Clamp(0, gradient[i] * paletteRatio, paletteWidth);
                 paletteData[i + 1] = MathUtil.f(gradient[i + 1]);
             }
 
@@ -304,7 +304,7 @@ namespace ChartDirector
                 radius = m_radius;
             }
 
-            int data_count = (MathUtil.a((Array)gradient) / 2) * 2;
+            int data_count = (MathUtil.ArrayLength((Array)gradient) / 2) * 2;
             if ((gradient == null) || (data_count < 2))
             {
                 return Chart.Transparent;
@@ -312,16 +312,16 @@ namespace ChartDirector
 
             // The point (m_cx, m_cy) is the 0 position, and the point (m_cx + radius * sin r, m_cy -
             // radius * cos r) is the 1.0 position where r is the direction of the gradient in radian.
-            double rad = MathUtil.k(angle);
+            double rad = MathUtil.toRadians(angle);
             double xOffset = -radius * Math.Cos(rad);
             double yOffset = radius * Math.Sin(rad);
 
             double startOffset = gradient[0];
             double endOffset = gradient[data_count - 2];
-            int x1 = (int)MathUtil.g(m_cx + startOffset * yOffset);
-            int y1 = (int)MathUtil.g(m_cy + startOffset * xOffset);
-            int x2 = (int)MathUtil.g(m_cx + endOffset * yOffset);
-            int y2 = (int)MathUtil.g(m_cy + endOffset * xOffset);
+            int x1 = (int)MathUtil.Round(m_cx + startOffset * yOffset);
+            int y1 = (int)MathUtil.Round(m_cy + startOffset * xOffset);
+            int x2 = (int)MathUtil.Round(m_cx + endOffset * yOffset);
+            int y2 = (int)MathUtil.Round(m_cy + endOffset * xOffset);
 
             if ((data_count == 2) || ((x1 == x2) && (y1 == y2)))
             {
@@ -329,7 +329,7 @@ namespace ChartDirector
             }
 
             // Compute the palette width from the gradient length, bounded to the range [256, 4096].
-            int paletteWidth = MathUtil.c(256, (int)Math.Ceiling(Math.Abs(endOffset - startOffset) * radius) + 1, 4096);
+            int paletteWidth = MathUtil.Clamp(256, (int)Math.Ceiling(Math.Abs(endOffset - startOffset) * radius) + 1, 4096);
             double paletteRatio = paletteWidth / (endOffset - startOffset);
 
             // Convert the position in the data to the palette range
@@ -337,7 +337,7 @@ namespace ChartDirector
             int[] paletteData = new int[data_count];
             for (i = 0; i < data_count; i += 2)
             {
-                paletteData[i] = (int)MathUtil.c(0, (gradient[i] - startOffset) * paletteRatio,
+                paletteData[i] = (int)MathUtil.Clamp(0, (gradient[i] - startOffset) * paletteRatio,
                     paletteWidth);
                 paletteData[i + 1] = MathUtil.f(gradient[i + 1]);
             }
@@ -423,7 +423,7 @@ namespace ChartDirector
             var mb = getExactCoor(v);
 
             // Map the angle to inner and outer radius
-            var w5 = MathUtil.k(mb);
+            var w5 = MathUtil.toRadians(mb);
             var dir0 = Math.Sin(w5);
             var dir1 = Math.Cos(w5);
 
@@ -484,13 +484,13 @@ namespace ChartDirector
             }
 
             // Find the angle for the value
-            var angle = MathUtil.c(getExactCoor(pos), 360);
+            var angle = MathUtil.Mod(getExactCoor(pos), 360);
 
             // Outside the circular position radius
             double lab_r = Math.Max(LabelStyle.FontWidth, LabelStyle.FontHeight);
             double lab_d = (int)(baseRadius + (LabelInside ? -lab_r : lab_r));
 
-            var dir1ang = MathUtil.k(angle);
+            var dir1ang = MathUtil.toRadians(angle);
             var dir0 = Math.Sin(dir1ang);
             var dir1 = Math.Cos(dir1ang);
             var abs0 = Math.Abs(dir0);
@@ -511,8 +511,8 @@ namespace ChartDirector
             }
 
             // Position the label relative to its anchor point
-            var xx = (int)MathUtil.g(m_cx + lab_d * dir0);
-            var yy = (int)MathUtil.g(m_cy - lab_d * dir1);
+            var xx = (int)MathUtil.Round(m_cx + lab_d * dir0);
+            var yy = (int)MathUtil.Round(m_cy - lab_d * dir1);
             textBox.setPos(xx + textBox.PosX, yy + textBox.PosY);
             textBox.paint(drawArea);
         }
@@ -524,7 +524,7 @@ namespace ChartDirector
                 return color;
             }
 
-            int factor = (int)MathUtil.g(1024.0 * m_2DLighting);
+            int factor = (int)MathUtil.Round(1024.0 * m_2DLighting);
             if (color == Chart.Transparent || factor == 1024)
             {
                 return color;
@@ -544,7 +544,7 @@ namespace ChartDirector
             var r = radius;
             if (m_2DHub)
             {
-                r = radiusRatio <= 0 ? 0 : MathUtil.c(1, (int)MathUtil.g(m_radius * radiusRatio),
+                r = radiusRatio <= 0 ? 0 : MathUtil.Clamp(1, (int)MathUtil.Round(m_radius * radiusRatio),
                     (chartWidth + chartHeight) * 10);
             }
             return r;
@@ -555,7 +555,7 @@ namespace ChartDirector
             var r = radius;
             if (m_2DHub)
             {
-                r = MathUtil.c(-(chartWidth + chartHeight) * 10, (int)MathUtil.g(m_radius * radiusRatio),
+                r = MathUtil.Clamp(-(chartWidth + chartHeight) * 10, (int)MathUtil.Round(m_radius * radiusRatio),
                     (chartWidth + chartHeight) * 10);
             }
             return r;
@@ -638,7 +638,7 @@ namespace ChartDirector
             }
 
             // Transparency of the glare
-            var alpha = (int)MathUtil.c(0, MathUtil.g(255 * (1 - highlight)), 255);
+            var alpha = (int)MathUtil.Clamp(0, MathUtil.Round(255 * (1 - highlight)), 255);
 
             // No output if zero span or zero radius
             if ((radSpan == 0) || (glareRadius <= 0) || (glareRadius2 <= 0) || (alpha == 255))
@@ -648,8 +648,8 @@ namespace ChartDirector
 
             // Limit the span to the range [0, 360] degrees
             var isClockwise = (radSpan >= 0);
-            radSpan = MathUtil.k(MathUtil.c(0, Math.Abs(radSpan), 360));
-            rotate = MathUtil.k(rotate);
+            radSpan = MathUtil.toRadians(MathUtil.Clamp(0, Math.Abs(radSpan), 360));
+            rotate = MathUtil.toRadians(rotate);
 
             // The arc ends of the glare
             var angPos = -0.5 * radSpan;
@@ -847,10 +847,10 @@ namespace ChartDirector
                 var yy = Math.Max(Math.Abs(meter.m_cy), Math.Abs(meter.getHeight() - meter.m_cy));
 
                 var maxRadius = Math.Sqrt(xx * xx + yy * yy) + 5;
-                startInner = MathUtil.c(0, startInner, maxRadius);
-                startOuter = MathUtil.c(0, startOuter, maxRadius);
-                endInner = MathUtil.c(0, endInner, maxRadius);
-                endOuter = MathUtil.c(0, endOuter, maxRadius);
+                startInner = MathUtil.Clamp(0, startInner, maxRadius);
+                startOuter = MathUtil.Clamp(0, startOuter, maxRadius);
+                endInner = MathUtil.Clamp(0, endInner, maxRadius);
+                endOuter = MathUtil.Clamp(0, endOuter, maxRadius);
 
                 // The data array has 2 values per color in the format {gradientPos, c}. The
                 // gradient positions are converted to a 0 - 10000 range.
@@ -995,13 +995,13 @@ namespace ChartDirector
                 var t6 = bgRadius - t5;
                 if (t6 != 0)
                 {
-                    var u6 = MathUtil.c(a9 - a8, 360);
+                    var u6 = MathUtil.Mod(a9 - a8, 360);
                     if ((u6 == 0) && (a8 != a9))
                     {
                         u6 = 360;
                     }
 
-                    var u0 = (t5 * MathUtil.h(u6 / 2) - t6) / (t5 + t6);
+                    var u0 = (t5 * MathUtil.CosDeg(u6 / 2) - t6) / (t5 + t6);
                     if (Math.Abs(u0) > 1.0)
                     {
                         return;
@@ -1114,7 +1114,7 @@ namespace ChartDirector
                 var yy = (double)meter.m_cy;
                 if (0 != StartOffset)
                 {
-                    var u4 = MathUtil.k(angle);
+                    var u4 = MathUtil.toRadians(angle);
                     xx += StartOffset * meter.m_radius * Math.Sin(u4);
                     yy -= StartOffset * meter.m_radius * Math.Cos(u4);
                 }

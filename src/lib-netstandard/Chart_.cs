@@ -831,7 +831,7 @@ namespace ChartDirector
         //=================================================================================
 
         private static int encodeGamma(double gamma) {
-            return (int)MathUtil.c(0.0, MathUtil.g(gamma * 100.0), 1023.0) << 6;
+            return (int)MathUtil.Clamp(0.0, MathUtil.Round(gamma * 100.0), 1023.0) << 6;
         }
 
         public static int ClearTypeMono(double gamma) {
@@ -1105,12 +1105,12 @@ namespace ChartDirector
             }
 
             if (raisedEffect <= 0) {
-                raisedEffect = MathUtil.c(0, -raisedEffect, 50);
+                raisedEffect = MathUtil.Clamp(0, -raisedEffect, 50);
             } else {
-                raisedEffect = MathUtil.c(50, 50 + raisedEffect, 4095);
+                raisedEffect = MathUtil.Clamp(50, 50 + raisedEffect, 4095);
             }
 
-            return (MathUtil.c(0, glareSize, 3) + (ge << 2)) << 16 | 0x2000 |
+            return (MathUtil.Clamp(0, glareSize, 3) + (ge << 2)) << 16 | 0x2000 |
                 0x1000 | 0x00100000 | 0x00800000 | raisedEffect;
         }
 
@@ -1189,7 +1189,7 @@ namespace ChartDirector
         /// <returns>The flat border value.</returns>
 
         public static int flatBorder(int thickness) {
-            int ba = MathUtil.c(0, Math.Abs(thickness), 4095) | 4194304 | 2097152;
+            int ba = MathUtil.Clamp(0, Math.Abs(thickness), 4095) | 4194304 | 2097152;
             return (thickness >= 0) ? ba : -ba;
         }
 
@@ -1270,7 +1270,7 @@ namespace ChartDirector
             double diffuseIntensity, double specularIntensity, int shininess) {
             return getPhongOrientationParam(orientation) | encodeFloating(ambientIntensity) |
                 (encodeFloating(diffuseIntensity) << 8) |
-                (encodeFloating(specularIntensity) << 16) | (MathUtil.c(0,
+                (encodeFloating(specularIntensity) << 16) | (MathUtil.Clamp(0,
                     shininess - 1, 31) << 24);
         }
 
@@ -1441,7 +1441,7 @@ namespace ChartDirector
         /// </summary>
 
         public static int ArrowShape(double angle, double widthRatio, double stemWidthRatio, double stemLengthRatio) {
-            return ArrowShapeCode | encodePercentage(MathUtil.c(angle, 360.0) / 360.0, 60, 26) |
+            return ArrowShapeCode | encodePercentage(MathUtil.Mod(angle, 360.0) / 360.0, 60, 26) |
                 encodePercentage(widthRatio, 50, 20) | encodePercentage(stemWidthRatio, 50, ArrowStemShift) |
                 encodePercentage(stemLengthRatio, 50, 8);
         }
@@ -1479,7 +1479,7 @@ namespace ChartDirector
         }
 
         private static int encodePercentage(double value, int scale, int shift) {
-            return (int)MathUtil.g(MathUtil.c(0.0, value, 1.0) * scale) << shift;
+            return (int)MathUtil.Round(MathUtil.Clamp(0.0, value, 1.0) * scale) << shift;
         }
 
         private static double decodePercentage(int code, int scale, int shift) {
@@ -1514,8 +1514,8 @@ namespace ChartDirector
             int[] ba = new int[sides * 2];
             for (int i = 0; i < ba.Length; i += 2) {
                 double bb = Math.PI * i / sides + startAngle;
-                ba[i] = (int)MathUtil.g(radius * Math.Sin(bb));
-                ba[i + 1] = 500 + (int)MathUtil.g(radius * Math.Cos(bb));
+                ba[i] = (int)MathUtil.Round(radius * Math.Sin(bb));
+                ba[i + 1] = 500 + (int)MathUtil.Round(radius * Math.Cos(bb));
             }
 
             return ba;
@@ -1549,12 +1549,12 @@ namespace ChartDirector
             int[] ba = new int[points * 4];
             for (int i = 0; i < ba.Length; i += 4) {
                 double bb = (Math.PI * i) / points / 2;
-                ba[i] = (int)MathUtil.g(500 * Math.Sin(bb));
-                ba[i + 1] = 500 + (int)MathUtil.g(500 * Math.Cos(bb));
+                ba[i] = (int)MathUtil.Round(500 * Math.Sin(bb));
+                ba[i + 1] = 500 + (int)MathUtil.Round(500 * Math.Cos(bb));
 
                 bb += Math.PI / points;
-                ba[i + 2] = (int)MathUtil.g(innerRadius * Math.Sin(bb));
-                ba[i + 3] = 500 + (int)MathUtil.g(innerRadius * Math.Cos(bb));
+                ba[i + 2] = (int)MathUtil.Round(innerRadius * Math.Sin(bb));
+                ba[i + 3] = 500 + (int)MathUtil.Round(innerRadius * Math.Cos(bb));
             }
 
             return (ba);
@@ -1608,7 +1608,7 @@ namespace ChartDirector
             }
 
             if (angle != 0) {
-                angle = MathUtil.k(angle);
+                angle = MathUtil.toRadians(angle);
                 double be = Math.Cos(angle);
                 double bg = Math.Sin(angle);
 
@@ -1638,7 +1638,7 @@ namespace ChartDirector
 
             int[] bi = new int[bj.Length];
             for (int ip = 0; ip < bi.Length; ip++) {
-                bi[ip] = (int)MathUtil.g(bj[ip]);
+                bi[ip] = (int)MathUtil.Round(bj[ip]);
             }
 
             return (bi);
@@ -1685,7 +1685,7 @@ namespace ChartDirector
         }
 
         private static int encodeFilter(int type, int step, double margin) {
-            int ba = (int)MathUtil.g(MathUtil.c(0.0, margin, 1.0) * 4095);
+            int ba = (int)MathUtil.Round(MathUtil.Clamp(0.0, margin, 1.0) * 4095);
             return (type << 28) | (ba << 16) | (step & 0xFFFF);
         }
 
@@ -1955,7 +1955,7 @@ namespace ChartDirector
 
                 case 10: {
                         // Filter by start of minutes.
-                        double offset = (int)MathUtil.g(margin * 60);
+                        double offset = (int)MathUtil.Round(margin * 60);
                         if ((step <= 1) || (60 / step * step != 60)) {
                             return new ArrayMath(values).selectStartOfMinute(step, offset)
                                 .replace(MinorTickOnly, NoValue).result();
@@ -1974,7 +1974,7 @@ namespace ChartDirector
 
                 case 1: {
                         // Filter by start of hours.
-                        double offset = (int)MathUtil.g(margin * 3600);
+                        double offset = (int)MathUtil.Round(margin * 3600);
                         if ((step <= 1) || (24 / step * step != 24)) {
                             return new ArrayMath(values).selectStartOfHour(step, offset)
                                 .replace(MinorTickOnly, NoValue).result();
@@ -1993,17 +1993,17 @@ namespace ChartDirector
 
                 case 2:
                     // Filter by start of days.
-                    return new ArrayMath(values).selectStartOfDay(step, (int)MathUtil.g(margin * 86400))
+                    return new ArrayMath(values).selectStartOfDay(step, (int)MathUtil.Round(margin * 86400))
                         .replace(MinorTickOnly, NoValue).result();
 
                 case 3:
                     // Filter by start of weeks.
-                    return new ArrayMath(values).selectStartOfWeek(step, (int)MathUtil.g(margin * 7 * 86400))
+                    return new ArrayMath(values).selectStartOfWeek(step, (int)MathUtil.Round(margin * 7 * 86400))
                         .replace(MinorTickOnly, NoValue).result();
 
                 case 4: {
                         // Filter by start of months.
-                        double offset = (int)MathUtil.g(margin * 31 * 86400);
+                        double offset = (int)MathUtil.Round(margin * 31 * 86400);
                         if ((step <= 1) || (12 / step * step != 12)) {
                             return new ArrayMath(values).selectStartOfMonth(step, offset)
                                 .replace(MinorTickOnly, NoValue).result();
@@ -2022,15 +2022,15 @@ namespace ChartDirector
 
                 case 5:
                     // Filter by start of years.
-                    return new ArrayMath(values).selectStartOfYear(step, (int)MathUtil.g(margin * 366 * 86400))
+                    return new ArrayMath(values).selectStartOfYear(step, (int)MathUtil.Round(margin * 366 * 86400))
                         .replace(MinorTickOnly, NoValue).result();
 
                 case 6: {
                         // Filter by regular spacing.
                         double[] ret = new double[values.Length];
-                        MathUtil.a<double>(ret, NoValue);
+                        MathUtil.Fill<double>(ret, NoValue);
 
-                        int i = (int)MathUtil.g(margin * 4095);
+                        int i = (int)MathUtil.Round(margin * 4095);
                         while (i < values.Length) {
                             ret[i] = values[i];
                             i += step;
@@ -2046,15 +2046,15 @@ namespace ChartDirector
                 case 8: {
                         // None pass filter.
                         double[] ret = new double[values.Length];
-                        MathUtil.a<double>(ret, NoValue);
+                        MathUtil.Fill<double>(ret, NoValue);
                         return ret;
                     }
 
                 case 9: {
                         // Select one item filter.
                         double[] ret = new double[values.Length];
-                        MathUtil.a<double>(ret, NoValue);
-                        if (MathUtil.b(0, step, ret.Length - 1)) {
+                        MathUtil.Fill<double>(ret, NoValue);
+                        if (MathUtil.IsBetween(0, step, ret.Length - 1)) {
                             ret[step] = values[step];
                         }
 
@@ -2640,7 +2640,7 @@ namespace ChartDirector
             }
 
             lock(resources) {
-                o = MathUtil.a<string, object>(resources, id, null);
+                o = MathUtil.lookupValue<string, object>(resources, id, null);
                 if ((o != null) || !searchAssembly) {
                     return o;
                 }

@@ -268,12 +268,12 @@ namespace ChartDirector
 
         internal virtual double getExactXCoor(double r, double a)
         {
-            return m_centerX + m_radialAxis.ToCoordinate(r) * Math.Sin(MathUtil.k(m_angularAxis.valueToAngle(a)));
+            return m_centerX + m_radialAxis.ToCoordinate(r) * Math.Sin(MathUtil.toRadians(m_angularAxis.valueToAngle(a)));
         }
 
         internal virtual double getExactYCoor(double r, double a)
         {
-            return m_centerY - m_radialAxis.ToCoordinate(r) * Math.Cos(MathUtil.k(m_angularAxis.valueToAngle(a)));
+            return m_centerY - m_radialAxis.ToCoordinate(r) * Math.Cos(MathUtil.toRadians(m_angularAxis.valueToAngle(a)));
         }
 
         internal virtual int getCenterX()
@@ -566,7 +566,7 @@ namespace ChartDirector
             double[] angularTicks = m_angularAxis.getTicks(false, false);
             if (angularTicks != null)
             {
-                angularTicks = MathUtil.a<double>(angularTicks);
+                angularTicks = MathUtil.CloneArray<double>(angularTicks);
                 for (int i = 0; i < angularTicks.Length; ++i)
                 {
                     angularTicks[i] = m_angularAxis.valueToAngle(angularTicks[i]);
@@ -616,7 +616,7 @@ namespace ChartDirector
             //
             // Will use polygon grid
             //
-            bool usePolygonGrid = m_polygonGrid && (MathUtil.a((System.Array)angularTicks) >= 3);
+            bool usePolygonGrid = m_polygonGrid && (MathUtil.ArrayLength(angularTicks) >= 3);
 
             //
             // The actual grid to use
@@ -675,15 +675,15 @@ namespace ChartDirector
                 double[] pointsX0 = new double[3];
                 double[] pointsY0 = new double[3];
 
-                pointsX0[0] = m_centerX + m_radius *Math.Sin(MathUtil.k(angularTicks[angularTicks.Length - 1]));
-                pointsY0[0] = m_centerY - m_radius *Math.Cos(MathUtil.k(angularTicks[angularTicks.Length - 1]));
+                pointsX0[0] = m_centerX + m_radius *Math.Sin(MathUtil.toRadians(angularTicks[angularTicks.Length - 1]));
+                pointsY0[0] = m_centerY - m_radius *Math.Cos(MathUtil.toRadians(angularTicks[angularTicks.Length - 1]));
                 pointsX0[2] = m_centerX;
                 pointsY0[2] = m_centerY;
 
                 for (int i = 0; i < angularTicks.Length; ++i)
                 {
-                    pointsX0[1] = m_centerX + m_radius * Math.Sin(MathUtil.k(angularTicks[i]));
-                    pointsY0[1] = m_centerY - m_radius * Math.Cos(MathUtil.k(angularTicks[i]));
+                    pointsX0[1] = m_centerX + m_radius * Math.Sin(MathUtil.toRadians(angularTicks[i]));
+                    pointsY0[1] = m_centerY - m_radius * Math.Cos(MathUtil.toRadians(angularTicks[i]));
                     int bgColor = ((i % 2) != 0) ? m_plotAreaBgColor : m_plotAreaBgColor2;
                     drawArea.polygon(pointsX0, pointsY0, bgColor, bgColor);
                     pointsX0[0] = pointsX0[1];
@@ -719,7 +719,7 @@ namespace ChartDirector
             //
             // Will use polygon grid
             //
-            bool usePolygonGrid = m_polygonGrid && (MathUtil.a((System.Array)angularTicks) >= 3);
+            bool usePolygonGrid = m_polygonGrid && (MathUtil.ArrayLength(angularTicks) >= 3);
 
             //
             // The actual grid to use
@@ -748,7 +748,7 @@ namespace ChartDirector
             {
                 for (int i = 0; (usedGrid != null) && (i < usedGrid.Length); ++i)
                 {
-                    double angle = MathUtil.k(usedGrid[i]);
+                    double angle = MathUtil.toRadians(usedGrid[i]);
                     double endX = m_centerX + m_radius * Math.Sin(angle);
                     double endY = m_centerY - m_radius * Math.Cos(angle);
                     drawArea.line(m_centerX, m_centerY, endX, endY, m_rGridColor, m_rGridWidth);

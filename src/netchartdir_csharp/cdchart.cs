@@ -27,12 +27,12 @@ namespace ChartDirector.Internal
             m_dynColor = -0x1000000;
 
             if (reduceOpacity > 1) {
-                int newAlpha = (int)MathUtil.g(255 / reduceOpacity);
+                int newAlpha = (int)MathUtil.Round(255 / reduceOpacity);
                 if (newAlpha < 255) {
                     m_dynColor = (newAlpha << 24) | 0xffffff;
                 }
             } else {
-                int newAlpha = (int)MathUtil.g(reduceOpacity * 255);
+                int newAlpha = (int)MathUtil.Round(reduceOpacity * 255);
                 if (newAlpha < 255)
                     m_dynColor = newAlpha << 24;
             }
@@ -101,7 +101,7 @@ namespace ChartDirector.Internal
          */
         internal PatternLayer(SvgCanvas drawArea, int[] pixelData, int width, int height, int dx, int dy)
         {
-            if (MathUtil.b(1, width, 65536) && MathUtil.b(1, height, 65536))
+            if (MathUtil.IsBetween(1, width, 65536) && MathUtil.IsBetween(1, height, 65536))
                 drawArea.AddDefinition(BuildPatternMarkup(GetId(), dx, dy, width, height, "image/png", SvgCanvas.EncodePngBase64(pixelData, width)));
         }
         /// <summary>
@@ -371,7 +371,7 @@ namespace ChartDirector.Internal
          */
         internal RadialGradientLayer(SvgCanvas drawArea, int[] colors, int x, int y, int radius, int height, bool periodic)
         {
-            if (MathUtil.a((Array)colors) == 0 || height <= 0 || radius <= 0) return;
+            if (MathUtil.ArrayLength((Array)colors) == 0 || height <= 0 || radius <= 0) return;
             MarkupWriter buffer = new MarkupWriter();
             WriteRadialHeader(buffer, GetId(), x, y, radius, height, periodic);
             LinearGradientLayer.WriteStops(buffer, colors);
@@ -416,7 +416,7 @@ namespace ChartDirector.Internal
         {
             m_baseColor = baseColor;
 
-            if (MathUtil.a((Array)colors) > 0)
+            if (MathUtil.ArrayLength((Array)colors) > 0)
                 drawArea.AddDefinition(BuildAlphaGradient(GetId(), x0, y0, x1, y1, colors, periodic));
         }
 
@@ -493,7 +493,7 @@ namespace ChartDirector.Internal
         internal RadialGradientAlphaLayer(SvgCanvas drawArea, int[] radialFill, int color, int dx, int dy, int radius, int height)
         {
             m_baseColor = color;
-            if (MathUtil.a((Array)radialFill) <= 0 || height <= 0 || radius <= 0) return;
+            if (MathUtil.ArrayLength((Array)radialFill) <= 0 || height <= 0 || radius <= 0) return;
             MarkupWriter buffer = new MarkupWriter();
             RadialGradientLayer.WriteRadialHeader(buffer, GetId(), dx, dy, radius, height, false);
             LinearGradientAlphaLayer.WriteAlphaStops(buffer, radialFill);
@@ -657,7 +657,7 @@ namespace ChartDirector.Internal
         // Get a field from the variable table
         private object GetVariable(string rowField, int i)
         {
-            BindingEntry var = MathUtil.a<string, BindingEntry>(this.m_varTable, rowField, (BindingEntry)null);
+            BindingEntry var = MathUtil.lookupValue<string, BindingEntry>(this.m_varTable, rowField, (BindingEntry)null);
             if (var == null)
                 return m_NotDefined;
             return (var.values == null) || (i < 0) || (i >= var.values.Length) ? var.fallback : var.values.GetValue(i);
@@ -675,7 +675,7 @@ namespace ChartDirector.Internal
             {
                 double d = (double)v;
                 string fmt = substituteObj.GetValue();
-                if (MathUtil.b(fmt) && ImageMapUtil.b(d)) fmt = d % 86400 == 0 ? "mmm dd, yyyy" : "mmm dd, yyyy hh:nn:ss";
+                if (MathUtil.IsNullOrEmpty(fmt) && ImageMapUtil.b(d)) fmt = d % 86400 == 0 ? "mmm dd, yyyy" : "mmm dd, yyyy hh:nn:ss";
                 substituteObj.ReplaceCurrentTag(anotherFormat.Format(fmt, d));
             }
             return true;
@@ -721,7 +721,7 @@ namespace ChartDirector.Internal
                     int p = row * xAxis.Length;
                     int q = p + xAxis.Length - 1;
                     for (int col = 0; col < flipWidth; ++col)
-                        MathUtil.a<double>(ref data[p++], ref data[q--]);
+                        MathUtil.Swap<double>(ref data[p++], ref data[q--]);
                 }
             }
             else if (yFlip)
@@ -733,7 +733,7 @@ namespace ChartDirector.Internal
                     int p = row * xAxis.Length;
                     int q = (yAxis.Length - 1 - row) * xAxis.Length;
                     for (int col = 0; col < xAxis.Length; ++col)
-                        MathUtil.a<double>(ref data[p++], ref data[q++]);
+                        MathUtil.Swap<double>(ref data[p++], ref data[q++]);
                 }
             }
         }

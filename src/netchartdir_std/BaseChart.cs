@@ -432,7 +432,7 @@ namespace ChartDirector
 
         public virtual LegendBox addLegend2(int x, int y, int noOfCols, string font, double fontSize)
         {
-            if (!ChartDirector.Internal.MathUtil.b(0, noOfCols, 1000) && (noOfCols != -2))
+            if (!ChartDirector.Internal.MathUtil.IsBetween(0, noOfCols, 1000) && (noOfCols != -2))
                 noOfCols = 1;
             legendBox = getLegend();
             legendBox.setPos(x, y);
@@ -1185,13 +1185,13 @@ namespace ChartDirector
                 int num6 = this.cornerRadius4;
                 int width = this.drawArea.getWidth();
                 int height = this.drawArea.getHeight();
-                num3 = ChartDirector.Internal.MathUtil.c((int)0, (int)num3, (int)Math.Min((int)((num6 <= 0) ? height : (height / 2)),
+                num3 = ChartDirector.Internal.MathUtil.Clamp((int)0, (int)num3, (int)Math.Min((int)((num6 <= 0) ? height : (height / 2)),
                     (int)((num4 <= 0) ? width : (width / 2))));
-                num4 = ChartDirector.Internal.MathUtil.c((int)0, (int)num4, (int)Math.Min((int)((num5 <= 0) ? height : (height / 2)),
+                num4 = ChartDirector.Internal.MathUtil.Clamp((int)0, (int)num4, (int)Math.Min((int)((num5 <= 0) ? height : (height / 2)),
                     (int)((num3 <= 0) ? width : (width / 2))));
-                num5 = ChartDirector.Internal.MathUtil.c((int)0, (int)num5, (int)Math.Min((int)((num4 <= 0) ? height : (height / 2)),
+                num5 = ChartDirector.Internal.MathUtil.Clamp((int)0, (int)num5, (int)Math.Min((int)((num4 <= 0) ? height : (height / 2)),
                     (int)((num6 <= 0) ? width : (width / 2))));
-                num6 = ChartDirector.Internal.MathUtil.c((int)0, (int)num6, (int)Math.Min((int)((num3 <= 0) ? height : (height / 2)),
+                num6 = ChartDirector.Internal.MathUtil.Clamp((int)0, (int)num6, (int)Math.Min((int)((num3 <= 0) ? height : (height / 2)),
                     (int)((num5 <= 0) ? width : (width / 2))));
 
                 if (frameThickness > 0)
@@ -1230,7 +1230,7 @@ namespace ChartDirector
                 DrawArea image = drawArea.CreateRotatedArea(1, 1);
                 if (image.load(bgImage))
                 {
-                    if (ChartDirector.Internal.MathUtil.b(1, bgImageAlign, 9))
+                    if (ChartDirector.Internal.MathUtil.IsBetween(1, bgImageAlign, 9))
                     {
                         drawArea.merge(image, DrawArea.AlignOffsetX(chartWidth, bgImageAlign), DrawArea.AlignOffsetY(chartHeight, bgImageAlign), bgImageAlign, 0);
                         return;

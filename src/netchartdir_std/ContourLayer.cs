@@ -37,7 +37,7 @@ namespace ChartDirector
             maxZBound = maxZ;
             if ((minZBound != 1.7e+308) && (maxZBound != 1.7e+308) && (minZBound != -1.7e-100) &&
                 (maxZBound != -1.7e-100) && (maxZBound < minZBound))
-                ChartDirector.Internal.MathUtil.a(ref minZBound, ref maxZBound);
+                ChartDirector.Internal.MathUtil.Swap(ref minZBound, ref maxZBound);
         }
 
         public virtual void setZBounds(double minZ)
@@ -132,8 +132,8 @@ namespace ChartDirector
         // Whether a position relative to the plot area is inside the grid
         private bool isInGrid(double x, double y)
         {
-            return ChartDirector.Internal.MathUtil.b(0d, x, PlotWidth) && ChartDirector.Internal.MathUtil.b(0d, y, PlotHeight) &&
-                (ChartDirector.Internal.MathUtil.a((System.Array)gridZ) > 0);
+            return ChartDirector.Internal.MathUtil.IsBetween(0d, x, PlotWidth) && ChartDirector.Internal.MathUtil.IsBetween(0d, y, PlotHeight) &&
+                (ChartDirector.Internal.MathUtil.ArrayLength(gridZ) > 0);
         }
 
         /// <summary>
@@ -156,12 +156,12 @@ namespace ChartDirector
             bool isSteep = Math.Abs(y0 - y1) > Math.Abs(x0 - x1);
             if (isSteep)
             {
-                ChartDirector.Internal.MathUtil.a(ref x0, ref y0);
-                ChartDirector.Internal.MathUtil.a(ref x1, ref y1);
+                ChartDirector.Internal.MathUtil.Swap(ref x0, ref y0);
+                ChartDirector.Internal.MathUtil.Swap(ref x1, ref y1);
             }
 
             double[] ret = new double[Math.Abs(x1 - x0) + 1];
-            double xStep = ChartDirector.Internal.MathUtil.d(x1 - x0);
+            double xStep = ChartDirector.Internal.MathUtil.Sign(x1 - x0);
             double yStep = (xStep == 0d) ? 0d : xStep * (y1 - y0) / (x1 - x0);
             double x = x0;
             double y = y0;
@@ -326,8 +326,8 @@ namespace ChartDirector
                                 gridZ[i] = lower;
                         }
                     }
-                    gridMinZ = ChartDirector.Internal.MathUtil.c(lower, gridMinZ, upper);
-                    gridMaxZ = ChartDirector.Internal.MathUtil.c(lower, gridMaxZ, upper);
+                    gridMinZ = ChartDirector.Internal.MathUtil.Clamp(lower, gridMinZ, upper);
+                    gridMaxZ = ChartDirector.Internal.MathUtil.Clamp(lower, gridMaxZ, upper);
                     isFlat = gridMinZ == gridMaxZ;
                     if (isFlat)
                         colorAxis().RefreshLabels(lower, upper);
@@ -347,17 +347,17 @@ namespace ChartDirector
                 return;
 
             double[] yValues = dataSet.Values;
-            if ((ChartDirector.Internal.MathUtil.a((System.Array)yValues) == 0) || (ChartDirector.Internal.MathUtil.a((System.Array)zValues) == 0))
+            if ((ChartDirector.Internal.MathUtil.ArrayLength(yValues) == 0) || (ChartDirector.Internal.MathUtil.ArrayLength(zValues) == 0))
                 return;
 
             ChartDirector.Internal.ImageMapUtil.a(ref XValues, ref yValues, ref zValues);
             gridZ = new double[(PlotWidth + 1) * (PlotHeight + 1)];
-            ChartDirector.Internal.MathUtil.a(gridZ, 1.7e+308);
+            ChartDirector.Internal.MathUtil.Fill(gridZ, 1.7e+308);
 
             //
             // Scattered data points
             //
-            if ((long)ChartDirector.Internal.MathUtil.a((System.Array)XValues) * (long)yValues.Length > zValues.Length)
+            if ((long)ChartDirector.Internal.MathUtil.ArrayLength(XValues) * (long)yValues.Length > zValues.Length)
             {
                 int count = Math.Min(XValues.Length, Math.Min(yValues.Length, zValues.Length));
                 int[] xs = new int[count];
@@ -382,7 +382,7 @@ namespace ChartDirector
             //
             // Grid data points
             //
-            bool noXData = ChartDirector.Internal.MathUtil.a((System.Array)XValues) == 0;
+            bool noXData = ChartDirector.Internal.MathUtil.ArrayLength(XValues) == 0;
             int xCount = noXData ? zValues.Length / yValues.Length : XValues.Length;
             int yCount = (xCount == 0) ? 0 : Math.Min(yValues.Length, zValues.Length / xCount);
             if ((xCount == 0) || (yCount == 0))
@@ -472,7 +472,7 @@ namespace ChartDirector
             //
             ColorAxis axis = colorAxis();
             int[] colors = new int[gridZ.Length];
-            ChartDirector.Internal.MathUtil.a(colors, -16777216);
+            ChartDirector.Internal.MathUtil.Fill(colors, -16777216);
             axis.updateColors(colors, gridZ, PlotWidth + 1, SwapXY);
             Drawing.DrawPixelRows(colors, (SwapXY ? PlotHeight : PlotWidth) + 1, SwapXY ? PlotY : PlotX, SwapXY ? PlotX : PlotY);
 
@@ -533,7 +533,7 @@ namespace ChartDirector
             for (int i = 0; i < markCount; ++i)
             {
                 Mark mark = axis.GetMarkAt(i);
-                hasLines = hasLines || (mark.HasLine() && ChartDirector.Internal.MathUtil.b(gridMinZ, mark.value, gridMaxZ));
+                hasLines = hasLines || (mark.HasLine() && ChartDirector.Internal.MathUtil.IsBetween(gridMinZ, mark.value, gridMaxZ));
                 markValues[i] = mark.value;
             }
 
@@ -558,7 +558,7 @@ namespace ChartDirector
                 bool[] isMinor = (bool[])ticks[1];
                 TextBoxImpl labelStyle = getDataLabelStyle(0, -1);
                 string labelFormat = (labelStyle == null) ? null :
-                    (ChartDirector.Internal.MathUtil.b(labelStyle.Text) ? "{label}" : labelStyle.Text);
+                    (ChartDirector.Internal.MathUtil.IsNullOrEmpty(labelStyle.Text) ? "{label}" : labelStyle.Text);
                 ChartDirector.Internal.TemplateParser parser = new ChartDirector.Internal.TemplateParser("", 0);
                 for (int i = 0; i < tickValues.Length; ++i)
                 {
@@ -573,7 +573,7 @@ namespace ChartDirector
                         if (!exactContour)
                             direction = (i == tickValues.Length - 1) ? -1 : 1;
                         tracer.TraceContour(level, Math.Max(1e-300, Math.Abs(level) / 1e+15), direction);
-                        if (ChartDirector.Internal.MathUtil.b(labelFormat))
+                        if (ChartDirector.Internal.MathUtil.IsNullOrEmpty(labelFormat))
                             tracer.DrawPolylines(Drawing, PlotX, PlotY, color, width, 0.33, SwapXY, false);
                         else
                         {
@@ -590,14 +590,14 @@ namespace ChartDirector
                 {
                     Mark mark = axis.GetMarkAt(i);
                     double level = mark.value;
-                    if (mark.HasLine() && ChartDirector.Internal.MathUtil.b(gridMinZ, level, gridMaxZ))
+                    if (mark.HasLine() && ChartDirector.Internal.MathUtil.IsBetween(gridMinZ, level, gridMaxZ))
                     {
                         Drawing.SetColorTableEntry(axis.getColor(level), -65529);
                         int direction = 0;
                         if (!exactMarkContour)
                             direction = ((tickValues.Length != 0) && (level == tickValues[tickValues.Length - 1])) ? -1 : 1;
                         tracer.TraceContour(level, Math.Max(1e-300, Math.Abs(level) / 1e+15), direction);
-                        if (ChartDirector.Internal.MathUtil.b(mark.getText()))
+                        if (ChartDirector.Internal.MathUtil.IsNullOrEmpty(mark.getText()))
                             tracer.DrawPolylines(Drawing, PlotX, PlotY, mark.lineColor, mark.lineWidth, 0.33, SwapXY, false);
                         else
                             tracer.DrawLabels(this, mark.lineColor, mark.lineWidth, 0.33, mark.getText(), mark, labelSpacing, -1, -1d);

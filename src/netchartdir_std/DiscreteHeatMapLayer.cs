@@ -134,8 +134,8 @@ namespace ChartDirector
 
             // The x-coordinates of the grid lines
             double[] xValues = this.XValues;
-            if ((ChartDirector.Internal.MathUtil.a((System.Array)cellValues) <= 0) || (ChartDirector.Internal.MathUtil.a((System.Array)xValues) < 2) ||
-                (ChartDirector.Internal.MathUtil.a((System.Array)yValues) < 2))
+            if ((ChartDirector.Internal.MathUtil.ArrayLength(cellValues) <= 0) || (ChartDirector.Internal.MathUtil.ArrayLength(xValues) < 2) ||
+                (ChartDirector.Internal.MathUtil.ArrayLength(yValues) < 2))
                 return;
 
             //
@@ -152,7 +152,7 @@ namespace ChartDirector
             // Convert the colour data to native colors.
             //
             cellColors = new int[cellValues.Length];
-            ChartDirector.Internal.MathUtil.a(cellColors, -16777216);
+            ChartDirector.Internal.MathUtil.Fill(cellColors, -16777216);
             if (directColoring)
                 // Direct color - cells without values stay transparent
                 for (int i = 0; i < cellColors.Length; ++i)
@@ -269,10 +269,10 @@ namespace ChartDirector
         //
         internal override int[] getImageMap(int xIndex, int yIndex)
         {
-            int xCount = ChartDirector.Internal.MathUtil.a((System.Array)xCoords) - 1;
-            int yCount = ChartDirector.Internal.MathUtil.a((System.Array)yCoords) - 1;
+            int xCount = ChartDirector.Internal.MathUtil.ArrayLength(xCoords) - 1;
+            int yCount = ChartDirector.Internal.MathUtil.ArrayLength(yCoords) - 1;
             if ((xIndex >= 0) && (xIndex < xCount) && (yIndex >= 0) && (yIndex < yCount) &&
-                (ChartDirector.Internal.MathUtil.a(cellValues, yIndex * xCount + xIndex, 1.7E+308) != 1.7E+308))
+                (ChartDirector.Internal.MathUtil.get(cellValues, yIndex * xCount + xIndex, 1.7E+308) != 1.7E+308))
                 return getCellRect(new int[4], xIndex, yIndex);
             else
                 // Outside of grid
@@ -289,8 +289,8 @@ namespace ChartDirector
             if (cellGap != -1)
             {
                 int leadGap = (cellGap + 1) / 2;
-                int xSign = ChartDirector.Internal.MathUtil.d(right - left);
-                int ySign = ChartDirector.Internal.MathUtil.d(bottom - top);
+                int xSign = ChartDirector.Internal.MathUtil.Sign(right - left);
+                int ySign = ChartDirector.Internal.MathUtil.Sign(bottom - top);
                 left += leadGap * xSign;
                 right -= (cellGap + 1 - leadGap) * xSign;
                 top += leadGap * ySign;
@@ -362,7 +362,7 @@ namespace ChartDirector
 
 
         internal override string onGetHTMLImageMap(string url, string extraAttr, int offsetX, int offsetY) {
-            if (ChartDirector.Internal.MathUtil.a((System.Array)xCoords) <= 0)
+            if (ChartDirector.Internal.MathUtil.ArrayLength(xCoords) <= 0)
                 return "";
 
             //

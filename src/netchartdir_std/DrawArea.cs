@@ -322,12 +322,12 @@ namespace ChartDirector
 
 		private static int ClampByte(double value)
 		{
-			return MathUtil.c(0, (int)MathUtil.g(value), 255);
+			return MathUtil.Clamp(0, (int)MathUtil.Round(value), 255);
 		}
 
 		private static int ClampCoordinate(double value)
 		{
-			return (int)MathUtil.c(-1073741823.0, value, 1073741823.0);
+			return (int)MathUtil.Clamp(-1073741823.0, value, 1073741823.0);
 		}
 
 		internal static int AlignOffsetX(int size, int alignment)
@@ -426,11 +426,11 @@ namespace ChartDirector
 			byte[] digest = hash.a();
 			if (MathUtil.a(digest, DeveloperKeyHash))
 			{
-				return (!allPlatforms) ? ((!MathUtil.b(3341, serial, 8192) && !MathUtil.b(2097, serial, 2336) && !MathUtil.b(3043, serial, 3136)) ? 2 : 3) : ((!MathUtil.b(1013, serial, 1360) && !MathUtil.b(1100, serial, 1136) && !MathUtil.b(1700, serial, 1732)) ? 258 : 259);
+				return (!allPlatforms) ? ((!MathUtil.IsBetween(3341, serial, 8192) && !MathUtil.IsBetween(2097, serial, 2336) && !MathUtil.IsBetween(3043, serial, 3136)) ? 2 : 3) : ((!MathUtil.IsBetween(1013, serial, 1360) && !MathUtil.IsBetween(1100, serial, 1136) && !MathUtil.IsBetween(1700, serial, 1732)) ? 258 : 259);
 			}
 			if (MathUtil.a(digest, RedistributeKeyHash))
 			{
-				return (!allPlatforms) ? ((!MathUtil.b(1156, serial, 1680) && !MathUtil.b(2005, serial, 2064) && !MathUtil.b(3009, serial, 3040)) ? 514 : 515) : ((!MathUtil.b(1002, serial, 1064) && !MathUtil.b(1100, serial, 1114) && !MathUtil.b(1200, serial, 1216)) ? 770 : 771);
+				return (!allPlatforms) ? ((!MathUtil.IsBetween(1156, serial, 1680) && !MathUtil.IsBetween(2005, serial, 2064) && !MathUtil.IsBetween(3009, serial, 3040)) ? 514 : 515) : ((!MathUtil.IsBetween(1002, serial, 1064) && !MathUtil.IsBetween(1100, serial, 1114) && !MathUtil.IsBetween(1200, serial, 1216)) ? 770 : 771);
 			}
 			if (MathUtil.a(digest, SpecialKeyHash))
 			{
@@ -524,7 +524,7 @@ namespace ChartDirector
 					{
 						return 2013265924;
 					}
-					if ((serial <= 15148 || MathUtil.b(15500, serial, 15502)) && !MathUtil.b(14043, serial, 14049) && !MathUtil.b(13234, serial, 13339) && !MathUtil.b(14494, serial, 14999))
+					if ((serial <= 15148 || MathUtil.IsBetween(15500, serial, 15502)) && !MathUtil.IsBetween(14043, serial, 14049) && !MathUtil.IsBetween(13234, serial, 13339) && !MathUtil.IsBetween(14494, serial, 14999))
 					{
 						return 4 | flags;
 					}
@@ -534,7 +534,7 @@ namespace ChartDirector
 				{
 					return 2013265924;
 				}
-				if (serial < 4000 && !MathUtil.b(2833, serial, 2999) && !MathUtil.b(3071, serial, 3499) && !MathUtil.b(3513, serial, 3523) && !MathUtil.b(2596, serial, 2599) && !MathUtil.b(2780, serial, 2829))
+				if (serial < 4000 && !MathUtil.IsBetween(2833, serial, 2999) && !MathUtil.IsBetween(3071, serial, 3499) && !MathUtil.IsBetween(3513, serial, 3523) && !MathUtil.IsBetween(2596, serial, 2599) && !MathUtil.IsBetween(2780, serial, 2829))
 				{
 					return 4 | flags;
 				}
@@ -550,7 +550,7 @@ namespace ChartDirector
 					{
 						return 2013265924;
 					}
-					if (serial < 3500 && !MathUtil.b(2671, serial, 2699) && !MathUtil.b(3299, serial, 3313) && !MathUtil.b(2581, serial, 2599))
+					if (serial < 3500 && !MathUtil.IsBetween(2671, serial, 2699) && !MathUtil.IsBetween(3299, serial, 3313) && !MathUtil.IsBetween(2581, serial, 2599))
 					{
 						return 4 | flags | 0x200;
 					}
@@ -560,7 +560,7 @@ namespace ChartDirector
 				{
 					return 2013265924;
 				}
-				if (serial <= 2763 && !MathUtil.b(2685, serial, 2699) && !MathUtil.b(2337, serial, 2341) && !MathUtil.b(2522, serial, 2599))
+				if (serial <= 2763 && !MathUtil.IsBetween(2685, serial, 2699) && !MathUtil.IsBetween(2337, serial, 2341) && !MathUtil.IsBetween(2522, serial, 2599))
 				{
 					return 4 | flags | 0x200;
 				}
@@ -575,19 +575,19 @@ namespace ChartDirector
 				}
 				if ((flags & 0x100) != 0)
 				{
-					if ((flags & 0x200) == 0 && MathUtil.b(1004, serial, 1008))
+					if ((flags & 0x200) == 0 && MathUtil.IsBetween(1004, serial, 1008))
 					{
 						return 2 | flags;
 					}
 				}
 				else if ((flags & 0x200) == 0)
 				{
-					if (MathUtil.b(1171, serial, 1192))
+					if (MathUtil.IsBetween(1171, serial, 1192))
 					{
 						return 2 | flags;
 					}
 				}
-				else if (MathUtil.b(1031, serial, 1036))
+				else if (MathUtil.IsBetween(1031, serial, 1036))
 				{
 					return 2 | flags;
 				}
@@ -694,7 +694,7 @@ namespace ChartDirector
 			bool baseRedistribute = false;
 			int[] seenIds = new int[4];
 			int seenCount = 0;
-			while (!MathUtil.b(text))
+			while (!MathUtil.IsNullOrEmpty(text))
 			{
 				int split = -1;
 				if (text.Length >= 44)
@@ -827,7 +827,7 @@ namespace ChartDirector
 				{
 					return null;
 				}
-				return MathUtil.a(licenseConfig, key, (string)null);
+				return MathUtil.lookupValue(licenseConfig, key, (string)null);
 			}
 		}
 
@@ -1170,8 +1170,8 @@ namespace ChartDirector
 			{
 				cy = (double)(height - 1) / 2.0;
 			}
-			double cosA = MathUtil.h(angle);
-			double sinA = MathUtil.i(angle);
+			double cosA = MathUtil.CosDeg(angle);
+			double sinA = MathUtil.SinDeg(angle);
 			double m11 = cosA;
 			double m12 = sinA;
 			double m13 = cx - cx * cosA - cy * sinA;
@@ -1291,7 +1291,7 @@ namespace ChartDirector
 						setting = setting.Trim();
 					}
 					double gamma = 0.0;
-					if (!MathUtil.b(setting))
+					if (!MathUtil.IsNullOrEmpty(setting))
 					{
 						int comma = setting.IndexOf(",");
 						if (comma >= 0)
@@ -1300,7 +1300,7 @@ namespace ChartDirector
 							setting = setting.Substring(0, comma).Trim();
 						}
 					}
-					if (!MathUtil.b(setting))
+					if (!MathUtil.IsNullOrEmpty(setting))
 					{
 						string mode = setting.ToLower();
 						switch (mode)
@@ -1427,10 +1427,10 @@ namespace ChartDirector
 			c = getARGBColor(c);
 			if (rx > 0 && ry > 0 && cx + rx >= 0 && cy + ry >= 0 && cx - rx < width && cy - ry < height && c != -16777216)
 			{
-				a1 = MathUtil.c(a1, 360.0);
-				a2 = MathUtil.c(a2, 360.0);
-				double rad1 = MathUtil.k(a1);
-				double rad2 = MathUtil.k(a2);
+				a1 = MathUtil.Mod(a1, 360.0);
+				a2 = MathUtil.Mod(a2, 360.0);
+				double rad1 = MathUtil.toRadians(a1);
+				double rad2 = MathUtil.toRadians(a2);
 				double startX = (double)rx * Math.Sin(rad1);
 				double startY = (double)ry * Math.Cos(rad1);
 				double endX = (double)rx * Math.Sin(rad2);
@@ -1475,10 +1475,10 @@ namespace ChartDirector
 			}
 			int w = x2 - x1;
 			int h = y2 - y1;
-			rTopLeft = MathUtil.c(0, rTopLeft, Math.Min((rBottomLeft <= 0) ? h : (h / 2), (rTopRight <= 0) ? w : (w / 2)));
-			rTopRight = MathUtil.c(0, rTopRight, Math.Min((rBottomRight <= 0) ? h : (h / 2), (rTopLeft <= 0) ? w : (w / 2)));
-			rBottomRight = MathUtil.c(0, rBottomRight, Math.Min((rTopRight <= 0) ? h : (h / 2), (rBottomLeft <= 0) ? w : (w / 2)));
-			rBottomLeft = MathUtil.c(0, rBottomLeft, Math.Min((rTopLeft <= 0) ? h : (h / 2), (rBottomRight <= 0) ? w : (w / 2)));
+			rTopLeft = MathUtil.Clamp(0, rTopLeft, Math.Min((rBottomLeft <= 0) ? h : (h / 2), (rTopRight <= 0) ? w : (w / 2)));
+			rTopRight = MathUtil.Clamp(0, rTopRight, Math.Min((rBottomRight <= 0) ? h : (h / 2), (rTopLeft <= 0) ? w : (w / 2)));
+			rBottomRight = MathUtil.Clamp(0, rBottomRight, Math.Min((rTopRight <= 0) ? h : (h / 2), (rBottomLeft <= 0) ? w : (w / 2)));
+			rBottomLeft = MathUtil.Clamp(0, rBottomLeft, Math.Min((rTopLeft <= 0) ? h : (h / 2), (rBottomRight <= 0) ? w : (w / 2)));
 			edgeColor = getARGBColor(edgeColor);
 			fillColor = getARGBColor(fillColor);
 			if (Chart.IsCylinderEffectCode(effect))
@@ -1526,7 +1526,7 @@ namespace ChartDirector
 				else
 				{
 					int inset = inverted ? (-depth) : depth;
-					inset -= MathUtil.d((double)inset);
+					inset -= MathUtil.Sign((double)inset);
 					int ix1 = x1 + inset;
 					int iy1 = y1 + inset;
 					int ix2 = x2 - inset;
@@ -1759,7 +1759,7 @@ namespace ChartDirector
 				breadth = tmp;
 			}
 			int minSide = Math.Min(length, breadth);
-			int margin = MathUtil.c(hasEdge ? 1 : 2, (minSide <= 40) ? ((minSide + 5) / 10) : (minSide / 20 + 2), Math.Min(radiusA, radiusB) / 5 + 2);
+			int margin = MathUtil.Clamp(hasEdge ? 1 : 2, (minSide <= 40) ? ((minSide + 5) / 10) : (minSide / 20 + 2), Math.Min(radiusA, radiusB) / 5 + 2);
 			int thickness = Math.Max(2, length * percent / 100 - margin);
 			int insetA = ComputeHighlightInset(margin, thickness, breadth, radiusA, out int cornerA1, out int cornerA2);
 			int insetB = ComputeHighlightInset(margin, thickness, breadth, radiusB, out int cornerB1, out int cornerB2);
@@ -1955,8 +1955,8 @@ namespace ChartDirector
 			{
 				return;
 			}
-			double cosA = MathUtil.h(angle);
-			double sinA = MathUtil.i(angle);
+			double cosA = MathUtil.CosDeg(angle);
+			double sinA = MathUtil.SinDeg(angle);
 			ShapeBuilder builder = new ShapeBuilder(this);
 			int start = 0;
 			int end = 0;
@@ -1970,14 +1970,14 @@ namespace ChartDirector
 				{
 					double px = (double)xy[end - 2 - count % 2] * scaleX;
 					double py = (double)xy[end - 1 - count % 2] * scaleY;
-					double prevX = MathUtil.d(originX + cosA * px + sinA * py, 0.1);
-					double prevY = MathUtil.d(originY + sinA * px - cosA * py, 0.1);
+					double prevX = MathUtil.normalized(originX + cosA * px + sinA * py, 0.1);
+					double prevY = MathUtil.normalized(originY + sinA * px - cosA * py, 0.1);
 					for (int i = start + 1; i < end; i += 2)
 					{
 						px = (double)xy[i - 1] * scaleX;
 						py = (double)xy[i] * scaleY;
-						double nextX = MathUtil.d(originX + cosA * px + sinA * py, 0.1);
-						double nextY = MathUtil.d(originY + sinA * px - cosA * py, 0.1);
+						double nextX = MathUtil.normalized(originX + cosA * px + sinA * py, 0.1);
+						double nextY = MathUtil.normalized(originY + sinA * px - cosA * py, 0.1);
 						builder.AddLine(prevX, prevY, nextX, nextY, edgeColor, false);
 						prevX = nextX;
 						prevY = nextY;
@@ -2129,10 +2129,10 @@ namespace ChartDirector
 			fillColor = getARGBColor(fillColor);
 			if (cx + rx >= 0 && cy + ry >= 0 && cx - rx < width && cy - ry < height && (edgeColor != -16777216 || fillColor != -16777216))
 			{
-				a1 = MathUtil.c(a1, 360.0);
-				a2 = MathUtil.c(a2, 360.0);
-				double rad1 = MathUtil.k(a1);
-				double rad2 = MathUtil.k(a2);
+				a1 = MathUtil.Mod(a1, 360.0);
+				a2 = MathUtil.Mod(a2, 360.0);
+				double rad1 = MathUtil.toRadians(a1);
+				double rad2 = MathUtil.toRadians(a2);
 				double startX = (double)rx * Math.Sin(rad1);
 				double startY = (double)ry * Math.Cos(rad1);
 				double endX = (double)rx * Math.Sin(rad2);
@@ -2159,8 +2159,8 @@ namespace ChartDirector
 
 		internal void DrawSectorFull(int cx, int cy, int rx, int ry, int innerRx, int innerRy, double a1, double a2, int startEdge, int endEdge, int outerEdge, int innerEdge, int edgeWidth, int fillColor)
 		{
-			a1 = MathUtil.c(a1, 360.0);
-			a2 = MathUtil.c(a2, 360.0);
+			a1 = MathUtil.Mod(a1, 360.0);
+			a2 = MathUtil.Mod(a2, 360.0);
 			startEdge = ((edgeWidth < 1) ? fillColor : getARGBColor(startEdge));
 			endEdge = ((edgeWidth < 1) ? fillColor : getARGBColor(endEdge));
 			outerEdge = ((edgeWidth < 1) ? fillColor : getARGBColor(outerEdge));
@@ -2168,11 +2168,11 @@ namespace ChartDirector
 			fillColor = getARGBColor(fillColor);
 			if (rx < innerRx)
 			{
-				MathUtil.a<int>(ref rx, ref innerRx);
+				MathUtil.Swap<int>(ref rx, ref innerRx);
 			}
 			if (ry < innerRy)
 			{
-				MathUtil.a<int>(ref ry, ref innerRy);
+				MathUtil.Swap<int>(ref ry, ref innerRy);
 			}
 			if (((cx + rx < 0 || cy + ry < 0 || cx - rx >= width || cy - ry >= height) && (cx + innerRx < 0 || cy + innerRy < 0 || cx - innerRx >= width || cy - innerRy >= height)) || (startEdge == -16777216 && endEdge == -16777216 && outerEdge == -16777216 && innerEdge == -16777216 && fillColor == -16777216))
 			{
@@ -2191,13 +2191,13 @@ namespace ChartDirector
 				DrawSectorRaw(cx, cy, rx, ry, innerRx, innerRy, a1, a2, fillColor, fillColor);
 			}
 			ShapeBuilder edgeBuilder = new ShapeBuilder(this);
-			double startRad = MathUtil.k(a1);
-			double endRad = MathUtil.k(a2);
+			double startRad = MathUtil.toRadians(a1);
+			double endRad = MathUtil.toRadians(a2);
 			double sinStart = Math.Sin(startRad);
 			double cosStart = Math.Cos(startRad);
 			double sinEnd = Math.Sin(endRad);
 			double cosEnd = Math.Cos(endRad);
-			double span = MathUtil.c(a2 - a1, 360.0);
+			double span = MathUtil.Mod(a2 - a1, 360.0);
 			double midRad = ImageMapUtil.b(startRad, endRad);
 			double tipDistance = (startRad == endRad) ? rx : ((double)edgeWidth / Math.Sin(midRad - startRad));
 			if (rx - innerRx <= edgeWidth * 2 || (span <= 180.0 && tipDistance + (double)edgeWidth >= (double)rx))
@@ -2224,7 +2224,7 @@ namespace ChartDirector
 			}
 			else
 			{
-				int holeRy = innerRy + (int)MathUtil.g((double)edgeWidth * ((innerRx == 0) ? ratio : ((double)innerRy / (double)innerRx)));
+				int holeRy = innerRy + (int)MathUtil.Round((double)edgeWidth * ((innerRx == 0) ? ratio : ((double)innerRy / (double)innerRx)));
 				int holeRx = innerRx + edgeWidth;
 				double holeRatio = (double)holeRy / (double)holeRx;
 				double holeReach = Math.Sqrt(holeRx * holeRx - edgeWidth * edgeWidth);
@@ -2246,8 +2246,8 @@ namespace ChartDirector
 
 		private void AddSectorPath(ShapeBuilder builder, int cx, int cy, int rx, int ry, int innerRx, int innerRy, double a1, double a2, int startEdge, int endEdge, int outerEdge, int innerEdge)
 		{
-			double rad1 = MathUtil.k(a1);
-			double rad2 = MathUtil.k(a2);
+			double rad1 = MathUtil.toRadians(a1);
+			double rad2 = MathUtil.toRadians(a2);
 			double sin1 = Math.Sin(rad1);
 			double cos1 = Math.Cos(rad1);
 			double sin2 = Math.Sin(rad2);
@@ -2292,9 +2292,9 @@ namespace ChartDirector
 				if (outer > 0 && cx + outer >= 0 && cy + outer >= 0 && cx - outer < width && cy - outer < height)
 				{
 					double span = a2 - a1;
-					a1 = MathUtil.c(a1, 360.0);
-					a2 = MathUtil.c(a2, 360.0);
-					if ((a1 == a2 && 0.0 != span) || (MathUtil.c(a2 - a1, 360.0) > 359.99))
+					a1 = MathUtil.Mod(a1, 360.0);
+					a2 = MathUtil.Mod(a2, 360.0);
+					if ((a1 == a2 && 0.0 != span) || (MathUtil.Mod(a2 - a1, 360.0) > 359.99))
 					{
 						if (edgeWidth == 0)
 						{
@@ -2319,7 +2319,7 @@ namespace ChartDirector
 						}
 						if (Math.Abs(edgeWidth) > 1)
 						{
-							edgeWidth -= MathUtil.d((double)edgeWidth);
+							edgeWidth -= MathUtil.Sign((double)edgeWidth);
 							int innerR = r + edgeWidth;
 							if (innerR <= 0)
 							{
@@ -2327,7 +2327,7 @@ namespace ChartDirector
 								return;
 							}
 							double sweep = (a2 - a1 + 360.0) % 360.0;
-							double cosHalf = ((double)r * MathUtil.h(sweep / 2.0) - (double)edgeWidth) / (double)innerR;
+							double cosHalf = ((double)r * MathUtil.CosDeg(sweep / 2.0) - (double)edgeWidth) / (double)innerR;
 							if (Math.Abs(cosHalf) >= 1.0)
 							{
 								if (edgeWidth < 0)
@@ -2335,13 +2335,13 @@ namespace ChartDirector
 									DrawRingSegment(cx, cy, r, a1, a2, 0, 0.0, 0.0, edgeColor, edgeColor);
 									return;
 								}
-								cosHalf = MathUtil.d(cosHalf) * 0.999999;
+								cosHalf = MathUtil.Sign(cosHalf) * 0.999999;
 							}
 							double halfAngle = MathUtil.j(Math.Acos(cosHalf));
 							double innerA1 = a1 + sweep / 2.0 - halfAngle;
 							double innerA2 = a2 - sweep / 2.0 + halfAngle;
-							innerA1 = MathUtil.c(innerA1, 360.0);
-							innerA2 = MathUtil.c(innerA2, 360.0);
+							innerA1 = MathUtil.Mod(innerA1, 360.0);
+							innerA2 = MathUtil.Mod(innerA2, 360.0);
 							if (edgeWidth < 0 && IsTransparentColor(edgeColor))
 							{
 								DrawRingSegment(cx, cy, innerR, innerA1, innerA2, 0, 0.0, 0.0, fillColor, -16777216);
@@ -2365,10 +2365,10 @@ namespace ChartDirector
 		{
 			if (r > 0)
 			{
-				double sin1 = MathUtil.i(a1);
-				double cos1 = MathUtil.h(a1);
-				double sin2 = MathUtil.i(a2);
-				double cos2 = MathUtil.h(a2);
+				double sin1 = MathUtil.SinDeg(a1);
+				double cos1 = MathUtil.CosDeg(a1);
+				double sin2 = MathUtil.SinDeg(a2);
+				double cos2 = MathUtil.CosDeg(a2);
 				double startX = (double)r * sin1;
 				double startY = (double)r * cos1;
 				double endX = (double)r * sin2;
@@ -2422,11 +2422,11 @@ namespace ChartDirector
 			}
 			if (rx < innerRx)
 			{
-				MathUtil.a<int>(ref rx, ref innerRx);
+				MathUtil.Swap<int>(ref rx, ref innerRx);
 			}
 			if (ry < innerRy)
 			{
-				MathUtil.a<int>(ref ry, ref innerRy);
+				MathUtil.Swap<int>(ref ry, ref innerRy);
 			}
 			if (cx + rx >= 0 && cy + ry >= 0 && cx - rx < width && cy - ry < height)
 			{
@@ -2463,7 +2463,7 @@ namespace ChartDirector
 							int holeRx = 0;
 							if (hasHole)
 							{
-								holeRy = innerRy + (int)MathUtil.g((double)edgeWidth * ((innerRx == 0) ? ((double)bandRy / (double)bandRx) : ((double)innerRy / (double)innerRx)));
+								holeRy = innerRy + (int)MathUtil.Round((double)edgeWidth * ((innerRx == 0) ? ((double)bandRy / (double)bandRx) : ((double)innerRy / (double)innerRx)));
 								holeRx = innerRx + edgeWidth;
 							}
 							if (IsTransparentColor(edge))
@@ -2671,7 +2671,7 @@ namespace ChartDirector
 			{
 				throw new IOException("Cannot determine image size - probably corrupted image");
 			}
-			if (!MathUtil.b(1, imageWidth * imageHeight, 125000000))
+			if (!MathUtil.IsBetween(1, imageWidth * imageHeight, 125000000))
 			{
 				throw new IOException("Image size too large - over 125M pixels - can be caused by a corrupted image");
 			}
@@ -2681,7 +2681,7 @@ namespace ChartDirector
 
 		internal static int DetectImageType(byte[] data)
 		{
-			if (MathUtil.a((Array)data) < 3)
+			if (MathUtil.ArrayLength((Array)data) < 3)
 			{
 				return -1;
 			}
@@ -2723,7 +2723,7 @@ namespace ChartDirector
 
 		internal static long ReadImageSize(byte[] data)
 		{
-			if (MathUtil.a((Array)data) < 3)
+			if (MathUtil.ArrayLength((Array)data) < 3)
 			{
 				return 0L;
 			}
@@ -2856,7 +2856,7 @@ namespace ChartDirector
 		{
 			int imageWidth = img.Width;
 			int imageHeight = img.Height;
-			if (!MathUtil.b(0, imageWidth * imageHeight, 125000000))
+			if (!MathUtil.IsBetween(0, imageWidth * imageHeight, 125000000))
 			{
 				if (!enableExceptions)
 				{
@@ -2889,7 +2889,7 @@ namespace ChartDirector
 
 		public virtual bool load(string filename)
 		{
-			if (MathUtil.b(filename))
+			if (MathUtil.IsNullOrEmpty(filename))
 			{
 				return false;
 			}
@@ -3611,7 +3611,7 @@ namespace ChartDirector
 				if (colorTable.Length < count + offset)
 				{
 					int[] grown = new int[count + offset];
-					MathUtil.a<int>(grown, -16777216);
+					MathUtil.Fill<int>(grown, -16777216);
 					Array.Copy(colorTable, 0, grown, 0, colorTableCount);
 					colorTable = grown;
 				}
@@ -3630,7 +3630,7 @@ namespace ChartDirector
 				if (colorTable.Length <= index)
 				{
 					int[] grown = new int[1 + index];
-					MathUtil.a<int>(grown, -16777216);
+					MathUtil.Fill<int>(grown, -16777216);
 					Array.Copy(colorTable, 0, grown, 0, colorTableCount);
 					colorTable = grown;
 				}
@@ -3644,7 +3644,7 @@ namespace ChartDirector
 			if ((c & -1048576) == -8388608)
 			{
 				long key = (uint)c;
-				int cached = MathUtil.a(colorCache, key, -1);
+				int cached = MathUtil.lookupValue(colorCache, key, -1);
 				if (cached != -1)
 				{
 					return cached;
@@ -3698,7 +3698,7 @@ namespace ChartDirector
 
 		public virtual int adjustBrightness(int c, double brightness)
 		{
-			int factor = (int)MathUtil.g(brightness * 1024.0);
+			int factor = (int)MathUtil.Round(brightness * 1024.0);
 			if (factor == 1024)
 			{
 				return c;
@@ -3716,7 +3716,7 @@ namespace ChartDirector
 				}
 			}
 			long key = 1152921504606846976L | ((long)factor << 32) | (uint)c;
-			int cached = MathUtil.a(colorCache, key, -1);
+			int cached = MathUtil.lookupValue(colorCache, key, -1);
 			if (cached != -1)
 			{
 				return cached;
@@ -3916,7 +3916,7 @@ namespace ChartDirector
 			{
 				scale = 1.0;
 			}
-			return LinearGradient(startX, startY, (double)startX + scale * 255.0 * MathUtil.i(0.0 - angle), (double)startY + scale * 255.0 * MathUtil.h(0.0 - angle), stops, periodic);
+			return LinearGradient(startX, startY, (double)startX + scale * 255.0 * MathUtil.SinDeg(0.0 - angle), (double)startY + scale * 255.0 * MathUtil.CosDeg(0.0 - angle), stops, periodic);
 		}
 
 		public virtual int gradientColor(int[] c, double angle, double scale, int startX, int startY)
@@ -4196,7 +4196,7 @@ namespace ChartDirector
 
 		private int[] ScaleGradientColors(int[] stops, int[] specular, int color)
 		{
-			int[] result = MathUtil.a<int>(stops);
+			int[] result = MathUtil.CloneArray<int>(stops);
 			for (int i = 1; i < result.Length; i += 2)
 			{
 				result[i] = ScaleColorBrightness(color, stops[i]);
@@ -4267,7 +4267,7 @@ namespace ChartDirector
 				if (fontTable.Length <= index)
 				{
 					string[] grown = new string[index + 10];
-					MathUtil.a<string>(grown, (string)null);
+					MathUtil.Fill<string>(grown, (string)null);
 					Array.Copy(fontTable, 0, grown, 0, fontTableCount);
 					fontTable = grown;
 				}
@@ -4408,7 +4408,7 @@ namespace ChartDirector
 			{
 				return null;
 			}
-			object value = (resources == null) ? null : MathUtil.a(resources, id, (object)null);
+			object value = (resources == null) ? null : MathUtil.lookupValue(resources, id, (object)null);
 			if (value != null)
 			{
 				return value;

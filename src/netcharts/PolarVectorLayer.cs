@@ -11,8 +11,8 @@ namespace ChartDirector {
         private double vectorLen;
 	private double maxRadius;
         public virtual void setVector(double[] lengths, double[] directions, int lengthScale) {
-            vectorDirections = ChartDirector.Internal.MathUtil.a<double>(directions);
-            vectorLengths = ChartDirector.Internal.MathUtil.a<double>(lengths);
+            vectorDirections = ChartDirector.Internal.MathUtil.CloneArray<double>(directions);
+            vectorLengths = ChartDirector.Internal.MathUtil.CloneArray<double>(lengths);
             this.lengthScale = lengthScale;
         }
         public virtual void setVector(double[] lengths, double[] directions) {
@@ -74,7 +74,7 @@ namespace ChartDirector {
             if (lengthScale != 0 && lengthScale != 3) {
                 result = System.Math.Max(result, ComputeRadiusBound(true));
             }
-            if (lengthScale == 3 && !ChartDirector.Internal.MathUtil.b((System.Array)vectorLengths)) {
+            if (lengthScale == 3 && !ChartDirector.Internal.MathUtil.isEmpty((System.Array)vectorLengths)) {
                 result = System.Math.Max(result, new ArrayMath(vectorLengths).abs().max());
             }
             return result;
@@ -84,7 +84,7 @@ namespace ChartDirector {
             if (lengthScale != 0 && lengthScale != 3) {
                 result = System.Math.Min(result, ComputeRadiusBound(false));
             }
-            if (lengthScale == 3 && !ChartDirector.Internal.MathUtil.b((System.Array)vectorLengths)) {
+            if (lengthScale == 3 && !ChartDirector.Internal.MathUtil.isEmpty((System.Array)vectorLengths)) {
                 result = System.Math.Min(result, new ArrayMath(vectorLengths).abs().min());
             }
             return result;
@@ -94,7 +94,7 @@ namespace ChartDirector {
                 base.borderColor = base.fillColor;
             }
             dataSymbol.Prepare(Canvas);
-            if (base.PolarChart.getLegend() != null && !ChartDirector.Internal.MathUtil.b(base.dataSetName)) {
+            if (base.PolarChart.getLegend() != null && !ChartDirector.Internal.MathUtil.IsNullOrEmpty(base.dataSetName)) {
                 AddLegendEntry();
             }
         }
@@ -102,8 +102,8 @@ namespace ChartDirector {
             base.PolarChart.getLegend().AddEntry(getLegendZ(), (ChartDirector.Internal.TextSource)new PolarLayer.LegendLabelFormatter(this), base.fillColor, 0, arrowShape.CreateLayer(lineWidth, base.fillColor, base.borderColor, base.fillColor, base.borderColor));
         }
         internal override void onPaint() {
-            int count = ChartDirector.Internal.MathUtil.a((System.Array)base.values);
-            if (!ChartDirector.Internal.MathUtil.b((System.Array)base.angles)) {
+            int count = ChartDirector.Internal.MathUtil.ArrayLength((System.Array)base.values);
+            if (!ChartDirector.Internal.MathUtil.isEmpty((System.Array)base.angles)) {
                 count = System.Math.Min(count, base.angles.Length);
             }
             for (int index = 0; index < count; index++) {
@@ -113,21 +113,21 @@ namespace ChartDirector {
             }
         }
         internal override void drawLabels() {
-            int count = ChartDirector.Internal.MathUtil.a((System.Array)base.values);
-            if (!ChartDirector.Internal.MathUtil.b((System.Array)base.angles)) {
+            int count = ChartDirector.Internal.MathUtil.ArrayLength((System.Array)base.values);
+            if (!ChartDirector.Internal.MathUtil.isEmpty((System.Array)base.angles)) {
                 count = System.Math.Min(count, base.angles.Length);
             }
             for (int index = 0; index < count; index++) {
                 TextBoxImpl style = getDataLabelStyle(index);
                 if (style != null && ComputeVector(index)) {
-                    double angle = ChartDirector.Internal.MathUtil.c(vectorDir, 360d);
+                    double angle = ChartDirector.Internal.MathUtil.Mod(vectorDir, 360d);
                     int alignment = angle >= 270d || angle <= 90d ? 8 : 2;
                     int x = vectorX;
                     int y = vectorY;
                     if (lengthScale == 3) {
-                        double radians = ChartDirector.Internal.MathUtil.k(vectorDir);
-                        x += (int)ChartDirector.Internal.MathUtil.g(System.Math.Sin(radians) * vectorLen / 2d);
-                        y -= (int)ChartDirector.Internal.MathUtil.g(System.Math.Cos(radians) * vectorLen / 2d);
+                        double radians = ChartDirector.Internal.MathUtil.toRadians(vectorDir);
+                        x += (int)ChartDirector.Internal.MathUtil.Round(System.Math.Sin(radians) * vectorLen / 2d);
+                        y -= (int)ChartDirector.Internal.MathUtil.Round(System.Math.Cos(radians) * vectorLen / 2d);
                         alignment = style.Alignment;
                         if (alignment != 5) {
                             bool remap = alignment == 8 || ChartDirector.Internal.ImageMapUtil.d(alignment);
@@ -163,20 +163,20 @@ namespace ChartDirector {
             return ChartDirector.Internal.ImageMapUtil.a(arrowShape.ComputeCornerPoints(vectorX, vectorY, vectorLen, vectorDir, lineWidth), offsetX, offsetY);
         }
         private double GetDirection(int index) {
-            if (lengthScale == 3 && ChartDirector.Internal.MathUtil.b((System.Array)vectorDirections)) {
-                return ChartDirector.Internal.MathUtil.a<double>(base.angles, index + 1, (double)(index + 1));
+            if (lengthScale == 3 && ChartDirector.Internal.MathUtil.isEmpty((System.Array)vectorDirections)) {
+                return ChartDirector.Internal.MathUtil.get<double>(base.angles, index + 1, (double)(index + 1));
             }
-            return ChartDirector.Internal.MathUtil.a<double>(vectorDirections, index, 1.7e+308);
+            return ChartDirector.Internal.MathUtil.get<double>(vectorDirections, index, 1.7e+308);
         }
         private double GetLength(int index) {
-            if (lengthScale == 3 && ChartDirector.Internal.MathUtil.b((System.Array)vectorLengths)) {
-                return ChartDirector.Internal.MathUtil.a<double>(base.values, index + 1, 1.7e+308);
+            if (lengthScale == 3 && ChartDirector.Internal.MathUtil.isEmpty((System.Array)vectorLengths)) {
+                return ChartDirector.Internal.MathUtil.get<double>(base.values, index + 1, 1.7e+308);
             }
-            return ChartDirector.Internal.MathUtil.a<double>(vectorLengths, index, 1.7e+308);
+            return ChartDirector.Internal.MathUtil.get<double>(vectorLengths, index, 1.7e+308);
         }
         private bool ComputeVector(int index) {
-            double angle = ChartDirector.Internal.MathUtil.a<double>(base.angles, index, (double)index);
-            double radius = ChartDirector.Internal.MathUtil.a<double>(base.values, index, 1.7e+308);
+            double angle = ChartDirector.Internal.MathUtil.get<double>(base.angles, index, (double)index);
+            double radius = ChartDirector.Internal.MathUtil.get<double>(base.values, index, 1.7e+308);
             vectorDir = GetDirection(index);
             vectorLen = GetLength(index);
             if (angle == 1.7e+308 || radius == 1.7e+308 || vectorDir == 1.7e+308 || vectorLen == 1.7e+308) {
@@ -208,9 +208,9 @@ namespace ChartDirector {
                 offset -= vectorLen / 2d;
             }
             if (offset != 0d) {
-                double radians = ChartDirector.Internal.MathUtil.k(vectorDir);
-                vectorX += (int)ChartDirector.Internal.MathUtil.g(System.Math.Sin(radians) * offset);
-                vectorY -= (int)ChartDirector.Internal.MathUtil.g(System.Math.Cos(radians) * offset);
+                double radians = ChartDirector.Internal.MathUtil.toRadians(vectorDir);
+                vectorX += (int)ChartDirector.Internal.MathUtil.Round(System.Math.Sin(radians) * offset);
+                vectorY -= (int)ChartDirector.Internal.MathUtil.Round(System.Math.Cos(radians) * offset);
             }
             vectorLen -= startMargin + endMargin;
             return vectorLen > 0d;
@@ -218,10 +218,10 @@ namespace ChartDirector {
         private double ComputeRadiusBound(bool wantMax) {
             if (maxRadius < minRadius && base.values != null) {
                 for (int index = 0; index < base.values.Length; index++) {
-                    double radius = ChartDirector.Internal.MathUtil.a<double>(base.values, index, 1.7e+308);
-                    double angle = ChartDirector.Internal.MathUtil.a<double>(base.angles, index, (double)index);
-                    double direction = ChartDirector.Internal.MathUtil.a<double>(vectorDirections, index, 1.7e+308);
-                    double length = ChartDirector.Internal.MathUtil.a<double>(vectorLengths, index, 1.7e+308);
+                    double radius = ChartDirector.Internal.MathUtil.get<double>(base.values, index, 1.7e+308);
+                    double angle = ChartDirector.Internal.MathUtil.get<double>(base.angles, index, (double)index);
+                    double direction = ChartDirector.Internal.MathUtil.get<double>(vectorDirections, index, 1.7e+308);
+                    double length = ChartDirector.Internal.MathUtil.get<double>(vectorLengths, index, 1.7e+308);
                     if (angle != 1.7e+308 && radius != 1.7e+308 && direction != 1.7e+308 && length != 1.7e+308) {
                         angle = base.PolarChart.angularAxis().valueToAngle(angle);
                         if (arrowAlignment == 8) {

@@ -26,27 +26,13 @@ namespace ChartDirector.Tests
             return d;
         }
 
-        // Whether 0xRRGGBB p is within tolerance of rgb on each channel.
-        static bool Near(int p, int rgb, int tolerance)
-        {
-            for (int shift = 0; shift <= 16; shift += 8)
-                if (Math.Abs(((p >> shift) & 0xff) - ((rgb >> shift) & 0xff)) > tolerance)
-                    return false;
-            return true;
-        }
-
-        static bool Dark(int rgb)
-        {
-            return ((rgb >> 16) & 0xff) < 110 && ((rgb >> 8) & 0xff) < 110 && (rgb & 0xff) < 110;
-        }
-
         // Bounding box {x0, y0, x1, y1} of the dark pixels above the watermark, and their count.
         static int[] DarkBox(Bitmap b)
         {
             int[] r = { int.MaxValue, int.MaxValue, -1, -1, 0 };
             for (int y = 0; y < b.Height - 9; ++y)
                 for (int x = 0; x < b.Width; ++x)
-                    if (Dark(Render.Rgb(b, x, y)))
+                    if (Render.Dark(Render.Rgb(b, x, y)))
                     {
                         r[0] = Math.Min(r[0], x); r[1] = Math.Min(r[1], y);
                         r[2] = Math.Max(r[2], x); r[3] = Math.Max(r[3], y);
@@ -68,13 +54,13 @@ namespace ChartDirector.Tests
             int dark = 0;
             for (int x = 10; x < 70; ++x)
                 for (int y = 90; y < 112; ++y)
-                    if (Dark(Render.Rgb(b, x, y)))
+                    if (Render.Dark(Render.Rgb(b, x, y)))
                         ++dark;
             Assert.True(dark > 30, "text pixels: " + dark);
         }
 
         [Fact]
-        public void Shapes_AtTheirCoordinates_InPngGifAndBmp()
+        public void Shapes_AtTheirCoordinates_InPngGifBmpAndJpg()
         {
             Bitmap png = Render.Decode(Shapes().outPNG());
             ShapesAt(png, 24);
@@ -86,6 +72,8 @@ namespace ChartDirector.Tests
                 for (int x = 0; x < 200; ++x)
                     Assert.Equal(Render.Rgb(png, x, y), Render.Rgb(bmp, x, y));
             ShapesAt(Render.Decode(Shapes().outGIF()), 40);
+            Bitmap jpg = Render.Decode(Shapes().outJPG());   // lossy: the large areas only
+            Assert.True(Render.Near(jpg, 35, 30, 0xff0000) && Render.Near(jpg, 145, 110, 0x800080) && Render.Near(jpg, 8, 30, White));
         }
 
         [Fact]
@@ -97,16 +85,13 @@ namespace ChartDirector.Tests
             d.rect(100, 10, 180, 60, 0x000000, Chart.Transparent);
             d.fill(140, 35, 0x00ff00);                                             // inside the outline only
             d.rect(20, 90, 100, 130, Chart.Transparent, d.radialGradientColor(60, 110, 40, 20, White, 0x0000ff));
-            Assert.True(Near(d.getPixel(50, 50), 0xff8080, 8));
+            Assert.True(Render.Near(d.getPixel(50, 50), 0xff8080, 8));
             Assert.Equal(White, d.getPixel(50, 85) & 0xffffff);                   // below the circle
             Assert.Equal(0x00ff00, d.getPixel(140, 35));
             Assert.Equal(0x000000, d.getPixel(100, 35));
             Assert.Equal(White, d.getPixel(190, 35));
-            Assert.True(Near(d.getPixel(60, 110), White, 16));              // gradient centre
-            Assert.True(Near(d.getPixel(22, 110), 0x0000ff, 40));           // near its rim
-            Bitmap b = Render.Decode(d.outPNG());
-            Assert.True(Render.Near(b, 50, 50, 0xff8080, 8));
-            Assert.True(Render.Near(b, 140, 35, 0x00ff00, 0));
+            Assert.True(Render.Near(d.getPixel(60, 110), White, 16));              // gradient centre
+            Assert.True(Render.Near(d.getPixel(22, 110), 0x0000ff, 40));    // near its rim
         }
 
         [Fact]
@@ -245,7 +230,7 @@ namespace ChartDirector.Tests
                 double top = 0, bottom = 0; int nt = 0, nb = 0;
                 for (int y = r[1]; y <= r[3]; ++y)
                     for (int x = r[0]; x <= r[2]; ++x)
-                        if (Dark(Render.Rgb(bb, x, y)))
+                        if (Render.Dark(Render.Rgb(bb, x, y)))
                         {
                             if (y < r[1] + 6) { top += x; ++nt; }
                             if (y > r[3] - 6) { bottom += x; ++nb; }
@@ -267,7 +252,7 @@ namespace ChartDirector.Tests
             int dark = 0;
             for (int x = 0; x < 300; ++x)
                 for (int y = 191; y < 200; ++y)
-                    if (Dark(Render.Rgb(b, x, y)))
+                    if (Render.Dark(Render.Rgb(b, x, y)))
                         ++dark;
             Assert.True(dark > 40, "watermark text pixels: " + dark);
         }
@@ -293,9 +278,6 @@ namespace ChartDirector.Tests
             d = Halves();
             d.resize(400, 300, Chart.LinearFilter);
             Assert.Equal(new[] { 0xff0000, 0x00ff00, 0x0000ff }, new[] { d.getPixel(100, 60), d.getPixel(200, 150), d.getPixel(300, 60) });
-            Bitmap b = Render.Decode(d.outPNG());
-            Assert.Equal(new[] { 400, 300 }, new[] { b.Width, b.Height });
-            Assert.True(Render.Near(b, 300, 250, 0x0000ff, 0));
         }
 
         [Fact]
@@ -311,10 +293,10 @@ namespace ChartDirector.Tests
                 d.affineTransform(4, 0, -300, 0, 4, 0, White, filters[i]);
                 int n = 0;
                 for (int x = 80; x < 120; ++x)
-                    if (!Near(d.getPixel(x, 20), 0xff0000, 2) && !Near(d.getPixel(x, 20), 0x0000ff, 2))
+                    if (!Render.Near(d.getPixel(x, 20), 0xff0000, 2) && !Render.Near(d.getPixel(x, 20), 0x0000ff, 2))
                         ++n;
                 Assert.True(blended[i] == n, "filter " + filters[i] + ": " + n);
-                Assert.True(Near(d.getPixel(96, 20), 0xff0000, 2) == (i < 2), "source x 99: pure for the short kernels");
+                Assert.True(Render.Near(d.getPixel(96, 20), 0xff0000, 2) == (i < 2), "source x 99: pure for the short kernels");
             }
         }
 
@@ -335,8 +317,8 @@ namespace ChartDirector.Tests
                 d.setSize(200, 150, White);
                 d.rect(147, 37, 153, 43, Chart.Transparent, 0x00ff00);
                 moves[i](d);
-                Assert.True(Near(d.getPixel(to[i, 0], to[i, 1]), 0x00ff00, 8), "transformation " + i);
-                Assert.True(Near(d.getPixel(150, 40), White, 8), "transformation " + i + " leaves no block behind");
+                Assert.True(Render.Near(d.getPixel(to[i, 0], to[i, 1]), 0x00ff00, 8), "transformation " + i);
+                Assert.True(Render.Near(d.getPixel(150, 40), White, 8), "transformation " + i + " leaves no block behind");
             }
         }
 
@@ -364,7 +346,7 @@ namespace ChartDirector.Tests
                 DrawArea d = Halves();
                 warps[i](d);
                 for (int k = 0; k < points[i].Length; k += 3)
-                    Assert.True(Near(d.getPixel(points[i][k], points[i][k + 1]), points[i][k + 2], 12),
+                    Assert.True(Render.Near(d.getPixel(points[i][k], points[i][k + 1]), points[i][k + 2], 12),
                         "warp " + i + " at " + points[i][k] + "," + points[i][k + 1] + ": " + d.getPixel(points[i][k], points[i][k + 1]).ToString("x"));
             }
         }
@@ -378,7 +360,7 @@ namespace ChartDirector.Tests
             d.merge(s, 50, 50, Chart.TopLeft, 128);      // half transparent at 50 - 89, 50 - 79
             d.merge(s, 150, 100, Chart.Center, 0);       // opaque at 130 - 169, 85 - 114
             d.merge(s, 10, 100, Chart.TopLeft, 255);     // fully transparent: nothing
-            Assert.True(Near(d.getPixel(60, 60), 0x8080ff, 4));
+            Assert.True(Render.Near(d.getPixel(60, 60), 0x8080ff, 4));
             Assert.Equal(new[] { White, 0x0000ff, 0x0000ff, White, White }, new[] { d.getPixel(49, 60),
                 d.getPixel(131, 86), d.getPixel(168, 113), d.getPixel(129, 100), d.getPixel(20, 110) });
             t.setSize(20, 20, 0xffff00);

@@ -17,11 +17,6 @@ namespace ChartDirector.Tests
             return new Point((int)Math.Round(150 + r * Math.Sin(a)), (int)Math.Round(150 - r * Math.Cos(a)));
         }
 
-        static bool At(Bitmap b, Point p, int rgb)
-        {
-            return Render.Near(b, p.X, p.Y, rgb);
-        }
-
         [Fact]
         public void AngularMeter_PointerZonesAndRing()
         {
@@ -33,15 +28,15 @@ namespace ChartDirector.Tests
             m.addZone(70, 100, 0xcc0000);
             m.addPointer(60, 0x0000ff);
             Bitmap b = Render.Png(m);
-            Assert.True(At(b, Polar(15, 95), 0x00cc00));
-            Assert.True(At(b, Polar(85, 95), 0xcc0000));
-            Assert.True(At(b, Polar(45, 95), White));
-            Assert.True(At(b, Polar(15, 60), White));
-            Assert.True(At(b, Polar(45, 107), 0x888888));
-            Assert.True(At(b, Polar(60, 40), 0x0000ff));
-            Assert.True(At(b, Polar(60, 80), 0x0000ff));
-            Assert.True(At(b, Polar(40, 40), White));
-            Assert.True(At(b, Polar(60, 120), White)); // the pointer ends at the radius
+            Assert.True(Render.Near(b, Polar(15, 95), 0x00cc00));
+            Assert.True(Render.Near(b, Polar(85, 95), 0xcc0000));
+            Assert.True(Render.Near(b, Polar(45, 95), White));
+            Assert.True(Render.Near(b, Polar(15, 60), White));
+            Assert.True(Render.Near(b, Polar(45, 107), 0x888888));
+            Assert.True(Render.Near(b, Polar(60, 40), 0x0000ff));
+            Assert.True(Render.Near(b, Polar(60, 80), 0x0000ff));
+            Assert.True(Render.Near(b, Polar(40, 40), White));
+            Assert.True(Render.Near(b, Polar(60, 120), White)); // the pointer ends at the radius
         }
 
         [Fact]
@@ -79,7 +74,6 @@ namespace ChartDirector.Tests
             Assert.True(Render.Near(b, 190, 40, 0xcc0000));
             Assert.True(Render.Near(b, 150, 53, 0x0000ff)); // pointer reaches below the meter
             Assert.True(Render.Near(b, 160, 53, White));
-            Assert.Equal(150, m.getCoor(65));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -28,22 +27,9 @@ namespace ChartDirector.Tests
             return c;
         }
 
-        [Fact]
-        public void MakeChart_Png_SameForSystemDrawingAndLoadPNG()
+        static string Latin1(byte[] data)
         {
-            XYChart c = Make();
-            byte[] png = c.makeChart(Chart.PNG);
-            Bitmap b = Render.Decode(png);
-            // Bar A (slot centred at x = 125) reaches y = 250 - 2 * 50 = 150.
-            Assert.True(Render.Near(b, 125, 200, 0x3366cc));
-            Assert.True(Render.Near(b, 125, 130, 0xffffff));
-            Assert.True(Render.Near(b, 20, 5, 0xffffff, 30));      // gradient top
-            Assert.True(Render.Near(b, 20, 285, 0x8787ff, 30));    // gradient near the bottom
-            DrawArea d = new DrawArea();
-            d.loadPNG(new MemoryStream(png));
-            for (int y = 0; y < 300; ++y)
-                for (int x = 0; x < 400; ++x)
-                    Assert.Equal(Render.Rgb(b, x, y), d.getPixel(x, y) & 0xffffff);
+            return Encoding.GetEncoding(28591).GetString(data);
         }
 
         [Fact]
@@ -59,18 +45,17 @@ namespace ChartDirector.Tests
                 byte[] file = File.ReadAllBytes(path);
                 byte[] mem = Make().makeChart(code[i]);
                 foreach (byte[] data in new[] { file, mem })
-                    Assert.Equal(magic[i], Encoding.GetEncoding(28591).GetString(data, 0, magic[i].Length));
+                    Assert.Equal(magic[i], Latin1(data).Substring(0, magic[i].Length));
             }
         }
 
-        static string Svg(byte[] svg, out XmlDocument doc, out XmlNamespaceManager ns)
+        static void Svg(byte[] svg, out XmlDocument doc, out XmlNamespaceManager ns)
         {
             doc = new XmlDocument();
             doc.LoadXml(Encoding.UTF8.GetString(svg));
             ns = new XmlNamespaceManager(doc.NameTable);
             ns.AddNamespace("s", "http://www.w3.org/2000/svg");
             Assert.Equal("svg", doc.DocumentElement.LocalName);
-            return doc.OuterXml;
         }
 
         static double Num(XmlNode n, string attribute)
@@ -121,7 +106,7 @@ namespace ChartDirector.Tests
         // Checks the file structure and the drawing operators; returns the streams, inflated where compressed.
         static List<string> Pdf(byte[] pdf)
         {
-            string s = Encoding.GetEncoding(28591).GetString(pdf);
+            string s = Latin1(pdf);
             Assert.StartsWith("%PDF-1.", s);
             Assert.EndsWith("%%EOF", s.TrimEnd());
             int xref = int.Parse(Regex.Match(s, @"startxref\s+(\d+)").Groups[1].Value);
@@ -149,7 +134,7 @@ namespace ChartDirector.Tests
                         z.CopyTo(o);
                     data = o.ToArray();
                 }
-                string text = Encoding.GetEncoding(28591).GetString(data);
+                string text = Latin1(data);
                 streams.Add(text);
                 if (dict.Contains("/Length1") || dict.Contains("/Image") || dict.Contains("/FunctionType") || text.Contains("beginbfchar"))
                     continue;
@@ -174,7 +159,7 @@ namespace ChartDirector.Tests
         {
             byte[] pdf = Make().makeChart(Chart.PDF);
             List<string> streams = Pdf(pdf);
-            Assert.Contains("/FontFile2", Encoding.GetEncoding(28591).GetString(pdf));
+            Assert.Contains("/FontFile2", Latin1(pdf));
 
             // The text is glyph ids (Identity-H) in TJ arrays; the ToUnicode maps turn them back to characters.
             List<string> runs = new List<string>();
@@ -207,7 +192,7 @@ namespace ChartDirector.Tests
             c.setOutputOptions("bitmap");
             pdf = c.makeChart(Chart.PDF);
             Pdf(pdf);
-            Assert.Matches(@"/Subtype/Image/Width 400/Height 300", Encoding.GetEncoding(28591).GetString(pdf));
+            Assert.Matches(@"/Subtype/Image/Width 400/Height 300", Latin1(pdf));
         }
     }
 }

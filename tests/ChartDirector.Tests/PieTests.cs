@@ -44,21 +44,9 @@ namespace ChartDirector.Tests
                 foreach (double deg in new[] { Edges[i] + 5, (Edges[i] + Edges[i + 1]) / 2, Edges[i + 1] - 5 })
                 {
                     Point p = At(cx, cy, rx, ry, deg);
-                    Assert.True(Render.Near(b, p.X, p.Y, Colors[i]), "sector " + i + " at " + deg + " deg: " + Render.Rgb(b, p.X, p.Y).ToString("x6"));
+                    Assert.True(Render.Near(b, p, Colors[i]), "sector " + i + " at " + deg + " deg: " + Render.Rgb(b, p.X, p.Y).ToString("x6"));
                 }
             }
-        }
-
-        static bool Dark(Bitmap b, int x0, int y0, int x1, int y1)
-        {
-            for (int x = x0; x <= x1; ++x)
-                for (int y = y0; y <= y1; ++y)
-                {
-                    int p = Render.Rgb(b, x, y);
-                    if ((p & 0xff) < 100 && ((p >> 8) & 0xff) < 100 && ((p >> 16) & 0xff) < 100)
-                        return true;
-                }
-            return false;
         }
 
         [Fact]
@@ -70,8 +58,8 @@ namespace ChartDirector.Tests
             Assert.True(Render.Near(b, 200, 150 - 110, White));    // outside the pie
 
             // The label of "Ant" (centre angle 18 deg) sits beyond the rim, to the upper right.
-            Assert.True(Dark(b, 240, 22, 300, 38));
-            Assert.False(Dark(b, 320, 40, 390, 90));
+            Assert.True(Render.Dark(b, 240, 22, 300, 38));
+            Assert.False(Render.Dark(b, 320, 40, 390, 90));
 
             string map = c.getHTMLImageMap("p.aspx", "", "title='{label}: {percent}%'");
             Assert.Contains("href=\"p.aspx?sector=0&label=Ant&value=20&percent=10.00\"", map);
@@ -103,11 +91,11 @@ namespace ChartDirector.Tests
             // Sector 2 (108..216, centre 162 deg) moves a quarter radius out: its centre is shifted by
             // (25 sin 162, -25 cos 162 * 0.7) = (8, 17).
             Point p = At(208, 167, 90, 63, 162);      // beyond the rim of the unexploded pie
-            Assert.True(Render.Near(b, p.X, p.Y, Colors[2]));
+            Assert.True(Render.Near(b, p, Colors[2]));
             p = At(208, 167, 50, 35, 130);
-            Assert.True(Render.Near(b, p.X, p.Y, Colors[2]));
+            Assert.True(Render.Near(b, p, Colors[2]));
             p = At(200, 150, 15, 10, 162);            // the gap it leaves at the centre
-            Assert.False(Render.Near(b, p.X, p.Y, Colors[2]));
+            Assert.False(Render.Near(b, p, Colors[2]));
 
             // Shadow mode: the depth goes to the lower right, so the inside wall of a donut shows at the
             // upper left, in the (darkened) colour of the sector there. Sector 0 (45..81 deg) starts just
@@ -118,7 +106,7 @@ namespace ChartDirector.Tests
             c.setStartAngle(45);
             b = Render.Png(c);
             p = At(200, 150, 35, 35, 315);      // sector 3 (261..351 deg)
-            Assert.True(Render.Near(b, p.X, p.Y, 0x6e5500), Render.Rgb(b, p.X, p.Y).ToString("x6"));
+            Assert.True(Render.Near(b, p, 0x6e5500), Render.Rgb(b, p.X, p.Y).ToString("x6"));
         }
 
         [Fact]
@@ -129,18 +117,18 @@ namespace ChartDirector.Tests
             c.setStartAngle(90, false);
             Bitmap b = Render.Png(c);
             Point p = At(200, 150, 70, 70, 72);
-            Assert.True(Render.Near(b, p.X, p.Y, Colors[0]));
+            Assert.True(Render.Near(b, p, Colors[0]));
             p = At(200, 150, 70, 70, 18);
-            Assert.True(Render.Near(b, p.X, p.Y, Colors[1]));
+            Assert.True(Render.Near(b, p, Colors[1]));
 
             // A zero value gets no sector: the others share the whole pie (sector 1 now 0..144 deg).
             c = Make();
             c.setData(new double[] { 0, 40, 60 }, Labels);
             b = Render.Png(c);
             p = At(200, 150, 70, 70, 10);
-            Assert.True(Render.Near(b, p.X, p.Y, Colors[1]));
+            Assert.True(Render.Near(b, p, Colors[1]));
             p = At(200, 150, 70, 70, 300);
-            Assert.True(Render.Near(b, p.X, p.Y, Colors[2]));
+            Assert.True(Render.Near(b, p, Colors[2]));
             Assert.DoesNotContain("sector=0", c.getHTMLImageMap("p.aspx"));
         }
 

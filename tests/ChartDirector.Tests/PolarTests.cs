@@ -28,23 +28,6 @@ namespace ChartDirector.Tests
             return new Point((int) Math.Round(200 + 1.5 * v * Math.Sin(a)), (int) Math.Round(200 - 1.5 * v * Math.Cos(a)));
         }
 
-        static bool Near(Bitmap b, Point p, int rgb)
-        {
-            return Render.Near(b, p.X, p.Y, rgb);
-        }
-
-        static bool Dark(Bitmap b, int x0, int y0, int x1, int y1)
-        {
-            for (int x = x0; x <= x1; ++x)
-                for (int y = y0; y <= y1; ++y)
-                {
-                    int p = Render.Rgb(b, x, y);
-                    if ((p & 0xff) < 100 && ((p >> 8) & 0xff) < 100 && ((p >> 16) & 0xff) < 100)
-                        return true;
-                }
-            return false;
-        }
-
         [Fact]
         public void LineLayer_PointsAtTheirRadiusWithGridAndLabels()
         {
@@ -56,32 +39,23 @@ namespace ChartDirector.Tests
             layer.setDataSymbol(Chart.SquareSymbol, 9, 0x0000cc);
             Bitmap b = Render.Png(c);
 
-            Assert.True(Near(b, P(80, 72), 0x0000cc));        // value 80 at 0.8 of the radius
-            Assert.True(Near(b, P(30, 144), 0x0000cc));
-            Assert.True(Near(b, P(90, 288), 0x0000cc));
-            Assert.True(Near(b, P(65, 36), White));
+            Assert.True(Render.Near(b, P(80, 72), 0x0000cc));        // value 80 at 0.8 of the radius
+            Assert.True(Render.Near(b, P(30, 144), 0x0000cc));
+            Assert.True(Render.Near(b, P(90, 288), 0x0000cc));
+            Assert.True(Render.Near(b, P(65, 36), White));
             // the line from (50 at 0 deg) to (80 at 72 deg), at its middle
             Point p0 = P(50, 0), p1 = P(80, 72);
             Assert.True(Render.Near(b, (p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2, 0xcc0000));
 
             // polygon grid at the ticks: the ring of 50 crosses 36 deg at 75 cos 36 = 60.7 pixels
-            Assert.True(Grey(b, 200 + 60.7 * Math.Sin(Math.PI / 5), 200 - 60.7 * Math.Cos(Math.PI / 5)));
-            Assert.True(Near(b, P(36, 36), White));
+            int gx = (int) Math.Round(200 + 60.7 * Math.Sin(Math.PI / 5)), gy = (int) Math.Round(200 - 60.7 * Math.Cos(Math.PI / 5));
+            Assert.True(Render.Any(b, gx - 1, gy - 1, gx + 1, gy + 1, 0x888888, 40));
+            Assert.True(Render.Near(b, P(36, 36), White));
 
             // tick labels beside the radial axis and angular labels outside the plot area
-            Assert.True(Dark(b, 207, 82, 225, 96));     // "75" at 112.5 pixels up
-            Assert.True(Dark(b, 195, 30, 208, 42));     // "N" above the top
-            Assert.False(Dark(b, 207, 100, 225, 118));  // no label between the ticks
-        }
-
-        // Whether a grey grid line passes within a pixel of (x, y).
-        static bool Grey(Bitmap b, double x, double y)
-        {
-            for (int dx = -1; dx <= 1; ++dx)
-                for (int dy = -1; dy <= 1; ++dy)
-                    if (Render.Near(b, (int) Math.Round(x) + dx, (int) Math.Round(y) + dy, 0x888888, 40))
-                        return true;
-            return false;
+            Assert.True(Render.Dark(b, 207, 82, 225, 96));     // "75" at 112.5 pixels up
+            Assert.True(Render.Dark(b, 195, 30, 208, 42));     // "N" above the top
+            Assert.False(Render.Dark(b, 207, 100, 225, 118));  // no label between the ticks
         }
 
         [Fact]
@@ -91,17 +65,17 @@ namespace ChartDirector.Tests
             PolarChart c = Make();
             c.addAreaLayer(Data, 0x00aa00);
             Bitmap b = Render.Png(c);
-            Assert.True(Near(b, P(40, 8), 0x00aa00));
-            Assert.True(Near(b, P(58, 8), White));
-            Assert.True(Near(b, P(85, 286), 0x00aa00));
-            Assert.True(Near(b, P(95, 286), White));
+            Assert.True(Render.Near(b, P(40, 8), 0x00aa00));
+            Assert.True(Render.Near(b, P(58, 8), White));
+            Assert.True(Render.Near(b, P(85, 286), 0x00aa00));
+            Assert.True(Render.Near(b, P(95, 286), White));
 
             c = Make();
             c.addSplineAreaLayer(Data, 0x00aa00);
             b = Render.Png(c);
-            Assert.True(Near(b, P(40, 8), 0x00aa00));
-            Assert.True(Near(b, P(85, 286), 0x00aa00));
-            Assert.True(Near(b, P(95, 286), White));
+            Assert.True(Render.Near(b, P(40, 8), 0x00aa00));
+            Assert.True(Render.Near(b, P(85, 286), 0x00aa00));
+            Assert.True(Render.Near(b, P(95, 286), White));
         }
 
         [Fact]
@@ -112,8 +86,8 @@ namespace ChartDirector.Tests
             c.addSplineLineLayer(Data, 0xcc0000).setLineWidth(3);
             Bitmap b = Render.Png(c);
             for (int i = 1; i < Data.Length; ++i)
-                Assert.True(Near(b, P(Data[i], 72 * i), 0xcc0000), "point " + i);
-            Assert.True(Near(b, P(40, 8), White));
+                Assert.True(Render.Near(b, P(Data[i], 72 * i), 0xcc0000), "point " + i);
+            Assert.True(Render.Near(b, P(40, 8), White));
         }
 
         [Fact]
@@ -150,9 +124,9 @@ namespace ChartDirector.Tests
             Assert.True(Render.Near(b, (3 * p1.X + p3.X) / 4, (3 * p1.Y + p3.Y) / 4, 0xffeeee));   // no line over the gap
             Assert.Contains("coords=\"270,195,280,205\"", c.getHTMLImageMap("p"));                // point 0 at (275, 200)
 
-            Assert.True(Near(b, P(12, 200), 0xffeeee));
-            Assert.True(Near(b, P(37, 200), 0xeeffee));
-            Assert.True(Near(b, P(62, 200), 0xffeeee));
+            Assert.True(Render.Near(b, P(12, 200), 0xffeeee));
+            Assert.True(Render.Near(b, P(37, 200), 0xeeffee));
+            Assert.True(Render.Near(b, P(62, 200), 0xffeeee));
         }
     }
 }

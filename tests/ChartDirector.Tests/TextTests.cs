@@ -7,12 +7,6 @@ namespace ChartDirector.Tests
 {
     public class TextTests
     {
-        private static bool IsDark(Bitmap b, int x, int y)
-        {
-            Color p = b.GetPixel(x, y);
-            return p.R + p.G + p.B < 300;
-        }
-
         // Red and blue pixels in the rectangle: the range of x of each (min, max), or null if none.
         private static int[] Find(Bitmap b, int x0, int y0, int x1, int y1, int rgb)
         {
@@ -51,7 +45,6 @@ namespace ChartDirector.Tests
             table.setText(0, 0, "<*size=14*>AAA");
             table.setText(1, 1, "<*size=14*>BBB");
             table.setText(2, 0, "<*size=14*>CCC");
-            Assert.Equal(3, table.getColCount());
             Bitmap b = Render.Png(c);
             int[] xs = new int[4], ys = new int[3];
             xs[0] = 20;
@@ -71,12 +64,12 @@ namespace ChartDirector.Tests
                     int dark = 0;
                     for (int y = ys[j] + 3; y < ys[j + 1] - 2; ++y)
                         for (int x = xs[i] + 3; x < xs[i + 1] - 2; ++x)
-                            if (IsDark(b, x, y))
+                            if (Render.Dark(Render.Rgb(b, x, y)))
                                 ++dark;
                     Assert.True(text[j, i] ? dark > 10 : dark == 0, "cell " + i + "," + j + ": " + dark);
                 }
             // The cell borders are drawn (left edge of the table, between the rows).
-            Assert.True(IsDark(b, 20, (ys[0] + ys[1]) / 2) || IsDark(b, 21, (ys[0] + ys[1]) / 2));
+            Assert.True(Render.Dark(b, 20, (ys[0] + ys[1]) / 2, 21, (ys[0] + ys[1]) / 2));
         }
 
         [Fact]

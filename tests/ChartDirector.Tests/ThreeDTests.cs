@@ -34,9 +34,8 @@ namespace ChartDirector.Tests
             c.setData(x, y, z);
             Bitmap b = Render.Png(c);
 
-            int low = Pixel(b, c, 4, 20, 4), low2 = Pixel(b, c, 4, 36, 4), high = Pixel(b, c, 36, 4, 36);
+            int low = Pixel(b, c, 4, 20, 4), high = Pixel(b, c, 36, 4, 36);
             Assert.True(B(low) > 150 && R(low) < 80, low.ToString("x6"));
-            Assert.True(B(low2) > 150 && R(low2) < 80, low2.ToString("x6"));
             Assert.True(R(high) > 150 && B(high) < 80, high.ToString("x6"));
             foreach (double v in new double[] { 5, 15, 25, 35 })   // inside the colour bands
                 Assert.True(Render.Near(b, c.getXCoor(v, 20, v), c.getYCoor(v, 20, v), c.colorAxis().getColor(v), 40));

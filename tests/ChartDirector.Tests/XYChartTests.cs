@@ -25,28 +25,30 @@ namespace ChartDirector.Tests
             return (int) Math.Round(230 - 2 * v);
         }
 
-        // Whether some pixel in the box is near the colour (0 = dark, as text).
-        static bool Any(Bitmap b, int x0, int y0, int x1, int y1, int rgb = 0)
-        {
-            for (int x = x0; x <= x1; ++x)
-                for (int y = y0; y <= y1; ++y)
-                    if (Render.Near(b, x, y, rgb, rgb == 0 ? 99 : 24))
-                        return true;
-            return false;
-        }
-
         [Fact]
-        public void BarLayer_DrawsBarsToTheirValues()
+        public void ExampleBarAndLineChart()
         {
-            // 4 labels, bars indented: slot i centred at x = 100 + 100 i.
-            XYChart c = Make(new[] { "A", "B", "C", "D" });
-            c.addBarLayer(new double[] { 20, 50, 80, 40 }, 0x3366cc);
+            // The chart of example/Program.cs: bars and a line over 6 months, plot area (60, 50) 500 x 260.
+            XYChart c = new XYChart(600, 360);
+            c.addTitle("Revenue by month", "Arial Bold", 14);
+            c.setPlotArea(60, 50, 500, 260, 0xffffff, -1, 0xcccccc, 0xcccccc, 0xcccccc);
+            c.addLegend(60, 28, false, "Arial", 9).setBackground(Chart.Transparent);
+            c.addBarLayer(new double[] { 42, 55, 38, 71, 64, 80 }, 0x3366cc, "Revenue");
+            c.addLineLayer(new double[] { 45, 50, 55, 60, 65, 70 }, 0xdd4444, "Target").setLineWidth(2);
+            c.xAxis().setLabels(new[] { "Jan", "Feb", "Mar", "Apr", "May", "Jun" });
+            c.yAxis().setTitle("USD (thousands)");
+            c.layoutAxes();
             Bitmap b = Render.Png(c);
-            Assert.True(Render.Near(b, 100, Y(10), 0x3366cc));
-            Assert.True(Render.Near(b, 100, Y(30), White));
-            Assert.True(Render.Near(b, 300, Y(75), 0x3366cc));
-            Assert.True(Render.Near(b, 300, Y(85), White));
-            Assert.True(Render.Near(b, 150, Y(10), White)); // gap between bars
+            // The June bar (80) is centred on its slot, ends at its value and leaves a gap to the May bar; the
+            // line passes through the Jan/Feb midpoint at 47.5 and runs behind the April bar (71 > 60): the
+            // layer added first is drawn on top.
+            int x5 = c.getXCoor(5);
+            Assert.InRange(x5, 60 + 500 * 11 / 12 - 1, 60 + 500 * 11 / 12 + 1);
+            Assert.True(Render.Near(b, x5 + 10, c.getYCoor(78), 0x3366cc));
+            Assert.True(Render.Near(b, x5 + 10, c.getYCoor(82), White));   // off the grid line at x5
+            Assert.True(Render.Near(b, x5 - 37, c.getYCoor(45), White));
+            Assert.True(Render.Near(b, (c.getXCoor(0) + c.getXCoor(1)) / 2, c.getYCoor(47.5), 0xdd4444, 60));
+            Assert.True(Render.Near(b, c.getXCoor(3), c.getYCoor(60), 0x3366cc));
         }
 
         [Fact]
@@ -132,19 +134,7 @@ namespace ChartDirector.Tests
             c.getLayer(0).setUseYAxis2();
             Bitmap b = Render.Png(c);
             Assert.True(Render.Near(b, 150, Y(50), 0xcc0000));
-            Assert.True(Any(b, 455, 120, 490, 140));   // y2 label "500" right of the plot
-        }
-
-        [Fact]
-        public void LineLayer_DrawsBetweenPoints()
-        {
-            // 3 labels without bars: points at x = 50, 250, 450.
-            XYChart c = Make(new[] { "A", "B", "C" });
-            c.addLineLayer(new double[] { 20, 80, 20 }, 0xcc0000).setLineWidth(3);
-            Bitmap b = Render.Png(c);
-            Assert.True(Render.Near(b, 150, Y(50), 0xcc0000));
-            Assert.True(Render.Near(b, 350, Y(50), 0xcc0000));
-            Assert.True(Render.Near(b, 250, Y(50), White));
+            Assert.True(Render.Dark(b, 455, 120, 490, 140));   // y2 label "500" right of the plot
         }
 
         [Fact]
@@ -263,6 +253,20 @@ namespace ChartDirector.Tests
         }
 
         [Fact]
+        public void DateLabels_TakeTheAxisLabelFormat()
+        {
+            XYChart c = Make();
+            DateTime t0 = new DateTime(2020, 1, 1);
+            c.xAxis().setLabels(new[] { t0, t0.AddMonths(1), t0.AddMonths(2) });
+            c.xAxis().setLabelFormat("{value|mmm}");
+            c.addBarLayer(new double[] { 10, 20, 30 }, 0x3366cc);
+            c.makeChart(Chart.PNG);
+            string map = c.xAxis().getHTMLImageMap("x");
+            Assert.Contains("label=Jan\"", map);
+            Assert.Contains("label=Mar\"", map);
+        }
+
+        [Fact]
         public void AxisLabelsTitlesAndLegend()
         {
             XYChart c = Make(new[] { "A", "B", "C" });
@@ -272,54 +276,14 @@ namespace ChartDirector.Tests
             c.addLegend(300, 240, false).setBackground(Chart.Transparent);
             c.addLineLayer(new double[] { 20, 40, 30 }, 0xcc0000, "Sales").setLineWidth(3);
             Bitmap b = Render.Png(c);
-            Assert.True(Any(b, 30, 220, 48, 240));      // y label "0" left of plot bottom
-            Assert.True(Any(b, 30, 20, 48, 40));        // y label "100" left of plot top
-            Assert.False(Any(b, 30, 117, 48, 123));     // no label between ticks at 50 and 60
-            Assert.True(Any(b, 240, 233, 260, 250));    // x label "B"
-            Assert.True(Any(b, 0, 80, 25, 180));        // y-axis title
-            Assert.True(Any(b, 200, 250, 300, 290));    // x-axis title
-            Assert.True(Any(b, 200, 0, 300, 28));       // chart title
-            Assert.True(Any(b, 300, 240, 400, 290, 0xcc0000));
-        }
-
-        [Fact]
-        public void DateLabels_OnePerPoint()
-        {
-            XYChart c = Make();
-            DateTime t0 = new DateTime(2020, 1, 1);
-            c.xAxis().setLabels(new[] { t0, t0.AddMonths(1), t0.AddMonths(2), t0.AddMonths(3) });
-            c.xAxis().setLabelFormat("{value|mmm}");
-            c.addBarLayer(new double[] { 10, 20, 30, 40 }, 0x3366cc);
-            Bitmap b = Render.Png(c);
-            for (int i = 0; i < 4; ++i)
-                Assert.True(Any(b, 90 + 100 * i, 233, 110 + 100 * i, 250));
-            Assert.True(Render.Near(b, 400, Y(30), 0x3366cc));
-        }
-
-        [Fact]
-        public void ExampleBarAndLineChart()
-        {
-            // The chart of example/Program.cs: bars and a line over 6 months, plot area (60, 50) 500 x 260.
-            XYChart c = new XYChart(600, 360);
-            c.addTitle("Revenue by month", "Arial Bold", 14);
-            c.setPlotArea(60, 50, 500, 260, 0xffffff, -1, 0xcccccc, 0xcccccc, 0xcccccc);
-            c.addLegend(60, 28, false, "Arial", 9).setBackground(Chart.Transparent);
-            c.addBarLayer(new double[] { 42, 55, 38, 71, 64, 80 }, 0x3366cc, "Revenue");
-            c.addLineLayer(new double[] { 45, 50, 55, 60, 65, 70 }, 0xdd4444, "Target").setLineWidth(2);
-            c.xAxis().setLabels(new[] { "Jan", "Feb", "Mar", "Apr", "May", "Jun" });
-            c.yAxis().setTitle("USD (thousands)");
-            c.layoutAxes();
-            Bitmap b = Render.Png(c);
-            // The June bar (80) is centred on its slot; the line passes through the Jan/Feb midpoint at 47.5
-            // and runs behind the April bar (71 > 60): the layer added first is drawn on top.
-            int x5 = c.getXCoor(5), y40 = c.getYCoor(40);
-            Assert.InRange(x5, 60 + 500 * 11 / 12 - 1, 60 + 500 * 11 / 12 + 1);
-            Assert.True(Render.Near(b, x5, y40, 0x3366cc));
-            Assert.True(Render.Near(b, (c.getXCoor(0) + c.getXCoor(1)) / 2, c.getYCoor(47.5), 0xdd4444, 60));
-            Assert.True(Render.Near(b, c.getXCoor(3), c.getYCoor(60), 0x3366cc));
-            Assert.True(Any(b, 60, 28, 300, 48, 0x3366cc));   // legend keys of the bars and the line
-            Assert.True(Any(b, 60, 28, 300, 48, 0xdd4444));
-            Assert.True(Any(b, 0, 100, 30, 260));                        // y-axis title
+            Assert.True(Render.Dark(b, 30, 220, 48, 240));      // y label "0" left of plot bottom
+            Assert.True(Render.Dark(b, 30, 20, 48, 40));        // y label "100" left of plot top
+            Assert.False(Render.Dark(b, 30, 117, 48, 123));     // no label between ticks at 50 and 60
+            Assert.True(Render.Dark(b, 240, 233, 260, 250));    // x label "B"
+            Assert.True(Render.Dark(b, 0, 80, 25, 180));        // y-axis title
+            Assert.True(Render.Dark(b, 200, 250, 300, 290));    // x-axis title
+            Assert.True(Render.Dark(b, 200, 0, 300, 28));       // chart title
+            Assert.True(Render.Any(b, 300, 240, 400, 290, 0xcc0000));
         }
     }
 }

@@ -306,7 +306,7 @@ namespace ChartDirector
         /// <returns>The x coordinate of the given value on the plot area.</returns>
         public virtual int getXCoor(double v)
         {
-            return v == Chart.NoValue ? -2147483647 : (int) MathUtil.g(valueToCoord(v));
+            return v == Chart.NoValue ? -2147483647 : (int) MathUtil.Round(valueToCoord(v));
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace ChartDirector
         /// <returns>The y coordinate of the given value on the plot area.</returns>
         public virtual int getYCoor(double v, Axis yAxis)
         {
-            return v == Chart.NoValue ? -2147483647 : (int) MathUtil.g(valueToCoord(v, yAxis));
+            return v == Chart.NoValue ? -2147483647 : (int) MathUtil.Round(valueToCoord(v, yAxis));
         }
 
         /// <summary>
@@ -508,7 +508,7 @@ namespace ChartDirector
         // Color scale object
         internal int scaleColor(Layer layer, Axis axis, double[] colorScale)
         {
-            if (MathUtil.a((System.Array)colorScale) < 2) return unchecked((int) 0xff000000);
+            if (MathUtil.ArrayLength(colorScale) < 2) return unchecked((int) 0xff000000);
             if (colorScale.Length < 4) return MathUtil.f(colorScale[1]);
             int color = drawArea.dynamicColor();
             drawArea.chartCanvas.SetDataPathColor(color, this, layer, axis, colorScale);
@@ -2192,16 +2192,16 @@ namespace ChartDirector
         {
             DiscreteHeatMapLayer layer = new DiscreteHeatMapLayer();
             initLayer((Layer) layer, 0, 0);
-            if (MathUtil.a((System.Array)zData) > 0)
+            if (MathUtil.ArrayLength(zData) > 0)
             {
-                if (MathUtil.a((System.Array)xGrid) < 2)
+                if (MathUtil.ArrayLength(xGrid) < 2)
                 {
-                    if (MathUtil.a((System.Array)yGrid) < 2)
+                    if (MathUtil.ArrayLength(yGrid) < 2)
                         yGrid = makeIndexArray((int) Math.Floor(Math.Sqrt(zData.Length)) + 1);
                     xGrid = makeIndexArray((zData.Length + yGrid.Length - 2) / (yGrid.Length - 1) + 1);
                 }
 
-                if (MathUtil.a((System.Array)yGrid) < 2) yGrid = makeIndexArray((zData.Length + xGrid.Length - 2) / (xGrid.Length - 1) + 1);
+                if (MathUtil.ArrayLength(yGrid) < 2) yGrid = makeIndexArray((zData.Length + xGrid.Length - 2) / (xGrid.Length - 1) + 1);
             }
 
             layer.addDataSet(yGrid);

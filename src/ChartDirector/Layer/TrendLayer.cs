@@ -51,7 +51,7 @@ namespace ChartDirector {
                 lowerLineWidth = (lowerLineWidth == -1) ? upperLineWidth : lowerLineWidth;
 
                 this.isConfidence = confidence;
-                this.confidence = Internal.MathUtil.c(0.00001, confidenceLevel, 99.99999);
+                this.confidence = Internal.MathUtil.Clamp(0.00001, confidenceLevel, 99.99999);
                 this.upperFillColor = upperFillColor;
                 this.upperEdgeColor = upperEdgeColor;
                 this.upperLineWidth = upperLineWidth;
@@ -84,7 +84,7 @@ namespace ChartDirector {
             private double[] lineData;
 
             internal ArrayLine(double[] d) {
-                lineData = Internal.MathUtil.a<double>(d);
+                lineData = Internal.MathUtil.CloneArray<double>(d);
             }
 
             internal override double getY(double x) {
@@ -380,8 +380,8 @@ namespace ChartDirector {
             // Select a representative dataset to obtain the scale of the x and y axes.
             Axis xAxis = OwnerChart.xAxis();
             Axis yAxis = ResolveAxis(getDataSet(0).YAxis);
-            double xMinValue = xAxis.IsLogScale() ? Internal.MathUtil.d(xAxis.getMaxValue()) : 0;
-            double yMinValue = yAxis.IsLogScale() ? Internal.MathUtil.d(yAxis.getMaxValue()) : 0;
+            double xMinValue = xAxis.IsLogScale() ? Internal.MathUtil.Sign(xAxis.getMaxValue()) : 0;
+            double yMinValue = yAxis.IsLogScale() ? Internal.MathUtil.Sign(yAxis.getMaxValue()) : 0;
 
             regression.SetMeans(getExactXCoor(xMinValue), getExactYCoor(yMinValue, yAxis));
 
@@ -419,7 +419,7 @@ namespace ChartDirector {
             if (regression.DegreesOfFreedom() > 0) {
                 // Draw the confidence/prediction bands.
                 Axis a = ResolveAxis(getDataSet(0).YAxis);
-                double yMinValue = getExactYCoor(a.IsLogScale() ? Internal.MathUtil.d(a.getMaxValue()) : 0, a);
+                double yMinValue = getExactYCoor(a.IsLogScale() ? Internal.MathUtil.Sign(a.getMaxValue()) : 0, a);
 
                 double[] upperBand = new double[PlotWidth];
                 double[] lowerBand = new double[PlotWidth];
@@ -572,7 +572,7 @@ namespace ChartDirector {
             int yHigh = yLow + PlotHeight - 1;
             for (int xValue0 = 0; xValue0 < PlotWidth; ++xValue0) {
                 newX[xValue0] = xValue0;
-                newY[xValue0] = Internal.MathUtil.c(yLow, regression.Predict(xValue0 + PlotX), yHigh);
+                newY[xValue0] = Internal.MathUtil.Clamp(yLow, regression.Predict(xValue0 + PlotX), yHigh);
             }
 
             // Simplify the line.
@@ -643,10 +643,10 @@ namespace ChartDirector {
                 // We can compute the reduced end points using the slope and intercept.
 
                 // The y coordinate at the left side of the plot area
-                y1 = (int)Internal.MathUtil.g(PlotX * m + ic);
+                y1 = (int)Internal.MathUtil.Round(PlotX * m + ic);
 
                 // The y coordinate at the right side of the plot area
-                y2 = (int)Internal.MathUtil.g((PlotX + PlotWidth) * m + ic);
+                y2 = (int)Internal.MathUtil.Round((PlotX + PlotWidth) * m + ic);
 
                 if ((y1 < PlotY) && (y2 < PlotY)) {
                     return null; // Entirely above the top side.
@@ -663,25 +663,25 @@ namespace ChartDirector {
                 if (y1 < PlotY) {
                     // The line is above the top side. Clip it so that it just touches the top side.
                     y1 = PlotY;
-                    xStart = (int)Internal.MathUtil.g((y1 - ic) / m);
+                    xStart = (int)Internal.MathUtil.Round((y1 - ic) / m);
                 }
 
                 if (y1 > PlotY + PlotHeight) {
                     // The line is below the bottom side. Clip it so that it just touches the bottom side.
                     y1 = PlotY + PlotHeight;
-                    xStart = (int)Internal.MathUtil.g((y1 - ic) / m);
+                    xStart = (int)Internal.MathUtil.Round((y1 - ic) / m);
                 }
 
                 if (y2 < PlotY) {
                     // The line is above the top side. Clip it so that it just touches the top side.
                     y2 = PlotY;
-                    xEnd = (int)Internal.MathUtil.g((y2 - ic) / m);
+                    xEnd = (int)Internal.MathUtil.Round((y2 - ic) / m);
                 }
 
                 if (y2 > PlotY + PlotHeight) {
                     // The line is below the bottom side. Clip it so that it just touches the bottom side.
                     y2 = PlotY + PlotHeight;
-                    xEnd = (int)Internal.MathUtil.g((y2 - ic) / m);
+                    xEnd = (int)Internal.MathUtil.Round((y2 - ic) / m);
                 }
 
                 return new ClipRect(xStart, y1, xEnd, y2);
@@ -690,7 +690,7 @@ namespace ChartDirector {
                     return null;
                 }
                 // The x coordinate to be drawn.
-                x1 = (int)Internal.MathUtil.g(ic);
+                x1 = (int)Internal.MathUtil.Round(ic);
                 return new ClipRect(x1, PlotY, x1, PlotY + PlotHeight);
             }
         }

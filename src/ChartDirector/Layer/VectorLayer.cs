@@ -58,8 +58,8 @@ namespace ChartDirector {
          * </param>
          */
         public virtual void setVector(double[] lengths, double[] directions, int lengthScale) {
-            this.directions = Internal.MathUtil.a<double>(directions);
-            this.lengths = Internal.MathUtil.a<double>(lengths);
+            this.directions = Internal.MathUtil.CloneArray<double>(directions);
+            this.lengths = Internal.MathUtil.CloneArray<double>(lengths);
             this.lengthScale = lengthScale;
         }
 
@@ -295,7 +295,7 @@ namespace ChartDirector {
             for (int d = 0; d < DataSets.Count; ++d) {
                 DataSet dataSet = getDataSet(d);
                 Drawing.SetColorTableEntry(dataSet.DataColor, -65529);
-                for (int i = 0; i < Internal.MathUtil.a((System.Array)dataSet.Values); ++i) {
+                for (int i = 0; i < Internal.MathUtil.ArrayLength((System.Array)dataSet.Values); ++i) {
                     if (prepareDrawVector(dataSet, i)) {
                         arrowHead.DrawShape(Drawing, xCoor, yCoor, direction, length, dataSet.LineWidth,
                             dataSet.DataColor, dataSet.EdgeColor, dataSet.DataColor, dataSet.EdgeColor);
@@ -314,19 +314,19 @@ namespace ChartDirector {
             for (int d = 0; d < DataSets.Count; ++d) {
                 DataSet dataSet = getDataSet(d);
                 Drawing.SetColorTableEntry(dataSet.DataColor, -65529);
-                for (int i = 0; i < Internal.MathUtil.a((System.Array)dataSet.Values); ++i) {
+                for (int i = 0; i < Internal.MathUtil.ArrayLength((System.Array)dataSet.Values); ++i) {
                     TextBoxImpl text = getDataLabelStyle(d, i);
                     if ((text != null) && prepareDrawVector(dataSet, i)) {
-                        double scaledDir = Internal.MathUtil.c(direction, 360.0);
+                        double scaledDir = Internal.MathUtil.Mod(direction, 360.0);
                         int alignment = ((scaledDir >= 270) || (scaledDir <= 90)) ? 8 : 2;
 
                         int labelX = xCoor;
                         int labelY = yCoor;
                         if (3 == lengthScale) {
                             // Centers each label on the middle of the vector.
-                            double angle = Internal.MathUtil.k(direction);
-                            labelX += (int)Internal.MathUtil.g(System.Math.Sin(angle) * length / 2);
-                            labelY -= (int)Internal.MathUtil.g(System.Math.Cos(angle) * length / 2);
+                            double angle = Internal.MathUtil.toRadians(direction);
+                            labelX += (int)Internal.MathUtil.Round(System.Math.Sin(angle) * length / 2);
+                            labelY -= (int)Internal.MathUtil.Round(System.Math.Cos(angle) * length / 2);
 
                             alignment = text.Alignment;
                             if (alignment != 5) {
@@ -370,20 +370,20 @@ namespace ChartDirector {
         // Gets the direction of a vector.
         //
         private double dir(int i) {
-            if ((3 == lengthScale) && Internal.MathUtil.b((System.Array)directions))
-                return Internal.MathUtil.a<double>(getDataSet(0).Values, i + 1, Chart.NoValue);
+            if ((3 == lengthScale) && Internal.MathUtil.isEmpty((System.Array)directions))
+                return Internal.MathUtil.get<double>(getDataSet(0).Values, i + 1, Chart.NoValue);
 
-            return Internal.MathUtil.a<double>(directions, i, Chart.NoValue);
+            return Internal.MathUtil.get<double>(directions, i, Chart.NoValue);
         }
 
         //
         // Gets the length of a vector.
         //
         private double len(int i) {
-            if ((3 == lengthScale) && Internal.MathUtil.b((System.Array)lengths))
+            if ((3 == lengthScale) && Internal.MathUtil.isEmpty((System.Array)lengths))
                 return getXValue(i + 1);
 
-            return Internal.MathUtil.a<double>(lengths, i, Chart.NoValue);
+            return Internal.MathUtil.get<double>(lengths, i, Chart.NoValue);
         }
 
         //
@@ -432,7 +432,7 @@ namespace ChartDirector {
             length = System.Math.Abs(length);
 
             if (SwapXY) {
-                Internal.MathUtil.a<int>(ref xCoor, ref yCoor);
+                Internal.MathUtil.Swap<int>(ref xCoor, ref yCoor);
             }
 
             // The start point may be shifted due to margins and alignment.
@@ -444,9 +444,9 @@ namespace ChartDirector {
             }
 
             if (shift != 0) {
-                double radian = Internal.MathUtil.k(direction);
-                xCoor += (int)Internal.MathUtil.g(System.Math.Sin(radian) * shift);
-                yCoor -= (int)Internal.MathUtil.g(System.Math.Cos(radian) * shift);
+                double radian = Internal.MathUtil.toRadians(direction);
+                xCoor += (int)Internal.MathUtil.Round(System.Math.Sin(radian) * shift);
+                yCoor -= (int)Internal.MathUtil.Round(System.Math.Cos(radian) * shift);
             }
 
             // The length may be reduced due to margins.

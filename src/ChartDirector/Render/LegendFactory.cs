@@ -52,7 +52,7 @@ namespace ChartDirector.Internal
 
         private static FontNode open(string A_0, int A_1, double A_2, double A_3, StringBuilder A_4)
         {
-            if (MathUtil.b(A_0))
+            if (MathUtil.IsNullOrEmpty(A_0))
                 A_0 = "Arial";
             else
                 A_0 = A_0.Trim();
@@ -90,7 +90,7 @@ namespace ChartDirector.Internal
         {
             internal FontChain(string A_0, int A_1, double A_2, double A_3)
             {
-                if (MathUtil.b(A_0))
+                if (MathUtil.IsNullOrEmpty(A_0))
                     A_0 = "Arial";
 
                 this.systemFontList = A_0;
@@ -140,7 +140,7 @@ namespace ChartDirector.Internal
 
             private FontNode loadNextFont()
             {
-                while (!MathUtil.b(systemFontList))
+                while (!MathUtil.IsNullOrEmpty(systemFontList))
                 {
                     // Get the name of the first font (separated by semi-colon) in the list
                     int semiColon = systemFontList.IndexOf(";");

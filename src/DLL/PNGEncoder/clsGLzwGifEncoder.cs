@@ -232,7 +232,7 @@ namespace ChartDirector.Internal
 
         private void ResetCodeTable()
         {
-            MathUtil.a<int>( hashTable, -1 );
+            MathUtil.Fill<int>( hashTable, -1 );
         }
 
         private int Probe( int hashIndex, int hashCode )

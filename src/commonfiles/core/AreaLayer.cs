@@ -370,7 +370,7 @@ namespace ChartDirector
         private void stackedAreaLayer()
         {
             double[] sumValues = new double[PointCount];
-            ChartDirector.Internal.MathUtil.a<double>(sumValues, NoValue);
+            ChartDirector.Internal.MathUtil.Fill<double>(sumValues, NoValue);
 
             //
             // For percentage layers, compute the total at each position. If the total is not positive,
@@ -943,11 +943,11 @@ namespace ChartDirector
                 }
                 else if (deltaY > 0 && y < bottomY && prevYHi >= bottomY || deltaY < 0 && y > bottomY && prevYHi <= bottomY)
                 {
-                    crossX = surfaceX = (int)ChartDirector.Internal.MathUtil.g((x - prevX) * ((double)prevYHi - (double)bottomY) / (prevYHi - y)) + prevX;
+                    crossX = surfaceX = (int)ChartDirector.Internal.MathUtil.Round((x - prevX) * ((double)prevYHi - (double)bottomY) / (prevYHi - y)) + prevX;
                 }
                 else if (deltaY > 0 && y >= bottomY && prevYHi < bottomY || deltaY < 0 && y <= bottomY && prevYHi > bottomY)
                 {
-                    int endX = (int)ChartDirector.Internal.MathUtil.g((x - prevX) * ((double)prevYHi - (double)bottomY) / (prevYHi - y)) + prevX;
+                    int endX = (int)ChartDirector.Internal.MathUtil.Round((x - prevX) * ((double)prevYHi - (double)bottomY) / (prevYHi - y)) + prevX;
                     if (crossX != endX)
                     {
                         if (surfaceX != prevX && painter.IsDistinctColor(surfaceColor, fillColor))

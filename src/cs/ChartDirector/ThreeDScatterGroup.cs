@@ -51,7 +51,7 @@ namespace ChartDirector {
         //
         internal void AddToLegend() {
             this.marker.Prepare(this.chart.drawArea);
-            if (chart.getLegend() == null || MathUtil.b(this.name))
+            if (chart.getLegend() == null || MathUtil.IsNullOrEmpty(this.name))
                 return;
 
             int width = this.iconWidth;
@@ -86,7 +86,7 @@ namespace ChartDirector {
                 if (axis.IsLogScale()) {
                     value = axis.getMaxValue() * axis.getMinValue();
                     value = value < 0 ? 1 : Math.Sqrt(value) *
-                        MathUtil.d(axis.getMinValue());
+                        MathUtil.Sign(axis.getMinValue());
                 } else {
                     value = (axis.getMaxValue() + axis.getMinValue()) / 2;
                 }
@@ -133,7 +133,7 @@ namespace ChartDirector {
             this.SetSymbolColor(z);
             DrawArea area = this.marker.GetArea();
             this.marker.Draw(this.chart.drawArea,
-                (int)MathUtil.g(x) + this.xOffset, (int)MathUtil.g(y) + this.yOffset,
+                (int)MathUtil.Round(x) + this.xOffset, (int)MathUtil.Round(y) + this.yOffset,
                 area.getWidth(), area.getHeight());
         }
 

@@ -75,13 +75,13 @@ namespace ChartDirector {
             int[] colors) {
             this.children?.Clear();
 
-            int count = Math.Max(ChartDirector.Internal.MathUtil.a((System.Array)data),
-                ChartDirector.Internal.MathUtil.a((System.Array)labels));
+            int count = Math.Max(ChartDirector.Internal.MathUtil.ArrayLength(data),
+                ChartDirector.Internal.MathUtil.ArrayLength(labels));
             for (int i = 0; i < count; ++i) {
-                int color = ChartDirector.Internal.MathUtil.a((System.Array)colors) > 0 ?
+                int color = ChartDirector.Internal.MathUtil.ArrayLength(colors) > 0 ?
                     colors[i % colors.Length] : -1;
-                AddChild(1073741823, ChartDirector.Internal.MathUtil.a < double > (data, i,
-                    ChartDirector.Chart.NoValue), ChartDirector.Internal.MathUtil.a <
+                AddChild(1073741823, ChartDirector.Internal.MathUtil.get < double > (data, i,
+                    ChartDirector.Chart.NoValue), ChartDirector.Internal.MathUtil.get <
                     string > (labels, i, null), color);
             }
         }
@@ -239,7 +239,7 @@ namespace ChartDirector {
             TreeMapNode node = new TreeMapNode(this, value);
             node.label = label;
             node.fillColor = color;
-            this.children.Insert(ChartDirector.Internal.MathUtil.c(0, index, this.children.Count),
+            this.children.Insert(ChartDirector.Internal.MathUtil.Clamp(0, index, this.children.Count),
                 node);
 
             return node;

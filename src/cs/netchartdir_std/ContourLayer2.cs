@@ -251,8 +251,8 @@ namespace ChartDirector.Internal {
 				//
 				// The corner coordinates of the text (without considering any rotations)
 				//
-				double sinA = MathUtil.i(-angle);
-				double cosA = MathUtil.h(-angle);
+				double sinA = MathUtil.SinDeg(-angle);
+				double cosA = MathUtil.CosDeg(-angle);
 				double halfW = width / 2d;
 				double halfH = height / 2d;
 				double wc = (halfW) * cosA;
@@ -518,9 +518,9 @@ namespace ChartDirector.Internal {
 							//
 							// 4 line contouring.
 							//
-							if (MathUtil.b(c00, value, c10)) {
-								if (MathUtil.b(c10, value, c11)) {
-									if (MathUtil.b(c11, value, c01)) {
+							if (MathUtil.IsBetween(c00, value, c10)) {
+								if (MathUtil.IsBetween(c10, value, c11)) {
+									if (MathUtil.IsBetween(c11, value, c01)) {
 										//
 										// Draws upper-left, top, and right contours.
 										//
@@ -532,7 +532,7 @@ namespace ChartDirector.Internal {
 										//
 										AddSegment(x, y - Interpolate(c11, value, c10), x - Interpolate(c10, value, c00), y - 1);
 									}
-								} else if (MathUtil.b(c11, value, c01)) {
+								} else if (MathUtil.IsBetween(c11, value, c01)) {
 									//
 									// Draws upper-left and right contours.
 									//
@@ -543,8 +543,8 @@ namespace ChartDirector.Internal {
 									//
 									AddSegment(x - 1, y - Interpolate(c01, value, c00), x - Interpolate(c10, value, c00), y - 1);
 								}
-							} else if (MathUtil.b(c10, value, c11)) {
-								if (MathUtil.b(c11, value, c01)) {
+							} else if (MathUtil.IsBetween(c10, value, c11)) {
+								if (MathUtil.IsBetween(c11, value, c01)) {
 									//
 									// Draws top-left and bottom contours.
 									//
@@ -555,7 +555,7 @@ namespace ChartDirector.Internal {
 									//
 									AddSegment(x - 1, y - Interpolate(c01, value, c00), x, y - Interpolate(c11, value, c10));
 								}
-							} else if (MathUtil.b(c11, value, c01)) {
+							} else if (MathUtil.IsBetween(c11, value, c01)) {
 								//
 								// Draws upper-left diagonal line.
 								//
@@ -567,10 +567,10 @@ namespace ChartDirector.Internal {
 							//
 							// 3 points intersect. The intexsected points can be in 4 possible orientations.
 							//
-							int s00 = MathUtil.d(c00 - value);
-							int s01 = MathUtil.d(c01 - value);
-							int s10 = MathUtil.d(c10 - value);
-							int s11 = MathUtil.d(c11 - value);
+							int s00 = MathUtil.Sign(c00 - value);
+							int s01 = MathUtil.Sign(c01 - value);
+							int s10 = MathUtil.Sign(c10 - value);
+							int s11 = MathUtil.Sign(c11 - value);
 							if (s00 == s10 || s01 == s11) {
 								//
 								// Draws bottom left contour.

@@ -149,7 +149,7 @@ namespace ChartDirector
                 TextBoxImpl style = this.getDataSet(dataSetIndex).LabelBox;
                 if (style.TextColor != unchecked((int)0xff000000))
                 {
-                    if (MathUtil.b(style.Text))
+                    if (MathUtil.IsNullOrEmpty(style.Text))
                     {
                         style.Text = this.dataLabelStyle.Text;
                     }
@@ -161,12 +161,12 @@ namespace ChartDirector
 
         internal TextBoxImpl FindLabelStyle(int dataSetIndex, int dataItem)
         {
-            TextBoxImpl style = MathUtil.a<int, TextBoxImpl>(this.customLabels, (dataSetIndex << 20) | dataItem, (TextBoxImpl)null);
+            TextBoxImpl style = MathUtil.lookupValue<int, TextBoxImpl>(this.customLabels, (dataSetIndex << 20) | dataItem, (TextBoxImpl)null);
             if (style == null)
             {
                 if (dataSetIndex < 0)
                 {
-                    style = MathUtil.a<int, TextBoxImpl>(this.customLabels, -1048576 | dataItem, this.aggregateLabelStyle);
+                    style = MathUtil.lookupValue<int, TextBoxImpl>(this.customLabels, -1048576 | dataItem, this.aggregateLabelStyle);
                 }
                 else
                 {
@@ -199,7 +199,7 @@ namespace ChartDirector
         internal virtual double getReducedX(Layer.Reducer f)
         {
             double result = -f.Combine(-1.7e308, 1.7e308);
-            if (!MathUtil.b(this.XValues))
+            if (!MathUtil.isEmpty(this.XValues))
             {
                 return f.Accumulate(this.XValues, result);
             }
@@ -217,7 +217,7 @@ namespace ChartDirector
         internal double GetDataValue(int dataSetIndex, int dataItem)
         {
             DataSet dataSet = this.getDataSet(dataSetIndex);
-            return MathUtil.a<double>(dataSet == null ? null : dataSet.Values, dataItem, 1.7e308);
+            return MathUtil.get<double>(dataSet == null ? null : dataSet.Values, dataItem, 1.7e308);
         }
 
         internal virtual int getLegendZ(int dataSetId)
@@ -238,11 +238,11 @@ namespace ChartDirector
             for (int i = 0; i < this.DataSets.Count; ++i)
             {
                 DataSet dataSet = this.getDataSet(i);
-                if (!MathUtil.b(dataSet.DataName))
+                if (!MathUtil.IsNullOrEmpty(dataSet.DataName))
                 {
                     this.addLegendKey(i);
                 }
-                else if (!MathUtil.b(dataSet.Icon))
+                else if (!MathUtil.IsNullOrEmpty(dataSet.Icon))
                 {
                     this.addDummyKey(i);
                 }
@@ -265,7 +265,7 @@ namespace ChartDirector
             {
                 return null;
             }
-            if (MathUtil.b(dataSet.Icon))
+            if (MathUtil.IsNullOrEmpty(dataSet.Icon))
             {
                 int iconId = this.onGetIcon(dataSetNo);
                 dataSet.Icon = "<*img=@@" + iconId.ToString() + "*>";
@@ -290,7 +290,7 @@ namespace ChartDirector
 
         internal double ClampBaseY(Axis axis)
         {
-            return MathUtil.c(this.PlotY, this.getExactYCoor(this.baseLine, axis), this.PlotY + this.PlotHeight);
+            return MathUtil.Clamp(this.PlotY, this.getExactYCoor(this.baseLine, axis), this.PlotY + this.PlotHeight);
         }
 
         internal bool IsBaseReversed(Axis axis)
@@ -545,7 +545,7 @@ namespace ChartDirector
                         }
                     }
                     string format = p.GetValue();
-                    if (MathUtil.b(format))
+                    if (MathUtil.IsNullOrEmpty(format))
                     {
                         format = "2";
                     }
@@ -617,7 +617,7 @@ namespace ChartDirector
                     }
 
                     string format = p.GetValue();
-                    if (MathUtil.b(format))
+                    if (MathUtil.IsNullOrEmpty(format))
                     {
                         format = "2";
                     }
@@ -703,7 +703,7 @@ namespace ChartDirector
                 for (int i = 0; i < this.DataSets.Count; ++i)
                 {
                     string name = this.getDataSet(i).DataName;
-                    if (!MathUtil.b(name))
+                    if (!MathUtil.IsNullOrEmpty(name))
                     {
                         p.ReplaceCurrentTag(name);
                         return;
@@ -784,7 +784,7 @@ namespace ChartDirector
                 return;
             }
             TextBoxImpl label = (TextBoxImpl)labelFormat.Clone();
-            label.Text = this.formatAttr(MathUtil.b(label.Text) ? this.getDefaultDataLabel() : label.Text, dataSet, dataItem, v, 4);
+            label.Text = this.formatAttr(MathUtil.IsNullOrEmpty(label.Text) ? this.getDefaultDataLabel() : label.Text, dataSet, dataItem, v, 4);
             label.PosX += xCoor;
             label.PosY += yCoor;
             label.Alignment = align;
@@ -1599,7 +1599,7 @@ namespace ChartDirector
         private int FindNearestIndex(double coordinate)
         {
             double[] coords = this.GetXCoordinates();
-            if ((coordinate == 1.7e308) || (MathUtil.b(coords)))
+            if ((coordinate == 1.7e308) || (MathUtil.isEmpty(coords)))
             {
                 return -1;
             }
@@ -1641,7 +1641,7 @@ namespace ChartDirector
 
             // Output X-coords
             int[] filter = null;
-            int dataSize = MathUtil.b(this.XValues) ? this.PointCount : this.XValues.Length;
+            int dataSize = MathUtil.isEmpty(this.XValues) ? this.PointCount : this.XValues.Length;
             int plotWidth = this.OwnerChart.getPlotArea().getWidth();
 
             // Only if data size is > 150% of available width will the data reduction algorithm
@@ -1655,9 +1655,9 @@ namespace ChartDirector
                 int[] centerIdx = new int[plotWidth + 1];
                 int[] upperIdx = new int[plotWidth + 1];
 
-                MathUtil.a<int>(lowerIdx, -1);
-                MathUtil.a<int>(centerIdx, -1);
-                MathUtil.a<int>(upperIdx, -1);
+                MathUtil.Fill<int>(lowerIdx, -1);
+                MathUtil.Fill<int>(centerIdx, -1);
+                MathUtil.Fill<int>(upperIdx, -1);
 
                 // Mark the min, max and extremities in each pixel (here, NONE values are treated
                 // as undef gaps.)
@@ -1666,7 +1666,7 @@ namespace ChartDirector
                     double coor = this.GetScaledX(i);
                     if (1.7e308 != coor)
                     {
-                        int pixel = (int)MathUtil.g(coor);
+                        int pixel = (int)MathUtil.Round(coor);
                         if ((pixel >= left) && (pixel <= right))
                         {
                             int slot = pixel - left;
@@ -1779,7 +1779,7 @@ namespace ChartDirector
                 }
                 writer.AddArrayProperty("xValues", filteredX);
             }
-            else if (!MathUtil.b(this.XValues))
+            else if (!MathUtil.isEmpty(this.XValues))
             {
                 writer.AddArrayProperty("xValues", this.XValues);
             }
@@ -2014,7 +2014,7 @@ namespace ChartDirector
             if (filtered != null && filtered == xData)
             {
                 // make a copy if no filter installed
-                filtered = MathUtil.a<double>(xData);
+                filtered = MathUtil.CloneArray<double>(xData);
             }
 
             return MathUtil.c(filtered, 1.7e308);
@@ -2234,7 +2234,7 @@ namespace ChartDirector
 
             internal double Accumulate(double[] values, double current)
             {
-                if (!MathUtil.b(values))
+                if (!MathUtil.isEmpty(values))
                 {
                     for (int i = 0; i < values.Length; ++i)
                     {

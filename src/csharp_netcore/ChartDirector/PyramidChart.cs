@@ -281,11 +281,11 @@ namespace ChartDirector
             }
 
             // new layers
-            if (!MathUtil.b(data))
+            if (!MathUtil.isEmpty(data))
             {
                 layers = new PyramidLayer[data.Length];
                 for (int i = 0; i < data.Length; ++i)
-                    layers[i] = new PyramidLayer(this, i, data[i], MathUtil.a<string>(labels, i, null));
+                    layers[i] = new PyramidLayer(this, i, data[i], MathUtil.get<string>(labels, i, null));
             }
 
             UpdateTotals();
@@ -811,7 +811,7 @@ namespace ChartDirector
         /// <returns>The Layer with the specified index.</returns>
         public virtual PyramidLayer getLayer(int layerNo)
         {
-            if ((layerNo < 0) || (MathUtil.a((System.Array)layers) <= layerNo))
+            if ((layerNo < 0) || (MathUtil.ArrayLength(layers) <= layerNo))
                 return null;
             return layers[layerNo];
         }
@@ -839,7 +839,7 @@ namespace ChartDirector
                 for (int i = 0; i < layers.Length; ++i)
                 {
                     PyramidLayer layer = layers[i];
-                    if ((layer.Value != 1.7e+308) && !MathUtil.b(layer.Name))
+                    if ((layer.Value != 1.7e+308) && !MathUtil.IsNullOrEmpty(layer.Name))
                         legendBox.AddEntry(((i + 1) * 10000), new PyramidLayerText(this, i),
                             layer.GetFillColor());
                 }
@@ -1004,7 +1004,7 @@ namespace ChartDirector
                                 {
                                     polygon = transMatrix.CreateFace(sidePolygons, layer.GetFillColor());
                                     if ((shadingType == ShadingMode.Lighting) ||
-                                        (MathUtil.a((System.Array)shadingEdgeColors) == 0))
+                                        (MathUtil.ArrayLength(shadingEdgeColors) == 0))
                                         polygon.SetLighting(ambientIntensity * 2, diffuseIntensity * 2, 0, 0);
                                     else
                                         polygon.SetShading(new LinearLightingShader(oldPolygons[j].start,
@@ -1107,9 +1107,9 @@ namespace ChartDirector
                 scaleRatio = Math.Sqrt(2);
 
             // This is the view transform matrix
-            Matrix3 viewMatrix = new Matrix3().RotateZ(MathUtil.k(-twist))
-                .RotateX(MathUtil.k(-matrixElevation))
-                .RotateY(isStdPyramid() ? 0 : MathUtil.k(-matrixRotation))
+            Matrix3 viewMatrix = new Matrix3().RotateZ(MathUtil.toRadians(-twist))
+                .RotateX(MathUtil.toRadians(-matrixElevation))
+                .RotateY(isStdPyramid() ? 0 : MathUtil.toRadians(-matrixRotation))
                 .Scale(scaleRatio, pyramidHeight / (2.0 * pyramidRadius), scaleRatio);
             transMatrix.SetTransform(viewMatrix);
             if (perspective > 0)
@@ -1149,7 +1149,7 @@ namespace ChartDirector
                 double sumX = 0;
                 double sumY = 0;
                 double sumZ = 0;
-                if (MathUtil.a((System.Array)frontFace.VertexNormals) != 0)
+                if (MathUtil.ArrayLength(frontFace.VertexNormals) != 0)
                 {
                     Vector3[] normals = frontFace.VertexNormals;
                     foreach (Vector3 pp in normals)
@@ -1259,11 +1259,11 @@ namespace ChartDirector
                     drawArea.SetColorTableEntry(layer.GetFillColor(), unchecked((int)0xffff0007));
 
                     // The center label is drawn on the front face of the layer
-                    if (MathUtil.b(0, frontFaceNo, layer.Elements.Count - 1) && isValid(layer.CenterLabel))
+                    if (MathUtil.IsBetween(0, frontFaceNo, layer.Elements.Count - 1) && isValid(layer.CenterLabel))
                     {
                         SurfacePolygon polygon = layer.Elements[frontFaceNo];
                         if (((polygon.ShadingStyle & 1) == 0) &&
-                            MathUtil.b(0, frontFaceNo + noOfSides, layer.Elements.Count - 1))
+                            MathUtil.IsBetween(0, frontFaceNo + noOfSides, layer.Elements.Count - 1))
                             polygon = layer.Elements[frontFaceNo + noOfSides];
 
                         if ((polygon.ShadingStyle & 1) != 0)
@@ -1400,7 +1400,7 @@ namespace ChartDirector
 
         private bool isValid(TextBoxImpl2 box)
         {
-            return !MathUtil.b(box.getText()) && (box.getTextColor() != unchecked((int)0xff000000));
+            return !MathUtil.IsNullOrEmpty(box.getText()) && (box.getTextColor() != unchecked((int)0xff000000));
         }
 
         private bool indeterminate(PyramidLayer layer)
@@ -1442,7 +1442,7 @@ namespace ChartDirector
             }
 
             Segment[] sidePolygons = new Segment[4];
-            Vector3[] sideShadingPoints = (MathUtil.a((System.Array)basePoints) == slices) ? new Vector3[4] : null;
+            Vector3[] sideShadingPoints = (MathUtil.ArrayLength(basePoints) == slices) ? new Vector3[4] : null;
             for (int j = 0; j < slices; ++j)
             {
                 int j2 = (j + 1) % slices;
@@ -1469,7 +1469,7 @@ namespace ChartDirector
                 else
                 {
                     polygon = transMatrix.CreateFace(sidePolygons, color);
-                    if ((shadingType == ShadingMode.Lighting) || (MathUtil.a((System.Array)shadingEdgeColors) == 0))
+                    if ((shadingType == ShadingMode.Lighting) || (MathUtil.ArrayLength(shadingEdgeColors) == 0))
                         polygon.SetLighting(ambientIntensity * 2, diffuseIntensity * 2, 0, 0);
                     else
                         polygon.SetShading(new LinearLightingShader(newPolygons[j].start,
@@ -1552,7 +1552,7 @@ namespace ChartDirector
                 else if (field.Equals("percent"))
                 {
                     string format = p.GetValue();
-                    if (MathUtil.b(format))
+                    if (MathUtil.IsNullOrEmpty(format))
                         format = "2";
                     p.ReplaceCurrentTag(numberFormat.Format(format, layer.Value * 100 / totalValue));
                 }
@@ -1567,7 +1567,7 @@ namespace ChartDirector
         internal override string onGetHTMLImageMap(string url, string queryFormat, string extraAttr, int offsetX,
             int offsetY)
         {
-            if (MathUtil.b(layers) || (transMatrix == null) || (0 == totalValue))
+            if (MathUtil.isEmpty(layers) || (transMatrix == null) || (0 == totalValue))
                 return null;
 
             // Hot spot disabled if url is set to "{disable}"
@@ -1646,8 +1646,8 @@ namespace ChartDirector
                 Segment side = outline[i];
                 Segment previous = outline[(i == 0) ? (outline.Count - 1) : (i - 1)];
                 Vector3 point = side.SharedPoint(previous);
-                points[i * 2] = (int)MathUtil.g(transMatrix.MapX(point.X));
-                points[i * 2 + 1] = (int)MathUtil.g(transMatrix.MapY(point.Y));
+                points[i * 2] = (int)MathUtil.Round(transMatrix.MapX(point.X));
+                points[i * 2 + 1] = (int)MathUtil.Round(transMatrix.MapY(point.Y));
             }
 
             ImageMapUtil.a(map, points, offsetX, offsetY, url2, extraAttr2);

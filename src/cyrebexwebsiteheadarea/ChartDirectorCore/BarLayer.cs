@@ -266,16 +266,16 @@ namespace ChartDirector
                 StackGroup;
             if (null == this.shapeOverrides)
                 return defaultBarShape;
-            int[] shape = MathUtil.a<int, int[]>(this.shapeOverrides, getBarShapeKey(
+            int[] shape = MathUtil.lookupValue<int, int[]>(this.shapeOverrides, getBarShapeKey(
                 barDataGroup, dataItem), null);
             if (null == shape)
-                shape = MathUtil.a<int, int[]>(this.shapeOverrides, getBarShapeKey(-1,
+                shape = MathUtil.lookupValue<int, int[]>(this.shapeOverrides, getBarShapeKey(-1,
                     dataItem), null);
             if (null == shape)
-                shape = MathUtil.a<int, int[]>(this.shapeOverrides, getBarShapeKey(
+                shape = MathUtil.lookupValue<int, int[]>(this.shapeOverrides, getBarShapeKey(
                     barDataGroup, -1), null);
             if (null == shape)
-                shape = MathUtil.a<int, int[]>(this.shapeOverrides, getBarShapeKey(-1, -1),
+                shape = MathUtil.lookupValue<int, int[]>(this.shapeOverrides, getBarShapeKey(-1, -1),
                     null);
             if (null == shape)
                 shape = defaultBarShape;
@@ -386,7 +386,7 @@ namespace ChartDirector
 
             barCells = new BarCell[DataSets.Count][];
             for (int i1 = 0; i1 < DataSets.Count; ++i1)
-                barCells[i1] = new BarCell[MathUtil.a((System.Array)getDataSet(i1).Values)];
+                barCells[i1] = new BarCell[MathUtil.ArrayLength(getDataSet(i1).Values)];
             pendingLabels.Clear();
 
             double lastWidth = 1;
@@ -401,7 +401,7 @@ namespace ChartDirector
                 if ((barGap < 0) && (b == (dataWidth / PointCount)))
                 {
                     miniBarBarGap = true;
-                    b = Math.Max(1, (int)MathUtil.g((double)(dataWidth / PointCount)));
+                    b = Math.Max(1, (int)MathUtil.Round((double)(dataWidth / PointCount)));
                 }
             }
 
@@ -448,7 +448,7 @@ namespace ChartDirector
                         // the start x is the middle of this bar and the previous bar
                         int prev = OwnerChart.xAxis().IsReversedRange() ? xLayoutIndex + 1 :
                             xLayoutIndex - 1;
-                        if (MathUtil.b(0, prev, PointCount - 1))
+                        if (MathUtil.IsBetween(0, prev, PointCount - 1))
                         {
                             double prevValue = getXValue(prev);
                             if (prevValue != 1.7e+308)
@@ -470,7 +470,7 @@ namespace ChartDirector
 
                         // the end x is the middle of this bar and the next bar
                         int next = xLayoutIndex * 2 - prev;
-                        if (MathUtil.b(0, next, PointCount - 1))
+                        if (MathUtil.IsBetween(0, next, PointCount - 1))
                         {
                             double nextValue = getXValue(next);
                             if (nextValue != 1.7e+308)
@@ -568,11 +568,11 @@ namespace ChartDirector
                 int minY = int.MaxValue;
                 int maxX = -2147483647;
                 int maxY = -2147483647;
-                for (int extDataSet = 0; extDataSet < MathUtil.a((System.Array)barCells); ++
+                for (int extDataSet = 0; extDataSet < MathUtil.ArrayLength(barCells); ++
                     extDataSet)
                 {
                     int[] m1 = getImageMap(extDataSet, dataItem);
-                    if (MathUtil.a((System.Array)m1) >= 3)
+                    if (MathUtil.ArrayLength(m1) >= 3)
                     {
                         if (m1.Length == 3)
                         {
@@ -596,10 +596,10 @@ namespace ChartDirector
                 return (minX <= maxX) ? new int[] {minX, minY, maxX, maxY} : null;
             }
 
-            if (!MathUtil.a(this.barCells, dataSet))
+            if (!MathUtil.IsValidIndex(this.barCells, dataSet))
                 return null;
             BarCell[] dataSetRects = this.barCells[dataSet];
-            if (!MathUtil.a(dataSetRects, dataItem))
+            if (!MathUtil.IsValidIndex(dataSetRects, dataItem))
                 return null;
             BarCell m = dataSetRects[dataItem];
             return (null != m) ? m.GetImageMap() : null;
@@ -610,8 +610,8 @@ namespace ChartDirector
             if (start < PlotX && end < PlotX || start > PlotX + PlotWidth && end > PlotX +
                 PlotWidth)
                 return null;
-            start = MathUtil.c(PlotX, start, PlotX + PlotWidth);
-            end = MathUtil.c(PlotX, end, PlotX + PlotWidth);
+            start = MathUtil.Clamp(PlotX, start, PlotX + PlotWidth);
+            end = MathUtil.Clamp(PlotX, end, PlotX + PlotWidth);
             int[] shape = GetBarShape(dataSet, dataItem);
             double baseCoor;
             bool baseReversed;
@@ -1129,10 +1129,10 @@ namespace ChartDirector
             internal override LabelPlacement GetLabel(double position)
             {
                 if (IsPastBase(position))
-                    return new LabelPlacement((start + end + 1) / 2, (int)MathUtil.g(tailPos),
+                    return new LabelPlacement((start + end + 1) / 2, (int)MathUtil.Round(tailPos),
                         8, true);
                 return new LabelPlacement((start + end + 1) / 2 + layer.DepthX,
-                    (int)MathUtil.g(headPos - layer.DepthY), 2, false);
+                    (int)MathUtil.Round(headPos - layer.DepthY), 2, false);
             }
 
             internal override LabelPlacement GetLabelPosition(int alignment, double basePos,
@@ -1166,7 +1166,7 @@ namespace ChartDirector
                         int centerY = v1 - pixelY;
                         int dataX = v2 - v1;
 
-                        int numSegments = MathUtil.c(1, Math.Max(pixelX, pixelY) / 2, 12);
+                        int numSegments = MathUtil.Clamp(1, Math.Max(pixelX, pixelY) / 2, 12);
 
                         int[] points = new int[(numSegments + 1) * 4];
                         double angle1 = Math.Atan2(pixelY, pixelX);
@@ -1494,8 +1494,8 @@ namespace ChartDirector
 
                 if (layer.OwnerChart.xAxis().IsReversedRange())
                 {
-                    MathUtil.a(ref radius1, ref radius2);
-                    MathUtil.a(ref radius3, ref radius4);
+                    MathUtil.Swap(ref radius1, ref radius2);
+                    MathUtil.Swap(ref radius3, ref radius4);
                 }
 
                 // automatically set the radius
@@ -1589,7 +1589,7 @@ namespace ChartDirector
 
             private int ToPixel(double position)
             {
-                return MathUtil.c(-1, (int)MathUtil.g(position), layer.Drawing.getHeight() +
+                return MathUtil.Clamp(-1, (int)MathUtil.Round(position), layer.Drawing.getHeight() +
                     layer.DepthY + 1);
             }
         }
@@ -1721,9 +1721,9 @@ namespace ChartDirector
             internal override LabelPlacement GetLabel(double position)
             {
                 if (IsPastBase(position))
-                    return new LabelPlacement((int)MathUtil.g(headPos + layer.DepthX),
+                    return new LabelPlacement((int)MathUtil.Round(headPos + layer.DepthX),
                         (start + end) / 2 - layer.DepthY, 4, false);
-                return new LabelPlacement((int)MathUtil.g(tailPos), (start + end) / 2, 6,
+                return new LabelPlacement((int)MathUtil.Round(tailPos), (start + end) / 2, 6,
                     true);
             }
 
@@ -1758,7 +1758,7 @@ namespace ChartDirector
                         int centerY = end - pixelX - pixelY;
                         int dataX = v2 - v1;
 
-                        int numSegments = MathUtil.c(1, Math.Max(pixelX, pixelY) / 2, 12);
+                        int numSegments = MathUtil.Clamp(1, Math.Max(pixelX, pixelY) / 2, 12);
 
                         int[] points = new int[(numSegments + 1) * 4];
                         double angle1 = Math.Atan2(pixelY, pixelX);
@@ -2085,8 +2085,8 @@ namespace ChartDirector
 
                 if (layer.OwnerChart.xAxis().IsReversedRange())
                 {
-                    MathUtil.a(ref radius1, ref radius3);
-                    MathUtil.a(ref radius2, ref radius4);
+                    MathUtil.Swap(ref radius1, ref radius3);
+                    MathUtil.Swap(ref radius2, ref radius4);
                 }
 
                 // automatically set the radius
@@ -2132,7 +2132,7 @@ namespace ChartDirector
 
             private int ToPixel(double position)
             {
-                return MathUtil.c(-layer.DepthX - 1, (int)MathUtil.g(position),
+                return MathUtil.Clamp(-layer.DepthX - 1, (int)MathUtil.Round(position),
                     layer.Drawing.getWidth() + 1);
             }
         }

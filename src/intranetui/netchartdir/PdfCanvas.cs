@@ -95,7 +95,7 @@ namespace ChartDirector.Internal
 
         private int AddTextObject(string dictionary, string content)
         {
-            return this.AddObject(dictionary, MathUtil.b(content) ? null : Encoding.UTF8.GetBytes(content));
+            return this.AddObject(dictionary, MathUtil.IsNullOrEmpty(content) ? null : Encoding.UTF8.GetBytes(content));
         }
 
         private int AddDictionary(string dictionary)
@@ -141,7 +141,7 @@ namespace ChartDirector.Internal
             this.height = defaultHeight;
             int imageWidth;
             int[] pixels = this.options.DecodeImage(data, type, out imageWidth);
-            if (MathUtil.a((Array)pixels) < imageWidth || imageWidth <= 0)
+            if (MathUtil.ArrayLength((Array)pixels) < imageWidth || imageWidth <= 0)
             {
                 return;
             }
@@ -269,7 +269,7 @@ namespace ChartDirector.Internal
             {
                 this.canvasXObjects[canvas.instanceId] = xObject = canvas.BuildContentXObject();
             }
-            angle = MathUtil.k(angle);
+            angle = MathUtil.toRadians(angle);
             double cos = Math.Cos(angle);
             double sin = Math.Sin(angle);
             PdfCanvas.ContentBuilder command = new PdfCanvas.ContentBuilder();
@@ -299,7 +299,7 @@ namespace ChartDirector.Internal
 
         internal void DrawPixelImage(int[] pixels, int imageWidth, int x, int y)
         {
-            if (MathUtil.a((Array)pixels) < imageWidth || imageWidth <= 0)
+            if (MathUtil.ArrayLength((Array)pixels) < imageWidth || imageWidth <= 0)
             {
                 return;
             }
@@ -317,7 +317,7 @@ namespace ChartDirector.Internal
 
         private int AddImage(int[] pixels, int imageWidth)
         {
-            if (imageWidth == 0 || MathUtil.b((Array)pixels))
+            if (imageWidth == 0 || MathUtil.isEmpty((Array)pixels))
             {
                 return -1;
             }
@@ -830,15 +830,15 @@ namespace ChartDirector.Internal
             PdfCanvas.PdfFontBase pdfFont = this.GetFont(family, style);
             PdfCanvas.ContentBuilder text = new PdfCanvas.ContentBuilder();
             TextRun first = runs[start];
-            x += (int)MathUtil.g(first.X + first.Offset);
-            y -= (int)MathUtil.g(first.Y + first.Limit);
+            x += (int)MathUtil.Round(first.X + first.Offset);
+            y -= (int)MathUtil.Round(first.Y + first.Limit);
             text.AppendToken("BT").AppendToken("1 0").AppendNumber(pdfFont.IsSymbolic() ? 0.25 : 0.0).AppendCharToken('1').AppendNumber(this.MapX((double)x)).AppendNumber(this.MapY((double)y)).AppendToken("Tm").AppendToken(pdfFont.IsItalic() ? "2 Tr" : "").AppendToken("/F" + pdfFont.GetId().ToString()).AppendNumber((double)font.Size).AppendToken("Tf").AppendText("[<");
             double scale = 1000.0 / Math.Max(1f, font.Size);
             for (int i = start; i < end; i++)
             {
                 TextRun run = runs[i];
                 string str = run.Text;
-                if (MathUtil.b(1424, (int)str[0], 2303))
+                if (MathUtil.IsBetween(1424, (int)str[0], 2303))
                 {
                     char[] chars = str.ToCharArray();
                     GlyphShapes.a(chars, 0, chars.Length);
@@ -873,7 +873,7 @@ namespace ChartDirector.Internal
                 }
                 if (measure)
                 {
-                    int adjust = (int)MathUtil.g(advance - run.CurrentGlyph.FontSize * scale);
+                    int adjust = (int)MathUtil.Round(advance - run.CurrentGlyph.FontSize * scale);
                     if (adjust < -10 || adjust > 10)
                     {
                         text.AppendCharToken('>').AppendIntToken(adjust).AppendChar('<');
@@ -1063,7 +1063,7 @@ namespace ChartDirector.Internal
         {
             int imageWidth;
             int[] pixels = this.options.LoadImagePixels(file, out imageWidth);
-            if (MathUtil.a((Array)pixels) < imageWidth || imageWidth <= 0)
+            if (MathUtil.ArrayLength((Array)pixels) < imageWidth || imageWidth <= 0)
             {
                 pixels = new int[] { -16777216 };
                 imageWidth = 1;
@@ -1073,7 +1073,7 @@ namespace ChartDirector.Internal
 
         internal int AddAngledGradientPattern(int id, int[] stops, int baseColor, double angle, double length, double x, double y, bool periodic)
         {
-            angle = MathUtil.k(angle);
+            angle = MathUtil.toRadians(angle);
             return this.AddLinearGradientPattern(id, stops, baseColor, x, y, x + length * 256.0 * Math.Sin(angle), y + length * 256.0 * Math.Cos(angle), periodic);
         }
 
@@ -1183,7 +1183,7 @@ namespace ChartDirector.Internal
             {
                 return;
             }
-            if (fillAlpha != strokeAlpha && MathUtil.b(1, fillAlpha, 254) && MathUtil.b(1, strokeAlpha, 254))
+            if (fillAlpha != strokeAlpha && MathUtil.IsBetween(1, fillAlpha, 254) && MathUtil.IsBetween(1, strokeAlpha, 254))
             {
                 this.AppendSolidPaint(ops, path, fillColor, -16777216, dash);
                 this.AppendSolidPaint(ops, path, -16777216, strokeColor, dash);
@@ -1424,7 +1424,7 @@ namespace ChartDirector.Internal
                     {
                         return this.AppendFormatted(value, 15);
                     }
-                    return this.AppendFormatted(value, (int)MathUtil.g(Math.Log10(value)) + 1);
+                    return this.AppendFormatted(value, (int)MathUtil.Round(Math.Log10(value)) + 1);
                 }
                 else
                 {
@@ -1481,7 +1481,7 @@ namespace ChartDirector.Internal
             {
                 this.dictionary = ((dictionary != null) ? dictionary : "");
                 this.compressed = compressed;
-                if (MathUtil.a((Array)data) > 30 && !this.compressed)
+                if (MathUtil.ArrayLength((Array)data) > 30 && !this.compressed)
                 {
                     try
                     {
@@ -1506,7 +1506,7 @@ namespace ChartDirector.Internal
             {
                 output.WriteText("<<");
                 output.WriteText(this.dictionary);
-                if (MathUtil.a((Array)this.data) > 0)
+                if (MathUtil.ArrayLength((Array)this.data) > 0)
                 {
                     if (this.compressed)
                     {
@@ -1516,7 +1516,7 @@ namespace ChartDirector.Internal
                     output.WriteInt(this.data.Length);
                 }
                 output.WriteText(">>\n");
-                if (MathUtil.a((Array)this.data) > 0)
+                if (MathUtil.ArrayLength((Array)this.data) > 0)
                 {
                     output.WriteText("stream\n");
                     output.WriteBytes(this.data);
@@ -1830,7 +1830,7 @@ namespace ChartDirector.Internal
             {
                 offset += 12;
                 int groupCount = this.ReadUInt32(offset);
-                if (!MathUtil.b(0, groupCount, 1000000))
+                if (!MathUtil.IsBetween(0, groupCount, 1000000))
                 {
                     return;
                 }
@@ -1884,7 +1884,7 @@ namespace ChartDirector.Internal
                     }
                     offset = 12 + 4 * fontIndex;
                     offset = this.ReadUInt32(offset);
-                    if (!MathUtil.b(4, offset, this.data.Length - 4))
+                    if (!MathUtil.IsBetween(4, offset, this.data.Length - 4))
                     {
                         return;
                     }
@@ -1893,7 +1893,7 @@ namespace ChartDirector.Internal
                 if (version == this.Tag("true") || version == this.Tag("\0\u0001\0\0"))
                 {
                     int tableCount = this.ReadUInt16(offset + 4);
-                    if (!MathUtil.b(0, tableCount, 1000))
+                    if (!MathUtil.IsBetween(0, tableCount, 1000))
                     {
                         return;
                     }
@@ -1905,7 +1905,7 @@ namespace ChartDirector.Internal
                         record.checksum = this.ReadUInt32(entryPos + 4);
                         record.offset = this.ReadUInt32(entryPos + 8);
                         record.length = this.ReadUInt32(entryPos + 12);
-                        if (MathUtil.b(0, record.offset, this.data.Length) && record.length > 0 && record.length != 2147483647)
+                        if (MathUtil.IsBetween(0, record.offset, this.data.Length) && record.length > 0 && record.length != 2147483647)
                         {
                             this.tables[tag] = record;
                         }
@@ -1922,7 +1922,7 @@ namespace ChartDirector.Internal
                 }
                 int offset = record.offset;
                 int subtableCount = this.ReadUInt16(offset + 2);
-                if (!MathUtil.b(0, subtableCount, 10000))
+                if (!MathUtil.IsBetween(0, subtableCount, 10000))
                 {
                     return;
                 }
@@ -2051,7 +2051,7 @@ namespace ChartDirector.Internal
                 int value = this.ReadInt16(offset);
                 if (value != 2147483647)
                 {
-                    value = (int)MathUtil.g((double)((long)value * 1000L) / (double)unitsPerEm);
+                    value = (int)MathUtil.Round((double)((long)value * 1000L) / (double)unitsPerEm);
                 }
                 return value;
             }
@@ -2089,7 +2089,7 @@ namespace ChartDirector.Internal
             internal TrueTypeFile(string path, int fontIndex)
             {
                 this.isSymbolFont = false;
-                if (MathUtil.b(path))
+                if (MathUtil.IsNullOrEmpty(path))
                 {
                     return;
                 }
@@ -2099,7 +2099,7 @@ namespace ChartDirector.Internal
                     this.fileDate = PdfCanvas.TrueTypeFile.GetFileDate(path);
                     stream = new FileStream(path, FileMode.Open, FileAccess.Read);
                     int length = (int)stream.Length;
-                    if (MathUtil.b(10, length, 100000000))
+                    if (MathUtil.IsBetween(10, length, 100000000))
                     {
                         this.data = new byte[length];
                         if (stream.Read(this.data, 0, length) == length)
@@ -2139,7 +2139,7 @@ namespace ChartDirector.Internal
 
             internal int GetCharGlyph(char c)
             {
-                return MathUtil.a<int>(this.cmap, (int)c, 0);
+                return MathUtil.get<int>(this.cmap, (int)c, 0);
             }
 
             internal int GetGlyphAdvance(int glyph)
@@ -2254,12 +2254,12 @@ namespace ChartDirector.Internal
                 }
                 if (postOffset != 0)
                 {
-                    italicAngle = (int)MathUtil.g((double)this.ReadUInt32(postOffset + 4) / 65536.0);
+                    italicAngle = (int)MathUtil.Round((double)this.ReadUInt32(postOffset + 4) / 65536.0);
                 }
                 else if (hheaOffset != 0)
                 {
                     double caretRise = (double)this.ReadInt16(hheaOffset + 18);
-                    italicAngle = -(int)MathUtil.g(MathUtil.j(Math.Atan2((double)this.ReadInt16(hheaOffset + 20), caretRise)));
+                    italicAngle = -(int)MathUtil.Round(MathUtil.j(Math.Atan2((double)this.ReadInt16(hheaOffset + 20), caretRise)));
                 }
                 if (headOffset != 0)
                 {
@@ -2400,7 +2400,7 @@ namespace ChartDirector.Internal
                     }
                 }
                 byte[] buffer = new byte[dataLength + 12 + 16 * tableCount];
-                MathUtil.a<byte>(buffer, (byte)0);
+                MathUtil.Fill<byte>(buffer, (byte)0);
                 int pos = 0;
                 pos = this.WriteUInt32(buffer, pos, 65536);
                 pos = this.WriteUInt16(buffer, pos, tableCount);
@@ -2610,7 +2610,7 @@ namespace ChartDirector.Internal
             private int flags;
             internal EmbeddedFont(int id, string path, int fontIndex, int flags)
             {
-                MathUtil.a<int>(this.unicodes, -1);
+                MathUtil.Fill<int>(this.unicodes, -1);
                 this.id = id;
                 this.flags = flags;
                 this.file = PdfCanvas.TrueTypeFile.LoadCachedFile(path, fontIndex);
@@ -2725,7 +2725,7 @@ namespace ChartDirector.Internal
 
             internal override int AppendGlyph(PdfCanvas.ContentBuilder output, char c)
             {
-                if (c >= '\u007f' && !MathUtil.b(160, (int)c, 255))
+                if (c >= '\u007f' && !MathUtil.IsBetween(160, (int)c, 255))
                 {
                     int index;
                     for (index = 0; index < PdfCanvas.winAnsiCodes.Length; index++)
@@ -2765,7 +2765,7 @@ namespace ChartDirector.Internal
                 this.overlay = -16777216;
                 if (factor > 1.0)
                 {
-                    int level = (int)MathUtil.g(255.0 / factor);
+                    int level = (int)MathUtil.Round(255.0 / factor);
                     if (level < 255)
                     {
                         this.overlay = (level << 24 | 16777215);
@@ -2774,7 +2774,7 @@ namespace ChartDirector.Internal
                 }
                 else
                 {
-                    int level = (int)MathUtil.g(factor * 255.0);
+                    int level = (int)MathUtil.Round(factor * 255.0);
                     if (level < 255)
                     {
                         this.overlay = level << 24;
@@ -2839,7 +2839,7 @@ namespace ChartDirector.Internal
 
             internal override void ApplyPaint(PdfCanvas canvas, StringBuilder ops, string path, string matrix)
             {
-                if (MathUtil.b(matrix))
+                if (MathUtil.IsNullOrEmpty(matrix))
                 {
                     if (this.patternIndex == -1)
                     {
@@ -2902,16 +2902,16 @@ namespace ChartDirector.Internal
 
             internal override void ApplyPaint(PdfCanvas canvas, StringBuilder ops, string path, string matrix)
             {
-                if (!MathUtil.b(matrix))
+                if (!MathUtil.IsNullOrEmpty(matrix))
                 {
                     matrix = matrix.Trim();
                 }
-                if (MathUtil.b(matrix))
+                if (MathUtil.IsNullOrEmpty(matrix))
                 {
                     canvas.ApplyColor(ops, path, this.baseColor, this.matrixText, 0);
                     return;
                 }
-                if (MathUtil.b(this.matrixText))
+                if (MathUtil.IsNullOrEmpty(this.matrixText))
                 {
                     canvas.ApplyColor(ops, path, this.baseColor, matrix, 0);
                     return;
@@ -2966,13 +2966,13 @@ namespace ChartDirector.Internal
 
             internal override void ApplyPaint(PdfCanvas canvas, StringBuilder ops, string path, string matrix)
             {
-                if (MathUtil.b(matrix))
+                if (MathUtil.IsNullOrEmpty(matrix))
                 {
-                    if (!MathUtil.b(this.ShadingMaskBody))
+                    if (!MathUtil.IsNullOrEmpty(this.ShadingMaskBody))
                     {
                         path = this.ShadingMaskBody + path;
                     }
-                    else if (!MathUtil.b(this.ShadingAlphaBody))
+                    else if (!MathUtil.IsNullOrEmpty(this.ShadingAlphaBody))
                     {
                         if (this.alphaPatternIndex == -1)
                         {
@@ -2987,11 +2987,11 @@ namespace ChartDirector.Internal
                     canvas.ApplyPattern(ops, path, this.patternIndex);
                     return;
                 }
-                if (!MathUtil.b(this.ShadingMaskBody))
+                if (!MathUtil.IsNullOrEmpty(this.ShadingMaskBody))
                 {
                     path = this.ShadingMaskBody + path;
                 }
-                else if (!MathUtil.b(this.ShadingAlphaBody))
+                else if (!MathUtil.IsNullOrEmpty(this.ShadingAlphaBody))
                 {
                     string alphaDictionary = this.ShadingAlphaBody + "/Matrix[" + matrix + "]";
                     path = this.BuildSoftMask(canvas, path, canvas.AddPatternDict(alphaDictionary)) + path;
@@ -3022,7 +3022,7 @@ namespace ChartDirector.Internal
             protected double EndY;
             internal override void ApplyPaint(PdfCanvas canvas, StringBuilder ops, string path, string matrix)
             {
-                if (MathUtil.b(this.ShadingBody))
+                if (MathUtil.IsNullOrEmpty(this.ShadingBody))
                 {
                     double x1 = canvas.MapX(this.StartX);
                     double y1 = canvas.MapY(this.StartY);
@@ -3186,7 +3186,7 @@ namespace ChartDirector.Internal
             protected int[] ColorStops;
             internal override void ApplyPaint(PdfCanvas canvas, StringBuilder ops, string path, string matrix)
             {
-                if (MathUtil.b(this.ShadingBody))
+                if (MathUtil.IsNullOrEmpty(this.ShadingBody))
                 {
                     double x = canvas.MapX(this.Radius);
                     double y = canvas.MapY(this.CenterX) / this.Aspect;
@@ -3260,7 +3260,7 @@ namespace ChartDirector.Internal
             {
                 int[] functions = new int[2];
                 int shift = 0;
-                if (MathUtil.a((Array)stops) >= 2 && stops[stops.Length - 2] < 800)
+                if (MathUtil.ArrayLength((Array)stops) >= 2 && stops[stops.Length - 2] < 800)
                 {
                     shift = 10;
                 }
@@ -3351,7 +3351,7 @@ namespace ChartDirector.Internal
             {
                 list.Add(position);
                 int white = (!(factor >= 1.0)) ? 0 : 255;
-                int level = (int)MathUtil.g(((factor >= 1.0) ? (1.0 - 1.0 / factor) : (1.0 - factor)) * 255.0);
+                int level = (int)MathUtil.Round(((factor >= 1.0) ? (1.0 - 1.0 / factor) : (1.0 - factor)) * 255.0);
                 list.Add(level << 8 | white);
             }
 
@@ -3400,7 +3400,7 @@ namespace ChartDirector.Internal
 
             internal override void ApplyPaint(PdfCanvas canvas, StringBuilder ops, string path, string matrix)
             {
-                if (MathUtil.b(this.farClip))
+                if (MathUtil.IsNullOrEmpty(this.farClip))
                 {
                     int w = canvas.GetWidth();
                     int h = canvas.GetHeight();
@@ -3463,7 +3463,7 @@ namespace ChartDirector.Internal
 
             internal bool IsDegenerate()
             {
-                return MathUtil.g(this.StartX * 1000.0) == MathUtil.g(this.EndX * 1000.0) && MathUtil.g(this.StartY * 1000.0) == MathUtil.g(this.EndY * 1000.0);
+                return MathUtil.Round(this.StartX * 1000.0) == MathUtil.Round(this.EndX * 1000.0) && MathUtil.Round(this.StartY * 1000.0) == MathUtil.Round(this.EndY * 1000.0);
             }
 
             internal void AppendMoveTo(PdfCanvas canvas, PdfCanvas.ContentBuilder output, double prevX, double prevY)
@@ -3522,7 +3522,7 @@ namespace ChartDirector.Internal
 
             private void ComputeArcControl(double halfAngle, out double x0, out double y0, out double x1, out double y1)
             {
-                double radians = MathUtil.k(halfAngle);
+                double radians = MathUtil.toRadians(halfAngle);
                 x0 = Math.Cos(radians);
                 y0 = -Math.Sin(radians);
                 x1 = (4.0 - x0) / 3.0;
@@ -3535,9 +3535,9 @@ namespace ChartDirector.Internal
                 double cy = canvas.MapY(this.centerY);
                 double rx = canvas.ScaleX(this.radiusX);
                 double ry = canvas.ScaleY(this.radiusY);
-                this.startAngle = MathUtil.c(this.startAngle, 360.0);
-                this.endAngle = MathUtil.c(this.endAngle, 360.0);
-                double sweep = MathUtil.c(this.endAngle - this.startAngle, 360.0);
+                this.startAngle = MathUtil.Mod(this.startAngle, 360.0);
+                this.endAngle = MathUtil.Mod(this.endAngle, 360.0);
+                double sweep = MathUtil.Mod(this.endAngle - this.startAngle, 360.0);
                 if ((rx == 0.0 && ry == 0.0) || sweep == 0.0)
                 {
                     output.AppendRounded(canvas.MapX(this.EndX)).AppendRounded(canvas.MapY(this.EndY)).AppendCharToken('l');
@@ -3557,7 +3557,7 @@ namespace ChartDirector.Internal
                     double p2y = -p1y;
                     double p3x = p0x;
                     double p3y = -p0y;
-                    double mid = MathUtil.k(this.startAngle + done + step / 2.0);
+                    double mid = MathUtil.toRadians(this.startAngle + done + step / 2.0);
                     double cos = Math.Cos(mid);
                     double sin = Math.Sin(mid);
                     double rotated = p0x * cos - p0y * sin;
@@ -3576,10 +3576,10 @@ namespace ChartDirector.Internal
                     rotatedY = p3x * sin + p3y * cos;
                     p3x = rotated;
                     p3y = rotatedY;
-                    MathUtil.a<double>(ref p0x, ref p0y);
-                    MathUtil.a<double>(ref p1x, ref p1y);
-                    MathUtil.a<double>(ref p2x, ref p2y);
-                    MathUtil.a<double>(ref p3x, ref p3y);
+                    MathUtil.Swap<double>(ref p0x, ref p0y);
+                    MathUtil.Swap<double>(ref p1x, ref p1y);
+                    MathUtil.Swap<double>(ref p2x, ref p2y);
+                    MathUtil.Swap<double>(ref p3x, ref p3y);
                     p0x = cx + rx * p0x;
                     p0y = cy + ry * p0y;
                     p1x = cx + rx * p1x;
@@ -3590,10 +3590,10 @@ namespace ChartDirector.Internal
                     p3y = cy + ry * p3y;
                     if (this.reversed)
                     {
-                        MathUtil.a<double>(ref p0x, ref p0y);
-                        MathUtil.a<double>(ref p1x, ref p1y);
-                        MathUtil.a<double>(ref p2x, ref p2y);
-                        MathUtil.a<double>(ref p3x, ref p3y);
+                        MathUtil.Swap<double>(ref p0x, ref p0y);
+                        MathUtil.Swap<double>(ref p1x, ref p1y);
+                        MathUtil.Swap<double>(ref p2x, ref p2y);
+                        MathUtil.Swap<double>(ref p3x, ref p3y);
                     }
                     points.Add(p0x);
                     points.Add(p0y);
@@ -3691,7 +3691,7 @@ namespace ChartDirector.Internal
                     prevX = segment.EndX;
                     prevY = segment.EndY;
                 }
-                if (close || (MathUtil.g(prevX * 1000.0) == MathUtil.g(this.segments[0].StartX * 1000.0) && MathUtil.g(prevY * 1000.0) == MathUtil.g(this.segments[0].StartY * 1000.0)))
+                if (close || (MathUtil.Round(prevX * 1000.0) == MathUtil.Round(this.segments[0].StartX * 1000.0) && MathUtil.Round(prevY * 1000.0) == MathUtil.Round(this.segments[0].StartY * 1000.0)))
                 {
                     output.AppendToken("h");
                 }

@@ -7,7 +7,7 @@ namespace ChartDirector.Internal
 		{
 			if (interval < 2592000.0 && interval > -2592000.0)
 				return System.Math.Round((time + interval) * 10000.0) / 10000.0;
-			long remain = (long)MathUtil.g(interval);
+			long remain = (long)MathUtil.Round(interval);
 			bool isPositive = remain >= 0L;
 			if (!isPositive)
 				remain = -remain;
@@ -34,7 +34,7 @@ namespace ChartDirector.Internal
 			// year
 			int years = (int)(remain / 12L);
 
-			ChartDateTime date = new ChartDateTime((long)MathUtil.g(time));
+			ChartDateTime date = new ChartDateTime((long)MathUtil.Round(time));
 			if (isPositive)
 				date.Add(years, months, days, hours, minutes, seconds);
 			else

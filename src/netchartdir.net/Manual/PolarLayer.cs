@@ -85,8 +85,8 @@ namespace ChartDirector
                 //
                 // Data Symbol
                 //
-                int symbolXCoor = (int)ChartDirector.Internal.MathUtil.g(xCoords[i]) + symbolOffsetX;
-                int symbolYCoor = (int)ChartDirector.Internal.MathUtil.g(yCoords[i]) + symbolOffsetY;
+                int symbolXCoor = (int)ChartDirector.Internal.MathUtil.Round(xCoords[i]) + symbolOffsetX;
+                int symbolYCoor = (int)ChartDirector.Internal.MathUtil.Round(yCoords[i]) + symbolOffsetY;
                 int realDataItem = sourceIndexes[i];
 
                 PolarLayer.SymbolSize dim = getSymbolDimension(realDataItem);
@@ -134,7 +134,7 @@ namespace ChartDirector
 
         internal virtual TextBoxImpl getDataLabelStyle(int i)
         {
-            TextBoxImpl t = (TextBoxImpl) ChartDirector.Internal.MathUtil.a(customDataLabels, i, null);
+            TextBoxImpl t = (TextBoxImpl) ChartDirector.Internal.MathUtil.lookupValue(customDataLabels, i, null);
             if (t == null)
             {
                 t = dataLabelStyle;
@@ -185,7 +185,7 @@ namespace ChartDirector
                     @value = PolarChart.radialAxis().ToCoordinate(r - @value / 2) - PolarChart.radialAxis().ToCoordinate(r + @value / 2);
                     break;
                 }
-                symbolWidth = (int)ChartDirector.Internal.MathUtil.g(System.Math.Abs(@value));
+                symbolWidth = (int)ChartDirector.Internal.MathUtil.Round(System.Math.Abs(@value));
             }
 
             // Use default size for those not set
@@ -224,7 +224,7 @@ namespace ChartDirector
 
             // The label text is taken from the TextBox object's text if available. 
             // The default is to show the data value.
-            t.Text = formatAttr(i, (ChartDirector.Internal.MathUtil.b(t.Text) ? getDefaultDataLabel() : t.Text), 0);
+            t.Text = formatAttr(i, (ChartDirector.Internal.MathUtil.IsNullOrEmpty(t.Text) ? getDefaultDataLabel() : t.Text), 0);
 
             // Draw the text label at the specified position
             t.PosX += xCoor;
@@ -316,7 +316,7 @@ namespace ChartDirector
         /// entry in the legend. If omitted, this layer will not show in the legend.</param>
         public virtual void setData(double[] data, int color, string name)
         {
-            this.values = ChartDirector.Internal.MathUtil.c(ChartDirector.Internal.MathUtil.a<double>(data), 1.7e308);
+            this.values = ChartDirector.Internal.MathUtil.c(ChartDirector.Internal.MathUtil.CloneArray(data), 1.7e308);
             this.fillColor = color;
             this.dataSetName = name;
         }
@@ -350,7 +350,7 @@ namespace ChartDirector
         /// <param name="angles">The angles for the data points.</param>
         public virtual void setAngles(double[] angles)
         {
-            this.angles = ChartDirector.Internal.MathUtil.c(ChartDirector.Internal.MathUtil.a<double>(angles), 1.7e308);
+            this.angles = ChartDirector.Internal.MathUtil.c(ChartDirector.Internal.MathUtil.CloneArray(angles), 1.7e308);
         }
 
         /// <summary>
@@ -600,7 +600,7 @@ namespace ChartDirector
         /// <param name="scaleType">The type of scaling. If not specified, Chart.SameScale will be used.</param>
         public virtual void setSymbolScale(double[] zData, int scaleType)
         {
-            scaleData = ChartDirector.Internal.MathUtil.a<double>(zData);
+            scaleData = ChartDirector.Internal.MathUtil.CloneArray(zData);
             symbolScaleType = scaleType;
         }
 

@@ -416,14 +416,14 @@ namespace ChartDirector.Internal
                 minY = -descender;
                 if (!isVertical)
                 {
-                    width = (int)MathUtil.g(currentX);
+                    width = (int)MathUtil.Round(currentX);
                     height = ascender + descender;
                     lineDistance = ascender + maxHalfLeading;
                 }
                 else
                 {
                     width = maxX - minX;
-                    height = -(int)MathUtil.g(currentY);
+                    height = -(int)MathUtil.Round(currentY);
                     ascender = height - descender;
                     lineDistance = ascender + maxHalfLeading;
                 }
@@ -518,7 +518,7 @@ namespace ChartDirector.Internal
         private bool isEmptySpace(string s)
         {
             char ch = s[0];
-            return (s.Length == 1) && ((ch == ' ') || (ch == '\t') || MathUtil.b(8192, ch, 8203));
+            return (s.Length == 1) && ((ch == ' ') || (ch == '\t') || MathUtil.IsBetween(8192, ch, 8203));
         }
 
         public override void draw(int x, int y, int color, int alignment)
@@ -544,10 +544,10 @@ namespace ChartDirector.Internal
                 TextRun run = runs[j];
                 if (run.PaddingRight != Transparent)
                 {
-                    int rectX1 = x + (int)MathUtil.g(run.X);
-                    int rectY1 = isVertical ? (y - (int)MathUtil.g(run.Y) + run.Left) : y;
-                    int rectX2 = x + (int)MathUtil.g(run.Right) - 1;
-                    int rectY2 = y - (int)MathUtil.g(run.Y) + descender - 1;
+                    int rectX1 = x + (int)MathUtil.Round(run.X);
+                    int rectY1 = isVertical ? (y - (int)MathUtil.Round(run.Y) + run.Left) : y;
+                    int rectX2 = x + (int)MathUtil.Round(run.Right) - 1;
+                    int rectY2 = y - (int)MathUtil.Round(run.Y) + descender - 1;
                     drawArea.rect(rectX1, rectY1, rectX2, rectY2, run.PaddingRight, run.PaddingRight);
                 }
             }
@@ -572,8 +572,8 @@ namespace ChartDirector.Internal
                 // Draw the underline
                 if (run.PaddingTop > 0)
                 {
-                    int charStartX = x + (int)MathUtil.g(run.X);
-                    int charEndX = x + (int)MathUtil.g(run.Right) - 1;
+                    int charStartX = x + (int)MathUtil.Round(run.X);
+                    int charEndX = x + (int)MathUtil.Round(run.Right) - 1;
                     int charStartY = y + height - descender + 1 + run.PaddingTop / 2;
 
                     if ((underlineColor == lastColor) && (charStartX == (px2 + 1)) && (charStartY == lastY) &&
@@ -772,9 +772,9 @@ namespace ChartDirector.Internal
 
             Offset = -ascender;
             ColorIndex = FontCache.aah ? 0 : -penSize;
-            Alignment = extraX + (int)MathUtil.g((double)r.Y);
-            Outline = (int)MathUtil.g((double)(r.X + r.Width + Math.Max(r.X, (float)(extraX / 2))));
-            Shadow = (int)MathUtil.g((double)(r.Y + r.Height)) + Math.Max(1, extraX / 8);
+            Alignment = extraX + (int)MathUtil.Round((double)r.Y);
+            Outline = (int)MathUtil.Round((double)(r.X + r.Width + Math.Max(r.X, (float)(extraX / 2))));
+            Shadow = (int)MathUtil.Round((double)(r.Y + r.Height)) + Math.Max(1, extraX / 8);
 
             if (FontCache.aai)
             {
@@ -1037,7 +1037,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                userShape = MathUtil.a<int>(shape);
+                userShape = MathUtil.CloneArray<int>(shape);
             }
 
             SetBaseSize(1, 0);
@@ -1058,7 +1058,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                userAlternate = MathUtil.a<int>(shape);
+                userAlternate = MathUtil.CloneArray<int>(shape);
             }
 
             ComputeAlternateBounds();
@@ -1131,9 +1131,9 @@ namespace ChartDirector.Internal
         {
             // Calculate the position of the shape
             double len = Math.Max(0d, length - shapeMaxY * scaled / 10d);
-            double rad = MathUtil.k(angle);
-            double shapeX = (int)MathUtil.g(x + len * Math.Sin(rad));
-            double shapeY = (int)MathUtil.g(y - len * Math.Cos(rad));
+            double rad = MathUtil.toRadians(angle);
+            double shapeX = (int)MathUtil.Round(x + len * Math.Sin(rad));
+            double shapeY = (int)MathUtil.Round(y - len * Math.Cos(rad));
 
             // Draw the line or tail (if any)
             if ((len > 0) && (tailSize > 0))
@@ -1177,13 +1177,13 @@ namespace ChartDirector.Internal
             double xBottom = Math.Max(shapeMaxX * baseSize, altMaxX * size) / 10d;
             double yLeft = Math.Min(altMinY * len / 100d, shapeMinY * scaledSize / 10d + len);
             double yRight = Math.Max(altMaxY * len / 100d, shapeMaxY * scaledSize / 10d + len);
-            double rad = MathUtil.k(angle);
+            double rad = MathUtil.toRadians(angle);
             double cosA = Math.Cos(rad);
             double sinA = Math.Sin(rad);
-            return new int[] { (int)MathUtil.g(x + cosA * xTop + sinA * yLeft), (int)MathUtil.g(y + sinA * xTop - cosA * yLeft),
-                    (int)MathUtil.g(x + cosA * xTop + sinA * yRight), (int)MathUtil.g(y + sinA * xTop - cosA * yRight),
-                    (int)MathUtil.g(x + cosA * xBottom + sinA * yRight), (int)MathUtil.g(y + sinA * xBottom - cosA * yRight),
-                    (int)MathUtil.g(x + cosA * xBottom + sinA * yLeft), (int)MathUtil.g(y + sinA * xBottom - cosA * yLeft) };
+            return new int[] { (int)MathUtil.Round(x + cosA * xTop + sinA * yLeft), (int)MathUtil.Round(y + sinA * xTop - cosA * yLeft),
+                    (int)MathUtil.Round(x + cosA * xTop + sinA * yRight), (int)MathUtil.Round(y + sinA * xTop - cosA * yRight),
+                    (int)MathUtil.Round(x + cosA * xBottom + sinA * yRight), (int)MathUtil.Round(y + sinA * xBottom - cosA * yRight),
+                    (int)MathUtil.Round(x + cosA * xBottom + sinA * yLeft), (int)MathUtil.Round(y + sinA * xBottom - cosA * yLeft) };
         }
 
         // The default tail

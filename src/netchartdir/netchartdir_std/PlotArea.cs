@@ -405,12 +405,12 @@ namespace ChartDirector
             }
          }
 
-         if (!MathUtil.b(mBgImage))
+         if (!MathUtil.IsNullOrEmpty(mBgImage))
          {
             DrawArea bgLogo = mDrawArea.CreateRotatedArea(1, 1);
             if (bgLogo.load(mBgImage))
             {
-               if (MathUtil.b(1, mBgAlign, 9))
+               if (MathUtil.IsBetween(1, mBgAlign, 9))
                {
                   mDrawArea.merge(bgLogo, mPosX + mStackOffsetX + DrawArea.AlignOffsetX(mWidth + 1, mBgAlign), mPosY - mStackOffsetY + DrawArea.AlignOffsetY(mHeight + 1, mBgAlign), mBgAlign, 0);
                }
@@ -491,12 +491,12 @@ namespace ChartDirector
          else
          {
             ticks = axis.GetTickPixels(true);
-            if (MathUtil.a((System.Array)ticks) == 0)
+            if (MathUtil.ArrayLength(ticks) == 0)
             {
                ticks = altAxis.GetTickPixels(true);
             }
          }
-         if (MathUtil.a((System.Array)ticks) == 0)
+         if (MathUtil.ArrayLength(ticks) == 0)
          {
             return;
          }
@@ -977,7 +977,7 @@ namespace ChartDirector
 
       internal Layer AddLayer(Layer layer)
       {
-         mLayers.Insert(MathUtil.c(0, mLayers.Count - mGridLayer, mLayers.Count), layer);
+         mLayers.Insert(MathUtil.Clamp(0, mLayers.Count - mGridLayer, mLayers.Count), layer);
          mLayersByIndex.Add(layer);
          layer.init(mLayers.Count - 1, mXYChart, mDrawArea, mFormatter);
          return layer;
@@ -1356,7 +1356,7 @@ namespace ChartDirector
             a.setAutoScale(0, 0, 0);
          }
 
-         if (MathUtil.b(a.GetFirstFormat()))
+         if (MathUtil.IsNullOrEmpty(a.GetFirstFormat()))
          {
             a.setLabelFormat("{value}%");
          }
@@ -1427,9 +1427,9 @@ namespace ChartDirector
 
          double hOrigin = roundZero(vAxis.getMinValue(), vAxis.getMaxValue());
          double vOrigin = roundZero(hAxis.getMinValue(), hAxis.getMaxValue());
-         int hAxisPixel = (int)MathUtil.g(mSwapXY ? GetYCoordinate(hOrigin) : GetAxisCoordinate(hOrigin,
+         int hAxisPixel = (int)MathUtil.Round(mSwapXY ? GetYCoordinate(hOrigin) : GetAxisCoordinate(hOrigin,
              GetXAxis()));
-         int vAxisPixel = (int)MathUtil.g(mSwapXY ? GetAxisCoordinate(vOrigin, GetXAxis()) : GetYCoordinate(vOrigin));
+         int vAxisPixel = (int)MathUtil.Round(mSwapXY ? GetAxisCoordinate(vOrigin, GetXAxis()) : GetYCoordinate(vOrigin));
 
          bool moveHAxis = (mAxisAtOrigin & (mSwapXY ? 2 : 1)) != 0;
          bool moveVAxis = (mAxisAtOrigin & (mSwapXY ? 1 : 2)) != 0;
@@ -1570,7 +1570,7 @@ namespace ChartDirector
 
       double roundZero(double val, double other)
       {
-         if (MathUtil.b(val, 0, other))
+         if (MathUtil.IsBetween(val, 0, other))
          {
             return 0;
          }

@@ -110,7 +110,7 @@ namespace ChartDirector.Internal
 				this.elementHasContent[this.depth] = false;
 
 				this.AppendChar('<').AppendText(A_0);
-				if (!MathUtil.b(A_1))
+				if (!MathUtil.IsNullOrEmpty(A_1))
 				{
 					this.AppendAttribute("id", A_1);
 				}

@@ -49,7 +49,7 @@ namespace ChartDirector {
         ///<seealso cref='ChartDirector.ColorAxis.setColorGradient(bool,int[],int,int)'/>
         public virtual void setColorGradient(bool isContinuous, int[] colors, int underflowColor, int overflowColor) {
             this.isContinuous = isContinuous;
-            this.colors = MathUtil.a(colors);
+            this.colors = MathUtil.CloneArray(colors);
             this.overflowColor = overflowColor;
             this.underflowColor = underflowColor;
         }
@@ -79,7 +79,7 @@ namespace ChartDirector {
             this.underflowColor = underflowColor;
             this.overflowColor = overflowColor;
 
-            if (MathUtil.a((System.Array)colorStops) < 3) {
+            if (MathUtil.ArrayLength(colorStops) < 3) {
                 // The color scale must at least have a startValue and an endValue
                 gradient = null;
                 return;
@@ -361,7 +361,7 @@ namespace ChartDirector {
             if (gradient != null) {
                 if (GetScaleKind() == 0 || GetScaleKind() == 1) {
                     double[] colorStops = gradient.GetKnots();
-                    if (MathUtil.a((System.Array)colorStops) >= 1) {
+                    if (MathUtil.ArrayLength(colorStops) >= 1) {
                         if (IsLogScale())
                             setLogScale2(colorStops[0], colorStops[colorStops.Length - 1], null);
                         else

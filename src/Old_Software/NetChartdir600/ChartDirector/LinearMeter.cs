@@ -616,10 +616,10 @@ namespace ChartDirector
                 double p2 = (endPos == UnsetPos) ? p0 : endPos;
                 double p3 = p2 + ((endWidth == UnsetPos) ? p1 - p0 : endWidth);
 
-                p0 = Internal.MathUtil.c(-CoorLimit, p0, CoorLimit);
-                p1 = Internal.MathUtil.c(-CoorLimit, p1, CoorLimit);
-                p2 = Internal.MathUtil.c(-CoorLimit, p2, CoorLimit);
-                p3 = Internal.MathUtil.c(-CoorLimit, p3, CoorLimit);
+                p0 = Internal.MathUtil.Clamp(-CoorLimit, p0, CoorLimit);
+                p1 = Internal.MathUtil.Clamp(-CoorLimit, p1, CoorLimit);
+                p2 = Internal.MathUtil.Clamp(-CoorLimit, p2, CoorLimit);
+                p3 = Internal.MathUtil.Clamp(-CoorLimit, p3, CoorLimit);
 
                 double v1 = colors[0];
                 double v2 = colors[colors.Length - 2];
@@ -633,8 +633,8 @@ namespace ChartDirector
                     c[i + 1] = Internal.MathUtil.f(colors[i + 1]);
                 }
 
-                int pt1 = (int)Internal.MathUtil.g(m.getExactCoor(v1));
-                int pt2 = (int)Internal.MathUtil.g(m.getExactCoor(v2));
+                int pt1 = (int)Internal.MathUtil.Round(m.getExactCoor(v1));
+                int pt2 = (int)Internal.MathUtil.Round(m.getExactCoor(v2));
                 int color = TransparentColor;
                 if (m.isHorizontal())
                     color = d.linearGradientColor(pt1, 0, pt2, 0, c, false);

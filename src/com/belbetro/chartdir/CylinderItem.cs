@@ -41,7 +41,7 @@ namespace ChartDirector.Internal
 			}
 			else
 			{
-				double angle = MathUtil.c(MathUtil.j(startAngle), 360);
+				double angle = MathUtil.Mod(MathUtil.j(startAngle), 360);
 				bool facingRight = angle < 90 || angle >= 270;
 				fill = GetShadedColor(area, fillColor, facingRight);
 				edge = edgeColor == -65529 ? fill : GetShadedColor(area, edgeColor, facingRight);

@@ -23,11 +23,11 @@ namespace ChartDirector.Internal
 		internal override string getText()
 		{
 			string text = base.getText();
-			if (MathUtil.b(text))
+			if (MathUtil.IsNullOrEmpty(text))
 			{
 				text = defaultBox.getText();
 			}
-			if (MathUtil.b(text) || text == "{none}")
+			if (MathUtil.IsNullOrEmpty(text) || text == "{none}")
 			{
 				return null;
 			}

@@ -28,7 +28,7 @@ namespace ChartDirector.Internal {
             //
             // The normal vectors at the vertices. Can be null if the face is flat.
             //
-            this.VertexNormals = MathUtil.a((System.Array)normals) == 0 ? null : (Vector3 [])normals.Clone();
+            this.VertexNormals = MathUtil.ArrayLength(normals) == 0 ? null : (Vector3 [])normals.Clone();
 
             this.LayerIndex = -1;
 
@@ -126,7 +126,7 @@ namespace ChartDirector.Internal {
             //
             // Find the brightness of the face.
             //
-            if (MathUtil.a((System.Array)this.VertexNormals) == this.Vertices.Length) {
+            if (MathUtil.ArrayLength(this.VertexNormals) == this.Vertices.Length) {
                 double firstBrightness = 0;
                 double previousBrightness = 0;
                 for (int i = 0; i < this.Vertices.Length; ++i) {
@@ -165,7 +165,7 @@ namespace ChartDirector.Internal {
         // Draw the joining lines
         //
         internal void DrawOutline(SegmentChainer chainer, Scene3D scene) {
-            bool smooth = MathUtil.a((System.Array)this.VertexNormals) == this.Vertices.Length &&
+            bool smooth = MathUtil.ArrayLength(this.VertexNormals) == this.Vertices.Length &&
                 this.LayerIndex > 0;
             bool front = this.IsFrontFacing();
             for (int i = 0; i < this.Vertices.Length; ++i) {

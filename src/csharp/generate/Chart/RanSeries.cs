@@ -153,7 +153,7 @@ namespace ChartDirector
             }
 
             //split the increment into years, months, days, hours, minutes and seconds
-            long t = (long)Internal.MathUtil.g(tickInc);
+            long t = (long)Internal.MathUtil.Round(tickInc);
             bool increaseMode = (t >= 0);
             if (!increaseMode)
                 t = -t;
@@ -169,7 +169,7 @@ namespace ChartDirector
             int monthInc = (int)(t % 12);
             int yearInc = (int)(t / 12);
 
-            Internal.ChartDateTime dateTime = new Internal.ChartDateTime((long)Internal.MathUtil.g(startTime));
+            Internal.ChartDateTime dateTime = new Internal.ChartDateTime((long)Internal.MathUtil.Round(startTime));
 
             //create date/time series
             for (int i = 0; i < len; ++i)

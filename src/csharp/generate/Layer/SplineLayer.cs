@@ -77,7 +77,7 @@ namespace ChartDirector
                         //horizontal direction
                         if (hDir)
                         {
-                            int s = MathUtil.d(curPoint.X - prevPoint.X);
+                            int s = MathUtil.Sign(curPoint.X - prevPoint.X);
                             if (s != 0)
                             {
                                 if (hSign == 0)
@@ -90,7 +90,7 @@ namespace ChartDirector
                         //vertical direction
                         if (vDir)
                         {
-                            int s = MathUtil.d(curPoint.Y - prevPoint.Y);
+                            int s = MathUtil.Sign(curPoint.Y - prevPoint.Y);
                             if (s != 0)
                             {
                                 if (vSign == 0)
@@ -125,7 +125,7 @@ namespace ChartDirector
             if (indexMap == null)
                 return base.getImageMap(dataSet, dataItem);
 
-            if (!MathUtil.a((Array)indexMap, dataItem))
+            if (!MathUtil.IsValidIndex((Array)indexMap, dataItem))
                 return null;
 
             int idx = indexMap[dataItem];
@@ -153,7 +153,7 @@ namespace ChartDirector
                 rightIndex = idx;
 
             if (leftIndex > rightIndex)
-                MathUtil.a<int>(ref leftIndex, ref rightIndex);
+                MathUtil.Swap<int>(ref leftIndex, ref rightIndex);
 
             // Find the spline segment containing the data point
             double leftCoor = l.FindParameterAtLength(idx, leftIndex);
@@ -202,10 +202,10 @@ namespace ChartDirector
             int n = ImageMapUtil.a(fx, fy, 0, fx.Length - 1);
             if (n == 2)
             {
-                int x0 = (int)MathUtil.g(fx[0]);
-                int y0 = (int)MathUtil.g(fy[0]);
-                int x1 = (int)MathUtil.g(fx[1]);
-                int y1 = (int)MathUtil.g(fy[1]);
+                int x0 = (int)MathUtil.Round(fx[0]);
+                int y0 = (int)MathUtil.Round(fy[0]);
+                int x1 = (int)MathUtil.Round(fx[1]);
+                int y1 = (int)MathUtil.Round(fy[1]);
                 int x2 = (x0+x1)/2;
                 int y2 = (y0+y1)/2;
 
@@ -279,8 +279,8 @@ namespace ChartDirector
             if ((newSize == 1) && (fx.Length >= 2))
             {
                 //force a second point
-                fx[1] = fx[0] + MathUtil.d((double)marginY);
-                fy[1] = fy[0] + MathUtil.d((double)marginX);
+                fx[1] = fx[0] + MathUtil.Sign((double)marginY);
+                fy[1] = fy[0] + MathUtil.Sign((double)marginX);
                 ++newSize;
             }
 
@@ -291,7 +291,7 @@ namespace ChartDirector
             for (int i = 1; i < newSize; ++i)
             {
                 fy[i] += adjust;
-                int sign = MathUtil.d((fy[i - 1] - fy[i]) * marginX + (fx[i - 1] - fx[i]) * marginY);
+                int sign = MathUtil.Sign((fy[i - 1] - fy[i]) * marginX + (fx[i - 1] - fx[i]) * marginY);
 
                 if (lastSign == 0)
                 {
@@ -299,7 +299,7 @@ namespace ChartDirector
                     lastSign = sign;
                     if (lastSign != 0)
                     {
-                        double remedy = -0.5 / 128 * lastSign * MathUtil.d((double)marginX);
+                        double remedy = -0.5 / 128 * lastSign * MathUtil.Sign((double)marginX);
                         for (int i2 = 1; i2 < i; ++i2)
                         {
                             adjust += remedy;
@@ -310,7 +310,7 @@ namespace ChartDirector
                 }
                 else if (sign == 0)
                 {
-                    double remedy = -0.5 / 128 * lastSign * MathUtil.d((double)marginX);
+                    double remedy = -0.5 / 128 * lastSign * MathUtil.Sign((double)marginX);
                     fy[i] += remedy;
                     adjust += remedy;
                 } 
@@ -427,7 +427,7 @@ namespace ChartDirector
             internal double FindParameterAtLength(int itemPos, int intervalPos)
             {
                 if (itemPos > intervalPos)
-                    MathUtil.a<int>(ref itemPos, ref intervalPos);
+                    MathUtil.Swap<int>(ref itemPos, ref intervalPos);
                 if (itemPos == intervalPos)
                     return itemPos;
                 else if (itemPos + 1 == intervalPos)
@@ -488,7 +488,7 @@ namespace ChartDirector
 
                 int indexMapSize = Math.Max(m_dataIndex[0], m_dataIndex[m_dataIndex.Count - 1]);
                 indexByItem = new int[indexMapSize + 1];
-                MathUtil.a<int>(indexByItem, -1);
+                MathUtil.Fill<int>(indexByItem, -1);
 
                 Points.Add(rawPoints[0]);
                 indexByItem[m_dataIndex[0]] = Points.Count - 1;

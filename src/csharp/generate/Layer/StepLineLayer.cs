@@ -51,8 +51,8 @@ namespace ChartDirector
         {
             if (OwnerChart.xAxis().IsReversedRange())
             {
-                MathUtil.a<int>(ref leftX, ref rightX);
-                MathUtil.a<int>(ref leftY, ref rightY);
+                MathUtil.Swap<int>(ref leftX, ref rightX);
+                MathUtil.Swap<int>(ref leftY, ref rightY);
             }
         
             switch (m_stepPos)
@@ -114,8 +114,8 @@ namespace ChartDirector
                 for (int i = 0; i < rawPoints.Length; ++i)
                 {
                     LinePoint p = rawPoints[i];
-                    p.X = MathUtil.g(p.X);
-                    p.Y = MathUtil.g(p.Y);
+                    p.X = MathUtil.Round(p.X);
+                    p.Y = MathUtil.Round(p.Y);
                 }
 
                 switch (m_alignment)

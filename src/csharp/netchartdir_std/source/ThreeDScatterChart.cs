@@ -170,9 +170,9 @@ namespace ChartDirector
             for (int layerIndex = 0; layerIndex < groups.Count; ++layerIndex)
             {
                 ThreeDScatterGroup layer = groups[layerIndex];
-                double xDataLen = ChartDirector.Internal.MathUtil.a((System.Array)layer.XData);
-                double yDataLen = ChartDirector.Internal.MathUtil.a((System.Array)layer.YData);
-                double zDataLen = ChartDirector.Internal.MathUtil.a((System.Array)layer.ZData);
+                double xDataLen = ChartDirector.Internal.MathUtil.ArrayLength(layer.XData);
+                double yDataLen = ChartDirector.Internal.MathUtil.ArrayLength(layer.YData);
+                double zDataLen = ChartDirector.Internal.MathUtil.ArrayLength(layer.ZData);
                 if (xDataLen > 0)
                 {
                     xMin = System.Math.Min(xMin, ArrayMath.MinOf(layer.XData));
@@ -218,9 +218,9 @@ namespace ChartDirector
             //
             // Get the actual data size
             //
-            int ax = ChartDirector.Internal.MathUtil.a((System.Array)yData);
-            int ay = ChartDirector.Internal.MathUtil.a((System.Array)zData);
-            int az = ChartDirector.Internal.MathUtil.a((System.Array)xData);
+            int ax = ChartDirector.Internal.MathUtil.ArrayLength(yData);
+            int ay = ChartDirector.Internal.MathUtil.ArrayLength(zData);
+            int az = ChartDirector.Internal.MathUtil.ArrayLength(xData);
             bool ba = ((long)az) * ((long)ax) > ay;
             if (ba)
             {
@@ -284,12 +284,12 @@ namespace ChartDirector
                 for (int j = 0; j < ax; ++j)
                 {
                     int index0 = j * az;
-                    double y = ChartDirector.Internal.MathUtil.a(yData, j, (double)j);
+                    double y = ChartDirector.Internal.MathUtil.get(yData, j, (double)j);
                     if ((y != Chart.NoValue) && ChartDirector.Internal.MathUtil.a(yMin, y, yMax, 0.0001))
                     {
                         for (int i = 0; i < az; ++i)
                         {
-                            double x = ChartDirector.Internal.MathUtil.a(xData, i, (double)i);
+                            double x = ChartDirector.Internal.MathUtil.get(xData, i, (double)i);
                             if ((x != Chart.NoValue) && ChartDirector.Internal.MathUtil.a(xMin, x, xMax, 0.0001))
                             {
                                 double z = zData[index0 + i];
@@ -331,7 +331,7 @@ namespace ChartDirector
             {
                 ThreeDScatterGroup layer = groups[i];
                 hasDropLine = hasDropLine || layer.HasDropLine();
-                maxPoints += ChartDirector.Internal.MathUtil.a((System.Array)layer.ZData);
+                maxPoints += ChartDirector.Internal.MathUtil.ArrayLength(layer.ZData);
             }
             //
             // Allocate points

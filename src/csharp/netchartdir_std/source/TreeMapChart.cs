@@ -86,7 +86,7 @@ namespace ChartDirector
             //
             // Level prototypes are allocated as needed. The last level prototype is used for all deeper levels.
             //
-            i = ChartDirector.Internal.MathUtil.c(0, i, levelPrototypes.Length - 1);
+            i = ChartDirector.Internal.MathUtil.Clamp(0, i, levelPrototypes.Length - 1);
 
             TreeMapNode ret = levelPrototypes[i];
             if (ret == null)
@@ -229,7 +229,7 @@ namespace ChartDirector
             // Perform sort
             //
             int sortMode = getSortMode(node, levelIndex);
-            if (!ChartDirector.Internal.MathUtil.b(-1, sortMode, 1) && (layoutMethod == 2))
+            if (!ChartDirector.Internal.MathUtil.IsBetween(-1, sortMode, 1) && (layoutMethod == 2))
                 sortMode = -1;
             if ((sortMode == 1) || (sortMode == -1))
             {
@@ -288,15 +288,15 @@ namespace ChartDirector
             bool mirrorX = (direction == 3) || (direction == 6) || (direction == 9);
             bool mirrorY = (direction >= 1) && (direction <= 3);
             if (mirrorX)
-                ChartDirector.Internal.MathUtil.a(ref left, ref right);
+                ChartDirector.Internal.MathUtil.Swap(ref left, ref right);
             if (mirrorY)
-                ChartDirector.Internal.MathUtil.a(ref top, ref bottom);
+                ChartDirector.Internal.MathUtil.Swap(ref top, ref bottom);
 
             bool swapXY = getSwapXY(node, levelIndex);
             if (swapXY)
             {
-                ChartDirector.Internal.MathUtil.a(ref left, ref top);
-                ChartDirector.Internal.MathUtil.a(ref right, ref bottom);
+                ChartDirector.Internal.MathUtil.Swap(ref left, ref top);
+                ChartDirector.Internal.MathUtil.Swap(ref right, ref bottom);
             }
             layout.SetLevel(debugMode);
 

@@ -108,7 +108,7 @@ namespace ChartDirector
             if (!hasCoor())
                 return null;   // 未设定位置
 
-            if (ChartDirector.Internal.MathUtil.b(queryFormat))
+            if (ChartDirector.Internal.MathUtil.IsNullOrEmpty(queryFormat))
                 queryFormat = "dataSet={dataSet}&dataSetName={dataSetName}";   // 提供默认查询
 
             url = ChartDirector.Internal.ImageMapUtil.c(url, queryFormat);
@@ -174,7 +174,7 @@ namespace ChartDirector
             if (KeyWidth >= 0)
                 return KeyWidth;
             else
-                return (int)ChartDirector.Internal.MathUtil.g(getFontHeight());
+                return (int)ChartDirector.Internal.MathUtil.Round(getFontHeight());
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace ChartDirector
             if (KeyHeight >= 0)
                 return KeyHeight;
             else
-                return (int)ChartDirector.Internal.MathUtil.g(getFontHeight());
+                return (int)ChartDirector.Internal.MathUtil.Round(getFontHeight());
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace ChartDirector
             if (reverseLegend)
                 keyList.Reverse();
 
-            if (ChartDirector.Internal.MathUtil.b(Text))
+            if (ChartDirector.Internal.MathUtil.IsNullOrEmpty(Text))
                 Text = "{dataSetName}";
 
             if (-1 == EdgeColor)
@@ -493,12 +493,12 @@ namespace ChartDirector
                 // 保存布局的x坐标、y坐标
                 //
                 maxHeightInRow = System.Math.Max(maxHeightInRow, key.GetLineHeight());
-                key.SetOffset((int)ChartDirector.Internal.MathUtil.g(colNumber * (keySpacing + cellWidth)), cumulativeY);
+                key.SetOffset((int)ChartDirector.Internal.MathUtil.Round(colNumber * (keySpacing + cellWidth)), cumulativeY);
             }
             //
             // 计算 图例 的 边界 宽度和高度
             //
-            calcBoundingSize((int)ChartDirector.Internal.MathUtil.g(System.Math.Min(keyList.Count, colCount) * (cellWidth + this.keySpacing) - this.keySpacing),
+            calcBoundingSize((int)ChartDirector.Internal.MathUtil.Round(System.Math.Min(keyList.Count, colCount) * (cellWidth + this.keySpacing) - this.keySpacing),
                 cumulativeY + maxHeightInRow);
         }
 

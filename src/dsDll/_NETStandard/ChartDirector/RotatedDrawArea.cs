@@ -57,9 +57,9 @@ namespace ChartDirector.Internal
 
 		internal override void mergeParent(int x, int y, double angle)
 		{
-			angle = MathUtil.c(angle, 360);
-			double cos = MathUtil.h(angle);
-			double sin = MathUtil.i(angle);
+			angle = MathUtil.Mod(angle, 360);
+			double cos = MathUtil.CosDeg(angle);
+			double sin = MathUtil.SinDeg(angle);
 			double originX, originY;
 			if (angle <= 90)
 			{

@@ -27,7 +27,7 @@ namespace ChartDirector.Internal
 			Left = (font == null) ? 0 : font.fontId;
 			Top = (font == null) ? 0 : font.ascender;
 			Width = ((font == null) ? 0 : font.descender) - Left;
-			Text = MathUtil.b(text) ? "\0" : text;
+			Text = MathUtil.IsNullOrEmpty(text) ? "\0" : text;
 			Font = font;
 			FontSize = fontSize;
 			CurrentGlyph = null;

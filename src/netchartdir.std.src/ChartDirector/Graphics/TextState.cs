@@ -83,17 +83,17 @@ namespace ChartDirector.Internal
 			//the subscript/superscrips glyphs are about 2/3 of of normal glyphs
 			fontHeight *= 0.6666666666666666;
 			if(fontHeight >= 7) 
-				fontHeight = (long)MathUtil.g(fontHeight);
+				fontHeight = (long)MathUtil.Round(fontHeight);
 			else
-				fontHeight = ((long)MathUtil.g(fontHeight * 2.0)) / 2.0;
+				fontHeight = ((long)MathUtil.Round(fontHeight * 2.0)) / 2.0;
 
 			this.fontWidth *= 0.6666666666666666;
 			if(this.fontWidth >= 7)
-				this.fontWidth = (long)MathUtil.g(this.fontWidth);
+				this.fontWidth = (long)MathUtil.Round(this.fontWidth);
 			else
-				this.fontWidth = ((long)MathUtil.g(this.fontWidth * 2.0)) / 2.0;
+				this.fontWidth = ((long)MathUtil.Round(this.fontWidth * 2.0)) / 2.0;
 			this.font = null;
-			return (int)MathUtil.g(((fontHeight <= 0) ? this.fontWidth : fontHeight) * 0.4);
+			return (int)MathUtil.Round(((fontHeight <= 0) ? this.fontWidth : fontHeight) * 0.4);
 		}
 
 		//
@@ -123,7 +123,7 @@ namespace ChartDirector.Internal
 				return null; // end of string
 
 			String token = System.Globalization.StringInfo.GetNextTextElement(text,index);
-			if(MathUtil.b(token))
+			if(MathUtil.IsNullOrEmpty(token))
 				return text[index++] + ""; // ascii charcter
 
 			if(("<" == token) && (index + 2 < text.Length) && ((int)'<' == text[index + 1]) && ((int)'*' == text[index + 2]))
@@ -134,10 +134,10 @@ namespace ChartDirector.Internal
 			{ 
 				token += text[index++] + "";
 			}
-			else if(MathUtil.b('\u0590', (int)(token[token.Length - 1]), '\u08ff')) // some right-to-left-scripts must have diacritics
+			else if(MathUtil.IsBetween('\u0590', (int)(token[token.Length - 1]), '\u08ff')) // some right-to-left-scripts must have diacritics
 			{ 
 				hasCombining = true; // the last character is complex text
-				while(index < text.Length && MathUtil.b('\u0590', (int)(text[index]), '\u08ff')) // add any following diacritics
+				while(index < text.Length && MathUtil.IsBetween('\u0590', (int)(text[index]), '\u08ff')) // add any following diacritics
 				{
 					token += text[index++] + "";
 				}

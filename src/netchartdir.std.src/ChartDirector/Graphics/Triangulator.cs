@@ -313,7 +313,7 @@ namespace ChartDirector.Internal
 		//
 		internal double[] Interpolate(double[] values, double[] grid, int gridWidth, int gridStep, bool angularInterpolation)
 		{
-			if(MathUtil.a((System.Array)sortedVertices) <= 0)
+			if(MathUtil.ArrayLength(sortedVertices) <= 0)
 				return grid;
 
 			// Populate values into the sorted points

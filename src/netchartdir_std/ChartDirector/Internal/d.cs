@@ -9,7 +9,7 @@ namespace ChartDirector.Internal
 
         internal AreaShadedFill(DrawArea area, int[] shadeStops, int[] blendStops, int layerId, double angle, double scale, double phase) : base(area, shadeStops, blendStops, layerId, angle, scale, 0, 0)
         {
-            this.offset = (int)MathUtil.g((phase * 256));
+            this.offset = (int)MathUtil.Round((phase * 256));
         }
 
         internal override int GetColor(int x, int y)

@@ -11,7 +11,7 @@ namespace ChartDirector.Internal
         internal AreaLinearGradient(DrawArea area, int[] colorStops, double angle, double scale, double phase) : base(colorStops, angle + 180, scale, 0, 0, false)
         {
             this.drawArea = area;
-            this.offset = (int)MathUtil.g((phase * 256));
+            this.offset = (int)MathUtil.Round((phase * 256));
         }
 
         internal override int GetColor(int x, int y)

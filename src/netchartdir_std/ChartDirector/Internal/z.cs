@@ -25,9 +25,9 @@ namespace ChartDirector.Internal
             {
                 scale = 1;
             }
-            angle = MathUtil.k(angle);
-            this.stepX = (int)MathUtil.g((4096 * Math.Sin(-angle) / scale));
-            this.stepY = (int)MathUtil.g((4096 * Math.Cos(-angle) / scale));
+            angle = MathUtil.toRadians(angle);
+            this.stepX = (int)MathUtil.Round((4096 * Math.Sin(-angle) / scale));
+            this.stepY = (int)MathUtil.Round((4096 * Math.Cos(-angle) / scale));
             this.repeat = periodic;
         }
 
@@ -48,8 +48,8 @@ namespace ChartDirector.Internal
             this.originX = x0;
             this.originY = y0;
             int lengthSquared = (x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0);
-            this.stepX = (int)MathUtil.g((x1 - x0) * 4096d * 255d / lengthSquared);
-            this.stepY = (int)MathUtil.g((y1 - y0) * 4096d * 255d / lengthSquared);
+            this.stepX = (int)MathUtil.Round((x1 - x0) * 4096d * 255d / lengthSquared);
+            this.stepY = (int)MathUtil.Round((y1 - y0) * 4096d * 255d / lengthSquared);
             this.repeat = periodic;
         }
 

@@ -203,7 +203,7 @@ namespace ChartDirector
                 return;
             }
 
-            if (MathUtil.b(Text))
+            if (MathUtil.IsNullOrEmpty(Text))
             {
                 return;
             }

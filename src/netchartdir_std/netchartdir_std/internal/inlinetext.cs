@@ -30,7 +30,7 @@ namespace ChartDirector.Internal
 
         public int CompareTo(LegendEntry other)
         {
-            return MathUtil.d((double)(this.xCoor - other.xCoor));
+            return MathUtil.Sign((double)(this.xCoor - other.xCoor));
         }
 
         private bool IsTextOnly()

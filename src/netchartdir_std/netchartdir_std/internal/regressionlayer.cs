@@ -467,7 +467,7 @@ namespace ChartDirector.Internal
             }
             if (this.sign == 0)
             {
-                this.sign = MathUtil.d(x - this.origin);
+                this.sign = MathUtil.Sign(x - this.origin);
             }
 
             base.Add(this.Transform(x), y);
@@ -558,7 +558,7 @@ namespace ChartDirector.Internal
 
             if (this.sign == 0)
             {
-                this.sign = MathUtil.d(y - this.origin);
+                this.sign = MathUtil.Sign(y - this.origin);
             }
 
             base.Add(x, this.Transform(y));

@@ -801,7 +801,7 @@ namespace ChartDirector.Internal
 
             if (zeroAffinity != 1.7E+308)
             {
-                this.marginMultiplier = MathUtil.c(0, zeroAffinity, 1);
+                this.marginMultiplier = MathUtil.Clamp(0, zeroAffinity, 1);
             }
         }
 

@@ -39,7 +39,7 @@ namespace ChartDirector.Internal
 
         internal bool IsBlank()
         {
-            return MathUtil.b(text) && value == 1.7E+308 && HasFlag(FlagTilde);
+            return MathUtil.IsNullOrEmpty(text) && value == 1.7E+308 && HasFlag(FlagTilde);
         }
 
         internal string GetText()
@@ -49,7 +49,7 @@ namespace ChartDirector.Internal
 
         internal void ParseText(string s)
         {
-            if (MathUtil.b(s))
+            if (MathUtil.IsNullOrEmpty(s))
             {
                 flags |= FlagTilde;
             }
@@ -92,7 +92,7 @@ namespace ChartDirector.Internal
             }
 
             flags |= FlagParsed;
-            text = MathUtil.b(s) ? null : s;
+            text = MathUtil.IsNullOrEmpty(s) ? null : s;
         }
 
         internal double GetValue()

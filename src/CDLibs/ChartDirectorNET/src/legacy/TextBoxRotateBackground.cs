@@ -27,7 +27,7 @@ namespace ChartDirector.Internal
         internal void SetAngle(double textAngle)
         {
             double oriAngle = getTextAngle();
-            this.indirectRotationFixedRotationAngle_ = MathUtil.c(textAngle, 360);
+            this.indirectRotationFixedRotationAngle_ = MathUtil.Mod(textAngle, 360);
 
             if (oriAngle != getTextAngle())
             {

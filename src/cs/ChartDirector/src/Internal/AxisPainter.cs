@@ -286,7 +286,7 @@ namespace ChartDirector.Internal
         /// </summary>
         private int PickAlignmentByAngle(double angle, int normal, int rising, int falling)
         {
-            angle = MathUtil.c(angle, 180);
+            angle = MathUtil.Mod(angle, 180);
             if ((angle > 15) && (angle < 75))
             {
                 return rising;
@@ -305,7 +305,7 @@ namespace ChartDirector.Internal
         /// </summary>
         private int PickAlignmentByQuadrant(double angle, int quadrant)
         {
-            angle = MathUtil.c(angle, 360);
+            angle = MathUtil.Mod(angle, 360);
             if (angle > 15)
             {
                 quadrant++;
@@ -452,13 +452,13 @@ namespace ChartDirector.Internal
                     Vector3 anchor = ToScreen(scene, GetUpDirection3D().Scale(tickLength).AddScaled(GetAxisDirection3D(), pos));
                     double axisX = Math.Abs(scene.ApplyTransform(GetAxisDirection3D()).X);
                     double axisY = Math.Sqrt(1 - axisX * axisX);
-                    double threshold = Math.Sin(MathUtil.k(80));
+                    double threshold = Math.Sin(MathUtil.toRadians(80));
                     bool upward = scene.ApplyTransform(GetUpDirection3D()).Y > 0;
 
                     if (axisX >= threshold)
                     {
-                        int x = (int)MathUtil.g(scene.MapX(anchor.X));
-                        int y = (int)MathUtil.g(scene.MapY(anchor.Y) + tickOffset * (upward ? -1 : 1));
+                        int x = (int)MathUtil.Round(scene.MapX(anchor.X));
+                        int y = (int)MathUtil.Round(scene.MapY(anchor.Y) + tickOffset * (upward ? -1 : 1));
                         int alignment = upward ? 2 : 8;
                         box.SetOffset(x, y, alignment);
                         return;
@@ -471,18 +471,18 @@ namespace ChartDirector.Internal
                         {
                             sideAlignment = ImageMapUtil.b(sideAlignment);
                         }
-                        box.SetOffset((int)MathUtil.g(scene.MapX(anchor.X) + MathUtil.d((double)direction) * tickOffset), (int)MathUtil.g(scene.MapY(anchor.Y)), sideAlignment);
+                        box.SetOffset((int)MathUtil.Round(scene.MapX(anchor.X) + MathUtil.Sign((double)direction) * tickOffset), (int)MathUtil.Round(scene.MapY(anchor.Y)), sideAlignment);
                         return;
                     }
 
-                    int dy = (int)MathUtil.g((1 - axisX) * 1.35 * box.getFontHeight() - tickOffset * axisX) * (upward ? -1 : 1);
-                    int dx = (int)MathUtil.g(6 * axisX * axisY + tickOffset * axisY);
+                    int dy = (int)MathUtil.Round((1 - axisX) * 1.35 * box.getFontHeight() - tickOffset * axisX) * (upward ? -1 : 1);
+                    int dx = (int)MathUtil.Round(6 * axisX * axisY + tickOffset * axisY);
                     int cornerAlignment = (direction >= 0) ? 7 : 9;
                     if (upward)
                     {
                         cornerAlignment = ImageMapUtil.b(cornerAlignment);
                     }
-                    box.SetOffset((int)MathUtil.g(scene.MapX(anchor.X) + MathUtil.d((double)direction) * dx), (int)MathUtil.g(scene.MapY(anchor.Y) - dy), cornerAlignment);
+                    box.SetOffset((int)MathUtil.Round(scene.MapX(anchor.X) + MathUtil.Sign((double)direction) * dx), (int)MathUtil.Round(scene.MapY(anchor.Y) - dy), cornerAlignment);
                     return;
                 }
 
@@ -501,7 +501,7 @@ namespace ChartDirector.Internal
                     Vector3 upOffset = GetUpDirection3D().Scale(tickLength + tickOffset);
                     bool upIsLeft = scene.MapX(ToScreen(scene, sideOffset).X) > scene.MapX(ToScreen(scene, upOffset).X);
                     Vector3 anchor = ToScreen(scene, GetAxisDirection3D().Scale(pos).Add(toRight ^ upIsLeft ? upOffset : sideOffset));
-                    box.SetOffset((int)MathUtil.g(scene.MapX(anchor.X)), (int)MathUtil.g(scene.MapY(anchor.Y)), toRight ? 4 : 6);
+                    box.SetOffset((int)MathUtil.Round(scene.MapX(anchor.X)), (int)MathUtil.Round(scene.MapY(anchor.Y)), toRight ? 4 : 6);
                     return;
                 }
 
@@ -876,24 +876,24 @@ namespace ChartDirector.Internal
                 {
                     if (Math.Abs(sin) > 0.0001)
                     {
-                        distance *= MathUtil.d((double)direction) * ((sin <= 0) ? 1 : -1);
+                        distance *= MathUtil.Sign((double)direction) * ((sin <= 0) ? 1 : -1);
                     }
                     else
                     {
-                        distance *= MathUtil.d(cos) * ((scene.ApplyTransform(GetUpDirection3D()).Y >= 0) ? -1 : 1);
+                        distance *= MathUtil.Sign(cos) * ((scene.ApplyTransform(GetUpDirection3D()).Y >= 0) ? -1 : 1);
                     }
 
                     double dx = -distance * sin;
                     double dy = distance * cos;
 
-                    if (Math.Abs(sin) <= Math.Cos(MathUtil.k(80)))
+                    if (Math.Abs(sin) <= Math.Cos(MathUtil.toRadians(80)))
                     {
                         alignment = 8;
                     }
-                    else if (Math.Abs(cos) <= Math.Sin(MathUtil.k(30)))
+                    else if (Math.Abs(cos) <= Math.Sin(MathUtil.toRadians(30)))
                     {
                         alignment = (direction >= 0) ? 4 : 6;
-                        dx = MathUtil.d(dx) * Math.Abs(distance);
+                        dx = MathUtil.Sign(dx) * Math.Abs(distance);
                     }
                     else
                     {
@@ -907,8 +907,8 @@ namespace ChartDirector.Internal
 
                     Vector3 start = ToScreen(scene, new Vector3(0, 0, 0));
                     Vector3 end = ToScreen(scene, GetAxisDirection3D().Scale(axis.GetLength()));
-                    x = (int)MathUtil.g(scene.MapX((start.X + end.X) / 2) + dx);
-                    y = (int)MathUtil.g(scene.MapY((start.Y + end.Y) / 2) + dy);
+                    x = (int)MathUtil.Round(scene.MapX((start.X + end.X) / 2) + dx);
+                    y = (int)MathUtil.Round(scene.MapY((start.Y + end.Y) / 2) + dy);
                     break;
                 }
                 case 2:
@@ -919,8 +919,8 @@ namespace ChartDirector.Internal
                         alignment = (scene.ApplyTransform(GetUpDirection3D()).X >= 0) ? 4 : 6;
                         Vector3 start = ToScreen(scene, new Vector3(0, 0, 0));
                         Vector3 end = ToScreen(scene, GetAxisDirection3D().Scale(axis.GetLength()));
-                        x = (int)MathUtil.g(scene.MapX(start.X) + ((alignment == 4) ? 1 : -1) * distance);
-                        y = (int)MathUtil.g(scene.MapY((start.Y + end.Y) / 2));
+                        x = (int)MathUtil.Round(scene.MapX(start.X) + ((alignment == 4) ? 1 : -1) * distance);
+                        y = (int)MathUtil.Round(scene.MapY((start.Y + end.Y) / 2));
                     }
                     else
                     {
@@ -936,7 +936,7 @@ namespace ChartDirector.Internal
                         Vector3 anchor = ToScreen(scene, GetAxisDirection3D().Scale((axisDir.Z >= 0) ? (double)axis.GetLength() : (double)0));
                         x = (int)scene.MapX(anchor.X);
                         y = (int)scene.MapY(anchor.Y);
-                        int shift = (int)MathUtil.g(labelBox.getFontHeight() * 2);
+                        int shift = (int)MathUtil.Round(labelBox.getFontHeight() * 2);
                         y = y + (shift * ((below) ? 1 : -1));
                     }
                     break;
@@ -1218,7 +1218,7 @@ namespace ChartDirector.Internal
                 TextBoxImpl2[] boxes = new TextBoxImpl2[ticks.Length];
                 LabelExtent[] extents = new LabelExtent[ticks.Length];
                 int[] levels = new int[ticks.Length];
-                MathUtil.a(levels, -1);
+                MathUtil.Fill(levels, -1);
                 for (int i = 0; i < ticks.Length; i++)
                 {
                     double value = ticks[i];
@@ -1237,7 +1237,7 @@ namespace ChartDirector.Internal
                         }
                     }
 
-                    if ((!format.HasFlag(4)) && (!MathUtil.b(format.GetText())) && (axis.InRange(value + labelOffset)))
+                    if ((!format.HasFlag(4)) && (!MathUtil.IsNullOrEmpty(format.GetText())) && (axis.InRange(value + labelOffset)))
                     {
                         int pos = axis.ToPixel(value + labelOffset);
                         if ((!IsNearExcluded(horizontal ? GetX() + pos : GetY() - pos)) || (value != 0) || (!format.HasFlag(8)) || ((horizontal) && (pos != 0) && (pos != axis.GetLength())))
@@ -1340,7 +1340,7 @@ namespace ChartDirector.Internal
         /// </summary>
         private void RemoveOverlaps(int[] levels, LabelExtent[] extents)
         {
-            if (MathUtil.b(levels))
+            if (MathUtil.isEmpty(levels))
             {
                 return;
             }
@@ -1645,7 +1645,7 @@ namespace ChartDirector.Internal
                 axis.FindTick(ticks[i]).SetOwner(null);
             }
 
-            double radians = MathUtil.k(viewAngle);
+            double radians = MathUtil.toRadians(viewAngle);
             double cos = Math.Cos(radians);
             double sin = Math.Sin(radians);
             double endX = axis.GetLength() * sin;
@@ -1682,7 +1682,7 @@ namespace ChartDirector.Internal
                         DrawAngledTick(drawArea, pos, sin, cos, format.HasFlag(1));
                     }
 
-                    if (!format.HasFlag(4) && !MathUtil.b(format.GetText()))
+                    if (!format.HasFlag(4) && !MathUtil.IsNullOrEmpty(format.GetText()))
                     {
                         TextBoxImpl2 box = labelBox.Clone();
                         box.setText(format.GetText());
@@ -1793,7 +1793,7 @@ namespace ChartDirector.Internal
                         }
                     }
 
-                    if (!format.HasFlag(4) && !MathUtil.b(format.GetText()) && axis.InRange(value + labelOffset))
+                    if (!format.HasFlag(4) && !MathUtil.IsNullOrEmpty(format.GetText()) && axis.InRange(value + labelOffset))
                     {
                         double pos = axis.ToCoordinate(value + labelOffset);
                         if (box == null)
@@ -1967,7 +1967,7 @@ namespace ChartDirector.Internal
 
         internal void SetViewAngle(double angle)
         {
-            viewAngle = MathUtil.c(angle, 360);
+            viewAngle = MathUtil.Mod(angle, 360);
         }
 
         internal void SetColors(int axisColor, int labelColor, int titleColor, int tickColor)
@@ -2059,18 +2059,18 @@ namespace ChartDirector.Internal
             double angle = Math.Abs(labelBox.getTextAngle()) % 180;
             if ((IsReversedAxis()) || ((IsAngled()) && ((viewAngle >= 300) || (viewAngle <= 60) || ((viewAngle >= 120) && (viewAngle <= 240)))))
             {
-                return (MathUtil.b(75.1, angle, 104.9)) ? 50 : 20;
+                return (MathUtil.IsBetween(75.1, angle, 104.9)) ? 50 : 20;
             }
             else
             {
-                return (MathUtil.b(15, angle, 165)) ? 20 : 50;
+                return (MathUtil.IsBetween(15, angle, 165)) ? 20 : 50;
             }
         }
 
         internal TextBox ConfigureTitle(string text, string font, double fontSize, int fontColor)
         {
             titleBox.setText(text);
-            titleBox.setFontStyle(MathUtil.b(font) ? "bold" : font);
+            titleBox.setFontStyle(MathUtil.IsNullOrEmpty(font) ? "bold" : font);
             titleBox.setFontSize(fontSize);
             titleBox.setFontColor(fontColor);
 
@@ -2275,8 +2275,8 @@ namespace ChartDirector.Internal
             for (int i = 0; i < bands.Count; i++)
             {
                 BandSpan band = bands[i];
-                int start = MathUtil.c(0, axis.ToPixel(band.Start), axis.GetLength());
-                int end = MathUtil.c(0, axis.ToPixel(band.End), axis.GetLength());
+                int start = MathUtil.Clamp(0, axis.ToPixel(band.Start), axis.GetLength());
+                int end = MathUtil.Clamp(0, axis.ToPixel(band.End), axis.GetLength());
                 drawArea.rect(x + depthX, y - end - depthY, x + depthX + length, y - depthY - start, band.Color, band.Color);
                 if (depthX > 0 || depthY > 0)
                 {
@@ -2290,8 +2290,8 @@ namespace ChartDirector.Internal
             for (int i = 0; i < bands.Count; i++)
             {
                 BandSpan band = bands[i];
-                int start = MathUtil.c(0, axis.ToPixel(band.Start), axis.GetLength());
-                int end = MathUtil.c(0, axis.ToPixel(band.End), axis.GetLength());
+                int start = MathUtil.Clamp(0, axis.ToPixel(band.Start), axis.GetLength());
+                int end = MathUtil.Clamp(0, axis.ToPixel(band.End), axis.GetLength());
                 drawArea.rect(x + depthX + start, y - depthY, x + depthX + end, y - depthY - length, band.Color, band.Color);
                 if (depthX > 0 || depthY > 0)
                 {
@@ -2305,8 +2305,8 @@ namespace ChartDirector.Internal
             for (int i = 0; i < bands.Count; i++)
             {
                 BandSpan band = bands[i];
-                int start = MathUtil.c(0, axis.ToPixel(band.Start), axis.GetLength());
-                int end = MathUtil.c(0, axis.ToPixel(band.End), axis.GetLength());
+                int start = MathUtil.Clamp(0, axis.ToPixel(band.Start), axis.GetLength());
+                int end = MathUtil.Clamp(0, axis.ToPixel(band.End), axis.GetLength());
                 RadialAxis.plotGrid(drawArea, centerX, centerY, start, end, angles, band.Color);
             }
         }
@@ -2420,7 +2420,7 @@ namespace ChartDirector.Internal
             {
                 double start = length * i / count;
                 double end = length * (i + 1) / count;
-                double value = MathUtil.d(axis.ToValue((start + end) / 2), precision);
+                double value = MathUtil.normalized(axis.ToValue((start + end) / 2), precision);
                 ImageMapUtil.a(result, ImageMapUtil.a(GetSegmentCoords(start, end, thickness), x, y), axis.FormatCustom(url, value, 2), axis.FormatCustom(extraAttr, value, 1));
             }
 
@@ -2429,12 +2429,12 @@ namespace ChartDirector.Internal
 
         private int[] GetSegmentCoords(double start, double end, int thickness)
         {
-            double angle = MathUtil.c(viewAngle, 360);
+            double angle = MathUtil.Mod(viewAngle, 360);
             int startPx, endPx;
             if (!IsAngled() || angle % 90 == 0)
             {
-                startPx = (int)MathUtil.g(start);
-                endPx = (int)MathUtil.g(end);
+                startPx = (int)MathUtil.Round(start);
+                endPx = (int)MathUtil.Round(end);
                 if ((IsReversedAxis()) || ((IsAngled()) && (angle == 0)))
                 {
                     // up
@@ -2459,13 +2459,13 @@ namespace ChartDirector.Internal
             else
             {
                 // other angle
-                angle = MathUtil.k(angle);
+                angle = MathUtil.toRadians(angle);
                 double cos = Math.Cos(angle);
                 double sin = Math.Sin(angle);
-                int x1 = (int)(MathUtil.g(start * sin));
-                int y1 = (int)(MathUtil.g(-start * cos));
-                int x2 = (int)(MathUtil.g(end * sin));
-                int y2 = (int)(MathUtil.g(-end * cos));
+                int x1 = (int)(MathUtil.Round(start * sin));
+                int y1 = (int)(MathUtil.Round(-start * cos));
+                int x2 = (int)(MathUtil.Round(end * sin));
+                int y2 = (int)(MathUtil.Round(-end * cos));
 
                 return ImageMapUtil.a(x1, y1, x2, y2, thickness);
             }

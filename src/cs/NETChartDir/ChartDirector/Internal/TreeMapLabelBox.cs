@@ -23,7 +23,7 @@ namespace ChartDirector.Internal {
                 //
                 // By default, we compute the max width from the text angle.
                 //
-                double angle = MathUtil.c(this.getTextAngle(), 180);
+                double angle = MathUtil.Mod(this.getTextAngle(), 180);
                 if ((angle <= 15) || (angle >= 165)) {
                     //
                     // Horizontal text, use at most the width of the tree map node.

@@ -238,35 +238,35 @@ namespace ChartDirector.Internal
                 else if (key.Equals("margin"))
                 {
                     double[] margins = ParseNumbers(value);
-                    if (MathUtil.a((System.Array)margins) <= 1)
+                    if (MathUtil.ArrayLength((System.Array)margins) <= 1)
                     {
-                        int margin = ((MathUtil.a((System.Array)margins) != 1) ? 0 : ((int)MathUtil.g(margins[0])));
+                        int margin = ((MathUtil.ArrayLength((System.Array)margins) != 1) ? 0 : ((int)MathUtil.Round(margins[0])));
                         MarginBottom = margin;
                         MarginLeft = (MarginRight = (MarginTop = margin));
                     }
                     else
                     {
-                        MarginLeft = (int)MathUtil.g(margins[0]);
-                        MarginRight = (int)MathUtil.g(margins[1]);
-                        MarginTop = ((margins.Length <= 2) ? 0 : ((int)MathUtil.g(margins[2])));
-                        MarginBottom = ((margins.Length <= 3) ? 0 : ((int)MathUtil.g(margins[3])));
+                        MarginLeft = (int)MathUtil.Round(margins[0]);
+                        MarginRight = (int)MathUtil.Round(margins[1]);
+                        MarginTop = ((margins.Length <= 2) ? 0 : ((int)MathUtil.Round(margins[2])));
+                        MarginBottom = ((margins.Length <= 3) ? 0 : ((int)MathUtil.Round(margins[3])));
                     }
                 }
                 else if (key.Equals("cornerradius"))
                 {
                     double[] radii = ParseNumbers(value);
-                    if (MathUtil.a((System.Array)radii) <= 3)
+                    if (MathUtil.ArrayLength((System.Array)radii) <= 3)
                     {
-                        int radius = ((MathUtil.a((System.Array)radii) >= 1) ? ((int)MathUtil.g(radii[0])) : 0);
+                        int radius = ((MathUtil.ArrayLength((System.Array)radii) >= 1) ? ((int)MathUtil.Round(radii[0])) : 0);
                         CornerRadiusBottomLeft = radius;
                         CornerRadiusTopLeft = (CornerRadiusTopRight = (CornerRadiusBottomRight = radius));
                     }
                     else
                     {
-                        CornerRadiusTopLeft = (int)MathUtil.g(radii[0]);
-                        CornerRadiusTopRight = (int)MathUtil.g(radii[1]);
-                        CornerRadiusBottomRight = (int)MathUtil.g(radii[2]);
-                        CornerRadiusBottomLeft = (int)MathUtil.g(radii[3]);
+                        CornerRadiusTopLeft = (int)MathUtil.Round(radii[0]);
+                        CornerRadiusTopRight = (int)MathUtil.Round(radii[1]);
+                        CornerRadiusBottomRight = (int)MathUtil.Round(radii[2]);
+                        CornerRadiusBottomLeft = (int)MathUtil.Round(radii[3]);
                     }
                 }
                 else if (key.Equals("raisedeffect"))
@@ -308,7 +308,7 @@ namespace ChartDirector.Internal
 
         private double[] ParseNumbers(string value)
         {
-            if (MathUtil.b(value))
+            if (MathUtil.IsNullOrEmpty(value))
             {
                 return new double[0];
             }
@@ -317,7 +317,7 @@ namespace ChartDirector.Internal
             int count = 0;
             for (int index = 0; index < parts.Length; index++)
             {
-                if (!MathUtil.b(parts[index]))
+                if (!MathUtil.IsNullOrEmpty(parts[index]))
                 {
                     numbers[count++] = MathUtil.e(parts[index]);
                 }
@@ -381,7 +381,7 @@ namespace ChartDirector.Internal
             owner = area;
             image = null;
             shape = null;
-            if (!MathUtil.b(source))
+            if (!MathUtil.IsNullOrEmpty(source))
             {
                 bool resolved = false;
                 if (source.Length > 2 && source[0] == '@' && string.IsNullOrEmpty(DrawArea.ExtractResourceId(source)))
@@ -404,10 +404,10 @@ namespace ChartDirector.Internal
                         {
                             string argText = ((name[name.Length - 1] == ')') ? name.Substring(argStart + 1, name.Length - argStart - 2) : name.Substring(argStart + 1));
                             name = name.Substring(0, argStart);
-                            if (!MathUtil.b(argText))
+                            if (!MathUtil.IsNullOrEmpty(argText))
                             {
                                 string[] argParts = argText.Split(new char[1] { ',' });
-                                if (MathUtil.a((System.Array)argParts) > 0)
+                                if (MathUtil.ArrayLength((System.Array)argParts) > 0)
                                 {
                                     args = new double[argParts.Length];
                                     for (int index = 0; index < argParts.Length; index++)
@@ -417,7 +417,7 @@ namespace ChartDirector.Internal
                                 }
                             }
                         }
-                        double firstArg = ((MathUtil.a((System.Array)args) > 0) ? args[0] : 1.7E+308);
+                        double firstArg = ((MathUtil.ArrayLength((System.Array)args) > 0) ? args[0] : 1.7E+308);
                         int symbol = 0;
                         if (name.Equals("square"))
                         {
@@ -465,7 +465,7 @@ namespace ChartDirector.Internal
                         }
                         else if (name.Equals("polygon"))
                         {
-                            symbol = ((MathUtil.a((System.Array)args) >= 6) ? 14 : Chart.PolygonShape((firstArg == 1.7E+308) ? 5 : ((int)firstArg)));
+                            symbol = ((MathUtil.ArrayLength((System.Array)args) >= 6) ? 14 : Chart.PolygonShape((firstArg == 1.7E+308) ? 5 : ((int)firstArg)));
                         }
                         else if (name.Equals("polygon2"))
                         {
@@ -481,10 +481,10 @@ namespace ChartDirector.Internal
                         }
                         else if (name.Equals("arrow"))
                         {
-                            double arrowArg0 = MathUtil.a(args, 0, 0.0);
-                            double arrowArg1 = MathUtil.a(args, 1, 1.0);
-                            double arrowArg2 = MathUtil.a(args, 2, 0.5);
-                            double arrowArg3 = MathUtil.a(args, 3, 0.5);
+                            double arrowArg0 = MathUtil.get(args, 0, 0.0);
+                            double arrowArg1 = MathUtil.get(args, 1, 1.0);
+                            double arrowArg2 = MathUtil.get(args, 2, 0.5);
+                            double arrowArg3 = MathUtil.get(args, 3, 0.5);
                             symbol = Chart.ArrowShape(arrowArg0, arrowArg1, arrowArg2, arrowArg3);
                         }
                         if (symbol != 0)
@@ -538,11 +538,11 @@ namespace ChartDirector.Internal
                             {
                                 if (width == -1)
                                 {
-                                    width = (int)MathUtil.g((double)image.getWidth() * height / image.getHeight());
+                                    width = (int)MathUtil.Round((double)image.getWidth() * height / image.getHeight());
                                 }
                                 if (height == -1)
                                 {
-                                    height = (int)MathUtil.g((double)image.getHeight() * width / image.getWidth());
+                                    height = (int)MathUtil.Round((double)image.getHeight() * width / image.getWidth());
                                 }
                                 image.resize(width, height);
                             }
@@ -759,14 +759,14 @@ namespace ChartDirector.Internal
                 int padBottom = 5;
                 DrawArea d = area.CreateRotatedArea(innerWidth + padLeft + padRight, innerHeight + padTop + padBottom);
                 DrawContent(d, padLeft, padTop, color, alignment);
-                double arc = MathUtil.k(angle);
+                double arc = MathUtil.toRadians(angle);
                 double sin = System.Math.Sin(arc);
                 double cos = System.Math.Cos(arc);
                 double offsetX = padLeft * System.Math.Max(0.0, cos) + padRight * System.Math.Max(0.0, 0.0 - cos);
                 double offsetY = padLeft * System.Math.Max(0.0, 0.0 - sin) + padRight * System.Math.Max(0.0, sin);
                 offsetY += padTop * System.Math.Max(0.0, cos) + padBottom * System.Math.Max(0.0, 0.0 - cos);
                 offsetX += padTop * System.Math.Max(0.0, sin) + padBottom * System.Math.Max(0.0, 0.0 - sin);
-                d.mergeParent(x - (int)MathUtil.g(offsetX), y - (int)MathUtil.g(offsetY), angle);
+                d.mergeParent(x - (int)MathUtil.Round(offsetX), y - (int)MathUtil.Round(offsetY), angle);
             }
             else
             {
@@ -818,7 +818,7 @@ namespace ChartDirector.Internal
         internal override bool startLayout(int startX, int availableWidth, int availableLines)
         {
             bool truncated = false;
-            if (maxWidth > 0 || MathUtil.b(1, availableWidth, 268435456))
+            if (maxWidth > 0 || MathUtil.IsBetween(1, availableWidth, 268435456))
             {
                 truncated = LayoutWrapped((maxWidth > 0) ? maxWidth : availableWidth, (maxLines > 0) ? maxLines : availableLines) && !(maxLines > 0);
             }
@@ -946,7 +946,7 @@ namespace ChartDirector.Internal
             innerHeight = height;
             if (0.0 != angle)
             {
-                double radians = MathUtil.k(angle);
+                double radians = MathUtil.toRadians(angle);
                 double cos = System.Math.Cos(radians);
                 double sin = System.Math.Sin(radians);
                 width = (int)System.Math.Ceiling(System.Math.Abs(innerHeight * sin) + System.Math.Abs(cos * innerWidth) - 0.1);
@@ -976,7 +976,7 @@ namespace ChartDirector.Internal
                 renderMode = 4;
             }
             TextState state = new TextState(font, fontIndex, fontHeight, fontWidth, renderMode);
-            double residue = MathUtil.c(textAngle, 90.0);
+            double residue = MathUtil.Mod(textAngle, 90.0);
             Initialize(area, reader, state, vertical, textAngle > -3600000.0 && residue > 0.1 && residue < 89.9);
         }
 
@@ -992,7 +992,7 @@ namespace ChartDirector.Internal
             fixedHeight = reader.Height;
             maxWidth = reader.MaxWidth;
             maxLines = reader.Truncate;
-            angle = MathUtil.c(reader.Angle, 360.0);
+            angle = MathUtil.Mod(reader.Angle, 360.0);
             vAlign = reader.VAlign;
             hAlign = reader.HAlign;
             bgColor = reader.BackgroundColor;
@@ -1013,7 +1013,7 @@ namespace ChartDirector.Internal
             do
             {
                 string segment = reader.NextSegment();
-                if (!MathUtil.b(segment))
+                if (!MathUtil.IsNullOrEmpty(segment))
                 {
                     state.SetText(segment);
                     items.Add(new LineItem(lineNo, new WrappedTextLayout(area, state, direction, vertical, rotatedLayout && reader.Terminator == '>')));

@@ -21,7 +21,7 @@ namespace ChartDirector.Internal
 			int bitsPerPixel = data[28] | (data[29] << 8);
 			int paletteSize = data[46] | (data[47] << 8) | (data[48] << 16) | (data[49] << 24);
 			int rowBytes = ((w * bitsPerPixel + 7) / 8 + 3) / 4 * 4;
-			if (!MathUtil.b(1, w, 1000000) || !MathUtil.b(1, h, 1000000) || !MathUtil.b(1, w * h, 
+			if (!MathUtil.IsBetween(1, w, 1000000) || !MathUtil.IsBetween(1, h, 1000000) || !MathUtil.IsBetween(1, w * h, 
 				1000000000))
 				return false;
 

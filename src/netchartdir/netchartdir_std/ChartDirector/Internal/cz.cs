@@ -16,8 +16,8 @@ namespace ChartDirector.Internal
 
         void SetRadii(int rx, int ry)
         {
-            this.stepX = (int)MathUtil.g((1044480 / (double)(rx)));
-            this.stepY = (int)MathUtil.g((1044480 / (double)(ry)));
+            this.stepX = (int)MathUtil.Round((1044480 / (double)(rx)));
+            this.stepY = (int)MathUtil.Round((1044480 / (double)(ry)));
         }
 
         internal override int GetColor(int x, int y)

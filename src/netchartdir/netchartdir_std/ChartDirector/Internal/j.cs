@@ -33,9 +33,9 @@ namespace ChartDirector.Internal
             {
                 scale = 1;
             }
-            angle = MathUtil.k(angle);
-            this.stepX = (int)MathUtil.g((4096 * Math.Sin(angle) / scale));
-            this.stepY = (int)MathUtil.g((4096 * Math.Cos(angle) / scale));
+            angle = MathUtil.toRadians(angle);
+            this.stepX = (int)MathUtil.Round((4096 * Math.Sin(angle) / scale));
+            this.stepY = (int)MathUtil.Round((4096 * Math.Cos(angle) / scale));
             this.repeat = false;
         }
 
@@ -47,8 +47,8 @@ namespace ChartDirector.Internal
             this.originX = x0;
             this.originY = y0;
             int lengthSquared = (x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0);
-            this.stepX = (int)MathUtil.g((x1 - x0) * 4096d * 255d / lengthSquared);
-            this.stepY = (int)MathUtil.g((y1 - y0) * 4096d * 255d / lengthSquared);
+            this.stepX = (int)MathUtil.Round((x1 - x0) * 4096d * 255d / lengthSquared);
+            this.stepY = (int)MathUtil.Round((y1 - y0) * 4096d * 255d / lengthSquared);
             this.repeat = periodic;
         }
 
@@ -78,9 +78,9 @@ namespace ChartDirector.Internal
             int blue = color & 255;
             int add = this.shadeAdd[index];
             int mul = this.shadeMul[index];
-            red = MathUtil.c(0, ((red * mul >> 10) + add), 255);
-            green = MathUtil.c(0, ((green * mul >> 10) + add), 255);
-            blue = MathUtil.c(0, ((blue * mul >> 10) + add), 255);
+            red = MathUtil.Clamp(0, ((red * mul >> 10) + add), 255);
+            green = MathUtil.Clamp(0, ((green * mul >> 10) + add), 255);
+            blue = MathUtil.Clamp(0, ((blue * mul >> 10) + add), 255);
             return alpha | (red << 16) | (green << 8) | blue;
         }
 

@@ -20,7 +20,7 @@ namespace ChartDirector.Internal
             {
                 this.width = w;
                 this.height = h;
-                this.pixels = MathUtil.a(data);
+                this.pixels = MathUtil.CloneArray(data);
             }
             else
             {

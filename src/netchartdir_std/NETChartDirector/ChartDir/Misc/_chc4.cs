@@ -17,7 +17,7 @@ namespace ChartDirector.Internal
         {
             this.area = area;
             this.color = color;
-            noiseDivisor = (noise == 0) ? int.MaxValue : (int)MathUtil.g(100000 / noise * Math.Sqrt(100.0));
+            noiseDivisor = (noise == 0) ? int.MaxValue : (int)MathUtil.Round(100000 / noise * Math.Sqrt(100.0));
         }
 
         private uint Hash(uint value)
@@ -33,7 +33,7 @@ namespace ChartDirector.Internal
 
         private int Brighten(int argb, int delta)
         {
-            return argb & ~0xffffff | MathUtil.c(0, (argb & 0xff0000) + (delta << 16), 0xff0000) | MathUtil.c(0, (argb & 0xff00) + (delta << 8), 0xff00) | MathUtil.c(0, (argb & 0xff) + delta, 0xff);
+            return argb & ~0xffffff | MathUtil.Clamp(0, (argb & 0xff0000) + (delta << 16), 0xff0000) | MathUtil.Clamp(0, (argb & 0xff00) + (delta << 8), 0xff00) | MathUtil.Clamp(0, (argb & 0xff) + delta, 0xff);
         }
 
         internal override int Sample(int x, int y)

@@ -18,10 +18,10 @@ namespace ChartDirector.Internal
 
         internal void AddSegment(double x1, double y1, double x2, double y2)
         {
-            long startKey = ((long)MathUtil.g(x1 * 16) << 32) + (long)MathUtil.g(y1 * 16);
-            long endKey = ((long)MathUtil.g(x2 * 16) << 32) + (long)MathUtil.g(y2 * 16);
-            PointChain startChain = MathUtil.a<long, PointChain>(endpoints, startKey, null);
-            PointChain endChain = MathUtil.a<long, PointChain>(endpoints, endKey, null);
+            long startKey = ((long)MathUtil.Round(x1 * 16) << 32) + (long)MathUtil.Round(y1 * 16);
+            long endKey = ((long)MathUtil.Round(x2 * 16) << 32) + (long)MathUtil.Round(y2 * 16);
+            PointChain startChain = MathUtil.lookupValue<long, PointChain>(endpoints, startKey, null);
+            PointChain endChain = MathUtil.lookupValue<long, PointChain>(endpoints, endKey, null);
             if (startChain != null)
                 endpoints.Remove(startKey);
             if (endChain != null)
@@ -29,8 +29,8 @@ namespace ChartDirector.Internal
                 endpoints.Remove(endKey);
                 if (startChain == null || startChain.Count() < endChain.Count())
                 {
-                    MathUtil.a(ref startKey, ref endKey);
-                    MathUtil.a(ref startChain, ref endChain);
+                    MathUtil.Swap(ref startKey, ref endKey);
+                    MathUtil.Swap(ref startChain, ref endChain);
                 }
             }
             if (startKey == endKey)

@@ -19,7 +19,7 @@ namespace ChartDirector.Internal
                 if (data.Length % 2 == 0)
                 {
                     for (int i = 0; i < data.Length; i += 2)
-                        MathUtil.a(ref data[i], ref data[i + 1]);
+                        MathUtil.Swap(ref data[i], ref data[i + 1]);
                 }
             }
             knots = new double[knotCount];
@@ -110,7 +110,7 @@ namespace ChartDirector.Internal
 
         internal ColorGradient(double[] values, int[] palette, bool densify, int underflowColor, int overflowColor, bool logScale)
         {
-            if (MathUtil.a((System.Array)values) == 0)
+            if (MathUtil.ArrayLength(values) == 0)
                 values = new double[1];
             knots = (double[])values.Clone();
             int segmentCount = values.Length - 1;
