@@ -226,6 +226,24 @@ namespace ChartDirector.Tests
         }
 
         [Fact]
+        public void ZoneColor_SplitsTheFillAtTheThreshold()
+        {
+            // Below 50 on the y-axis blue, above it red; on the x-axis below 40 green, above it grey.
+            XYChart c = Make(new[] { "A", "B", "C", "D" });
+            c.addAreaLayer(new double[] { 90, 90, 90, 90 }, c.yZoneColor(50, 0x0000ff, 0xff0000));
+            Bitmap b = Render.Png(c);
+            Assert.True(Render.Near(b, 250, Y(30), 0x0000ff));
+            Assert.True(Render.Near(b, 250, Y(70), 0xff0000));
+
+            c = Make();
+            c.xAxis().setLinearScale(0, 100);
+            c.addAreaLayer(new double[] { 90, 90 }, c.xZoneColor(40, 0x00cc00, 0x888888)).setXData(0, 100);
+            b = Render.Png(c);
+            Assert.True(Render.Near(b, 50 + 4 * 20, Y(50), 0x00cc00));
+            Assert.True(Render.Near(b, 50 + 4 * 60, Y(50), 0x888888));
+        }
+
+        [Fact]
         public void LogScale_PlacesValuesByDecade()
         {
             // log 1..1000 over 200 px: each decade is 66.7 px.
