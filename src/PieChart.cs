@@ -374,9 +374,10 @@ namespace ChartDirector
                 Sector s = sectors[i];
                 if (hasLabel(s) && (s.LabelLayout == 0) && (s.LabelPos >= 0) && ((s.CenterAngle > Math.PI) == leftSide))
                 {
-                    // keep the column sorted from top to bottom
+                    // keep the column sorted from top to bottom: the angle grows down the right side and
+                    // falls down the left side (the rounded label positions of close sectors may tie)
                     int j = column.Count;
-                    while ((j > 0) && (column[j - 1].LabelBox.PosY > s.LabelBox.PosY))
+                    while ((j > 0) && ((leftSide ? s.CenterAngle - column[j - 1].CenterAngle : column[j - 1].CenterAngle - s.CenterAngle) > 0))
                         --j;
                     column.Insert(j, s);
                 }

@@ -145,6 +145,16 @@ namespace ChartDirector.Tests
                 Assert.Equal(320, int.Parse(rects[i].Groups[1].Value));
             for (int i = 3; i < 5; ++i)
                 Assert.Equal(80, int.Parse(rects[i].Groups[3].Value));
+
+            // Thin sectors just left of 12 o'clock keep their order up the column (sector 4 on top),
+            // though the rounded positions of the labels of sectors 3 and 4 tie.
+            c = Make();
+            c.setData(new double[] { 100, 1, 1, 1, 1 }, Labels);
+            for (int i = 0; i < Data.Length; ++i)
+                c.sector(i).setLabelLayout(Chart.SideLayout);
+            rects = Regex.Matches(c.getHTMLImageMap("p"), "shape=\"rect\" coords=\"(\\d+),(\\d+),(\\d+),(\\d+)\"");
+            for (int i = 1; i < 4; ++i)
+                Assert.True(int.Parse(rects[i].Groups[2].Value) > int.Parse(rects[i + 1].Groups[2].Value), "label " + i);
         }
     }
 }
