@@ -303,5 +303,20 @@ namespace ChartDirector.Tests
             Assert.True(Render.Dark(b, 200, 0, 300, 28));       // chart title
             Assert.True(Render.Any(b, 300, 240, 400, 290, 0xcc0000));
         }
+
+        [Fact]
+        public void MoveGridBefore_DrawsTheGridInFrontOfTheLayers()
+        {
+            // A bar up to 80 hides the grid line at 50 unless the grid is moved in front of all layers.
+            foreach (bool front in new[] { false, true })
+            {
+                XYChart c = Make(new[] { "A" });
+                c.getPlotArea().setGridColor(0x000000);
+                c.addBarLayer(new double[] { 80 }, 0x3366cc);
+                if (front)
+                    c.getPlotArea().moveGridBefore();
+                Assert.True(Render.Near(Render.Png(c), 250, Y(50), front ? 0x000000 : 0x3366cc));
+            }
+        }
     }
 }

@@ -909,7 +909,7 @@ namespace ChartDirector
                return;
             }
          }
-         mGridLayer = 0;
+         mGridLayer = mLayers.Count;
       }
 
       public virtual void moveGridBefore()
