@@ -141,6 +141,8 @@ namespace ChartDirector
         /// </summary>
         public virtual double getZAtPixel(int pixelX, int pixelY)
         {
+            if (SwapXY)
+                ChartDirector.Internal.MathUtil.Swap(ref pixelX, ref pixelY);
             pixelX -= PlotX;
             pixelY -= PlotY;
             if (!isInGrid(pixelX, pixelY))
@@ -167,7 +169,7 @@ namespace ChartDirector
             double y = y0;
             for (int i = 0; i < ret.Length; ++i)
             {
-                ret[i] = isSteep ? interpolateAt(y, x) : interpolateAt(x, y);
+                ret[i] = (isSteep != SwapXY) ? interpolateAt(y, x) : interpolateAt(x, y);
                 x += xStep;
                 y += yStep;
             }

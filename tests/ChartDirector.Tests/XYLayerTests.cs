@@ -144,6 +144,17 @@ namespace ChartDirector.Tests
                 Assert.True(Render.Near(b, 368, (int) Math.Round(260 - 4 * p[2]), color, 8));   // colour axis bar
             }
             Assert.NotEqual(l.colorAxis().getColor(12.5), l.colorAxis().getColor(32.5));
+
+            // z at chart pixels, also with swapped axes (x value v at y = 260 - 60 v, y value w at x = 50 + 3 w)
+            Assert.Equal(12, l.getZAtPixel(X(1), Y(10)), 1);
+            c = Make();
+            c.swapXY();
+            l = c.addContourLayer(new double[] { 0, 1, 2, 3, 4 }, new double[] { 0, 25, 50, 75, 100 }, z);
+            Render.Png(c);
+            Assert.Equal(12, l.getZAtPixel(80, 200), 1);
+            double[] section = l.getCrossSection(80, 200, 110, 200);   // along y from 10 to 20 at x 1
+            Assert.Equal(12, section[0], 1);
+            Assert.Equal(14, section[section.Length - 1], 1);
         }
 
         [Fact]
