@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Globalization;
 using System.IO;
@@ -288,8 +289,9 @@ namespace ChartDirector.Internal
             internal Font Font;
             internal bool IsCached;
 
-            // The padding GDI+ puts before the text, in pixels
+            // The padding GDI+ puts before the text, and the row of its baseline, in pixels
             private int leadingPadding;
+            private int baseline;
 
             // The height of a character cell (ascent + descent), the advance of vertical text
             private int cellHeight;
@@ -312,8 +314,41 @@ namespace ChartDirector.Internal
                 descender = Math.Max(fontId + ascender, (int)Math.Round(family.GetLineSpacing(style) * scale));
 
                 cellHeight = fontId + ascender;
+
+                // Where GDI+ draws the text, measured on the glyph "H" (which sits on the baseline)
+                // against its outline. If nothing is drawn, the padding of the measured character range
+                // and the ascent are used.
                 leadingPadding = (int)Math.Round(TextMeasure.MeasureText(font, "0",
                     TextRenderingHint.AntiAliasGridFit).X);
+                baseline = fontId;
+                int size = (int)Math.Ceiling(font.Size * 2) + 8;
+                using (Bitmap bitmap = new Bitmap(size, size))
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                using (GraphicsPath outline = new GraphicsPath())
+                {
+                    graphics.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
+                    graphics.Clear(Color.Black);
+                    graphics.DrawString("H\n", font, Brushes.White, 0, 0, TextMeasure.TextFormat);
+                    int left = size;
+                    int bottom = -1;
+                    for (int y = 0; y < size; ++y)
+                    {
+                        for (int x = 0; x < size; ++x)
+                        {
+                            if (bitmap.GetPixel(x, y).G >= 128)
+                            {
+                                left = Math.Min(left, x);
+                                bottom = y;
+                            }
+                        }
+                    }
+                    if (bottom >= 0)
+                    {
+                        outline.AddString("H", family, (int)style, font.Size, PointF.Empty, StringFormat.GenericTypographic);
+                        leadingPadding = left - (int)Math.Round(outline.GetBounds().X);
+                        baseline = bottom + 1;
+                    }
+                }
             }
 
             //
@@ -329,7 +364,7 @@ namespace ChartDirector.Internal
                     if (glyphs.TryGetValue(key, out glyph))
                         return glyph;
 
-                    glyph = new GlyphBitmap(Font, text, leadingPadding, fontId, cellHeight, renderMode);
+                    glyph = new GlyphBitmap(Font, text, leadingPadding, baseline, cellHeight, renderMode);
                     if (IsCached)
                     {
                         if (cacheSize > MaxCacheSize)

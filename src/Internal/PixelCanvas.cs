@@ -277,6 +277,12 @@ namespace ChartDirector.Internal
             // The pending line may use the previous definition of the color.
             FlushPolyline();
             paints[colorId] = paint;
+
+            // A layer shares the colors of its parent: its DrawArea resolves them in the parent canvas.
+            if (frozen && parent != null)
+            {
+                parent.paints[colorId] = paint;
+            }
         }
 
         //
@@ -589,7 +595,8 @@ namespace ChartDirector.Internal
             SetPaint(colorId, new NoiseShader(recorder.drawArea, baseColor, option));
         }
 
-        // A zone color: the below color up to the coordinate, and the above color after it
+        // A zone color, split at the coordinate as the PDF canvas splits it: the above color before the
+        // coordinate, and the below color from it on (the zone effect has already mapped the sides to pixels)
         internal void a(int colorId, bool vertical, int coordinate, int belowColor, int aboveColor)
         {
             SetPaint(colorId, new ZonePaint(this, vertical, coordinate, belowColor, aboveColor));
@@ -869,7 +876,7 @@ namespace ChartDirector.Internal
 
             internal override int GetColor(int x, int y)
             {
-                return canvas.k((vertical ? y : x) <= coordinate ? belowColor : aboveColor, x, y);
+                return canvas.k((vertical ? y : x) < coordinate ? aboveColor : belowColor, x, y);
             }
         }
 
@@ -2339,9 +2346,9 @@ namespace ChartDirector.Internal
 
         //
         // Draws a rectangle with rounded corners. The radii are for the top left, top right, bottom
-        // right and bottom left corners, and the edge colors for the top, left, bottom and right sides.
-        // With a transparent edge or an edge of the fill color, the fill covers all the pixels from
-        // (x0, y0) to (x1, y1).
+        // right and bottom left corners, and the edge colors for the left, top, right and bottom sides.
+        // With an edge of the fill color, the fill covers all the pixels from (x0, y0) to (x1, y1); with
+        // a transparent edge, only the pixels inside the edge.
         //
         internal void a(double x0, double y0, double x1, double y1, int r1, int r2, int r3, int r4, int c1, int c2, int c3, int c4, int fillColor)
         {
@@ -2358,6 +2365,17 @@ namespace ChartDirector.Internal
             r3 = Math.Max(0, r3);
             r4 = Math.Max(0, r4);
             bool uniform = c1 == c2 && c2 == c3 && c3 == c4;
+            if (uniform && c1 == Transparent)
+            {
+                x0 += 1;
+                y0 += 1;
+                x1 -= 1;
+                y1 -= 1;
+                if (x0 > x1 || y0 > y1)
+                {
+                    return;
+                }
+            }
             if (uniform && r1 == 0 && r2 == 0 && r3 == 0 && r4 == 0 && !IsDashColor(c1))
             {
                 // A plain rectangle
@@ -2373,7 +2391,8 @@ namespace ChartDirector.Internal
                 }
                 return;
             }
-            PathBuilder path = RoundRectPath(x0, y0, x1, y1, r1, r2, r3, r4, c1, c2, c3, c4);
+            // The edge colors c1 - c4 are those of the left, top, right and bottom edges.
+            PathBuilder path = RoundRectPath(x0, y0, x1, y1, r1, r2, r3, r4, c2, c1, c4, c3);
             PaintPath(path.Segments, path.Colors, fillColor, !uniform || c1 == fillColor || c1 == Transparent, false);
         }
 

@@ -113,6 +113,25 @@ namespace ChartDirector.Tests
                 Assert.InRange(r[1], y0, y0 + 6);
                 Assert.InRange(r[3], y0 + t.getHeight() - 8, y0 + t.getHeight());
             }
+
+            // The ink sits where the layout says: "H" stands on the baseline (the ascender below the top)
+            // at its left side bearing (about 0.08 em in Arial), and the descenders of "gjy" end in the box.
+            foreach (double size in new[] { 8.0, 20.0, 30.0 })
+            {
+                Func<string, int[]> ink = s =>
+                {
+                    DrawArea d = new DrawArea();
+                    d.setSize(200, 150, White);
+                    TTFText t = d.text3(s, "Arial", size);
+                    t.draw(100, 70, 0x000000, Chart.TopLeft);
+                    int[] r = DarkBox(Render.Decode(d.outPNG()));
+                    return new[] { r[0] - 100, r[3] - 70, t.getAscender(), t.getHeight() };
+                };
+                int[] h = ink("H"), g = ink("Hgjy");
+                Assert.Equal(h[2] - 1, h[1]);
+                Assert.InRange((double)h[0], 0.0, size * 4 / 3 * 0.08 + 0.5);
+                Assert.InRange(g[1], g[2], g[3] - 1);
+            }
         }
 
         [Fact]
@@ -262,9 +281,9 @@ namespace ChartDirector.Tests
         {
             DrawArea d = new DrawArea();
             d.setSize(200, 150, White);
-            d.rect(0, 0, 99, 149, Chart.Transparent, 0xff0000);
-            d.rect(100, 0, 199, 149, Chart.Transparent, 0x0000ff);
-            d.rect(90, 65, 109, 84, Chart.Transparent, 0x00ff00);
+            d.rect(0, 0, 99, 149, 0xff0000, 0xff0000);
+            d.rect(100, 0, 199, 149, 0x0000ff, 0x0000ff);
+            d.rect(90, 65, 109, 84, 0x00ff00, 0x00ff00);
             return d;
         }
 

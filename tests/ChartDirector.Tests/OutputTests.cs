@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -101,6 +102,13 @@ namespace ChartDirector.Tests
             Assert.Equal("#00aa00", t.Attributes["fill"].Value);
             Assert.InRange(Num(t, "x"), 29, 33);
             Assert.InRange(Num(t, "y"), 41, 60); // baseline below the top
+
+            // A y zone colour: the lower part of the plot (below the threshold) blue, the upper part red.
+            XYChart z = Make();
+            z.addAreaLayer(new double[] { 90, 90 }, z.yZoneColor(50, 0x0000ff, 0xff0000));
+            Svg(z.makeChart(Chart.SVG), out doc, out ns);
+            Assert.Equal("#0000ff", doc.SelectSingleNode("//s:g[starts-with(@clip-path, 'url(#ucp')]/s:use", ns).Attributes["fill"].Value);
+            Assert.Equal("#ff0000", doc.SelectSingleNode("//s:g[starts-with(@clip-path, 'url(#lcp')]/s:use", ns).Attributes["fill"].Value);
         }
 
         // Checks the file structure and the drawing operators; returns the streams, inflated where compressed.
@@ -193,6 +201,39 @@ namespace ChartDirector.Tests
             pdf = c.makeChart(Chart.PDF);
             Pdf(pdf);
             Assert.Matches(@"/Subtype/Image/Width 400/Height 300", Latin1(pdf));
+
+            // A pattern colour: the tile draws its image. A y zone colour: the part from the threshold
+            // down to the bottom of the page (y = -300) is blue, the part above it red.
+            c = Make();
+            c.setBackground(c.patternColor(new[] { 0xff0000, 0x00ff00, 0x0000ff, 0xffffff }, 2));
+            c.addAreaLayer(new double[] { 90, 90 }, c.yZoneColor(50, 0x0000ff, 0xff0000));
+            streams = Pdf(c.makeChart(Chart.PDF));
+            Assert.Contains(streams, st => st.StartsWith("q 2 0 0 2 0 0 cm /X0 Do Q"));
+            Assert.Contains(streams, st => Regex.IsMatch(st, @"0 0 1 rg 0 -300 400 \d+ re W n"));
+            Assert.Contains(streams, st => Regex.IsMatch(st, @"1 0 0 rg 0 -\d+ 400 \d+ re W n"));
+        }
+
+        [Fact]
+        public void Png_DrawsLikeTheVectorOutputs()
+        {
+            // A glass box with no edge colour: the edge pixels keep the background, and the shading
+            // inside the edge darkens the left and the right side alike.
+            DrawArea d = new DrawArea();
+            d.setSize(60, 50, 0xffffff);
+            d.rect(10, 10, 50, 40, Chart.Transparent, 0xffcc00, Chart.glassEffect());
+            Bitmap b = Render.Decode(d.outPNG());
+            Assert.True(Render.Near(b, 10, 35, 0xffffff, 2) && Render.Near(b, 50, 35, 0xffffff, 2), "edge");
+            Assert.True(Render.Near(b, 11, 35, Render.Rgb(b, 49, 35), 4), "left and right shading");
+            Assert.True(((Render.Rgb(b, 11, 35) >> 8) & 0xff) < ((Render.Rgb(b, 30, 35) >> 8) & 0xff) - 40, "darkened");
+
+            // A glass sphere symbol (its lighting is based on another dynamic colour of the symbol).
+            XYChart c = new XYChart(100, 100, 0xffffff);
+            c.setPlotArea(0, 0, 100, 100, 0xffffff, -1, Chart.Transparent, Chart.Transparent, Chart.Transparent);
+            c.xAxis().setLinearScale(0, 2);
+            c.yAxis().setLinearScale(0, 2);
+            c.addScatterLayer(new double[] { 1 }, new double[] { 1 }, "", Chart.GlassSphere2Shape, 31, 0x00aa00);
+            b = Render.Png(c);
+            Assert.True(Render.Near(b, 50, 56, 0x00aa00, 40), Render.Rgb(b, 50, 56).ToString("x6"));
         }
     }
 }

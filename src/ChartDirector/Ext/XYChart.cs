@@ -439,7 +439,7 @@ namespace ChartDirector
         internal int zoneColor(Layer layer, Axis axis, double threshold, int belowColor, int aboveColor)
         {
             int color = drawArea.dynamicColor();
-            drawArea.chartCanvas.SetZoneColor(color, this, layer, axis, threshold, aboveColor, belowColor);
+            drawArea.chartCanvas.SetZoneColor(color, this, layer, axis, threshold, belowColor, aboveColor);
             return color;
         }
 

@@ -2833,7 +2833,7 @@ namespace ChartDirector.Internal
                 this.dictionary = builder.ToString();
                 this.offsetX = (double)x;
                 this.offsetY = (double)y;
-                builder.Clear().AppendCharToken('q').AppendRounded(canvas.ScaleX((double)imageWidth)).AppendToken("0 0").AppendRounded(canvas.ScaleY((double)imageHeight)).AppendNumber(-canvas.MapX(0.0)).AppendNumber(-canvas.MapY(0.0)).AppendToken("");
+                builder.Clear().AppendCharToken('q').AppendRounded(canvas.ScaleX((double)imageWidth)).AppendToken("0 0").AppendRounded(canvas.ScaleY((double)imageHeight)).AppendNumber(-canvas.MapX(0.0)).AppendNumber(-canvas.MapY(0.0)).AppendToken("cm /X0 Do Q");
                 this.content = System.Text.Encoding.UTF8.GetBytes(builder.ToString());
             }
 
