@@ -2175,7 +2175,7 @@ namespace ChartDirector
 				double value = values[i];
 				if (value != NoValue) {
 					ChartDateTime date = new ChartDateTime((long) value);
-					if (date.Hour() != 0) {
+					if (date.Hour() != 0 || date.Minute() != 0 || date.Second() != 0) {
 						noTime = false;
 						break;
 					}

@@ -411,5 +411,38 @@ namespace ChartDirector.Tests
             Assert.True(Render.Near(two, 200, 74, White, 0) && Render.Near(two, 200, 78, 0xff0000, 0));
             Assert.True(Render.Near(two, 2, 296, 0xffff00));
         }
+
+        [Fact]
+        public void GifOrderedDither_KeepsTheMeanColour()
+        {
+            // Over 256 colours: a red ramp on blue 80, with green lines in the top rows. The dithered
+            // colours map to their nearest palette colour, so the blue of the ramp stays about 128.
+            DrawArea d = new DrawArea();
+            d.setSize(400, 300, White);
+            for (int y = 0; y < 300; ++y)
+                d.hline(0, 399, y, (y * 255 / 299) << 16 | 0x80);
+            for (int x = 0; x < 400; x += 2)
+                d.vline(0, 100, x, x * 255 / 399 << 8);
+            d.setDitherMethod(Chart.OrderedDither);
+            Bitmap b = Render.Decode(d.outGIF());
+            int blue = 0;
+            for (int y = 120; y < 200; ++y)
+                for (int x = 0; x < 100; ++x)
+                    blue += Render.Rgb(b, x, y) & 0xff;
+            Assert.InRange(blue / 8000, 120, 136);
+        }
+
+        [Fact]
+        public void CircleShapeNoShading_OfEvenSize_IsNotCut()
+        {
+            XYChart c = new XYChart(200, 150, White);
+            c.setPlotArea(20, 10, 160, 110, White, -1, Chart.Transparent, Chart.Transparent);
+            c.addScatterLayer(new double[] { 1 }, new double[] { 1 }, "", Chart.CircleShapeNoShading, 30, 0xff0000, 0x000000);
+            c.xAxis().setLinearScale(0, 2);
+            c.yAxis().setLinearScale(0, 2);
+            Bitmap b = Render.Png(c);
+            int x = c.getXCoor(1), y = c.getYCoor(1);
+            Assert.True(Render.Dark(Render.Rgb(b, x - 15, y)) && Render.Dark(Render.Rgb(b, x + 15, y)), "edges at both sides");
+        }
     }
 }

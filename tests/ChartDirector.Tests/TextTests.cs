@@ -106,6 +106,13 @@ namespace ChartDirector.Tests
             string map = c.getHTMLImageMap("u", "p={percent|1}&t={totalValue}&v={value|2}");
             Assert.Contains("u?p=25.0&t=40&v=10.00", map);
             Assert.Contains("u?p=75.0&t=40&v=30.00", map);
+
+            // Default date labels of a span within the first hour of a day show the time of day.
+            XYChart m = new XYChart(400, 200);
+            m.setPlotArea(50, 20, 300, 150);
+            m.addLineLayer(new double[] { 1, 2 }).setXData(Chart.chartTime(2024, 1, 1), Chart.chartTime(2024, 1, 1, 0, 10, 0));
+            m.layoutAxes();
+            Assert.Contains("00:00:00", m.xAxis().getLabel(Chart.chartTime(2024, 1, 1)));
         }
     }
 }

@@ -112,7 +112,7 @@ namespace ChartDirector.Internal
 
             if (shape != 0)
             {
-                if (shape == 7 || shape == 8 || shape == 17 || shape == 15 || shape == 16 || shape == 14)
+                if (shape == 7 || shape == 10 || shape == 8 || shape == 17 || shape == 15 || shape == 16 || shape == 14)
                 {
                     if (width % 2 == 0)
                         width++;

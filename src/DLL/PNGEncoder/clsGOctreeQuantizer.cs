@@ -125,7 +125,7 @@ namespace ChartDirector.Internal
                 if (child == null)
                 {
                     mBestDistance = 262144;
-                    node = this.FindClosest(node, rgb >> 16 & 255, rgb >> 8 & 255, rgb & 255, node);
+                    node = this.FindClosest(mLevels[0], rgb >> 16 & 255, rgb >> 8 & 255, rgb & 255, node);
                     break;
                 }
                 node = child;
