@@ -243,7 +243,7 @@ namespace ChartDirector {
             return maxRadius;
         }
         private void UpdateRadiusRange(double radius, double angle, double length, double direction) {
-            double reach = System.Math.Sqrt(radius * radius + length * length + 2d * radius * length * System.Math.Cos(angle - direction));
+            double reach = System.Math.Sqrt(radius * radius + length * length + 2d * radius * length * System.Math.Cos(ChartDirector.Internal.MathUtil.toRadians(angle - direction)));
             maxRadius = System.Math.Max(maxRadius, reach);
             minRadius = System.Math.Min(minRadius, reach);
         }

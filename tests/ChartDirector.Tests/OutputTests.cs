@@ -168,6 +168,7 @@ namespace ChartDirector.Tests
             byte[] pdf = Make().makeChart(Chart.PDF);
             List<string> streams = Pdf(pdf);
             Assert.Contains("/FontFile2", Latin1(pdf));
+            Assert.Contains("/Creator(ChartDirector 6.0)", Latin1(pdf));
 
             // The text is glyph ids (Identity-H) in TJ arrays; the ToUnicode maps turn them back to characters.
             List<string> runs = new List<string>();

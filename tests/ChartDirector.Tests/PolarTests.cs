@@ -104,6 +104,42 @@ namespace ChartDirector.Tests
         }
 
         [Fact]
+        public void RadialScaleVectorStaysInsideAndGapColorTakesTheLineWidth()
+        {
+            // At angle 90, radius 50, a vector 50 long pointing down (180) ends at radius 70.7: the
+            // radial scale reaches it, so the whole arrow lies within the plot circle.
+            PolarChart c = new PolarChart(400, 420, White);
+            c.setPlotArea(200, 200, 150, White);
+            c.angularAxis().setLinearScale(0, 360, 30);
+            c.addVectorLayer(new double[] { 50 }, new double[] { 90 }, new double[] { 50 }, new double[] { 180 },
+                Chart.RadialAxisScale, 0xcc0000);
+            Bitmap b = Render.Png(c);
+            double reach = 0;
+            for (int x = 0; x < b.Width; ++x)
+                for (int y = 0; y < b.Height; ++y)
+                    if (Render.Near(b, x, y, 0xcc0000))
+                        reach = Math.Max(reach, Math.Sqrt((x - 200) * (x - 200) + (y - 200) * (y - 200)));
+            Assert.InRange(reach, 100, 151);
+
+            // setGapColor(color) draws the gap (point 1 to point 3, 200 pixels apart) at the line's own width.
+            foreach (bool spline in new[] { false, true })
+            {
+                c = Make();
+                c.setGridStyle(true, false);
+                double[] data = { 50, 80, Chart.NoValue, 60, 90 };
+                PolarLineLayer layer = spline ? c.addSplineLineLayer(data, 0xcc0000) : c.addLineLayer(data, 0xcc0000);
+                layer.setLineWidth(3);
+                layer.setGapColor(0x0000ff);
+                b = Render.Png(c);
+                int blue = 0;
+                for (int x = 0; x < b.Width; ++x)
+                    for (int y = 0; y < b.Height; ++y)
+                        blue += Render.Near(b, x, y, 0x0000ff) ? 1 : 0;
+                Assert.True(blue > 400, "spline " + spline + ": " + blue);
+            }
+        }
+
+        [Fact]
         public void StartAngleAnglesGapAndRingBackground()
         {
             // Anticlockwise from 3 o'clock over an angular scale 0..360: angle a is drawn at 90 - a degrees.

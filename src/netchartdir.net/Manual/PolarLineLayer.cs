@@ -45,7 +45,7 @@ namespace ChartDirector
                 if (sourceIndexes[i] + 1 != sourceIndexes[i + 1])
                 {
                     // Not adjacent in data item, draw gap line
-                    Canvas.DrawLineWidth(xCoords[i], yCoords[i], xCoords[i + 1], yCoords[i + 1], gapColor, gapWidth);
+                    Canvas.DrawLineWidth(xCoords[i], yCoords[i], xCoords[i + 1], yCoords[i + 1], gapColor, gapWidth != -1 ? gapWidth : lineWidth);
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace ChartDirector
             {
                 if ((sourceIndexes[0] != 0) || (sourceIndexes[pointCount - 1] != (values.Length - 1)))
                 {
-                    Canvas.DrawLineWidth(xCoords[pointCount - 1], yCoords[pointCount - 1], xCoords[0], yCoords[0], gapColor, gapWidth);
+                    Canvas.DrawLineWidth(xCoords[pointCount - 1], yCoords[pointCount - 1], xCoords[0], yCoords[0], gapColor, gapWidth != -1 ? gapWidth : lineWidth);
                 }
                 else
                 {

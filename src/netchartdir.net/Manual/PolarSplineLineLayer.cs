@@ -41,7 +41,7 @@ namespace ChartDirector
                 ChartDirector.Internal.SplinePoint p1 = coors[i + 1];
                 if (p0.c)
                 {
-                    Canvas.DrawLineWidth(p0.a, p0.b, p1.a, p1.b, gapColor, gapWidth);
+                    Canvas.DrawLineWidth(p0.a, p0.b, p1.a, p1.b, gapColor, gapWidth != -1 ? gapWidth : lineWidth);
                 }
                 else
                 {
