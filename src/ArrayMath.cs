@@ -1772,7 +1772,7 @@ namespace ChartDirector
 			for (int i = 0; i < count; i++)
 			{
 				int end;
-				for (end = i + 1; end < count && data[end] == 1.7E+308; end++)
+				for (end = i + 1; end < count && IsNoValue(data[end]); end++)
 				{
 				}
 				int firstValid;
