@@ -138,7 +138,7 @@ namespace ChartDirector
 			AxisScaler autoScaler = new AxisScaler();
 			autoScaler.SetGaps(0.0, 0.0, 0.0);
 			autoScaler.SetOverrides(false, false);
-			if (syncSource.scaler.GetScaleType() == 4) {
+			if (syncSource.scaler.GetScaleType() == 3) {
 				autoScaler.SetScaleType(3);
 			} else if (ImageMapUtil.b(getMinValue())
 					&& ImageMapUtil.b(getMaxValue())) {
