@@ -379,11 +379,11 @@ namespace ChartDirector
             }
             else
             {
-                int count = Math.Min(indices.Length, Values.Length);
+                int count = indices.Length;
                 double[] selected = new double[count];
                 for (int idx = 0; idx < count; ++idx)
                 {
-                    selected[idx] = Values[indices[idx]];
+                    selected[idx] = getValue(indices[idx]);
                 }
                 writer.AddArrayProperty("data", selected);
             }
