@@ -102,9 +102,12 @@ namespace ChartDirector.Internal
 
                 // The first font in the list is used to set up the metrics
                 FontNode firstFont = this.loadNextFont();
-                fontId = firstFont.fontId;
-                ascender = firstFont.ascender;
-                descender = firstFont.descender;
+                if (firstFont != null)
+                {
+                    fontId = firstFont.fontId;
+                    ascender = firstFont.ascender;
+                    descender = firstFont.descender;
+                }
             }
 
             // A font chain contains multiple layers of fonts.
