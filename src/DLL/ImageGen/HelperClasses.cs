@@ -60,6 +60,7 @@ namespace ChartDirector.Internal
             symbolArea = null;
             imagePath = null;
             shape = 0;
+            polygon = null;
         }
 
         internal void SetImagePath(string path)
