@@ -439,6 +439,7 @@ namespace ChartDirector {
                 ret[ret.Length - 2] = colorStops[colorStops.Length - 1];
                 ret[ret.Length - 1] = getColor(ToValue(realEnd + direction));
             } else {
+                ret[ret.Length - 3] = colorStops[colorStops.Length - 1];
                 ret[ret.Length - 2] = getColor(ToValue(realEnd + direction));
                 ret[ret.Length - 1] = colorStops[colorStops.Length - 1];
             }
