@@ -2186,12 +2186,15 @@ namespace ChartDirector
                 int[] x_index = new int[fieldSize];
                 int[] y_index = new int[fieldSize];
                 double[] z_value = new double[fieldSize];
+                double[] c_value = hasColor ? new double[fieldSize] : null;
                 int index = 0;
                 for (int i = 0; i < fieldSize; ++i) {
                     if ((m_xData[i] != 1.7e+308) && (m_yData[i] != 1.7e+308) && (m_zData[i] != 1.7e+308)) {
                         x_index[index] = (int)MathUtil.Round(xScale * (xAxis().ToCoordinate(m_xData[i]) - xMin));
                         y_index[index] = (int)MathUtil.Round(yScale * (yAxis().ToCoordinate(m_yData[i]) - yMin));
                         z_value[index] = m_zData[i];
+                        if (hasColor)
+                            c_value[index] = m_cData[i];
                         ++index;
                     }
                 }
@@ -2199,7 +2202,7 @@ namespace ChartDirector
                 Triangulator triangulator = new Triangulator(x_index, y_index, index);
 
                 if (hasColor)
-                    m_cData = triangulator.Interpolate(m_cData, (double[])grid.Clone(), columns, scale, m_colorSmooth);
+                    m_cData = triangulator.Interpolate(c_value, (double[])grid.Clone(), columns, scale, m_colorSmooth);
 
                 triangulator.Interpolate(z_value, grid, columns, scale, m_smooth);
             } else {
