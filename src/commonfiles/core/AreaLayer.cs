@@ -121,7 +121,7 @@ namespace ChartDirector
             for (int i = 0; dataPoints0 != null && i < dataPoints0.Count; ++i)
             {
                 AreaVertex p = dataPoints0[i];
-                double value = (stackableValues.Length > p.Index) ? stackableValues[p.Index] : NoValue;
+                double value = (stackableValues != null && stackableValues.Length > p.Index) ? stackableValues[p.Index] : NoValue;
 
                 if (value == NoValue) continue;
                 TextBoxImpl textStyle = getDataLabelStyle(dataSetIndex, i);
@@ -358,7 +358,7 @@ namespace ChartDirector
             for (int i = 0; i < DataSets.Count; ++i)
             {
                 DataSet dataSet = getDataSet(i);
-                if (dataSet.Values.Length > index && dataSet.Values[index] != NoValue)
+                if (dataSet.Values != null && dataSet.Values.Length > index && dataSet.Values[index] != NoValue)
                     return false;
             }
             return true;
