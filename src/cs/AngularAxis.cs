@@ -809,8 +809,8 @@ namespace ChartDirector
 
             for (int i = 0; i < noOfSegments; ++i)
             {
-                double startAngle = m_startAngle + 360 * i / noOfSegments;
-                double endAngle = MathUtil.Mod(startAngle + 360 / noOfSegments, 360);
+                double startAngle = MathUtil.Mod(m_startAngle + 360 * i / noOfSegments, 360);
+                double endAngle = startAngle + 360 / noOfSegments;
 
                 // The label value to use for this hotspot.
                 double mapValue = MathUtil.normalized(angleToValue((startAngle + endAngle) / 2),
