@@ -122,8 +122,8 @@ namespace ChartDirector.Internal
         private void DrawAngledTick(DrawArea drawArea, double pos, double sin, double cos, bool minor)
         {
             int length = minor ? minorTickLength : majorTickLength;
-            int color = minor ? minorTickColor : majorTickColor;
-            int width = minor ? minorTickWidth : majorTickWidth;
+            int color = ((minor) && (minorTickColor != -1)) ? minorTickColor : majorTickColor;
+            int width = ((minor) && (minorTickWidth != -1)) ? minorTickWidth : majorTickWidth;
             DrawAngledTick(drawArea, pos, sin, cos, length, color, width);
         }
 
@@ -436,7 +436,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                PlaceHorizontalLabel(axis, box, x, y, (offset > 0) ^ ((viewAngle > 225) || (viewAngle < 315)), 0);
+                PlaceHorizontalLabel(axis, box, x, y, (offset > 0) ^ ((viewAngle > 225) && (viewAngle < 315)), 0);
             }
         }
 
@@ -603,7 +603,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                return GetHorizontalExtent(box, ((offset > 0) ^ ((viewAngle > 225) || (viewAngle < 315))));
+                return GetHorizontalExtent(box, ((offset > 0) ^ ((viewAngle > 225) && (viewAngle < 315))));
             }
         }
 
@@ -1082,7 +1082,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                return GetEffectiveAlignment(box, ((offset > 0) ^ ((viewAngle > 225) || (viewAngle < 315))), true);
+                return GetEffectiveAlignment(box, ((offset > 0) ^ ((viewAngle > 225) && (viewAngle < 315))), true);
             }
         }
 
@@ -1638,6 +1638,11 @@ namespace ChartDirector.Internal
                 {
                     return null;
                 }
+            }
+
+            if (ticks == null)
+            {
+                ticks = new double[0];
             }
 
             for (int i = 0; i < ticks.Length; i++)
