@@ -524,8 +524,8 @@ namespace ChartDirector.Internal {
 										//
 										// Draws upper-left, top, and right contours.
 										//
-										AddSegment(x - Interpolate(c11, value, c01), y, x - Interpolate(c10, value, c00), y - 1);
-										AddSegment(x - 1, y - Interpolate(c01, value, c00), x, y - Interpolate(c11, value, c10));
+										AddSegment(x, y - Interpolate(c11, value, c10), x - Interpolate(c10, value, c00), y - 1);
+										AddSegment(x - 1, y - Interpolate(c01, value, c00), x - Interpolate(c11, value, c01), y);
 									} else {
 										//
 										// Draws top and right contours.
