@@ -1581,7 +1581,7 @@ namespace ChartDirector
 
         public virtual double getNearestXValue(double target)
         {
-            int index = this.FindNearestIndex(target);
+            int index = this.FindNearestIndex(this.OwnerChart.valueToCoord(target));
             return (index >= 0) ? this.getXValue(index) : 1.7e308;
         }
 
