@@ -448,6 +448,8 @@ namespace ChartDirector
             {
                 DataSet ds = getDataSet(i);
                 Drawing.SetColorTableEntry(ds.DataColor, unchecked((int) 0xFFFF0007));
+                darkLineColor = - 1;
+                fillColor = - 1;
                 List<LineLayer.LinePoint> pts = ((LineLayer.PlotLine) getLine(i)).Points;
                 painter.Flush();
 
