@@ -61,7 +61,8 @@ namespace ChartDirector
             SplineLineObject o = (SplineLineObject)line;
             o.SetTension(m_tension);
 
-            if (m_mono == MonotonicAuto)
+            int mono = m_mono;
+            if (mono == MonotonicAuto)
             {
                 List<LineLayer.LinePoint> pointList = line.Points;
                 if ((pointList != null) && (pointList.Count > 2))
@@ -102,13 +103,13 @@ namespace ChartDirector
                     }
 
                     if (hDir)
-                        m_mono = vDir ? MonotonicXY : MonotonicX;
+                        mono = vDir ? MonotonicXY : MonotonicX;
                     else
-                        m_mono = vDir ? MonotonicY : MonotonicNone;
+                        mono = vDir ? MonotonicY : MonotonicNone;
                 }
             }
 
-            o.SetMonotonicMode(m_mono);
+            o.SetMonotonicMode(mono);
             base.layoutLineObj(xOffset, yOffset, line);
         }
 
