@@ -2621,7 +2621,7 @@ namespace ChartDirector.Internal
                             int x1 = commands.ReadInt();
                             int y1 = commands.ReadInt();
                             int color = commands.ReadInt();
-                            target.c(x0, Scale(y0), Scale(x1), Scale(y1), color);
+                            target.c(Scale(x0), Scale(y0), Scale(x1), Scale(y1), color);
                             break;
                         }
                     case (int)OpCode.Line: {
@@ -2867,7 +2867,7 @@ namespace ChartDirector.Internal
                             double y1 = commands.ReadDouble();
                             bool periodic = commands.ReadBool();
                             int[] lighting = commands.ReadIntArray();
-                            target.b(colorId, lighting, baseColor, x0, Scale(y0), Scale(x1), Scale(y1), periodic);
+                            target.b(colorId, lighting, baseColor, Scale(x0), Scale(y0), Scale(x1), Scale(y1), periodic);
                             break;
                         }
                     case (int)OpCode.LinearLightingColor:
