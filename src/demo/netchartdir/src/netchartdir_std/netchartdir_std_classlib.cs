@@ -1043,7 +1043,7 @@ namespace ChartDirector.Internal
 
         private bool LayoutWrapped(int widthLimit, int lineLimit)
         {
-            if (layoutItems == null)
+            if (layoutItems == null || layoutItems == items)
             {
                 layoutItems = new System.Collections.Generic.List<LineItem>();
             }
