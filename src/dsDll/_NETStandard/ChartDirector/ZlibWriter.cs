@@ -11,6 +11,8 @@ namespace ChartDirector.Internal
 
 		protected Checksum RunningChecksum = new Checksum();
 
+		private bool trailerWritten;
+
 		public ZlibWriter(Stream output, int bufferSize)
 			: base(output, new DeflateParams(DeflateParams.DefaultCompression, true), bufferSize)
 		{
@@ -53,6 +55,9 @@ namespace ChartDirector.Internal
 
 		public override void Finish()
 		{
+			if (trailerWritten)
+				return;
+			trailerWritten = true;
 			base.Finish();
 			int totalIn = deflater.GetTotalIn();
 			int crc = (int)(RunningChecksum.GetValue() & 0xFFFFFFFFL);
