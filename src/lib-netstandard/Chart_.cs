@@ -2033,7 +2033,7 @@ namespace ChartDirector
                         int i = (int)MathUtil.Round(margin * 4095);
                         while (i < values.Length) {
                             ret[i] = values[i];
-                            i += step;
+                            i += Math.Max(1, step);
                         }
 
                         return ret;
