@@ -11,7 +11,7 @@ namespace ChartDirector.Internal
 		internal override double AlignStart(double start, double end, double position, double step)
 		{
 			while (start > position)
-				position = ChartTimeMath.AddInterval(position, -step);
+				position = ChartTimeMath.AddInterval(position, step);
 			return position;
 		}
 	}
