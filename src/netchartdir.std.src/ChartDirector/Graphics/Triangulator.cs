@@ -264,7 +264,7 @@ namespace ChartDirector.Internal
 		internal Triangulator(int[] xCoords, int[] yCoords, int count)
 		{
 			// No triangulization if < 2 points
-			if(xCoords.Length < 2)
+			if(count < 2)
 				return;
 
 			sortedVertices = new Vertex[count];
