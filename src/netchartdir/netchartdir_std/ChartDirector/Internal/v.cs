@@ -38,7 +38,7 @@ namespace ChartDirector.Internal
             }
             x = x - this.offsetX;
             y = y - this.offsetY;
-            int index = (y % this.height) * this.width + x % this.width;
+            int index = ((y % this.height + this.height) % this.height) * this.width + (x % this.width + this.width) % this.width;
             if (index < 0)
             {
                 index = index + (this.width * this.height);
