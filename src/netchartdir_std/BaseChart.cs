@@ -139,7 +139,7 @@ namespace ChartDirector
             frameThickness = Math.Max(0, thickness);
             borderColor = (outerEdgeColor == -1) ? borderColor : outerEdgeColor;
             this.frameColor = (frameColor == -1) ? borderColor : frameColor;
-            frameInnerEdgeColor = (innerEdgeColor == -1) ? frameColor : innerEdgeColor;
+            frameInnerEdgeColor = (innerEdgeColor == -1) ? this.frameColor : innerEdgeColor;
         }
 
         public virtual void setThickFrame(int thickness, int frameColor, int outerEdgeColor)
