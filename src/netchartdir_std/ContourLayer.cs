@@ -580,7 +580,7 @@ namespace ChartDirector
                         else
                         {
                             parser.Reset(labelFormat, 0);
-                            tracer.DrawLabels(this, color, width, 0.33, formatContourLabel(parser, level), labelStyle, labelSpacing, -1, -1d);
+                            tracer.DrawLabels(this, color, width, 0.33, formatContourLabel(parser, level), labelStyle, labelSpacing, minContourLength, -1d);
                         }
                     }
                 }
@@ -602,7 +602,7 @@ namespace ChartDirector
                         if (ChartDirector.Internal.MathUtil.IsNullOrEmpty(mark.getText()))
                             tracer.DrawPolylines(Drawing, PlotX, PlotY, mark.lineColor, mark.lineWidth, 0.33, SwapXY, false);
                         else
-                            tracer.DrawLabels(this, mark.lineColor, mark.lineWidth, 0.33, mark.getText(), mark, labelSpacing, -1, -1d);
+                            tracer.DrawLabels(this, mark.lineColor, mark.lineWidth, 0.33, mark.getText(), mark, labelSpacing, minContourLength, -1d);
                     }
                 }
 
