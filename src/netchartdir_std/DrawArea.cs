@@ -2671,7 +2671,7 @@ namespace ChartDirector
 			{
 				throw new IOException("Cannot determine image size - probably corrupted image");
 			}
-			if (!MathUtil.IsBetween(1, imageWidth * imageHeight, 125000000))
+			if ((long)imageWidth * imageHeight > 125000000)
 			{
 				throw new IOException("Image size too large - over 125M pixels - can be caused by a corrupted image");
 			}
@@ -4305,7 +4305,7 @@ namespace ChartDirector
 					foreach (KeyValuePair<long, int> entry in colorCache)
 					{
 						int value = entry.Value;
-						if ((value & 4294901760L) == 4294836224L && (value & 0xFFFF) > dynamicColorCount)
+						if ((value & 4294901760L) == 4294836224L && (value & 0xFFFF) >= dynamicColorCount)
 						{
 							staleKeys.Add(entry.Key);
 						}
