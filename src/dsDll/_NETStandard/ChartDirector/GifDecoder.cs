@@ -113,7 +113,9 @@ namespace ChartDirector.Internal
 
 		private int ReadBytes(int count)
 		{
-			int read = input.Read(block, 0, count);
+			int read = 0, n;
+			while (read < count && (n = input.Read(block, read, count - read)) > 0)
+				read += n;
 			if (read < count)
 				throw new IOException("Invalid GIF format - unexpected EOF");
 			return read;

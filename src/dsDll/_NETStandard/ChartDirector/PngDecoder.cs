@@ -132,7 +132,10 @@ namespace ChartDirector.Internal
 		{
 			if (buffer.Length < count)
 				buffer = new byte[count];
-			if (input.Read(buffer, 0, count) != count)
+			int total = 0, n;
+			while (total < count && (n = input.Read(buffer, total, count - total)) > 0)
+				total += n;
+			if (total != count)
 				throw new IOException("Unexpected EOF");
 			crc.Update(buffer, 0, count);
 		}
