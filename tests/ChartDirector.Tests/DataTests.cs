@@ -45,6 +45,9 @@ namespace ChartDirector.Tests
             Same(A(NV, 99, 2), new ArrayMath(A(1, 0, 4)).financeDiv(A(0, 0, 2), 99).result());
             Same(A(3, 7, 5), new ArrayMath(A(0, 1, 2, 3, 4)).selectRegularSpacing(2).aggregate(A(1, 2, 3, 4, 5),
                 Chart.AggregateSum));
+            // labels of 0 / 0 join their group like NoValue
+            Same(A(3, 12), new ArrayMath(A(1, 0, 2, 0, 0)).div(A(1, 0, 1, 0, 0)).aggregate(A(1, 2, 3, 4, 5),
+                Chart.AggregateSum));
             Same(A(2, 3, 9), new ArrayMath(A(1, 2, 3, 9)).trim(1).result());
 
             ArrayMath s = new ArrayMath(A(4, NV, 1, 3, 2));

@@ -98,6 +98,17 @@ namespace ChartDirector.Tests
             string axis = c.xAxis().getHTMLImageMap("x.aspx");
             Assert.Equal(3, Regex.Matches(axis, "<area ").Count);
             Assert.Matches("coords=\"19\\d,2\\d\\d,20\\d,2\\d\\d\" href=\"x.aspx\\?value=1&label=B\"", axis);
+
+            // more points than pixels: the model keeps some of them, a shorter data set given by x position
+            c = new XYChart(200, 200);
+            c.setPlotArea(20, 20, 50, 150);
+            LineLayer line = c.addLineLayer2();
+            line.addDataSet(new double[300], 0xcc0000, "Long");
+            line.addDataSet(new double[] { 5, 6, 7, 8 }, 0x0000cc, "Short");
+            c.layout();
+            json = c.getJsChartModel();
+            Assert.Contains("\"xValues\":[0,6,12,", json);
+            Assert.Contains("\"id\":\"Short\",\"g\":0,\"color\":204,\"axis\":2,\"data\":[5,null,null,", json);
         }
     }
 }

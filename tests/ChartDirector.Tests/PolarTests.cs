@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Linq;
+using System.Text.RegularExpressions;
 using ChartDirector;
 using Xunit;
 
@@ -163,6 +165,10 @@ namespace ChartDirector.Tests
             Assert.True(Render.Near(b, P(12, 200), 0xffeeee));
             Assert.True(Render.Near(b, P(37, 200), 0xeeffee));
             Assert.True(Render.Near(b, P(62, 200), 0xffeeee));
+            Assert.True(Render.Dark(b, 352, 207, 360, 216));     // the radial axis points right: "100" below it
+            string axisMap = c.angularAxis().getAxisImageMap(4, 10, "a");   // quarters from 3 o'clock, anticlockwise
+            Assert.Equal(new[] { "315", "225", "135", "45" },
+                Regex.Matches(axisMap, "value=(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
         }
     }
 }

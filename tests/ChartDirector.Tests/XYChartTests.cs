@@ -181,6 +181,16 @@ namespace ChartDirector.Tests
             Assert.True(Render.Near(b, 150, Y(60), White));
             Assert.True(Render.Near(b, 400, Y(50), 0x66aa66));
             Assert.True(Render.Near(b, 400, Y(70), White));
+
+            // stacked, with data labels, beside a data set that has no values
+            c = Make(new[] { "A", "B", "C" });
+            AreaLayer stacked = c.addAreaLayer2(Chart.Stack);
+            stacked.addDataSet(new double[] { 40, 40, 60 }, 0x66aa66);
+            stacked.addDataSet((double[])null, 0xaa6666);
+            stacked.setDataLabelStyle();
+            b = Render.Png(c);
+            Assert.True(Render.Near(b, 150, Y(20), 0x66aa66));
+            Assert.True(Render.Near(b, 150, Y(60), White));
         }
 
         [Fact]
@@ -188,11 +198,12 @@ namespace ChartDirector.Tests
         {
             XYChart c = Make();
             c.xAxis().setLinearScale(0, 100);
-            c.addScatterLayer(new double[] { 20, 70 }, new double[] { 30, 60 }, "", Chart.SquareSymbol, 13, 0xcc0000);
+            ScatterLayer layer = c.addScatterLayer(new double[] { 20, 70 }, new double[] { 30, 60 }, "", Chart.SquareSymbol, 13, 0xcc0000);
             Bitmap b = Render.Png(c);
             Assert.True(Render.Near(b, 50 + 80, Y(30), 0xcc0000));
             Assert.True(Render.Near(b, 50 + 280, Y(60), 0xcc0000));
             Assert.True(Render.Near(b, 50 + 280, Y(30), White));
+            Assert.Equal(70, layer.getNearestXValue(60));
         }
 
         [Fact]
@@ -254,6 +265,15 @@ namespace ChartDirector.Tests
             Assert.True(Render.Near(b, 150, 163, 0xcc0000));
             Assert.True(Render.Near(b, 150, 130, White));
             Assert.True(Render.Near(b, 450 - 2, 97, 0xcc0000));
+
+            // an axis scaled in step with an auto log scale gets decade ticks too
+            c = new XYChart(500, 300);
+            c.setPlotArea(50, 30, 400, 200);
+            c.yAxis().setLogScale();
+            c.addLineLayer(new double[] { 1, 10, 1000 }, 0xcc0000);
+            c.yAxis2().syncScale(c.yAxis(), 2);
+            c.layout();
+            Assert.Equal(new double[] { 1, 10, 100, 1000, 10000 }, c.yAxis2().getTicks());
         }
 
         [Fact]
