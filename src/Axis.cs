@@ -100,11 +100,11 @@ namespace ChartDirector
 					|| maxValue == NoValue) {
 				return;
 			}
-			if (scaler.GetScaleType() == 0) {
+			if (scaler.GetScaleType() == AxisScaler.AutoScale) {
 				if (ImageMapUtil.b(minValue) && ImageMapUtil.b(maxValue)) {
-					scaler.SetScaleType(2);
+					scaler.SetScaleType(AxisScaler.DateScale);
 				} else {
-					scaler.SetScaleType(1);
+					scaler.SetScaleType(AxisScaler.LinearScale);
 				}
 			}
 			int majorCount = Math.Max(1, (axisLength - marginTop - marginBottom) / GetTickSpacing());
@@ -113,15 +113,15 @@ namespace ChartDirector
 			minValue = range.Min;
 			maxValue = range.Max;
 			switch (scaler.GetScaleType()) {
-			case 3 :
+			case AxisScaler.LogScale :
 				scale.SetLogarithmic(minValue, maxValue);
 				scaleMode = 4;
 				break;
-			case 1 :
+			case AxisScaler.LinearScale :
 				scale.SetLinear(minValue, maxValue);
 				scaleMode = 3;
 				break;
-			case 2 :
+			case AxisScaler.DateScale :
 				scale.SetLinear(minValue, maxValue);
 				scaleMode = 5;
 				break;
@@ -138,13 +138,13 @@ namespace ChartDirector
 			AxisScaler autoScaler = new AxisScaler();
 			autoScaler.SetGaps(0.0, 0.0, 0.0);
 			autoScaler.SetOverrides(false, false);
-			if (syncSource.scaler.GetScaleType() == 3) {
-				autoScaler.SetScaleType(3);
+			if (syncSource.scaler.GetScaleType() == AxisScaler.LogScale) {
+				autoScaler.SetScaleType(AxisScaler.LogScale);
 			} else if (ImageMapUtil.b(getMinValue())
 					&& ImageMapUtil.b(getMaxValue())) {
-				autoScaler.SetScaleType(2);
+				autoScaler.SetScaleType(AxisScaler.DateScale);
 			} else {
-				autoScaler.SetScaleType(1);
+				autoScaler.SetScaleType(AxisScaler.LinearScale);
 			}
 			autoScaler.ComputeRange(getMinValue(), getMaxValue(), majorCount, minorCount);
 			ApplyAutoScale(autoScaler);
@@ -157,7 +157,7 @@ namespace ChartDirector
 			if ((MathUtil.ArrayLength((Array)majorTicks) == 2)
 					&& (((majorTicks[0] * majorTicks[1]) < 0))
 					&& (MathUtil.ArrayLength((Array)minorTicks) == 0)
-					&& autoScaler.GetScaleType() == 1) {
+					&& autoScaler.GetScaleType() == AxisScaler.LinearScale) {
 				double span = majorTicks[1] - majorTicks[0];
 				int length = axisLength - marginTop - marginBottom;
 				if (Math.Min(-majorTicks[0] / span, majorTicks[1] / span) * length 
@@ -838,7 +838,7 @@ namespace ChartDirector
 
 		public virtual void setLinearScale (string formatString)
 		{
-			scaler.SetScaleType(1);
+			scaler.SetScaleType(AxisScaler.LinearScale);
 			if (!MathUtil.IsNullOrEmpty(formatString)) {
 				setLabelFormat(formatString);
 			}
@@ -889,7 +889,7 @@ namespace ChartDirector
 					majorTickInc == 0.0) {
 				SetFixedRange(lowerLimit, upperLimit);
 				scaleMode = 1;
-				scaler.SetScaleType(1);
+				scaler.SetScaleType(AxisScaler.LinearScale);
 				if (lowerLimit != NoValue && 
 						upperLimit != NoValue) {
 					scaler.SetGaps(0, 0, 0);
@@ -929,7 +929,7 @@ namespace ChartDirector
 
 		public virtual void setLogScale (string formatString)
 		{
-			scaler.SetScaleType(3);
+			scaler.SetScaleType(AxisScaler.LogScale);
 			if (!MathUtil.IsNullOrEmpty(formatString)) {
 				setLabelFormat(formatString);
 			}
@@ -981,7 +981,7 @@ namespace ChartDirector
 				|| majorTickInc == 0.0) {
 				SetFixedRange(lowerLimit, upperLimit);
 				scaleMode = 1;
-				scaler.SetScaleType(3);
+				scaler.SetScaleType(AxisScaler.LogScale);
 				scaler.SetGaps(upperLimit == NoValue
 						? NoValue : 0, lowerLimit == NoValue
 						? NoValue : 0, 0);
@@ -1064,7 +1064,7 @@ namespace ChartDirector
 
 		public virtual void setDateScale (string formatString)
 		{
-			scaler.SetScaleType(2);
+			scaler.SetScaleType(AxisScaler.DateScale);
 			if (!MathUtil.IsNullOrEmpty(formatString)) {
 				setLabelFormat(formatString);
 			}
@@ -1118,7 +1118,7 @@ namespace ChartDirector
 					|| majorTickInc == 0.0) {
 				SetFixedRange(lowerLimit, upperLimit);
 				scaleMode = 1;
-				scaler.SetScaleType(2);
+				scaler.SetScaleType(AxisScaler.DateScale);
 				return;
 			}
 			scale.SetLinear(lowerLimit, upperLimit);
@@ -1474,10 +1474,10 @@ namespace ChartDirector
 			int mode = GetScaleKind();
 			if (mode == 0 || mode == 1) {
 				int scaleType = scaler.GetScaleType();
-				if (scaleType == 2) {
+				if (scaleType == AxisScaler.DateScale) {
 					return 5;
 				}
-				if (scaleType == 3) {
+				if (scaleType == AxisScaler.LogScale) {
 					return 4;
 				}
 				return 3;

@@ -4,9 +4,9 @@ namespace ChartDirector.Internal
 {
     class AxisScaler
     {
-        internal const int LinearScale = 0;
-        internal const int DateScale = 1;
-        internal const int PositiveScale = 2;
+        internal const int AutoScale = 0;
+        internal const int LinearScale = 1;
+        internal const int DateScale = 2;
         internal const int LogScale = 3;
 
         /// <summary>
@@ -896,7 +896,7 @@ namespace ChartDirector.Internal
                 }
             }
 
-            if (autoScaling == PositiveScale)
+            if (autoScaling == DateScale)
             {
                 axis.Min = Math.Max(0, axis.Min);
                 axis.Max = Math.Max(0, axis.Max);
@@ -923,7 +923,7 @@ namespace ChartDirector.Internal
                     fixLogScaleMargin(axis);
                     fixLogAxisScale(axis, majorSteps, minorSteps);
                     break;
-                case PositiveScale:
+                case DateScale:
                     fixDateScaleMargin(axis);
                     fixDateAxisScale(axis, majorSteps, minorSteps);
                     break;
