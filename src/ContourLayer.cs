@@ -541,7 +541,7 @@ namespace ChartDirector
 
             if (hasLines)
             {
-                ChartDirector.Internal.ContourLayer2 tracer = new ChartDirector.Internal.ContourLayer2(gridZ, PlotWidth + 1);
+                ChartDirector.Internal.ContourTracer tracer = new ChartDirector.Internal.ContourTracer(gridZ, PlotWidth + 1);
 
                 // Clip to the plot area
                 int[] clip = Drawing.GetClipRect();

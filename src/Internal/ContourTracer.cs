@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace ChartDirector.Internal {
 	//! @cond undocumented
 	
-	internal class ContourLayer2 : SegmentChainer {
+	internal class ContourTracer : SegmentChainer {
 		private double[] raster;
 		private int rasterWidth;
 		//
@@ -400,7 +400,7 @@ namespace ChartDirector.Internal {
 		// @param data            the raster image holding the values.
 		// @param width           the width of the raster image.
 		//
-		internal ContourLayer2(double[] data, int width) {
+		internal ContourTracer(double[] data, int width) {
 			raster = data;
 			rasterWidth = width;
 			int rasterHeight = data.Length / width;

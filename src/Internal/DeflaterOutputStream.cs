@@ -55,7 +55,7 @@ namespace ChartDirector.Internal
 
         // Sets the strategy (Standard, or Alternate for filtered data such as palette images). The
         // framework's DeflateStream chooses its strategy itself, so the setting has no effect.
-        internal void a(Mode strategy)
+        internal void a(DeflateStrategy strategy)
         {
         }
 

@@ -2,7 +2,7 @@ namespace ChartDirector.Internal {
     //
     // A linear face light model.
     //
-    class LinearLightingShader : ILayoutItem {
+    class LinearLightingShader : ISurfaceShader {
         private Vector3 lightSource;
         private Vector3 lightTarget;
         private int[] colorTable;

@@ -3362,7 +3362,7 @@ namespace ChartDirector.Internal
         }
 
         // The resampling filter of a filter constant (Chart.BoxFilter ... Chart.BesselFilter)
-        private static IValueRange FilterKernel(int filter)
+        private static IFilterKernel FilterKernel(int filter)
         {
             switch (filter)
             {
@@ -3408,7 +3408,7 @@ namespace ChartDirector.Internal
             {
                 blur = 1;
             }
-            IValueRange kernel = FilterKernel(filter);
+            IFilterKernel kernel = FilterKernel(filter);
             double support = kernel.GetValue();
             double limit = Math.Max(width, height);
             int[] source = pixels;
@@ -3439,7 +3439,7 @@ namespace ChartDirector.Internal
         // The color at a point of an image, filtered with a kernel scaled by the given factors. The
         // pixels outside the image have the background color.
         //
-        private static int FilterAt(int[] image, int w, int h, double sx, double sy, double scaleX, double scaleY, IValueRange kernel,
+        private static int FilterAt(int[] image, int w, int h, double sx, double sy, double scaleX, double scaleY, IFilterKernel kernel,
             double support, int bg)
         {
             int x0 = (int)Math.Ceiling(sx - support * scaleX);
@@ -3491,7 +3491,7 @@ namespace ChartDirector.Internal
         internal static int[] a(int[] pixels, int width, int newWidth, int newHeight)
         {
             int height = pixels.Length / width;
-            IValueRange kernel = new TriangleKernel();
+            IFilterKernel kernel = new TriangleKernel();
             int[] xStart;
             double[][] xWeights;
             int[] yStart;
@@ -3561,7 +3561,7 @@ namespace ChartDirector.Internal
         // The weights of the source pixels for each pixel of a resized line. The kernel is widened when
         // the line is made smaller, and the pixels beyond the ends repeat the end pixels.
         //
-        private static void ResampleWeights(int size, int newSize, IValueRange kernel, out int[] starts, out double[][] weights)
+        private static void ResampleWeights(int size, int newSize, IFilterKernel kernel, out int[] starts, out double[][] weights)
         {
             starts = new int[newSize];
             weights = new double[newSize][];

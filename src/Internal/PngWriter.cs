@@ -635,7 +635,7 @@ namespace ChartDirector.Internal
                 this.buffer = new byte[bufferSize];
                 this.count = 0;
                 if (owner.colorType == 3 || owner.bitDepth < 8)
-                    this.deflater.a(Mode.Alternate);
+                    this.deflater.a(DeflateStrategy.Alternate);
             }
 
             internal void Write(byte[] data)

@@ -6,7 +6,7 @@ namespace ChartDirector.Internal
     //
     // The standard filter functions.
     //
-    internal struct BoxKernel : IValueRange
+    internal struct BoxKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -19,7 +19,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct TriangleKernel : IValueRange
+    internal struct TriangleKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -33,7 +33,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct QuadraticBSplineKernel : IValueRange
+    internal struct QuadraticBSplineKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -57,7 +57,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct CubicBSplineKernel : IValueRange
+    internal struct CubicBSplineKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -79,7 +79,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct SmoothStepKernel : IValueRange
+    internal struct SmoothStepKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -96,7 +96,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct CatmullRomKernel : IValueRange
+    internal struct CatmullRomKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -115,7 +115,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct MitchellKernel : IValueRange
+    internal struct MitchellKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -134,13 +134,13 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct SincKernel : IValueRange
+    internal struct SincKernel : IFilterKernel
     {
         public double GetValue()
         {
             return 4;
         }
-        double IValueRange.Sinc( double AValue )
+        double IFilterKernel.Sinc( double AValue )
         {
             return this.Evaluate(AValue );
         }
@@ -159,7 +159,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct LanczosKernel : IValueRange
+    internal struct LanczosKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -176,7 +176,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct GaussianKernel : IValueRange
+    internal struct GaussianKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -189,7 +189,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct HannKernel : IValueRange
+    internal struct HannKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -201,7 +201,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct HammingKernel : IValueRange
+    internal struct HammingKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -213,7 +213,7 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct BlackmanKernel : IValueRange
+    internal struct BlackmanKernel : IFilterKernel
     {
         public double GetValue()
         {
@@ -226,13 +226,13 @@ namespace ChartDirector.Internal
         }
     }
 
-    internal struct JincKernel : IValueRange
+    internal struct JincKernel : IFilterKernel
     {
         public double GetValue()
         {
             return 3.2383;
         }
-        double IValueRange.Sinc( double x )
+        double IFilterKernel.Sinc( double x )
         {
             return this.Jinc(x);
         }

@@ -42,18 +42,18 @@ namespace ChartDirector.Internal {
         double ConfidenceError(double x);
     }
 
-    internal enum Mode {
+    internal enum DeflateStrategy {
         Standard = 0,
         Alternate = 1,
         Extended = 2,
     }
 
-    internal interface IValueRange {
+    internal interface IFilterKernel {
         double GetValue();
         double Sinc(double x);
     }
 
-    internal interface ILayoutItem {
+    internal interface ISurfaceShader {
         int ComputeColor(Scene3D scene, DrawArea area, SurfacePolygon polygon);
         void ReleaseColor(DrawArea area, int color);
     }

@@ -11,7 +11,7 @@ namespace ChartDirector.Internal {
         internal double DiffuseCoef;
         internal double SpecularCoef;
         internal double ShininessCoef;
-        internal ILayoutItem Shading;
+        internal ISurfaceShader Shading;
         internal int ShadingStyle;
         private Vector3 normal;
         internal bool IsDrawn;
@@ -67,7 +67,7 @@ namespace ChartDirector.Internal {
         //
         // Set a face to use a lighting model.
         //
-        internal void SetShading(ILayoutItem shading) { this.Shading = shading; }
+        internal void SetShading(ISurfaceShader shading) { this.Shading = shading; }
 
         //
         // Get the normal vector to the face.
