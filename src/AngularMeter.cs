@@ -271,7 +271,7 @@ namespace ChartDirector
             int width = (int)MathUtil.Round(radius * squareWidth);
             if ((data_count == 2) || (width < 1))
             {
-                return MathUtil.f(gradient[data_count - 1]);
+                return MathUtil.RoundToInt(gradient[data_count - 1]);
             }
 
             // Compute the palette width and the palette ratio.
@@ -285,7 +285,7 @@ namespace ChartDirector
             for (i = 0; i < data_count; i += 2)
             {
                 paletteData[i] = (int)MathUtil.Clamp(0, gradient[i] * paletteRatio, paletteWidth);
-                paletteData[i + 1] = MathUtil.f(gradient[i + 1]);
+                paletteData[i + 1] = MathUtil.RoundToInt(gradient[i + 1]);
             }
 
             return radialGradientColor(m_cx, m_cy, width, width, paletteData);
@@ -325,7 +325,7 @@ namespace ChartDirector
 
             if ((data_count == 2) || ((x1 == x2) && (y1 == y2)))
             {
-                return MathUtil.f(gradient[data_count - 1]);
+                return MathUtil.RoundToInt(gradient[data_count - 1]);
             }
 
             // Compute the palette width from the gradient length, bounded to the range [256, 4096].
@@ -339,7 +339,7 @@ namespace ChartDirector
             {
                 paletteData[i] = (int)MathUtil.Clamp(0, (gradient[i] - startOffset) * paletteRatio,
                     paletteWidth);
-                paletteData[i + 1] = MathUtil.f(gradient[i + 1]);
+                paletteData[i + 1] = MathUtil.RoundToInt(gradient[i + 1]);
             }
 
             return linearGradientColor(x1, y1, x2, y2, paletteData);
@@ -863,7 +863,7 @@ namespace ChartDirector
                     var pos = Math.Round((colorStops[i] - stop1) / (stop2 - stop1) * 10000);
                     pos = Math.Min(10000, Math.Max(i == 0 ? 0 : palette[i - 2], pos));
                     palette[i] = (int)pos;
-                    palette[i + 1] = MathUtil.f(colorStops[i + 1]);
+                    palette[i + 1] = MathUtil.RoundToInt(colorStops[i + 1]);
                 }
 
                 var startAngle = meter.getExactCoor(stop1);
@@ -1007,7 +1007,7 @@ namespace ChartDirector
                         return;
                     }
 
-                    var u1 = MathUtil.j(Math.Acos(u0)) - u6 / 2;
+                    var u1 = MathUtil.ToDegrees(Math.Acos(u0)) - u6 / 2;
                     a8 -= u1;
                     a9 += u1;
                 }

@@ -261,7 +261,7 @@ namespace ChartDirector
 
 			public double Evaluate(double[] window, int oldest)
 			{
-				double deviation = MathUtil.e((double)window.Length * sumOfSquares - sum * sum) / (double)window.Length;
+				double deviation = MathUtil.SafeSqrt((double)window.Length * sumOfSquares - sum * sum) / (double)window.Length;
 				sum -= window[oldest];
 				sumOfSquares -= window[oldest] * window[oldest];
 				return deviation;
@@ -649,7 +649,7 @@ namespace ChartDirector
 			}
 			else
 			{
-				data = MathUtil.c((double[])a.Clone(), 1.7E+308);
+				data = MathUtil.ReplaceNaN((double[])a.Clone(), 1.7E+308);
 			}
 		}
 
@@ -1188,7 +1188,7 @@ namespace ChartDirector
 				System.Array.Copy(data, 0, merged, 0, insertPoint);
 				System.Array.Copy(a, 0, merged, insertPoint, a.Length);
 				System.Array.Copy(data, insertPoint, merged, insertPoint + a.Length, data.Length - insertPoint);
-				data = MathUtil.c(merged, 1.7E+308);
+				data = MathUtil.ReplaceNaN(merged, 1.7E+308);
 			}
 			return this;
 		}
@@ -1338,7 +1338,7 @@ namespace ChartDirector
 					bWindow[filled % interval] = b[i];
 					if (++filled >= interval)
 					{
-						data[i] = ((double)interval * sumAB - sumA * sumB) / MathUtil.e(((double)interval * sumAA - sumA * sumA) * ((double)interval * sumBB - sumB * sumB));
+						data[i] = ((double)interval * sumAB - sumA * sumB) / MathUtil.SafeSqrt(((double)interval * sumAA - sumA * sumA) * ((double)interval * sumBB - sumB * sumB));
 						int oldest = filled % interval;
 						sumA -= aWindow[oldest];
 						sumB -= bWindow[oldest];
@@ -1733,7 +1733,7 @@ namespace ChartDirector
 			{
 				return 0.0;
 			}
-			return MathUtil.e((double)count * totalSquares - total * total) / (double)count;
+			return MathUtil.SafeSqrt((double)count * totalSquares - total * total) / (double)count;
 		}
 
 		public virtual System.DateTime[] aggregate(System.DateTime[] srcArray, int aggregateMethod)

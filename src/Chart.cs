@@ -1333,7 +1333,7 @@ namespace ChartDirector
 
             for (int i = 0; i <= steps; ++i) {
                 double n = 1 - stepSize * i;
-                double cosAngle = lightY * n + lightX * MathUtil.e(1 - n * n);
+                double cosAngle = lightY * n + lightX * MathUtil.SafeSqrt(1 - n * n);
                 double brightness = ambient;
                 if (cosAngle > 0) {
                     brightness += diffuse * cosAngle;
@@ -2355,7 +2355,7 @@ namespace ChartDirector
 
         public static DateTime NTime(double time) {
             long seconds = (long)time;
-            int ms = MathUtil.f((time - Math.Floor(time)) * 1000);
+            int ms = MathUtil.RoundToInt((time - Math.Floor(time)) * 1000);
             if (ms >= 1000) {
                 ++seconds;
                 ms = 0;

@@ -156,7 +156,7 @@ namespace ChartDirector
             if (directColoring)
                 // Direct color - cells without values stay transparent
                 for (int i = 0; i < cellColors.Length; ++i)
-                    cellColors[i] = (cellValues[i] != 1.7E+308) ? ChartDirector.Internal.MathUtil.f(cellValues[i]) : -16777216;
+                    cellColors[i] = (cellValues[i] != 1.7E+308) ? ChartDirector.Internal.MathUtil.RoundToInt(cellValues[i]) : -16777216;
             else
                 colorAxis().updateColors(cellColors, cellValues, xValues.Length - 1, false);
 

@@ -1296,7 +1296,7 @@ namespace ChartDirector
 						int comma = setting.IndexOf(",");
 						if (comma >= 0)
 						{
-							gamma = MathUtil.e(setting.Substring(comma + 1));
+							gamma = MathUtil.ParseLeadingDouble(setting.Substring(comma + 1));
 							setting = setting.Substring(0, comma).Trim();
 						}
 					}
@@ -1985,8 +1985,8 @@ namespace ChartDirector
 				}
 				else if (count >= 3)
 				{
-					int ex = MathUtil.f(originX + (double)xy[start] * scaleX);
-					int ey = MathUtil.f(originY - (double)xy[start + 1] * scaleY);
+					int ex = MathUtil.RoundToInt(originX + (double)xy[start] * scaleX);
+					int ey = MathUtil.RoundToInt(originY - (double)xy[start + 1] * scaleY);
 					int erx = (int)((double)xy[start + 2] * scaleX);
 					int ery = (count == 4) ? ((int)((double)xy[start + 3] * scaleY)) : erx;
 					builder.AddEllipse(ex, ey, erx, ery, ex, ey - ery, ex, ey + ery, edgeColor);
@@ -2214,7 +2214,7 @@ namespace ChartDirector
 			double startY = (reach * cosStart - (double)edgeWidth * sinStart) * ratio;
 			double endX = reach * sinEnd - (double)edgeWidth * cosEnd;
 			double endY = (reach * cosEnd + (double)edgeWidth * sinEnd) * ratio;
-			edgeBuilder.AddArc(cx, cy, bandRx, bandRy, MathUtil.h(startX, startY), MathUtil.h(endX, endY), (double)cx + startX, (double)cy - startY, (double)cx + endX, (double)cy - endY, edge, false);
+			edgeBuilder.AddArc(cx, cy, bandRx, bandRy, MathUtil.DirectionAngle(startX, startY), MathUtil.DirectionAngle(endX, endY), (double)cx + startX, (double)cy - startY, (double)cx + endX, (double)cy - endY, edge, false);
 			if ((innerRx > 0 && span < 180.0 && tipDistance >= (double)(innerRx + edgeWidth)) || (innerRx == 0 && span <= 300.0 && tipDistance < (double)rx))
 			{
 				double tipX = tipDistance * Math.Sin(midRad);
@@ -2233,7 +2233,7 @@ namespace ChartDirector
 				double holeEndX = holeReach * sinEnd - (double)edgeWidth * cosEnd;
 				double holeEndY = (holeReach * cosEnd + (double)edgeWidth * sinEnd) * holeRatio;
 				edgeBuilder.AddLine((double)cx + endX, (double)cy - endY, (double)cx + holeEndX, (double)cy - holeEndY, edge, true);
-				edgeBuilder.AddArc(cx, cy, holeRx, holeRy, MathUtil.h(holeStartX, holeStartY), MathUtil.h(holeEndX, holeEndY), (double)cx + holeStartX, (double)cy - holeStartY, (double)cx + holeEndX, (double)cy - holeEndY, edge, true);
+				edgeBuilder.AddArc(cx, cy, holeRx, holeRy, MathUtil.DirectionAngle(holeStartX, holeStartY), MathUtil.DirectionAngle(holeEndX, holeEndY), (double)cx + holeStartX, (double)cy - holeStartY, (double)cx + holeEndX, (double)cy - holeEndY, edge, true);
 				edgeBuilder.AddLine((double)cx + holeStartX, (double)cy - holeStartY, (double)cx + startX, (double)cy - startY, edge, true);
 			}
 			if (IsTransparentColor(edge))
@@ -2337,7 +2337,7 @@ namespace ChartDirector
 								}
 								cosHalf = MathUtil.Sign(cosHalf) * 0.999999;
 							}
-							double halfAngle = MathUtil.j(Math.Acos(cosHalf));
+							double halfAngle = MathUtil.ToDegrees(Math.Acos(cosHalf));
 							double innerA1 = a1 + sweep / 2.0 - halfAngle;
 							double innerA2 = a2 - sweep / 2.0 + halfAngle;
 							innerA1 = MathUtil.Mod(innerA1, 360.0);

@@ -2017,7 +2017,7 @@ namespace ChartDirector
                 filtered = MathUtil.CloneArray<double>(xData);
             }
 
-            return MathUtil.c(filtered, 1.7e308);
+            return MathUtil.ReplaceNaN(filtered, 1.7e308);
         }
 
         private string FormatLegendText(TemplateParser parser, int dataSetIndex)

@@ -267,8 +267,8 @@ namespace ChartDirector
             {
                 int[] lightingTable = Chart.BuildBarLightingTable(effect, 1.0);
                 effect = 0;
-                int startPos = Internal.MathUtil.f(Math.Min(p1, p2));
-                int endPos = Internal.MathUtil.f(Math.Max(p1, p2));
+                int startPos = Internal.MathUtil.RoundToInt(Math.Min(p1, p2));
+                int endPos = Internal.MathUtil.RoundToInt(Math.Max(p1, p2));
                 if (isHorizontal())
                     color = drawArea.linearLightingColor(lightingTable, null, color, endPos,
                         0, startPos, 0);
@@ -630,7 +630,7 @@ namespace ChartDirector
                     double ratio = Math.Round((colors[i] - v1) / (v2 - v1) * 10000);
                     ratio = Math.Min(10000, Math.Max((i == 0) ? 0 : c[i - 2], ratio));
                     c[i] = (int)ratio;
-                    c[i + 1] = Internal.MathUtil.f(colors[i + 1]);
+                    c[i + 1] = Internal.MathUtil.RoundToInt(colors[i + 1]);
                 }
 
                 int pt1 = (int)Internal.MathUtil.Round(m.getExactCoor(v1));

@@ -189,7 +189,7 @@ namespace ChartDirector {
                 double dx = base.PolarChart.getXCoor(vectorLen, vectorDir) - vectorX;
                 double dy = vectorY - base.PolarChart.getYCoor(vectorLen, vectorDir);
                 vectorLen = System.Math.Sqrt(dx * dx + dy * dy);
-                vectorDir = ChartDirector.Internal.MathUtil.h(dx, dy);
+                vectorDir = ChartDirector.Internal.MathUtil.DirectionAngle(dx, dy);
             }
             else if (vectorLen < 0d) {
                 vectorDir = (180d + vectorDir) % 360d;

@@ -479,9 +479,9 @@ namespace ChartDirector
         /// </summary>
         public virtual void setData(double[] xData, double[] yData, double[] zData, double[] cData)
         {
-            m_xData = MathUtil.c(MathUtil.CloneArray<double>(xData), 1.7e+308);
-            m_yData = MathUtil.c(MathUtil.CloneArray<double>(yData), 1.7e+308);
-            m_zData = MathUtil.c(MathUtil.CloneArray<double>(zData), 1.7e+308);
+            m_xData = MathUtil.ReplaceNaN(MathUtil.CloneArray<double>(xData), 1.7e+308);
+            m_yData = MathUtil.ReplaceNaN(MathUtil.CloneArray<double>(yData), 1.7e+308);
+            m_zData = MathUtil.ReplaceNaN(MathUtil.CloneArray<double>(zData), 1.7e+308);
             m_cData = null;
 
             if (MathUtil.ArrayLength((Array)cData) > 0)
@@ -1432,8 +1432,8 @@ namespace ChartDirector
                 }
 
                 int lineOffset = width * line;
-                int x_begin = lineOffset + Math.Max(0, (int)MathUtil.e(min_x, 1e+06));
-                int x_end = lineOffset + Math.Min(width, (int)MathUtil.e(max_x, 1e+06));
+                int x_begin = lineOffset + Math.Max(0, (int)MathUtil.ClampMagnitude(min_x, 1e+06));
+                int x_end = lineOffset + Math.Min(width, (int)MathUtil.ClampMagnitude(max_x, 1e+06));
 
                 for (int j = x_begin; j < x_end; ++j)
                     depthBuffer[j] = depth;
@@ -1990,10 +1990,10 @@ namespace ChartDirector
                                 double yStride = yCoords[y + 1] - yCoords[y];
 
                                 // Parametric location of the end points within the cell
-                                double paraMinX = MathUtil.e((cellX0 - xCoords[x]) / xStride, 1e+06);
-                                double paraMinY = MathUtil.e((curMinY - yCoords[y]) / yStride, 1e+06);
-                                double paraMaxX = MathUtil.e((cellX1 - xCoords[x]) / xStride, 1e+06);
-                                double paraMaxY = MathUtil.e((curMaxY - yCoords[y]) / yStride, 1e+06);
+                                double paraMinX = MathUtil.ClampMagnitude((cellX0 - xCoords[x]) / xStride, 1e+06);
+                                double paraMinY = MathUtil.ClampMagnitude((curMinY - yCoords[y]) / yStride, 1e+06);
+                                double paraMaxX = MathUtil.ClampMagnitude((cellX1 - xCoords[x]) / xStride, 1e+06);
+                                double paraMaxY = MathUtil.ClampMagnitude((curMaxY - yCoords[y]) / yStride, 1e+06);
 
                                 // Which triangle of the cell each end point lies in
                                 bool startUpper = (paraMinY > paraMinX) || ((paraMinY == paraMinX) && (paraMaxY > paraMaxX));
@@ -2004,7 +2004,7 @@ namespace ChartDirector
                                     // The line crosses the diagonal
                                     double deno = paraMaxX + paraMinY - paraMinX - paraMaxY;
                                     if (deno != 0)
-                                        splitY = splitX = MathUtil.e((paraMaxX * paraMinY - paraMinX * paraMaxY) / deno, 1e+06);
+                                        splitY = splitX = MathUtil.ClampMagnitude((paraMaxX * paraMinY - paraMinX * paraMaxY) / deno, 1e+06);
                                 }
 
                                 Vector3 curMin = startUpper ?

@@ -38,11 +38,11 @@ namespace ChartDirector {
         }
 
         internal void SetData(double[] xData, double[] yData, double[] zData) {
-            this.XData = xData == null ? null : MathUtil.c((double[])xData.Clone(),
+            this.XData = xData == null ? null : MathUtil.ReplaceNaN((double[])xData.Clone(),
                     Chart.NoValue);
-            this.YData = yData == null ? null : MathUtil.c((double[])yData.Clone(),
+            this.YData = yData == null ? null : MathUtil.ReplaceNaN((double[])yData.Clone(),
                     Chart.NoValue);
-            this.ZData = zData == null ? null : MathUtil.c((double[])zData.Clone(),
+            this.ZData = zData == null ? null : MathUtil.ReplaceNaN((double[])zData.Clone(),
                     Chart.NoValue);
         }
 

@@ -207,11 +207,11 @@ namespace ChartDirector {
         // Get the rounded bounding box.
         //
         public virtual int getLeftX() {
-            return ChartDirector.Internal.MathUtil.f(Math.Min(this.GetLeft(), this.GetRight()));
+            return ChartDirector.Internal.MathUtil.RoundToInt(Math.Min(this.GetLeft(), this.GetRight()));
         }
 
         public virtual int getTopY() {
-            return ChartDirector.Internal.MathUtil.f(Math.Min(this.GetTop(), this.GetBottom()));
+            return ChartDirector.Internal.MathUtil.RoundToInt(Math.Min(this.GetTop(), this.GetBottom()));
         }
 
         public virtual int getWidth() {
@@ -223,11 +223,11 @@ namespace ChartDirector {
         }
 
         public virtual int getRightX() {
-            return ChartDirector.Internal.MathUtil.f(Math.Max(this.GetLeft(), this.GetRight()));
+            return ChartDirector.Internal.MathUtil.RoundToInt(Math.Max(this.GetLeft(), this.GetRight()));
         }
 
         public virtual int getBottomY() {
-            return ChartDirector.Internal.MathUtil.f(Math.Max(this.GetTop(), this.GetBottom()));
+            return ChartDirector.Internal.MathUtil.RoundToInt(Math.Max(this.GetTop(), this.GetBottom()));
         }
 
         public virtual void setPos(int x, int y, int w, int h) {

@@ -414,7 +414,7 @@ namespace ChartDirector {
                 double dx = getXCoor(length) - xCoor;
                 double dy = yCoor - getYCoor(direction, d.YAxis);
                 length = System.Math.Sqrt(dx * dx + dy * dy);
-                direction = SwapXY ? Internal.MathUtil.h(-dy, -dx) : Internal.MathUtil.h(dx, dy);
+                direction = SwapXY ? Internal.MathUtil.DirectionAngle(-dy, -dx) : Internal.MathUtil.DirectionAngle(dx, dy);
             } else if (length < 0) {
                 // If the length is a negative value, the direction is reversed and the absolute value
                 // is used as the length.

@@ -509,7 +509,7 @@ namespace ChartDirector
         internal int scaleColor(Layer layer, Axis axis, double[] colorScale)
         {
             if (MathUtil.ArrayLength(colorScale) < 2) return unchecked((int) 0xff000000);
-            if (colorScale.Length < 4) return MathUtil.f(colorScale[1]);
+            if (colorScale.Length < 4) return MathUtil.RoundToInt(colorScale[1]);
             int color = drawArea.dynamicColor();
             drawArea.chartCanvas.SetDataPathColor(color, this, layer, axis, colorScale);
             return color;

@@ -105,7 +105,7 @@ namespace ChartDirector.Internal
 			}
 			startEdgeColor = hiddenEdge == 1 ? -16777216 : startEdgeColor;
 			endEdgeColor = hiddenEdge == 2 ? -16777216 : endEdgeColor;
-			area.DrawSectorFull(centerX, centerY, rx, ry, innerRx, innerRy, MathUtil.j(startAngle), MathUtil.j(endAngle), startEdgeColor, endEdgeColor, outerEdgeColor, innerEdgeColor, lineWidth, fill);
+			area.DrawSectorFull(centerX, centerY, rx, ry, innerRx, innerRy, MathUtil.ToDegrees(startAngle), MathUtil.ToDegrees(endAngle), startEdgeColor, endEdgeColor, outerEdgeColor, innerEdgeColor, lineWidth, fill);
 		}
 
 		private void DrawSector(DrawArea area, int rx, int ry, int innerRx, int innerRy, int edge, int lineWidth, int fill)

@@ -1487,7 +1487,7 @@ namespace ChartDirector.Internal
                     int pos;
                     if ((tickOffsetPx == 0) || ((axis.IsReversedRange()) ^ (tickOffsetPx > 0)))
                     {
-                        pos = axis.ToPixel(MathUtil.e(text.Substring(2)) + tickOffsetPx);
+                        pos = axis.ToPixel(MathUtil.ParseLeadingDouble(text.Substring(2)) + tickOffsetPx);
                     }
                     else
                     {
@@ -1499,7 +1499,7 @@ namespace ChartDirector.Internal
                         }
                         else
                         {
-                            pos = axis.ToPixel(MathUtil.e(text.Substring(2)) + tickOffsetPx);
+                            pos = axis.ToPixel(MathUtil.ParseLeadingDouble(text.Substring(2)) + tickOffsetPx);
                         }
                     }
 
@@ -1546,7 +1546,7 @@ namespace ChartDirector.Internal
                     int pos;
                     if ((tickOffsetPx == 0) || ((axis.IsReversedRange()) ^ (tickOffsetPx < 0)))
                     {
-                        pos = axis.ToPixel(MathUtil.e(text.Substring(2)) + tickOffsetPx);
+                        pos = axis.ToPixel(MathUtil.ParseLeadingDouble(text.Substring(2)) + tickOffsetPx);
                     }
                     else
                     {
@@ -1557,7 +1557,7 @@ namespace ChartDirector.Internal
                         }
                         else
                         {
-                            pos = axis.ToPixel(MathUtil.e(text.Substring(2)) + tickOffsetPx);
+                            pos = axis.ToPixel(MathUtil.ParseLeadingDouble(text.Substring(2)) + tickOffsetPx);
                         }
                     }
 
@@ -2373,7 +2373,7 @@ namespace ChartDirector.Internal
                         String text = ((TextBoxImpl2)table.getColStyle(col)).getText();
                         if (IsPositionMarker(text))
                         {
-                            double value = MathUtil.e(text.Substring(2));
+                            double value = MathUtil.ParseLeadingDouble(text.Substring(2));
                             TextBoxImpl2 cell = (TextBoxImpl2)table.getCell(col, row);
                             ImageMapUtil.a(result, ImageMapUtil.a(cell.GetImageCorners(), dx, dy), axis.FormatCustom(url, value, 2), axis.FormatCustom(extraAttr, value, 1));
                         }
@@ -2395,7 +2395,7 @@ namespace ChartDirector.Internal
                         String text = ((TextBoxImpl2)table.getRowStyle(row)).getText();
                         if (IsPositionMarker(text))
                         {
-                            double value = MathUtil.e(text.Substring(2));
+                            double value = MathUtil.ParseLeadingDouble(text.Substring(2));
                             TextBoxImpl2 cell = (TextBoxImpl2)table.getCell(col, row);
                             ImageMapUtil.a(result, ImageMapUtil.a(cell.GetImageCorners(), dx, dy), axis.FormatCustom(url, value, 2), axis.FormatCustom(extraAttr, value, 1));
                         }

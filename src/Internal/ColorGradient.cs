@@ -79,7 +79,7 @@ namespace ChartDirector.Internal
 
         private int ResolveColor(double value, int[] palette, int index, double step)
         {
-            int color = MathUtil.f(value);
+            int color = MathUtil.RoundToInt(value);
             return color != -1 ? color : InterpolateColor(palette, step == 0 ? 0.5 : index * step);
         }
 

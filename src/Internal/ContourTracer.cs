@@ -92,7 +92,7 @@ namespace ChartDirector.Internal {
 				// Walk along the polyline, starting from start
 				//
 				for (int i = (int)start + 1; i < pointCount; i++) {
-					if ((MathUtil.f(cx - xs[i], cy - ys[i]) >= r2)) {
+					if ((MathUtil.LengthSquared(cx - xs[i], cy - ys[i]) >= r2)) {
 						//
 						// This point is outside the circle.
 						//
@@ -102,7 +102,7 @@ namespace ChartDirector.Internal {
 							// This beginning line segment of the polyline intersects with the
 							// circle.
 							//
-							pos = Math.Min(i, start + radius / MathUtil.g(xs[i - 1] - xs[i], ys[i - 1] - ys[i]));
+							pos = Math.Min(i, start + radius / MathUtil.VectorLength(xs[i - 1] - xs[i], ys[i - 1] - ys[i]));
 						} else {
 							//
 							// The point is outside the circle. Need to find the intersection
@@ -115,9 +115,9 @@ namespace ChartDirector.Internal {
 							double py0 = ys[i - 1] - cy;
 							double px1 = xs[i] - cx;
 							double py1 = ys[i] - cy;
-							double qa = MathUtil.f(px1 - px0, py1 - py0);
+							double qa = MathUtil.LengthSquared(px1 - px0, py1 - py0);
 							double qb = 2 * (px0 * (px1 - px0) + py0 * (py1 - py0));
-							double qc = MathUtil.f(px0, py0) - r2;
+							double qc = MathUtil.LengthSquared(px0, py0) - r2;
 							double disc = qb * qb - 4 * qa * qc;
 							disc = Math.Sqrt(Math.Max(0, disc));
 							double t1 = (-qb + disc) / (2 * qa);
@@ -190,7 +190,7 @@ namespace ChartDirector.Internal {
 				return ((ys[index + 1] - ys[index]) * (pos - index) + ys[index]);
 			}
 			private double SegmentLength(int index) {
-				return (MathUtil.g((xs[index + 1] - xs[index]), (ys[index + 1] - ys[index])));
+				return (MathUtil.VectorLength((xs[index + 1] - xs[index]), (ys[index + 1] - ys[index])));
 			}
 			//
 			// Calculate the distance of the polyline between the start and end points.
@@ -830,7 +830,7 @@ namespace ChartDirector.Internal {
 							// For a non-closed loop, remove padding. The preferred spacing is used to
 							// adjust the start position.
 							//
-							int count = MathUtil.f(totalLength / (gap + textWidth));
+							int count = MathUtil.RoundToInt(totalLength / (gap + textWidth));
 							if (count > 0) {
 								startPos = (totalLength - (((gap * (count - 1)) + textWidth))) / 2;
 							}
@@ -985,7 +985,7 @@ namespace ChartDirector.Internal {
 				//
 				// Compute rotation angle
 				//
-				double angle = MathUtil.h(dy, dx);
+				double angle = MathUtil.DirectionAngle(dy, dx);
 				if ((angle > 90) && (angle < 270)) {
 					//
 					// Make all text read from left to right
@@ -995,8 +995,8 @@ namespace ChartDirector.Internal {
 				//
 				// Create a new label
 				//
-				int cx = MathUtil.f(x0 + dx / 2);
-				int cy = MathUtil.f(y0 + dy / 2);
+				int cx = MathUtil.RoundToInt(x0 + dx / 2);
+				int cy = MathUtil.RoundToInt(y0 + dy / 2);
 				ContourLabel label = new ContourLabel(start, endPos, cx, cy, width + 2, height + 2, angle);
 				//
 				// Must not overlap with other labels

@@ -41,12 +41,12 @@ namespace ChartDirector.Internal
 			}
 			else
 			{
-				double angle = MathUtil.Mod(MathUtil.j(startAngle), 360);
+				double angle = MathUtil.Mod(MathUtil.ToDegrees(startAngle), 360);
 				bool facingRight = angle < 90 || angle >= 270;
 				fill = GetShadedColor(area, fillColor, facingRight);
 				edge = edgeColor == -65529 ? fill : GetShadedColor(area, edgeColor, facingRight);
 			}
-			area.cylinder(centerX, centerY, radiusX, radiusY, MathUtil.j(startAngle), MathUtil.j(endAngle), depthX, -depthY, edge, fill);
+			area.cylinder(centerX, centerY, radiusX, radiusY, MathUtil.ToDegrees(startAngle), MathUtil.ToDegrees(endAngle), depthX, -depthY, edge, fill);
 		}
 
 		private int GetShadedColor(DrawArea area, int color, bool facingRight)

@@ -268,9 +268,9 @@ namespace ChartDirector.Internal
                 bool isPairs = ((values.Length % 2) == 0);
                 int lastIndex = values.Length - (isPairs ? 2 : 1);
                 bool dropFirst = (values[0] == values[2]);
-                int startColor = MathUtil.f(values[1]);
+                int startColor = MathUtil.RoundToInt(values[1]);
                 bool dropLast = (values[lastIndex] == values[lastIndex - 2]);
-                int endColor = MathUtil.f(values[values.Length - (isPairs ? 1 : 2)]);
+                int endColor = MathUtil.RoundToInt(values[values.Length - (isPairs ? 1 : 2)]);
 
                 int from = dropFirst ? 2 : 0;
                 int to = dropLast ? (values.Length - 2) : values.Length;
@@ -294,7 +294,7 @@ namespace ChartDirector.Internal
                 if (!isPairs) {
                     for (int i = 0; i < count; ++i) {
                         int stop = 1 + (int)MathUtil.Round((ToCoor(values[i * 2 + 2]) - startCoor) * scale);
-                        int color = MathUtil.f(values[i * 2 + 1]);
+                        int color = MathUtil.RoundToInt(values[i * 2 + 1]);
                         int index = (i * 4 + 2);
                         stops[index] = (stops[index - 2] + 1);
                         stops[index + 1] = color;
@@ -304,7 +304,7 @@ namespace ChartDirector.Internal
                 } else {
                     for (int i = 0; i < values.Length; i += 2) {
                         stops[i + 2] = 1 + (int)MathUtil.Round((ToCoor(values[i]) - startCoor) * scale);
-                        stops[i + 3] = MathUtil.f(values[i + 1]);
+                        stops[i + 3] = MathUtil.RoundToInt(values[i + 1]);
                     }
                 }
 
@@ -848,7 +848,7 @@ namespace ChartDirector.Internal
                             if (point.IsLine) {
                                 stream.WriteInt(1).WriteDoublePair(point.X, point.Y);
                             } else {
-                                stream.WriteIntTriple(0, MathUtil.f(point.X), MathUtil.f(point.Y));
+                                stream.WriteIntTriple(0, MathUtil.RoundToInt(point.X), MathUtil.RoundToInt(point.Y));
                             }
                         }
                     } else {
@@ -2549,7 +2549,7 @@ namespace ChartDirector.Internal
         // Scales a length by the "bmpscale" option
         private int Scale(int value)
         {
-            return MathUtil.f(bitmapScale * value);
+            return MathUtil.RoundToInt(bitmapScale * value);
         }
 
         // Scales an array of coordinates by the "bmpscale" option

@@ -120,7 +120,7 @@ namespace ChartDirector.Internal
         }
 
         // Replaces the NaN values in the array by the given value. Returns the same array.
-        internal static double[] c(double[] data, double replacement)
+        internal static double[] ReplaceNaN(double[] data, double replacement)
         {
             if (data != null)
             {
@@ -226,7 +226,7 @@ namespace ChartDirector.Internal
         }
 
         // The value limited to the range -limit to limit.
-        internal static double e(double value, double limit)
+        internal static double ClampMagnitude(double value, double limit)
         {
             return Clamp(-limit, value, limit);
         }
@@ -268,7 +268,7 @@ namespace ChartDirector.Internal
         }
 
         // The value rounded to the nearest integer (halves round up).
-        internal static int f(double value)
+        internal static int RoundToInt(double value)
         {
             return (int)(long)Round(value);
         }
@@ -306,21 +306,21 @@ namespace ChartDirector.Internal
         }
 
         // The square root, 0 for values that are not positive (as rounding errors can make them).
-        internal static double e(double value)
+        internal static double SafeSqrt(double value)
         {
             return (value <= 0) ? 0 : Math.Sqrt(value);
         }
 
         // The square of the length of the vector (x, y).
-        internal static double f(double x, double y)
+        internal static double LengthSquared(double x, double y)
         {
             return x * x + y * y;
         }
 
         // The length of the vector (x, y).
-        internal static double g(double x, double y)
+        internal static double VectorLength(double x, double y)
         {
-            return Math.Sqrt(f(x, y));
+            return Math.Sqrt(LengthSquared(x, y));
         }
 
         // The value t of the Student's t distribution with the given degrees of freedom such that the
@@ -409,7 +409,7 @@ namespace ChartDirector.Internal
         }
 
         // Radians to degrees.
-        internal static double j(double radians)
+        internal static double ToDegrees(double radians)
         {
             return radians * 180 / Math.PI;
         }
@@ -427,9 +427,9 @@ namespace ChartDirector.Internal
         }
 
         // The angle (0 - 360 degrees) of the direction (x, y), measured from the y axis towards the x axis.
-        internal static double h(double x, double y)
+        internal static double DirectionAngle(double x, double y)
         {
-            return Mod(j(Math.Atan2(x, y)), 360);
+            return Mod(ToDegrees(Math.Atan2(x, y)), 360);
         }
 
         //
@@ -551,7 +551,7 @@ namespace ChartDirector.Internal
 
         // The number at the start of the text (like atof: leading spaces are skipped, parsing stops at the
         // first character that does not fit, 0 if there is no number).
-        internal static double e(string text)
+        internal static double ParseLeadingDouble(string text)
         {
             int pos = 0;
             while (pos < text.Length && char.IsWhiteSpace(text[pos]))
@@ -606,7 +606,7 @@ namespace ChartDirector.Internal
         // a "0x" prefix is allowed for radix 16, radix 0 means 16 with a "0x" prefix and 10 otherwise,
         // parsing stops at the first character that is not a digit, 0 if there is no number). Values
         // beyond the int range wrap around, so that 8-digit hex colors give their ARGB value.
-        internal static int c(string text, int radix)
+        internal static int ParseLeadingInt(string text, int radix)
         {
             int pos = 0;
             while (pos < text.Length && char.IsWhiteSpace(text[pos]))

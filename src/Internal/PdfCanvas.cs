@@ -2259,7 +2259,7 @@ namespace ChartDirector.Internal
                 else if (hheaOffset != 0)
                 {
                     double caretRise = (double)this.ReadInt16(hheaOffset + 18);
-                    italicAngle = -(int)MathUtil.Round(MathUtil.j(Math.Atan2((double)this.ReadInt16(hheaOffset + 20), caretRise)));
+                    italicAngle = -(int)MathUtil.Round(MathUtil.ToDegrees(Math.Atan2((double)this.ReadInt16(hheaOffset + 20), caretRise)));
                 }
                 if (headOffset != 0)
                 {
@@ -2854,12 +2854,12 @@ namespace ChartDirector.Internal
                 {
                     ' '
                 }, StringSplitOptions.RemoveEmptyEntries);
-                double a = MathUtil.e(parts[0]);
-                double b = MathUtil.e(parts[1]);
-                double c = MathUtil.e(parts[2]);
-                double d = MathUtil.e(parts[3]);
-                double e = MathUtil.e(parts[4]);
-                double f = MathUtil.e(parts[5]);
+                double a = MathUtil.ParseLeadingDouble(parts[0]);
+                double b = MathUtil.ParseLeadingDouble(parts[1]);
+                double c = MathUtil.ParseLeadingDouble(parts[2]);
+                double d = MathUtil.ParseLeadingDouble(parts[3]);
+                double e = MathUtil.ParseLeadingDouble(parts[4]);
+                double f = MathUtil.ParseLeadingDouble(parts[5]);
                 PdfCanvas.ContentBuilder transformed = new PdfCanvas.ContentBuilder();
                 transformed.AppendToken(this.dictionary).AppendToken("/Matrix[").AppendNumber(a).AppendNumber(b).AppendNumber(c).AppendNumber(d).AppendNumber(e + a * this.offsetX + c * this.offsetY).AppendNumber(f + b * this.offsetX + d * this.offsetY).AppendCharToken(']');
                 canvas.ApplyPattern(ops, path, canvas.AddPattern(transformed.ToString(), this.content));
@@ -2920,22 +2920,22 @@ namespace ChartDirector.Internal
                 {
                     ' '
                 }, StringSplitOptions.RemoveEmptyEntries);
-                double a1 = MathUtil.e(outer[0]);
-                double b1 = MathUtil.e(outer[1]);
-                double c1 = MathUtil.e(outer[2]);
-                double d1 = MathUtil.e(outer[3]);
-                double e1 = MathUtil.e(outer[4]);
-                double f1 = MathUtil.e(outer[5]);
+                double a1 = MathUtil.ParseLeadingDouble(outer[0]);
+                double b1 = MathUtil.ParseLeadingDouble(outer[1]);
+                double c1 = MathUtil.ParseLeadingDouble(outer[2]);
+                double d1 = MathUtil.ParseLeadingDouble(outer[3]);
+                double e1 = MathUtil.ParseLeadingDouble(outer[4]);
+                double f1 = MathUtil.ParseLeadingDouble(outer[5]);
                 string[] inner = this.matrixText.Split(new char[]
                 {
                     ' '
                 }, StringSplitOptions.RemoveEmptyEntries);
-                double a2 = MathUtil.e(inner[0]);
-                double b2 = MathUtil.e(inner[1]);
-                double c2 = MathUtil.e(inner[2]);
-                double d2 = MathUtil.e(inner[3]);
-                double e2 = MathUtil.e(inner[4]);
-                double f2 = MathUtil.e(inner[5]);
+                double a2 = MathUtil.ParseLeadingDouble(inner[0]);
+                double b2 = MathUtil.ParseLeadingDouble(inner[1]);
+                double c2 = MathUtil.ParseLeadingDouble(inner[2]);
+                double d2 = MathUtil.ParseLeadingDouble(inner[3]);
+                double e2 = MathUtil.ParseLeadingDouble(inner[4]);
+                double f2 = MathUtil.ParseLeadingDouble(inner[5]);
                 double ra = a1 * a2 + c1 * b2;
                 double rc = a1 * c2 + c1 * d2;
                 double re = a1 * e2 + c1 * f2 + e1;
@@ -3664,7 +3664,7 @@ namespace ChartDirector.Internal
                 endX += 0.5;
                 endY += 0.5;
                 this.TrackColor(color);
-                this.segments.Add(new PdfCanvas.CurveSegment(centerX, centerY, radiusX, radiusY, MathUtil.h(startX - centerX, centerY - startY), MathUtil.h(endX - centerX, centerY - endY), startX, startY, endX, endY, color, false));
+                this.segments.Add(new PdfCanvas.CurveSegment(centerX, centerY, radiusX, radiusY, MathUtil.DirectionAngle(startX - centerX, centerY - startY), MathUtil.DirectionAngle(endX - centerX, centerY - endY), startX, startY, endX, endY, color, false));
             }
 
             internal void AddArcSegment(double centerX, double centerY, int radiusX, int radiusY, double startAngle, double endAngle, double startX, double startY, double endX, double endY, int color, bool reversed)

@@ -2184,7 +2184,7 @@ namespace ChartDirector.Internal
             // The angle of a point on an ellipse
             private static double PointAngle(double cx, double cy, double rx, double ry, double x, double y)
             {
-                return MathUtil.h((x - cx) / ((rx == 0) ? 1 : rx), (cy - y) / ((ry == 0) ? 1 : ry));
+                return MathUtil.DirectionAngle((x - cx) / ((rx == 0) ? 1 : rx), (cy - y) / ((ry == 0) ? 1 : ry));
             }
 
             // The points of an arc, as (x, y) pairs

@@ -141,7 +141,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                return MathUtil.e(((double)this.count * this.sumXY * this.sumXY - this.sumXX * this.sumY * this.sumY) / denominator);
+                return MathUtil.SafeSqrt(((double)this.count * this.sumXY * this.sumXY - this.sumXX * this.sumY * this.sumY) / denominator);
             }
         }
 
@@ -155,7 +155,7 @@ namespace ChartDirector.Internal
             double variance = this.ResidualVariance();
             if (variance != 1.7e+308)
             {
-                return MathUtil.e(variance);
+                return MathUtil.SafeSqrt(variance);
             }
             else
             {
@@ -174,7 +174,7 @@ namespace ChartDirector.Internal
             double variance = this.ResidualVariance();
             if (variance != 1.7e+308)
             {
-                return MathUtil.e(variance / this.sumXX) * Math.Abs(x);
+                return MathUtil.SafeSqrt(variance / this.sumXX) * Math.Abs(x);
             }
             else
             {
@@ -188,7 +188,7 @@ namespace ChartDirector.Internal
             double variance = this.ResidualVariance();
             if (variance != 1.7e+308)
             {
-                return MathUtil.e(variance * (1.0 + x * x / this.sumXX));
+                return MathUtil.SafeSqrt(variance * (1.0 + x * x / this.sumXX));
             }
             else
             {
@@ -347,7 +347,7 @@ namespace ChartDirector.Internal
 
         public virtual double RSquared()
         {
-            double denominator = MathUtil.e((this.count * this.sumXX - sumX * sumX) * (this.count * this.sumYY - sumY * sumY));
+            double denominator = MathUtil.SafeSqrt((this.count * this.sumXX - sumX * sumX) * (this.count * this.sumYY - sumY * sumY));
             if (denominator == 0.0)
             {
                 return 1.0;
@@ -383,7 +383,7 @@ namespace ChartDirector.Internal
                 residual *= (this.sumYY - sumY * sumY / this.count) / (this.count - 2);
             }
 
-            return MathUtil.e(residual / denominator);
+            return MathUtil.SafeSqrt(residual / denominator);
         }
 
         public virtual double ConfidenceError2(double x)
@@ -395,7 +395,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                return this.StdError() * MathUtil.e(1.0 / this.count + (x - sumX / this.count) * (x - sumX / this.count) / spread);
+                return this.StdError() * MathUtil.SafeSqrt(1.0 / this.count + (x - sumX / this.count) * (x - sumX / this.count) / spread);
             }
         }
 
@@ -413,7 +413,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                return this.StdError() * MathUtil.e(1.0 + 1d / this.count + (x - sumX / this.count) * (x - sumX / this.count) / spread);
+                return this.StdError() * MathUtil.SafeSqrt(1.0 + 1d / this.count + (x - sumX / this.count) * (x - sumX / this.count) / spread);
             }
         }
 
@@ -882,7 +882,7 @@ namespace ChartDirector.Internal
             else
             {
                 double residual = this.ResidualSumOfSquares();
-                return MathUtil.e((total - residual) / total);
+                return MathUtil.SafeSqrt((total - residual) / total);
             }
         }
 
@@ -900,7 +900,7 @@ namespace ChartDirector.Internal
             }
             else
             {
-                return MathUtil.e(this.ResidualSumOfSquares() / this.DegreesOfFreedom());
+                return MathUtil.SafeSqrt(this.ResidualSumOfSquares() / this.DegreesOfFreedom());
             }
         }
 

@@ -273,20 +273,20 @@ namespace ChartDirector.Internal
         {
             for (int i = 0; i < colorAndPosArray.Length; i += 2)
             {
-                int color = MathUtil.f(colorAndPosArray[i + 1]);
+                int color = MathUtil.RoundToInt(colorAndPosArray[i + 1]);
                 if (color == -0x1000000)
                 {
                     // alpha==0xff means it is a discontinuous jump in color. Need to set the jump on both the
                     // previous end and this new start of the gradient.
                     if (i > 1)
                     {
-                        int oldColor = MathUtil.f(colorAndPosArray[i - 1]);
+                        int oldColor = MathUtil.RoundToInt(colorAndPosArray[i - 1]);
                         if (oldColor != -0x1000000)
                             WriteStop(b, colorAndPosArray[i] / 2.56, color | (oldColor & 0xffffff));
                     }
                     if (i + 3 < colorAndPosArray.Length)
                     {
-                        int newColor = MathUtil.f(colorAndPosArray[i + 3]);
+                        int newColor = MathUtil.RoundToInt(colorAndPosArray[i + 3]);
                         if (newColor != -0x1000000)
                             WriteStop(b, colorAndPosArray[i] / 2.56 + 0.001, color | (newColor & 0xffffff));
                     }

@@ -189,11 +189,11 @@ namespace ChartDirector.Internal
                 }
                 else if (key.Equals("angle"))
                 {
-                    Angle = MathUtil.e(value);
+                    Angle = MathUtil.ParseLeadingDouble(value);
                 }
                 else if (key.Equals("linespacing"))
                 {
-                    LineSpacing = MathUtil.e(value);
+                    LineSpacing = MathUtil.ParseLeadingDouble(value);
                 }
                 else if (key.Equals("img"))
                 {
@@ -209,31 +209,31 @@ namespace ChartDirector.Internal
                 }
                 else if (key.Equals("width"))
                 {
-                    Width = MathUtil.c(value, 10);
+                    Width = MathUtil.ParseLeadingInt(value, 10);
                 }
                 else if (key.Equals("height"))
                 {
-                    Height = MathUtil.c(value, 10);
+                    Height = MathUtil.ParseLeadingInt(value, 10);
                 }
                 else if (key.Equals("size"))
                 {
-                    Width = (Height = MathUtil.c(value, 10));
+                    Width = (Height = MathUtil.ParseLeadingInt(value, 10));
                 }
                 else if (key.Equals("maxwidth"))
                 {
-                    MaxWidth = MathUtil.c(value, 10);
+                    MaxWidth = MathUtil.ParseLeadingInt(value, 10);
                 }
                 else if (key.Equals("truncate"))
                 {
-                    Truncate = MathUtil.c(value, 10);
+                    Truncate = MathUtil.ParseLeadingInt(value, 10);
                 }
                 else if (key.Equals("bgcolor") || key.Equals("color"))
                 {
-                    BackgroundColor = MathUtil.c(value, 16);
+                    BackgroundColor = MathUtil.ParseLeadingInt(value, 16);
                 }
                 else if (key.Equals("edgecolor"))
                 {
-                    EdgeColor = MathUtil.c(value, 16);
+                    EdgeColor = MathUtil.ParseLeadingInt(value, 16);
                 }
                 else if (key.Equals("margin"))
                 {
@@ -271,11 +271,11 @@ namespace ChartDirector.Internal
                 }
                 else if (key.Equals("raisedeffect"))
                 {
-                    RaisedEffect = MathUtil.c(value, 10);
+                    RaisedEffect = MathUtil.ParseLeadingInt(value, 10);
                 }
                 else if (key.Equals("rtl"))
                 {
-                    int rtl = MathUtil.c(value, 10);
+                    int rtl = MathUtil.ParseLeadingInt(value, 10);
                     if (rtl == 0)
                     {
                         Direction = Level.Level1;
@@ -319,7 +319,7 @@ namespace ChartDirector.Internal
             {
                 if (!MathUtil.IsNullOrEmpty(parts[index]))
                 {
-                    numbers[count++] = MathUtil.e(parts[index]);
+                    numbers[count++] = MathUtil.ParseLeadingDouble(parts[index]);
                 }
             }
             return MathUtil.a(numbers, count, false);
@@ -388,7 +388,7 @@ namespace ChartDirector.Internal
                 {
                     if (source[1] == '@')
                     {
-                        shape = area.getRegisteredShape((int)MathUtil.e(source.Substring(2)));
+                        shape = area.getRegisteredShape((int)MathUtil.ParseLeadingDouble(source.Substring(2)));
                         resolved = true;
                     }
                     else
@@ -412,7 +412,7 @@ namespace ChartDirector.Internal
                                     args = new double[argParts.Length];
                                     for (int index = 0; index < argParts.Length; index++)
                                     {
-                                        args[index] = MathUtil.e(argParts[index]);
+                                        args[index] = MathUtil.ParseLeadingDouble(argParts[index]);
                                     }
                                 }
                             }
@@ -504,7 +504,7 @@ namespace ChartDirector.Internal
                                     int[] coordinates = new int[args.Length];
                                     for (int index = 0; index < args.Length; index++)
                                     {
-                                        coordinates[index] = MathUtil.f(args[index]);
+                                        coordinates[index] = MathUtil.RoundToInt(args[index]);
                                     }
                                     marker.SetPolygon(coordinates, symbolWidth, symbolHeight, color, (edgeColor == -1) ? color : edgeColor);
                                 }

@@ -179,23 +179,23 @@ namespace ChartDirector.Internal
 				String value = parser.Value().Trim();
 
 				if(key.Equals("color"))
-					this.color = MathUtil.c(value,16);
+					this.color = MathUtil.ParseLeadingInt(value,16);
 				else if(key.Equals("bgcolor"))
-					this.bgColor = MathUtil.c(value,16);
+					this.bgColor = MathUtil.ParseLeadingInt(value,16);
 				else if(key.Equals("size"))
 				{
-					fontHeight = MathUtil.e(value);
+					fontHeight = MathUtil.ParseLeadingDouble(value);
 					this.fontWidth = 0;
 					this.font = null;
 				}
 				else if(key.Equals("height"))
 				{
-					fontHeight = MathUtil.e(value);
+					fontHeight = MathUtil.ParseLeadingDouble(value);
 					this.font = null;
 				}
 				else if(key.Equals("width"))
 				{
-					this.fontWidth = MathUtil.e(value);
+					this.fontWidth = MathUtil.ParseLeadingDouble(value);
 					this.font = null;
 				}
 				else if(key.Equals("font"))
@@ -215,15 +215,15 @@ namespace ChartDirector.Internal
 					this.PopState();
 				}
 				else if(key.Equals("underline"))
-					underline = MathUtil.c(value,0);
+					underline = MathUtil.ParseLeadingInt(value,0);
 				else if(key.Equals("advance"))
-					advance = MathUtil.c(value,0);
+					advance = MathUtil.ParseLeadingInt(value,0);
 				else if(key.Equals("advanceto"))
-					advanceTo = MathUtil.c(value,0);
+					advanceTo = MathUtil.ParseLeadingInt(value,0);
 				else if(key.Equals("xoffset"))
-					this.xOffset = MathUtil.c(value,0);
+					this.xOffset = MathUtil.ParseLeadingInt(value,0);
 				else if(key.Equals("yoffset"))
-					this.yOffset = MathUtil.c(value,0);
+					this.yOffset = MathUtil.ParseLeadingInt(value,0);
 				else if(key.Equals("sub"))
 					yOffset = -ShrinkForScript();
 				else if(key.Equals("super"))

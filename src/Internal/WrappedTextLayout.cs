@@ -653,7 +653,7 @@ namespace ChartDirector.Internal
             int sepPos = name.IndexOf('|');
             if (sepPos != -1)
             {
-                this.fontSize = MathUtil.c(name.Substring(sepPos + 1), 0);
+                this.fontSize = MathUtil.ParseLeadingInt(name.Substring(sepPos + 1), 0);
                 name = name.Substring(0, sepPos).Trim();
             }
 
