@@ -689,8 +689,8 @@ namespace ChartDirector
             if ((null != url) && url.Equals("{disable}"))
                 return null;
 
-            queryFormat = ImageMapUtil.b(queryFormat, getDefaultQueryFormat());
-            url = ImageMapUtil.c(url, queryFormat);
+            queryFormat = ImageMapUtil.ValueOrDefault(queryFormat, getDefaultQueryFormat());
+            url = ImageMapUtil.AppendQuery(url, queryFormat);
 
             //
             // Go through the labels to add hotspots for them.
@@ -795,8 +795,8 @@ namespace ChartDirector
             if ((null != url) && url.Equals("{disable}"))
                 return null;
 
-            queryFormat = ImageMapUtil.b(queryFormat, getDefaultQueryFormat());
-            url = ImageMapUtil.c(url, queryFormat);
+            queryFormat = ImageMapUtil.ValueOrDefault(queryFormat, getDefaultQueryFormat());
+            url = ImageMapUtil.AppendQuery(url, queryFormat);
 
             //
             // Add the hotspots

@@ -101,7 +101,7 @@ namespace ChartDirector
 				return;
 			}
 			if (scaler.GetScaleType() == AxisScaler.AutoScale) {
-				if (ImageMapUtil.b(minValue) && ImageMapUtil.b(maxValue)) {
+				if (ImageMapUtil.IsChartTime(minValue) && ImageMapUtil.IsChartTime(maxValue)) {
 					scaler.SetScaleType(AxisScaler.DateScale);
 				} else {
 					scaler.SetScaleType(AxisScaler.LinearScale);
@@ -140,8 +140,8 @@ namespace ChartDirector
 			autoScaler.SetOverrides(false, false);
 			if (syncSource.scaler.GetScaleType() == AxisScaler.LogScale) {
 				autoScaler.SetScaleType(AxisScaler.LogScale);
-			} else if (ImageMapUtil.b(getMinValue())
-					&& ImageMapUtil.b(getMaxValue())) {
+			} else if (ImageMapUtil.IsChartTime(getMinValue())
+					&& ImageMapUtil.IsChartTime(getMaxValue())) {
 				autoScaler.SetScaleType(AxisScaler.DateScale);
 			} else {
 				autoScaler.SetScaleType(AxisScaler.LinearScale);
@@ -1811,7 +1811,7 @@ namespace ChartDirector
 				if (MathUtil.IsNullOrEmpty(label)) {
 					double value = tick.GetValue();
 					if (value != NoValue) {
-						if (ImageMapUtil.b(value)) {
+						if (ImageMapUtil.IsChartTime(value)) {
 							label = Formatter.Format(((value % 86400.0) == 0) 
 								? "mmm dd, yyyy" : "mmm dd, yyyy hh:nn:ss",
 								value);
@@ -2105,7 +2105,7 @@ namespace ChartDirector
 		private bool AllDates(double[] values)
 		{
 			for (int i = 0; i < values.Length; i++) {
-				if (!ImageMapUtil.b(values[i])) {
+				if (!ImageMapUtil.IsChartTime(values[i])) {
 					return false;
 				}
 			}

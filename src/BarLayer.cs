@@ -1142,7 +1142,7 @@ namespace ChartDirector
                     alignment = 8;
                 if (basePos > baseCoor || position > baseCoor || basePos == baseCoor &&
                     position == baseCoor && baseReversed)
-                    alignment = ImageMapUtil.b(alignment);
+                    alignment = ImageMapUtil.FlipVertical(alignment);
                 int x = start + DrawArea.AlignOffsetX(end - start + 1, alignment);
                 int low = (int)Math.Round(Math.Min(basePos, position));
                 int high = (int)Math.Round(Math.Max(basePos, position));
@@ -1734,7 +1734,7 @@ namespace ChartDirector
                     alignment = 6;
                 if (basePos < baseCoor || position < baseCoor || basePos == baseCoor &&
                     position == baseCoor && !baseReversed)
-                    alignment = ImageMapUtil.c(alignment);
+                    alignment = ImageMapUtil.FlipHorizontal(alignment);
                 int y = start + DrawArea.AlignOffsetY(end - start + 1, alignment);
                 int low = (int)Math.Round(Math.Min(basePos, position));
                 int high = (int)Math.Round(Math.Max(basePos, position));

@@ -2198,7 +2198,7 @@ namespace ChartDirector
 			double sinEnd = Math.Sin(endRad);
 			double cosEnd = Math.Cos(endRad);
 			double span = MathUtil.Mod(a2 - a1, 360.0);
-			double midRad = ImageMapUtil.b(startRad, endRad);
+			double midRad = ImageMapUtil.MiddleAngle(startRad, endRad);
 			double tipDistance = (startRad == endRad) ? rx : ((double)edgeWidth / Math.Sin(midRad - startRad));
 			if (rx - innerRx <= edgeWidth * 2 || (span <= 180.0 && tipDistance + (double)edgeWidth >= (double)rx))
 			{

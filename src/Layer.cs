@@ -1466,21 +1466,21 @@ namespace ChartDirector
 
         public virtual string getHTMLImageMap(string url, string queryFormat, string extraAttr, int offsetX, int offsetY)
         {
-            url = ImageMapUtil.b(this.imageMapUrl, url);
+            url = ImageMapUtil.ValueOrDefault(this.imageMapUrl, url);
             if ((url != null) && url.Equals("{disable}"))
             {
                 return null;
             }
 
-            queryFormat = ImageMapUtil.b(this.imageMapQuery, queryFormat);
-            queryFormat = ImageMapUtil.b(queryFormat, this.getDefaultQueryString());
-            extraAttr = ImageMapUtil.b(this.imageMapExtraAttr, extraAttr);
+            queryFormat = ImageMapUtil.ValueOrDefault(this.imageMapQuery, queryFormat);
+            queryFormat = ImageMapUtil.ValueOrDefault(queryFormat, this.getDefaultQueryString());
+            extraAttr = ImageMapUtil.ValueOrDefault(this.imageMapExtraAttr, extraAttr);
 
             url = ImageMapUtil.a(url, "{none}", "");
             queryFormat = ImageMapUtil.a(queryFormat, "{none}", "");
             extraAttr = ImageMapUtil.a(extraAttr, "{none}", "");
 
-            url = ImageMapUtil.c(url, queryFormat);
+            url = ImageMapUtil.AppendQuery(url, queryFormat);
             return this.onGetHTMLImageMap(url, extraAttr, offsetX, offsetY);
         }
 

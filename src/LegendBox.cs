@@ -111,7 +111,7 @@ namespace ChartDirector
             if (ChartDirector.Internal.MathUtil.IsNullOrEmpty(queryFormat))
                 queryFormat = "dataSet={dataSet}&dataSetName={dataSetName}";   // 提供默认查询
 
-            url = ChartDirector.Internal.ImageMapUtil.c(url, queryFormat);
+            url = ChartDirector.Internal.ImageMapUtil.AppendQuery(url, queryFormat);
             System.Text.StringBuilder ret = new System.Text.StringBuilder();
             for(int i = 0; i < keyList.Count; i++)
             {

@@ -329,7 +329,7 @@ namespace ChartDirector
                     continue;
 
                 double span = 2 * Math.PI * Math.Abs(data[i]) / totalValue;
-                double angle1 = ImageMapUtil.d(clockwise ? (start + accumulated) : (start - accumulated - span));
+                double angle1 = ImageMapUtil.NormalizeAngle(clockwise ? (start + accumulated) : (start - accumulated - span));
                 accumulated += span;
 
                 s.SetGeometry(pieCX, pieCY, radiusX, radiusY, innerRadiusX, innerRadiusY, angle1, angle1 + span,
@@ -480,8 +480,8 @@ namespace ChartDirector
             // The sectors must have been laid out to know where they are.
             layout();
 
-            queryFormat = ImageMapUtil.b(queryFormat, "sector={sector}&label={label}&value={value}&percent={percent}");
-            url = ImageMapUtil.c(url, queryFormat);
+            queryFormat = ImageMapUtil.ValueOrDefault(queryFormat, "sector={sector}&label={label}&value={value}&percent={percent}");
+            url = ImageMapUtil.AppendQuery(url, queryFormat);
 
             StringBuilder map = new StringBuilder();
             for (int i = 0; i < sectors.Count; ++i)

@@ -745,20 +745,20 @@ namespace ChartDirector
                 return null;
             }
 
-            url = ChartDirector.Internal.ImageMapUtil.b(this.imageMapUrl, url);
+            url = ChartDirector.Internal.ImageMapUtil.ValueOrDefault(this.imageMapUrl, url);
             if ((url != null) && (url.Equals("{disable}")))
             {
                 return null;
             }
 
-            queryFormat = ChartDirector.Internal.ImageMapUtil.b(this.imageMapQueryString, queryFormat);
-            queryFormat = ChartDirector.Internal.ImageMapUtil.b(queryFormat, getDefaultQueryString());
-            extraAttr = ChartDirector.Internal.ImageMapUtil.b(this.imageMapExtraAttr, extraAttr);
+            queryFormat = ChartDirector.Internal.ImageMapUtil.ValueOrDefault(this.imageMapQueryString, queryFormat);
+            queryFormat = ChartDirector.Internal.ImageMapUtil.ValueOrDefault(queryFormat, getDefaultQueryString());
+            extraAttr = ChartDirector.Internal.ImageMapUtil.ValueOrDefault(this.imageMapExtraAttr, extraAttr);
             url = ChartDirector.Internal.ImageMapUtil.a(url, "{none}", "");
             queryFormat = ChartDirector.Internal.ImageMapUtil.a(queryFormat, "{none}", "");
             extraAttr = ChartDirector.Internal.ImageMapUtil.a(extraAttr, "{none}", "");
 
-            url = ChartDirector.Internal.ImageMapUtil.c(url, queryFormat);
+            url = ChartDirector.Internal.ImageMapUtil.AppendQuery(url, queryFormat);
             System.Text.StringBuilder buffer = new System.Text.StringBuilder();
             for (int i = 0; i < values.Length; ++i)
             {

@@ -130,7 +130,7 @@ namespace ChartDirector {
                         y -= (int)ChartDirector.Internal.MathUtil.Round(System.Math.Cos(radians) * vectorLen / 2d);
                         alignment = style.Alignment;
                         if (alignment != 5) {
-                            bool remap = alignment == 8 || ChartDirector.Internal.ImageMapUtil.d(alignment);
+                            bool remap = alignment == 8 || ChartDirector.Internal.ImageMapUtil.IsRightAligned(alignment);
                             angle %= 180d;
                             if (angle <= 30d || angle >= 150d) {
                                 alignment = 4;

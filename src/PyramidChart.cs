@@ -1573,10 +1573,10 @@ namespace ChartDirector
             // Hot spot disabled if url is set to "{disable}"
             if ((url != null) && url.Equals("{disable}"))
                 return null;
-            queryFormat = ImageMapUtil.b(queryFormat, "index={index}&label={label}&value={value}&percent={percent}");
+            queryFormat = ImageMapUtil.ValueOrDefault(queryFormat, "index={index}&label={label}&value={value}&percent={percent}");
 
             // Combine the url and the queryFormat into a url format.
-            url = ImageMapUtil.c(url, queryFormat);
+            url = ImageMapUtil.AppendQuery(url, queryFormat);
 
             // Find the first non-indeterminate layer
             int bottomLayerNo = 0;

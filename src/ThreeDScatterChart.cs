@@ -422,11 +422,11 @@ namespace ChartDirector
         {
             if ((url != null) && url.Equals("{disable}")) return null;
 
-            queryFormat = ChartDirector.Internal.ImageMapUtil.b(queryFormat, getDefaultQueryFormat());
+            queryFormat = ChartDirector.Internal.ImageMapUtil.ValueOrDefault(queryFormat, getDefaultQueryFormat());
             url = ChartDirector.Internal.ImageMapUtil.a(url, "{none}", "");
             queryFormat = ChartDirector.Internal.ImageMapUtil.a(queryFormat, "{none}", "");
             extraAttr = ChartDirector.Internal.ImageMapUtil.a(extraAttr, "{none}", "");
-            url = ChartDirector.Internal.ImageMapUtil.c(url, queryFormat);
+            url = ChartDirector.Internal.ImageMapUtil.AppendQuery(url, queryFormat);
 
             System.Text.StringBuilder ret = new System.Text.StringBuilder();
             ChartDirector.Internal.TemplateParser urlExp = new ChartDirector.Internal.TemplateParser(null, 0);

@@ -466,8 +466,8 @@ namespace ChartDirector
         ///<exclude/>
         internal override string onGetHTMLImageMap(string url, string queryFormat, string extraAttr, int offsetX, int offsetY)
         {
-            queryFormat = ChartDirector.Internal.ImageMapUtil.b(queryFormat, "index={index}&label={label}&value={value}");
-            url = ChartDirector.Internal.ImageMapUtil.c(url, queryFormat);
+            queryFormat = ChartDirector.Internal.ImageMapUtil.ValueOrDefault(queryFormat, "index={index}&label={label}&value={value}");
+            url = ChartDirector.Internal.ImageMapUtil.AppendQuery(url, queryFormat);
 
             //
             // Scan through all nodes in the tree map and output their image map entries

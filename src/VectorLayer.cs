@@ -330,7 +330,7 @@ namespace ChartDirector {
 
                             alignment = text.Alignment;
                             if (alignment != 5) {
-                                bool mirror = (alignment == 8) || Internal.ImageMapUtil.d(alignment);
+                                bool mirror = (alignment == 8) || Internal.ImageMapUtil.IsRightAligned(alignment);
 
                                 scaledDir = scaledDir % 180;
 

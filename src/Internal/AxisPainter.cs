@@ -469,7 +469,7 @@ namespace ChartDirector.Internal
                         int sideAlignment = (direction >= 0) ? 1 : 3;
                         if (upward)
                         {
-                            sideAlignment = ImageMapUtil.b(sideAlignment);
+                            sideAlignment = ImageMapUtil.FlipVertical(sideAlignment);
                         }
                         box.SetOffset((int)MathUtil.Round(scene.MapX(anchor.X) + MathUtil.Sign((double)direction) * tickOffset), (int)MathUtil.Round(scene.MapY(anchor.Y)), sideAlignment);
                         return;
@@ -480,7 +480,7 @@ namespace ChartDirector.Internal
                     int cornerAlignment = (direction >= 0) ? 7 : 9;
                     if (upward)
                     {
-                        cornerAlignment = ImageMapUtil.b(cornerAlignment);
+                        cornerAlignment = ImageMapUtil.FlipVertical(cornerAlignment);
                     }
                     box.SetOffset((int)MathUtil.Round(scene.MapX(anchor.X) + MathUtil.Sign((double)direction) * dx), (int)MathUtil.Round(scene.MapY(anchor.Y) - dy), cornerAlignment);
                     return;
@@ -631,7 +631,7 @@ namespace ChartDirector.Internal
             {
                 if ((excludedStart == Int32.MaxValue) && (excludedEnd == Int32.MaxValue))
                 {
-                    alignment = (Inverted) ? ImageMapUtil.c(direction) : direction;
+                    alignment = (Inverted) ? ImageMapUtil.FlipHorizontal(direction) : direction;
                 }
                 else
                 {
@@ -756,7 +756,7 @@ namespace ChartDirector.Internal
             {
                 if ((excludedStart == Int32.MaxValue) && (excludedEnd == Int32.MaxValue))
                 {
-                    alignment = (Inverted) ? ImageMapUtil.b(direction) : direction;
+                    alignment = (Inverted) ? ImageMapUtil.FlipVertical(direction) : direction;
                 }
                 else
                 {
@@ -902,7 +902,7 @@ namespace ChartDirector.Internal
 
                     if (dy < 0)
                     {
-                        alignment = ImageMapUtil.b(alignment);
+                        alignment = ImageMapUtil.FlipVertical(alignment);
                     }
 
                     Vector3 start = ToScreen(scene, new Vector3(0, 0, 0));
@@ -930,7 +930,7 @@ namespace ChartDirector.Internal
                         alignment = (scene.ApplyTransform(GetUpDirection3D()).X >= 0) ? 1 : 3;
                         if (below)
                         {
-                            alignment = ImageMapUtil.b(alignment);
+                            alignment = ImageMapUtil.FlipVertical(alignment);
                         }
 
                         Vector3 anchor = ToScreen(scene, GetAxisDirection3D().Scale((axisDir.Z >= 0) ? (double)axis.GetLength() : (double)0));
@@ -2191,7 +2191,7 @@ namespace ChartDirector.Internal
                             labelY = labelY + depthY;
                         }
 
-                        alignment = ImageMapUtil.b(alignment);
+                        alignment = ImageMapUtil.FlipVertical(alignment);
                         mark.SetOffset(labelX, labelY, alignment);
                         mark.PaintAligned(drawArea, alignment);
                     }
@@ -2255,7 +2255,7 @@ namespace ChartDirector.Internal
                             labelY = labelY - depthY;
                         }
 
-                        alignment = ImageMapUtil.c(alignment);
+                        alignment = ImageMapUtil.FlipHorizontal(alignment);
                         mark.SetOffset(labelX, labelY, alignment);
                         mark.PaintAligned(drawArea, alignment);
                     }
@@ -2326,8 +2326,8 @@ namespace ChartDirector.Internal
                 return null;
             }
 
-            queryFormat = ImageMapUtil.b(queryFormat, DefaultQueryFormat);
-            url = ImageMapUtil.c(url, queryFormat);
+            queryFormat = ImageMapUtil.ValueOrDefault(queryFormat, DefaultQueryFormat);
+            url = ImageMapUtil.AppendQuery(url, queryFormat);
             if (axis.getLabelTable() != null)
             {
                 return FormatTableLabels(axis, url, extraAttr, dx, dy);
@@ -2416,8 +2416,8 @@ namespace ChartDirector.Internal
                 return null;
             }
 
-            queryFormat = ImageMapUtil.b(queryFormat, DefaultQueryFormat);
-            url = ImageMapUtil.c(url, queryFormat);
+            queryFormat = ImageMapUtil.ValueOrDefault(queryFormat, DefaultQueryFormat);
+            url = ImageMapUtil.AppendQuery(url, queryFormat);
             double length = axis.GetLength();
             double precision = axis.GetScaleKind() == 2 ? Math.Abs(axis.getMaxValue() - axis.getMinValue()) / (count * 100) : 0;
             System.Text.StringBuilder result = new System.Text.StringBuilder();

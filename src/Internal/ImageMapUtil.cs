@@ -18,7 +18,7 @@ namespace ChartDirector.Internal
         // Returns the value if it is set (not null or empty), otherwise the default. Used for the url,
         // query format and extra attributes, where an empty string means "use the default".
         //
-        internal static string b(string value, string defaultValue)
+        internal static string ValueOrDefault(string value, string defaultValue)
         {
             return ((value == null) || (value.Length == 0)) ? defaultValue : value;
         }
@@ -35,7 +35,7 @@ namespace ChartDirector.Internal
         // Combines the url and the query format into one url template. No query is added to an empty url
         // (an area without link) or for a blank query format.
         //
-        internal static string c(string url, string queryFormat)
+        internal static string AppendQuery(string url, string queryFormat)
         {
             if ((url == null) || (url.Length == 0) || (queryFormat == null) || (queryFormat.Trim().Length == 0))
             {
@@ -173,7 +173,7 @@ namespace ChartDirector.Internal
             double span = endAngle - startAngle;
             if (span < 0)
             {
-                span = d(span);
+                span = NormalizeAngle(span);
             }
             bool isFull = span >= TwoPI;
             if (isFull)
@@ -245,7 +245,7 @@ namespace ChartDirector.Internal
         //
         // Whether the value is in the range of chart times used for dates (years 1800 to 2200).
         //
-        internal static bool b(double value)
+        internal static bool IsChartTime(double value)
         {
             return (value >= 5.67709344e+10) && (value <= 6.93937152e+10);
         }
@@ -253,7 +253,7 @@ namespace ChartDirector.Internal
         //
         // Normalizes an angle in radians to the range [0, 2 * PI).
         //
-        internal static double d(double angle)
+        internal static double NormalizeAngle(double angle)
         {
             return MathUtil.Mod(angle, TwoPI);
         }
@@ -266,22 +266,22 @@ namespace ChartDirector.Internal
             double span = endAngle - startAngle;
             if (span < 0)
             {
-                span = d(span);
+                span = NormalizeAngle(span);
             }
-            return d(angle - startAngle) <= span;
+            return NormalizeAngle(angle - startAngle) <= span;
         }
 
         //
         // The middle angle of the arc going clockwise from startAngle to endAngle (radians), normalized.
         //
-        internal static double b(double startAngle, double endAngle)
+        internal static double MiddleAngle(double startAngle, double endAngle)
         {
             double span = endAngle - startAngle;
             if (span < 0)
             {
-                span = d(span);
+                span = NormalizeAngle(span);
             }
-            return d(startAngle + span / 2);
+            return NormalizeAngle(startAngle + span / 2);
         }
 
         //
@@ -295,7 +295,7 @@ namespace ChartDirector.Internal
         //
         // The alignment flipped vertically (top and bottom exchanged).
         //
-        internal static int b(int alignment)
+        internal static int FlipVertical(int alignment)
         {
             if ((alignment >= 1) && (alignment <= 3))
             {
@@ -311,7 +311,7 @@ namespace ChartDirector.Internal
         //
         // The alignment flipped horizontally (left and right exchanged).
         //
-        internal static int c(int alignment)
+        internal static int FlipHorizontal(int alignment)
         {
             if ((alignment >= 1) && (alignment <= 9))
             {
@@ -329,7 +329,7 @@ namespace ChartDirector.Internal
         //
         // Whether the alignment is on the right side (BottomRight, Right or TopRight).
         //
-        internal static bool d(int alignment)
+        internal static bool IsRightAligned(int alignment)
         {
             return (alignment == 3) || (alignment == 6) || (alignment == 9);
         }

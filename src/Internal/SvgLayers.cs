@@ -675,7 +675,7 @@ namespace ChartDirector.Internal
             {
                 double d = (double)v;
                 string fmt = substituteObj.GetValue();
-                if (MathUtil.IsNullOrEmpty(fmt) && ImageMapUtil.b(d)) fmt = d % 86400 == 0 ? "mmm dd, yyyy" : "mmm dd, yyyy hh:nn:ss";
+                if (MathUtil.IsNullOrEmpty(fmt) && ImageMapUtil.IsChartTime(d)) fmt = d % 86400 == 0 ? "mmm dd, yyyy" : "mmm dd, yyyy hh:nn:ss";
                 substituteObj.ReplaceCurrentTag(anotherFormat.Format(fmt, d));
             }
             return true;
