@@ -38,8 +38,8 @@ namespace ChartDirector
             for (int i = 0; i < coors.Count; ++i)
             {
                 ChartDirector.Internal.SplinePoint point = coors[i];
-                xs[i] = point.a;
-                ys[i] = point.b;
+                xs[i] = point.X;
+                ys[i] = point.Y;
             }
             Canvas.polygon(xs, ys, borderColor, fillColor);
         }

@@ -39,13 +39,13 @@ namespace ChartDirector
             {
                 ChartDirector.Internal.SplinePoint p0 = coors[i];
                 ChartDirector.Internal.SplinePoint p1 = coors[i + 1];
-                if (p0.c)
+                if (p0.IsGap)
                 {
-                    Canvas.DrawLineWidth(p0.a, p0.b, p1.a, p1.b, gapColor, gapWidth != -1 ? gapWidth : lineWidth);
+                    Canvas.DrawLineWidth(p0.X, p0.Y, p1.X, p1.Y, gapColor, gapWidth != -1 ? gapWidth : lineWidth);
                 }
                 else
                 {
-                    Canvas.DrawLineWidth(p0.a, p0.b, p1.a, p1.b, fillColor, lineWidth);
+                    Canvas.DrawLineWidth(p0.X, p0.Y, p1.X, p1.Y, fillColor, lineWidth);
                 }
             }
         }

@@ -6,17 +6,17 @@ namespace ChartDirector.Internal
     internal class SplinePoint
     {
         // The x and y pixel coordinates of the point
-        internal double a;
-        internal double b;
+        internal double X;
+        internal double Y;
 
         // True if the curve from this point to the next one crosses a gap in the data
-        internal bool c;
+        internal bool IsGap;
 
         internal SplinePoint(double x, double y, bool isGap)
         {
-            a = x;
-            b = y;
-            c = isGap;
+            X = x;
+            Y = y;
+            IsGap = isGap;
         }
     }
 }
