@@ -2576,7 +2576,7 @@ namespace ChartDirector
 
         public static string internalCmd(string cmd, double param) {
             if (cmd == "PDFFontMap") {
-                return FontMapProvider.c();
+                return FontMapProvider.DescribeFontMap();
             } else if (cmd == "PDFFontCache") {
                 return PdfCanvas.TrueTypeFile.BuildCacheReport();
             } else if (cmd == "PDFFlushFontCache") {

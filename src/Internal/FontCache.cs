@@ -22,7 +22,7 @@ namespace ChartDirector.Internal
         internal static bool aai = false;
 
         // The folders that are searched for font files
-        internal static readonly string[] c = FindFontFolders();
+        internal static readonly string[] FontFolders = FindFontFolders();
 
         // Limits of the cache. When one is reached, the cache is emptied.
         private const long MaxCacheSize = 16 * 1024 * 1024;
@@ -104,7 +104,7 @@ namespace ChartDirector.Internal
         {
             if (Path.IsPathRooted(fileName))
                 return File.Exists(fileName) ? fileName : null;
-            foreach (string folder in c)
+            foreach (string folder in FontFolders)
             {
                 string path = Path.Combine(folder, fileName);
                 if (File.Exists(path))
@@ -150,7 +150,7 @@ namespace ChartDirector.Internal
                         }
                     }
                     else if (log != null)
-                        log.Append("\nFont file " + name + " is not found in " + string.Join("; ", c) + ".");
+                        log.Append("\nFont file " + name + " is not found in " + string.Join("; ", FontFolders) + ".");
                     spec.SetNameAndStyle(Path.GetFileNameWithoutExtension(fileName), FontMapProvider.StyleOfFile(fileName));
                 }
             }

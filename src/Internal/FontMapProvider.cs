@@ -66,7 +66,7 @@ namespace ChartDirector.Internal
         // file of that style, the file of the nearest style is used, and flags tell what the PDF must
         // simulate: 1 = bold, 2 = italic. Returns false if no file is found.
         //
-        internal static bool b(string family, int style, out string fileName, out int fontIndex, out int flags)
+        internal static bool FindFontFile(string family, int style, out string fileName, out int fontIndex, out int flags)
         {
             fileName = null;
             fontIndex = 0;
@@ -92,12 +92,12 @@ namespace ChartDirector.Internal
         //
         // The font map: the file used for each family and style
         //
-        internal static string c()
+        internal static string DescribeFontMap()
         {
             string[] styleNames = { "", " Bold", " Italic", " Bold Italic" };
             StringBuilder map = new StringBuilder();
             map.Append("=========== PDF Font Map ============\n");
-            map.Append("*** Font folders: " + string.Join("; ", FontCache.c) + "\n");
+            map.Append("*** Font folders: " + string.Join("; ", FontCache.FontFolders) + "\n");
             map.Append("*** Format ==> FontName = FontFileName [simulated style]\n");
             foreach (FontFiles entry in Map)
             {
@@ -109,7 +109,7 @@ namespace ChartDirector.Internal
                         int fontIndex;
                         int flags;
                         map.Append(name + styleNames[style] + " = ");
-                        if (b(name, style, out fileName, out fontIndex, out flags))
+                        if (FindFontFile(name, style, out fileName, out fontIndex, out flags))
                         {
                             map.Append(FontCache.FindFontFile(fileName));
                             if (flags != 0)

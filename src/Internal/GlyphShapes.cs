@@ -209,7 +209,7 @@ namespace ChartDirector.Internal
         // order) with the presentation forms for their positions: isolated, final, initial or medial.
         // Lam followed by alef becomes one ligature; the place of the alef is then set to '\uFFFF'.
         //
-        internal static void a(char[] chars, int start, int count)
+        internal static void ShapeArabic(char[] chars, int start, int count)
         {
             char[] source = new char[count];
             Array.Copy(chars, start, source, 0, count);

@@ -22,7 +22,7 @@ namespace ChartDirector.Internal
         }
 
         // The value of the expression, or NaN if it is not a valid expression
-        internal double f()
+        internal double Evaluate()
         {
             double value = ParseSum();
             SkipSpaces();

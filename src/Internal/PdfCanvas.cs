@@ -841,7 +841,7 @@ namespace ChartDirector.Internal
                 if (MathUtil.IsBetween(1424, (int)str[0], 2303))
                 {
                     char[] chars = str.ToCharArray();
-                    GlyphShapes.a(chars, 0, chars.Length);
+                    GlyphShapes.ShapeArabic(chars, 0, chars.Length);
                     Array.Reverse((Array)chars);
                     int count = 0;
                     for (int j = 0; j < chars.Length; j++)
@@ -899,11 +899,11 @@ namespace ChartDirector.Internal
             string fileName;
             int fontIndex;
             int flags;
-            if (FontMapProvider.b(family, style, out fileName, out fontIndex, out flags))
+            if (FontMapProvider.FindFontFile(family, style, out fileName, out fontIndex, out flags))
             {
                 if (!Path.IsPathRooted(fileName))
                 {
-                    foreach (string folder in FontCache.c)
+                    foreach (string folder in FontCache.FontFolders)
                     {
                         try
                         {

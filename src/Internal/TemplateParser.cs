@@ -329,7 +329,7 @@ namespace ChartDirector.Internal
 
                     // evaluate the expression
                     NumberParser parser = new NumberParser(this.text, start + 2, bar);
-                    double value = parser.f();
+                    double value = parser.Evaluate();
                     string formatted = formatter.Format(this.fillString, value);
 
                     // continue from after the expression
