@@ -48,24 +48,24 @@ namespace ChartDirector.Internal
         }
 
         // Sets the compression level. It applies to a compressor that has not received input yet.
-        internal void a(int level)
+        internal void SetLevel(int level)
         {
             this.level = level;
         }
 
         // Sets the strategy (Standard, or Alternate for filtered data such as palette images). The
         // framework's DeflateStream chooses its strategy itself, so the setting has no effect.
-        internal void a(DeflateStrategy strategy)
+        internal void SetStrategy(DeflateStrategy strategy)
         {
         }
 
         // Compresses the data
-        internal void a(byte[] data)
+        internal void Deflate(byte[] data)
         {
-            a(data, 0, data.Length);
+            Deflate(data, 0, data.Length);
         }
 
-        internal void a(byte[] data, int offset, int count)
+        internal void Deflate(byte[] data, int offset, int count)
         {
             if (count <= 0)
                 return;
@@ -76,7 +76,7 @@ namespace ChartDirector.Internal
         }
 
         // Copies up to length compressed bytes into output, and returns the number of bytes copied
-        internal int c(byte[] output, int offset, int length)
+        internal int ReadOutput(byte[] output, int offset, int length)
         {
             int count = Math.Min(length, (int)pending.Length - pendingPos);
             if (count <= 0)
@@ -92,7 +92,7 @@ namespace ChartDirector.Internal
         }
 
         // Ends the input: the rest of the compressed data (and the zlib checksum) becomes available
-        internal void e()
+        internal void Finish()
         {
             if (finished)
                 return;
@@ -119,13 +119,13 @@ namespace ChartDirector.Internal
         }
 
         // True if the input is ended and all the compressed bytes have been taken
-        internal bool f()
+        internal bool IsFinished()
         {
             return finished && (pendingPos >= pending.Length);
         }
 
         // True if all the compressed bytes have been taken, so more input can be given
-        internal bool g()
+        internal bool NeedsInput()
         {
             return pendingPos >= pending.Length;
         }
@@ -259,7 +259,7 @@ namespace ChartDirector.Internal
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            deflater.a(buffer, offset, count);
+            deflater.Deflate(buffer, offset, count);
             WritePending();
         }
 
@@ -272,7 +272,7 @@ namespace ChartDirector.Internal
         // Ends the compressed data and writes all of it to the underlying stream, which stays open
         public virtual void Finish()
         {
-            deflater.e();
+            deflater.Finish();
             WritePending();
             baseOutputStream.Flush();
         }
@@ -287,7 +287,7 @@ namespace ChartDirector.Internal
         private void WritePending()
         {
             int count;
-            while ((count = deflater.c(buffer, 0, buffer.Length)) > 0)
+            while ((count = deflater.ReadOutput(buffer, 0, buffer.Length)) > 0)
                 baseOutputStream.Write(buffer, 0, count);
         }
     }

@@ -631,19 +631,19 @@ namespace ChartDirector.Internal
             {
                 this.Owner = owner;
                 this.deflater = new DeflateParams();
-                this.deflater.a(level);
+                this.deflater.SetLevel(level);
                 this.buffer = new byte[bufferSize];
                 this.count = 0;
                 if (owner.colorType == 3 || owner.bitDepth < 8)
-                    this.deflater.a(DeflateStrategy.Alternate);
+                    this.deflater.SetStrategy(DeflateStrategy.Alternate);
             }
 
             internal void Write(byte[] data)
             {
                 if (data == null)
                     return;
-                this.deflater.a(data);
-                while (!this.deflater.g())
+                this.deflater.Deflate(data);
+                while (!this.deflater.NeedsInput())
                     this.Drain();
             }
 
@@ -655,8 +655,8 @@ namespace ChartDirector.Internal
 
             internal void Finish()
             {
-                this.deflater.e();
-                while (!this.deflater.f())
+                this.deflater.Finish();
+                while (!this.deflater.IsFinished())
                     this.Drain();
                 if (this.count > 0)
                     this.Owner.WriteChunk(1229209940, this.buffer, 0, this.count);
@@ -664,7 +664,7 @@ namespace ChartDirector.Internal
 
             private void Drain()
             {
-                this.count += this.deflater.c(this.buffer, this.count, this.buffer.Length - this.count);
+                this.count += this.deflater.ReadOutput(this.buffer, this.count, this.buffer.Length - this.count);
                 if (this.count >= this.buffer.Length)
                 {
                     this.Owner.WriteChunk(1229209940, this.buffer);

@@ -45,7 +45,7 @@ namespace ChartDirector.Internal
 		{
 			if (level < DeflateParams.MinLevel)
 				throw new ArgumentOutOfRangeException("level");
-			deflater.a(level);
+			deflater.SetLevel(level);
 		}
 
 		public int GetInputCount()
