@@ -18,67 +18,67 @@ namespace ChartDirector.Internal
 		private int depth = -1;
 
 		// Internal methods
-		internal MarkupWriter AppendText(string A_0)
+		internal MarkupWriter AppendText(string text)
 		{	// Insert a string with no escaping
-			this.buffer.Append(A_0);
+			this.buffer.Append(text);
 			return this;
 		}
 
-		internal MarkupWriter AppendChar(char A_0)
+		internal MarkupWriter AppendChar(char ch)
 		{	// Insert a char with no escaping
-			this.buffer.Append(A_0);
+			this.buffer.Append(ch);
 			return this;
 		}
 
-		internal MarkupWriter AppendInt(int A_0)
+		internal MarkupWriter AppendInt(int value)
 		{	// An integer
-			this.buffer.Append(A_0);
+			this.buffer.Append(value);
 			return this;
 		}
 
-		internal MarkupWriter AppendDouble(double A_0)
+		internal MarkupWriter AppendDouble(double value)
 		{	// An double or inf or -inf
-			return this.AppendText(MathUtil.b(A_0));
+			return this.AppendText(MathUtil.b(value));
 		}
 
-		internal MarkupWriter AppendDouble(double A_0, int A_1)
+		internal MarkupWriter AppendDouble(double value, int digits)
 		{	// A double with the specified number of digits
-			return this.AppendText(MathUtil.a(A_0, A_1));
+			return this.AppendText(MathUtil.a(value, digits));
 		}
 
-		internal MarkupWriter AppendInteger(int A_0)
+		internal MarkupWriter AppendInteger(int value)
 		{	// Insert an integer
-			return this.AppendInt(A_0);
+			return this.AppendInt(value);
 		}
 
-		internal MarkupWriter AppendRounded(double A_0)
+		internal MarkupWriter AppendRounded(double value)
 		{	// Insert a double rounded to 3 decimal places
-			return this.AppendDouble(Math.Round(A_0, 3));
+			return this.AppendDouble(Math.Round(value, 3));
 		}
 
 		// Start of element content
-		private MarkupWriter AppendContent(string A_0)
+		private MarkupWriter AppendContent(string text)
 		{
 			if (this.depth >= 0 && !this.elementHasContent[this.depth])
 			{
 				this.AppendChar('>');
 				this.elementHasContent[this.depth] = true;
 			}
-			return this.AppendText(A_0);
+			return this.AppendText(text);
 		}
 
-		internal MarkupWriter AppendEncodedText(string A_0)
+		internal MarkupWriter AppendEncodedText(string text)
 		{	// Element content (HTML escaped)
 			char[] chars = null;
 			char previous = ' ';
-			for (int index = 0; index < A_0.Length; index++)
+			for (int index = 0; index < text.Length; index++)
 			{
-				char current = A_0[index];
+				char current = text[index];
 				if ((current == ' ') && (previous == ' '))
 				{
 					if (chars == null)
 					{
-						chars = A_0.ToCharArray();
+						chars = text.ToCharArray();
 					}
 					current = chars[index] = (char)160;
 				}
@@ -86,13 +86,13 @@ namespace ChartDirector.Internal
 			}
 			if (chars != null)
 			{
-				A_0 = new string(chars);
+				text = new string(chars);
 			}
-			return this.AppendContent(System.Web.HttpUtility.HtmlEncode(A_0));
+			return this.AppendContent(System.Web.HttpUtility.HtmlEncode(text));
 		}
 
 		// Start element
-		internal MarkupWriter StartElement(string A_0, string A_1)
+		internal MarkupWriter StartElement(string elementName, string elementId)
 		{
 			// Only store the element for max 20 levels
 			if (this.depth >= 0 && !this.elementHasContent[this.depth])
@@ -106,99 +106,99 @@ namespace ChartDirector.Internal
 			if (this.depth < (MaxDepth - 1))
 			{
 				this.depth++;
-				this.elementNames[this.depth] = A_0;
+				this.elementNames[this.depth] = elementName;
 				this.elementHasContent[this.depth] = false;
 
-				this.AppendChar('<').AppendText(A_0);
-				if (!MathUtil.IsNullOrEmpty(A_1))
+				this.AppendChar('<').AppendText(elementName);
+				if (!MathUtil.IsNullOrEmpty(elementId))
 				{
-					this.AppendAttribute("id", A_1);
+					this.AppendAttribute("id", elementId);
 				}
 			}
 
 			return this;
 		}
 
-		internal MarkupWriter StartElement(string A_0, long A_1)
+		internal MarkupWriter StartElement(string elementName, long elementId)
 		{	// Using long id for id
-			if (A_1 < 0)
+			if (elementId < 0)
 			{
-				return this.StartElement(A_0);
+				return this.StartElement(elementName);
 			}
-			return this.StartElement(A_0, ("b" + A_1));
+			return this.StartElement(elementName, ("b" + elementId));
 		}
 
-		internal MarkupWriter StartElement(string A_0)
+		internal MarkupWriter StartElement(string elementName)
 		{	// Element with no ID
-			return this.StartElement(A_0, (string)null);
+			return this.StartElement(elementName, (string)null);
 		}
 
 		// Attribute
-		internal MarkupWriter AppendAttribute(string A_0, string A_1)
+		internal MarkupWriter AppendAttribute(string name, string value)
 		{
-			this.AppendChar(' ').AppendText(A_0).AppendChar('=').AppendChar('\'').AppendText(A_1).AppendChar('\'');
+			this.AppendChar(' ').AppendText(name).AppendChar('=').AppendChar('\'').AppendText(value).AppendChar('\'');
 			return this;
 		}
 
-		internal MarkupWriter AppendIntAttribute(string A_0, int A_1)
+		internal MarkupWriter AppendIntAttribute(string name, int value)
 		{
-			this.AppendChar(' ').AppendText(A_0).AppendChar('=').AppendChar('\'').AppendInt(A_1).AppendChar('\'');
+			this.AppendChar(' ').AppendText(name).AppendChar('=').AppendChar('\'').AppendInt(value).AppendChar('\'');
 			return this;
 		}
 
-		internal MarkupWriter AppendDoubleAttribute(string A_0, double A_1)
+		internal MarkupWriter AppendDoubleAttribute(string name, double value)
 		{
-			this.AppendChar(' ').AppendText(A_0).AppendChar('=').AppendChar('\'').AppendDouble(A_1).AppendChar('\'');
+			this.AppendChar(' ').AppendText(name).AppendChar('=').AppendChar('\'').AppendDouble(value).AppendChar('\'');
 			return this;
 		}
 
-		internal MarkupWriter AppendDoubleAttribute(string A_0, double A_1, int A_2)
+		internal MarkupWriter AppendDoubleAttribute(string name, double value, int digits)
 		{
-			this.AppendChar(' ').AppendText(A_0).AppendChar('=').AppendChar('\'').AppendDouble(A_1, A_2).AppendChar('\'');
+			this.AppendChar(' ').AppendText(name).AppendChar('=').AppendChar('\'').AppendDouble(value, digits).AppendChar('\'');
 			return this;
 		}
 
-		internal MarkupWriter AppendIntegerAttribute(string A_0, int A_1)
+		internal MarkupWriter AppendIntegerAttribute(string name, int value)
 		{
-			this.AppendChar(' ').AppendText(A_0).AppendChar('=').AppendChar('\'').AppendInteger(A_1).AppendChar('\'');
+			this.AppendChar(' ').AppendText(name).AppendChar('=').AppendChar('\'').AppendInteger(value).AppendChar('\'');
 			return this;
 		}
 
-		internal MarkupWriter AppendRoundedAttribute(string A_0, double A_1)
+		internal MarkupWriter AppendRoundedAttribute(string name, double value)
 		{
-			this.AppendChar(' ').AppendText(A_0).AppendChar('=').AppendChar('\'').AppendRounded(A_1).AppendChar('\'');
+			this.AppendChar(' ').AppendText(name).AppendChar('=').AppendChar('\'').AppendRounded(value).AppendChar('\'');
 			return this;
 		}
 
 		// Href attribute
-		internal MarkupWriter AppendHref(string A_0)
+		internal MarkupWriter AppendHref(string url)
 		{
-			return this.AppendAttribute("xlink:href", A_0);
+			return this.AppendAttribute("xlink:href", url);
 		}
 
 		// ID for this object
-		internal MarkupWriter AppendHref(long A_0)
+		internal MarkupWriter AppendHref(long objectId)
 		{
-			return this.AppendHref("#b" + A_0);
+			return this.AppendHref("#b" + objectId);
 		}
 
 		// URL
-		internal MarkupWriter AppendUrlAttribute(string A_0, string A_1)
+		internal MarkupWriter AppendUrlAttribute(string name, string url)
 		{
-			return this.AppendAttribute(A_0, "url(" + A_1 + ")");
+			return this.AppendAttribute(name, "url(" + url + ")");
 		}
 
 		// URL pointing to an object
-		internal MarkupWriter AppendIdAttribute(string A_0, long A_1)
+		internal MarkupWriter AppendIdAttribute(string name, long objectId)
 		{
-			return this.AppendUrlAttribute(A_0, "#b" + A_1);
+			return this.AppendUrlAttribute(name, "#b" + objectId);
 		}
 
 		// Rectangle/svg element
-		internal MarkupWriter AppendRect(double A_0, double A_1, double A_2, double A_3)
+		internal MarkupWriter AppendRect(double x, double y, double width, double height)
 		{
-			return this.AppendRoundedAttribute("x", A_0).AppendRoundedAttribute("y", A_1).AppendDoubleAttribute("width", Math.Max(0d, A_2)).AppendDoubleAttribute(
-				"height", Math.Max(0d, A_3));
+			return this.AppendRoundedAttribute("x", x).AppendRoundedAttribute("y", y).AppendDoubleAttribute("width", Math.Max(0d, width)).AppendDoubleAttribute(
+				"height", Math.Max(0d, height));
 		}
 
 		// Close element
@@ -264,24 +264,24 @@ namespace ChartDirector.Internal
 			return this.id;
 		}
 
-		internal abstract void Draw(SvgCanvas A_0, MarkupWriter A_1, long A_2, string A_3);
+		internal abstract void Draw(SvgCanvas drawArea, MarkupWriter img, long tag, string transform);
 
-		internal virtual string GetLink(SvgCanvas A_0)
+		internal virtual string GetLink(SvgCanvas drawArea)
 		{
 			return null;
 		}
 
-		internal void DrawWithLink(SvgCanvas A_0, MarkupWriter A_1, long A_2, string A_3, string A_4, string A_5)
+		internal void DrawWithLink(SvgCanvas drawArea, MarkupWriter img, long tag, string transform, string elementName, string transformAttribute)
 		{
 			long targetId = this.GetId();
-			if (A_3 != null)
+			if (transform != null)
 			{
 				targetId = SvgCanvas.NextId();
 				MarkupWriter writer = new MarkupWriter();
-				writer.StartElement(A_4, targetId).AppendHref(this.GetId()).AppendAttribute(A_5, A_3);
-				A_0.AddDefinition(writer);
+				writer.StartElement(elementName, targetId).AppendHref(this.GetId()).AppendAttribute(transformAttribute, transform);
+				drawArea.AddDefinition(writer);
 			}
-			A_0.WriteFillStroke(A_1, A_2, targetId);
+			drawArea.WriteFillStroke(img, tag, targetId);
 		}
 	}
 }
