@@ -259,7 +259,7 @@ namespace ChartDirector
                 radius = m_radius;
             }
 
-            int data_count = (MathUtil.ArrayLength((Array)gradient) / 2) * 2;
+            int data_count = (MathUtil.ArrayLength(gradient) / 2) * 2;
             if ((gradient == null) || (data_count < 2))
             {
                 return Chart.Transparent;
@@ -304,7 +304,7 @@ namespace ChartDirector
                 radius = m_radius;
             }
 
-            int data_count = (MathUtil.ArrayLength((Array)gradient) / 2) * 2;
+            int data_count = (MathUtil.ArrayLength(gradient) / 2) * 2;
             if ((gradient == null) || (data_count < 2))
             {
                 return Chart.Transparent;

@@ -154,9 +154,9 @@ namespace ChartDirector
 		{
 			double[] majorTicks = autoScaler.GetMajorTicks();
 			double[] minorTicks = autoScaler.GetMinorTicks();
-			if ((MathUtil.ArrayLength((Array)majorTicks) == 2)
+			if ((MathUtil.ArrayLength(majorTicks) == 2)
 					&& (((majorTicks[0] * majorTicks[1]) < 0))
-					&& (MathUtil.ArrayLength((Array)minorTicks) == 0)
+					&& (MathUtil.ArrayLength(minorTicks) == 0)
 					&& autoScaler.GetScaleType() == AxisScaler.LinearScale) {
 				double span = majorTicks[1] - majorTicks[0];
 				int length = axisLength - marginTop - marginBottom;

@@ -2681,7 +2681,7 @@ namespace ChartDirector
 
 		internal static int DetectImageType(byte[] data)
 		{
-			if (MathUtil.ArrayLength((Array)data) < 3)
+			if (MathUtil.ArrayLength(data) < 3)
 			{
 				return -1;
 			}
@@ -2723,7 +2723,7 @@ namespace ChartDirector
 
 		internal static long ReadImageSize(byte[] data)
 		{
-			if (MathUtil.ArrayLength((Array)data) < 3)
+			if (MathUtil.ArrayLength(data) < 3)
 			{
 				return 0L;
 			}

@@ -126,7 +126,7 @@ namespace ChartDirector
             if (indexMap == null)
                 return base.getImageMap(dataSet, dataItem);
 
-            if (!MathUtil.IsValidIndex((Array)indexMap, dataItem))
+            if (!MathUtil.IsValidIndex(indexMap, dataItem))
                 return null;
 
             int idx = indexMap[dataItem];

@@ -484,9 +484,9 @@ namespace ChartDirector
             m_zData = MathUtil.ReplaceNaN(MathUtil.CloneArray<double>(zData), 1.7e+308);
             m_cData = null;
 
-            if (MathUtil.ArrayLength((Array)cData) > 0)
+            if (MathUtil.ArrayLength(cData) > 0)
             {
-                m_cData = MathUtil.a<double>(cData, MathUtil.ArrayLength((Array)zData), true);
+                m_cData = MathUtil.a<double>(cData, MathUtil.ArrayLength(zData), true);
 
                 for (int i = 0; i < m_cData.Length; i++)
                 {
@@ -549,9 +549,9 @@ namespace ChartDirector
         {
             m_points = null;
 
-            int y_size = MathUtil.ArrayLength((Array)m_yData);
-            int z_size = MathUtil.ArrayLength((Array)m_zData);
-            int x_size = MathUtil.ArrayLength((Array)m_xData);
+            int y_size = MathUtil.ArrayLength(m_yData);
+            int z_size = MathUtil.ArrayLength(m_zData);
+            int x_size = MathUtil.ArrayLength(m_xData);
 
             if (((x_size < 2) && (y_size < 2)) || (z_size < 3))
                 return;
@@ -621,9 +621,9 @@ namespace ChartDirector
 
                 normalizeData();
 
-                y_size = MathUtil.ArrayLength((Array)m_yData);
-                z_size = MathUtil.ArrayLength((Array)m_zData);
-                x_size = MathUtil.ArrayLength((Array)m_xData);
+                y_size = MathUtil.ArrayLength(m_yData);
+                z_size = MathUtil.ArrayLength(m_zData);
+                x_size = MathUtil.ArrayLength(m_xData);
                 if ((x_size < 2) || (y_size < 2) || (z_size < 3))
                     return;
                 need_interpolation = Array.IndexOf(m_zData, 1.7e+308) != -1;
@@ -668,7 +668,7 @@ namespace ChartDirector
             zAxis().RefreshLabels(zMin, zMax);
 
             // Calculate the color range
-            bool hasColor = (MathUtil.ArrayLength((Array)m_cData) > 0);
+            bool hasColor = (MathUtil.ArrayLength(m_cData) > 0);
             if (hasColor) {
                 double colorMin = ArrayMath.MinOf(m_cData);
                 double colorMax = ArrayMath.MaxOf(m_cData);
@@ -790,7 +790,7 @@ namespace ChartDirector
             bool useDepth = isVisible(m_majorXGridColor, 1) || isVisible(m_minorXGridColor, 1) || isVisible(m_majorYGridColor, 1) ||
                 isVisible(m_minorYGridColor, 1) || isVisible(m_contourColor, 1) || isVisible(m_minorContourColor, 1) ||
                 hasGridMarks(xAxis()) || hasGridMarks(yAxis()) || hasGridMarks(zAxis()) || m_surfaceLines.Count > 0
-                || ((MathUtil.ArrayLength((Array)m_cData) > 0) && (isVisible(m_wContourColor, 1) || isVisible(m_minorWContourColor, 1) || hasGridMarks(colorAxis())));
+                || ((MathUtil.ArrayLength(m_cData) > 0) && (isVisible(m_wContourColor, 1) || isVisible(m_minorWContourColor, 1) || hasGridMarks(colorAxis())));
 
             if (useDepth) {
                 primaryDepth = new int[width * height];
@@ -848,7 +848,7 @@ namespace ChartDirector
                 }
             }
 
-            double[] sortZ = ((MathUtil.ArrayLength((Array)m_cData) > 0) ? m_cData : m_zData);
+            double[] sortZ = ((MathUtil.ArrayLength(m_cData) > 0) ? m_cData : m_zData);
 
             // Scan the sorted cells from far to near, drawing them one by one to render the surface.
             for (int j1 = 0; j1 < m_cellOrder.Length; ++j1) {
@@ -1000,7 +1000,7 @@ namespace ChartDirector
             if (m_cData != null)
                 drawContours(m_points, colorAxis(), m_cData, m_wContourColor, m_minorWContourColor, 1, 1, cellDepth, primaryDepth, secondaryDepth, width);
 
-            if (useDepth && MathUtil.ArrayLength((Array)m_xCoor) > 0 && MathUtil.ArrayLength((Array)m_yCoor) > 0) {
+            if (useDepth && MathUtil.ArrayLength(m_xCoor) > 0 && MathUtil.ArrayLength(m_yCoor) > 0) {
                 // Sort the coordinates in ascending order
                 double[] sorted_x = m_xCoor;
                 if (sorted_x[0] > sorted_x[m_xCoor.Length - 1]) {
@@ -1030,7 +1030,7 @@ namespace ChartDirector
         /// is not on the surface.
         /// </summary>
         public virtual double[] getValuesAtPixel(int pixelX, int pixelY) {
-            if (MathUtil.ArrayLength((Array)m_cellOrder) <= 0)
+            if (MathUtil.ArrayLength(m_cellOrder) <= 0)
                 return null;
 
             // Scan from the nearest cell to the farthest
@@ -1105,7 +1105,7 @@ namespace ChartDirector
                                     double xx = xAxis().ToValue(x_f * rxs[order[0]] + y_f * rxs[order[1]] + z_f * rxs[order[2]]);
                                     double yy = yAxis().ToValue(PlotDepth - (x_f * rys[order[0]] + y_f * rys[order[1]] + z_f * rys[order[2]]));
                                     double zz = x_f * m_zData[di1] + y_f * m_zData[di2] + z_f * m_zData[di3];
-                                    double cc = MathUtil.ArrayLength((Array)m_cData) <= 0 ? zz : x_f * m_cData[di1] + y_f * m_cData[di2] + z_f * m_cData[di3];
+                                    double cc = MathUtil.ArrayLength(m_cData) <= 0 ? zz : x_f * m_cData[di1] + y_f * m_cData[di2] + z_f * m_cData[di3];
 
                                     return new double[] { xx, yy, zz, cc };
                                 }
@@ -1244,7 +1244,7 @@ namespace ChartDirector
             if (m_cData != null)
                 drawContours(plane, colorAxis(), m_cData, m_wContourColor, m_minorWContourColor, 1, 1, null, null, null, 0);
 
-            if (MathUtil.ArrayLength((Array)m_xCoor) > 0 && MathUtil.ArrayLength((Array)m_yCoor) > 0) {
+            if (MathUtil.ArrayLength(m_xCoor) > 0 && MathUtil.ArrayLength(m_yCoor) > 0) {
                 // Sort the coordinates in ascending order
                 double[] sorted_x = m_xCoor;
                 if (sorted_x[0] > sorted_x[m_xCoor.Length - 1]) {
@@ -1301,7 +1301,7 @@ namespace ChartDirector
         // measured from the next grid line, otherwise 0.
         private int nearSideOffset(double[] coords, double value)
         {
-            if (MathUtil.ArrayLength((Array)coords) < 2)
+            if (MathUtil.ArrayLength(coords) < 2)
                 return 0;
 
             int nearest = 0;
@@ -1498,7 +1498,7 @@ namespace ChartDirector
             if (bufferWidth <= 0)
                 return;
 
-            int height = MathUtil.ArrayLength((Array)depthBuffer) / bufferWidth;
+            int height = MathUtil.ArrayLength(depthBuffer) / bufferWidth;
             if (height <= 0)
                 return;
 
@@ -1791,7 +1791,7 @@ namespace ChartDirector
                 double[] values = (double[])ticks[0];
                 bool[] isMinorFlags = (bool[])ticks[1];
 
-                if (MathUtil.isEmpty((Array)values))
+                if (MathUtil.isEmpty(values))
                     return;
 
                 int majorBackColor = backSideColor(majorColor);
@@ -1835,8 +1835,8 @@ namespace ChartDirector
             frontLines.Clear();
             backLines.Clear();
 
-            int xCount = MathUtil.ArrayLength((Array)points);
-            int yCount = xCount <= 0 ? 0 : MathUtil.ArrayLength((Array)points[0]);
+            int xCount = MathUtil.ArrayLength(points);
+            int yCount = xCount <= 0 ? 0 : MathUtil.ArrayLength(points[0]);
 
             for (int x = 0; x < xCount - 1; ++x) {
                 for (int y = 0; y < yCount - 1; ++y) {
@@ -2084,7 +2084,7 @@ namespace ChartDirector
         // Returns the indexes of the valid values, sorted by value
         private int[] sortedValidIndexes(double[] values)
         {
-            int count = MathUtil.ArrayLength((Array)values) - countNoValue(values);
+            int count = MathUtil.ArrayLength(values) - countNoValue(values);
             if (count == 0)
                 return null;
 
@@ -2104,7 +2104,7 @@ namespace ChartDirector
         // Remove missing x and y values and sort the data by x and y
         private void normalizeData()
         {
-            int zCount = MathUtil.ArrayLength((Array)m_zData);
+            int zCount = MathUtil.ArrayLength(m_zData);
 
             if (((countNoValue(m_xData) == 0) && isMonotonic(m_xData) && (countNoValue(m_yData) == 0) && isMonotonic(m_yData)) || (zCount == 0))
                 return;
@@ -2112,7 +2112,7 @@ namespace ChartDirector
             int[] idx_x = sortedValidIndexes(m_xData);
             int[] idx_y = sortedValidIndexes(m_yData);
 
-            if ((MathUtil.ArrayLength((Array)idx_x) == 0) || (MathUtil.ArrayLength((Array)idx_y) == 0)) {
+            if ((MathUtil.ArrayLength(idx_x) == 0) || (MathUtil.ArrayLength(idx_y) == 0)) {
                 // The data set is empty.
                 m_xData = null;
                 m_yData = null;
@@ -2121,7 +2121,7 @@ namespace ChartDirector
                 return;
             }
 
-            bool hasColor = MathUtil.ArrayLength((Array)m_cData) > 0;
+            bool hasColor = MathUtil.ArrayLength(m_cData) > 0;
             double[] new_x = new double[idx_x.Length];
             double[] new_y = new double[idx_y.Length];
             double[] new_z = new double[idx_x.Length * idx_y.Length];
@@ -2151,7 +2151,7 @@ namespace ChartDirector
         // Interpolate the data onto a regular grid
         private bool smoothSurface(double[] grid, int columns, int scale)
         {
-            if ((MathUtil.ArrayLength((Array)m_xData) == 0) || (MathUtil.ArrayLength((Array)m_yData) == 0) || (MathUtil.ArrayLength((Array)m_zData) == 0) || (MathUtil.ArrayLength((Array)grid) == 0) || (columns == 0))
+            if ((MathUtil.ArrayLength(m_xData) == 0) || (MathUtil.ArrayLength(m_yData) == 0) || (MathUtil.ArrayLength(m_zData) == 0) || (MathUtil.ArrayLength(grid) == 0) || (columns == 0))
                 return false;
 
             int rows = grid.Length / columns;
@@ -2178,9 +2178,9 @@ namespace ChartDirector
 
             // Erase the grid to undefined
             MathUtil.Fill<double>(grid, 1.7e+308);
-            bool hasColor = MathUtil.ArrayLength((Array)m_cData) > 0;
+            bool hasColor = MathUtil.ArrayLength(m_cData) > 0;
 
-            if ((long)MathUtil.ArrayLength((Array)m_xData) * m_yData.Length > m_zData.Length) {
+            if ((long)MathUtil.ArrayLength(m_xData) * m_yData.Length > m_zData.Length) {
                 // Scattered data - the x, y and z arrays are point lists
                 int fieldSize = Math.Min(m_xData.Length, Math.Min(m_yData.Length, m_zData.Length));
                 int[] x_index = new int[fieldSize];

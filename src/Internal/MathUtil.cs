@@ -88,7 +88,7 @@ namespace ChartDirector.Internal
         // The element at the index, or the default value if the array is null or the index is out of range.
         internal static T get<T>(T[] array, int index, T defaultValue)
         {
-            return IsValidIndex((Array)array, index) ? array[index] : defaultValue;
+            return IsValidIndex(array, index) ? array[index] : defaultValue;
         }
 
         // The value stored under the key, or the default value if there is none.
@@ -139,7 +139,7 @@ namespace ChartDirector.Internal
         // The indexes of the values sorted by value, with the NoValue entries placed first.
         internal static int[] a(double[] values)
         {
-            int[] indexes = new int[ArrayLength((Array)values)];
+            int[] indexes = new int[ArrayLength(values)];
             for (int i = 0; i < indexes.Length; i++)
             {
                 indexes[i] = i;

@@ -141,7 +141,7 @@ namespace ChartDirector.Internal
             this.height = defaultHeight;
             int imageWidth;
             int[] pixels = this.options.DecodeImage(data, type, out imageWidth);
-            if (MathUtil.ArrayLength((Array)pixels) < imageWidth || imageWidth <= 0)
+            if (MathUtil.ArrayLength(pixels) < imageWidth || imageWidth <= 0)
             {
                 return;
             }
@@ -299,7 +299,7 @@ namespace ChartDirector.Internal
 
         internal void DrawPixelImage(int[] pixels, int imageWidth, int x, int y)
         {
-            if (MathUtil.ArrayLength((Array)pixels) < imageWidth || imageWidth <= 0)
+            if (MathUtil.ArrayLength(pixels) < imageWidth || imageWidth <= 0)
             {
                 return;
             }
@@ -317,7 +317,7 @@ namespace ChartDirector.Internal
 
         private int AddImage(int[] pixels, int imageWidth)
         {
-            if (imageWidth == 0 || MathUtil.isEmpty((Array)pixels))
+            if (imageWidth == 0 || MathUtil.isEmpty(pixels))
             {
                 return -1;
             }
@@ -842,7 +842,7 @@ namespace ChartDirector.Internal
                 {
                     char[] chars = str.ToCharArray();
                     GlyphShapes.ShapeArabic(chars, 0, chars.Length);
-                    Array.Reverse((Array)chars);
+                    Array.Reverse(chars);
                     int count = 0;
                     for (int j = 0; j < chars.Length; j++)
                     {
@@ -1063,7 +1063,7 @@ namespace ChartDirector.Internal
         {
             int imageWidth;
             int[] pixels = this.options.LoadImagePixels(file, out imageWidth);
-            if (MathUtil.ArrayLength((Array)pixels) < imageWidth || imageWidth <= 0)
+            if (MathUtil.ArrayLength(pixels) < imageWidth || imageWidth <= 0)
             {
                 pixels = new int[] { -16777216 };
                 imageWidth = 1;
@@ -1481,7 +1481,7 @@ namespace ChartDirector.Internal
             {
                 this.dictionary = ((dictionary != null) ? dictionary : "");
                 this.compressed = compressed;
-                if (MathUtil.ArrayLength((Array)data) > 30 && !this.compressed)
+                if (MathUtil.ArrayLength(data) > 30 && !this.compressed)
                 {
                     try
                     {
@@ -1506,7 +1506,7 @@ namespace ChartDirector.Internal
             {
                 output.WriteText("<<");
                 output.WriteText(this.dictionary);
-                if (MathUtil.ArrayLength((Array)this.data) > 0)
+                if (MathUtil.ArrayLength(this.data) > 0)
                 {
                     if (this.compressed)
                     {
@@ -1516,7 +1516,7 @@ namespace ChartDirector.Internal
                     output.WriteInt(this.data.Length);
                 }
                 output.WriteText(">>\n");
-                if (MathUtil.ArrayLength((Array)this.data) > 0)
+                if (MathUtil.ArrayLength(this.data) > 0)
                 {
                     output.WriteText("stream\n");
                     output.WriteBytes(this.data);
@@ -3260,7 +3260,7 @@ namespace ChartDirector.Internal
             {
                 int[] functions = new int[2];
                 int shift = 0;
-                if (MathUtil.ArrayLength((Array)stops) >= 2 && stops[stops.Length - 2] < 800)
+                if (MathUtil.ArrayLength(stops) >= 2 && stops[stops.Length - 2] < 800)
                 {
                     shift = 10;
                 }
