@@ -649,7 +649,7 @@ namespace ChartDirector
 			}
 			else
 			{
-				data = MathUtil.ReplaceNaN((double[])a.Clone(), 1.7E+308);
+				data = MathUtil.ReplaceNaN((double[])a.Clone(), Chart.NoValue);
 			}
 		}
 

@@ -39,7 +39,7 @@ namespace ChartDirector
             YAxis = null;
 
             LabelBox.FontHeight = 8;           // fontsize
-            LabelBox.TextColor = -16777216;  // fontcolor
+            LabelBox.TextColor = Chart.Transparent;  // fontcolor
             LabelBox.BackgroundColor = -1;         // fillcolor
 
             LineWidth = -1;

@@ -120,7 +120,7 @@ namespace ChartDirector
                 int yOffset = lineYOffset * i;
 
                 DataSet ds = getDataSet(i);
-                int noOfPoints = ChartDirector.Internal.MathUtil.ArrayLength((Array) ds.Values);
+                int noOfPoints = ChartDirector.Internal.MathUtil.ArrayLength( ds.Values);
 
                 // If fast line mode is disabled or if datapoints are expected to be too close for it
                 // to be useful, we add all the data points without doing any optimization.
@@ -1502,9 +1502,9 @@ namespace ChartDirector
             //
             // The width and height of the symbol.
             //
-            int width = (ChartDirector.Internal.MathUtil.ArrayLength((Array) symbolScaleX) <= index) ?
+            int width = (ChartDirector.Internal.MathUtil.ArrayLength( symbolScaleX) <= index) ?
                 - 1 : getSymbolSize(ds, index, symbolScaleX[index], symbolScaleTypeX);
-            int height = (ChartDirector.Internal.MathUtil.ArrayLength((Array) symbolScaleY) <= index) ?
+            int height = (ChartDirector.Internal.MathUtil.ArrayLength( symbolScaleY) <= index) ?
                 - 1 : getSymbolSize(ds, index, symbolScaleY[index], symbolScaleTypeY);
             if (SwapXY)
             {
@@ -1541,7 +1541,7 @@ namespace ChartDirector
             //
             // Get the symbol size for the value
             //
-            if (1.7e+308 == size)
+            if (Chart.NoValue == size)
                 return 0;
             else if (scaleType == 1)
             {

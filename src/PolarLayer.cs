@@ -316,7 +316,7 @@ namespace ChartDirector
         /// entry in the legend. If omitted, this layer will not show in the legend.</param>
         public virtual void setData(double[] data, int color, string name)
         {
-            this.values = ChartDirector.Internal.MathUtil.ReplaceNaN(ChartDirector.Internal.MathUtil.CloneArray(data), 1.7e308);
+            this.values = ChartDirector.Internal.MathUtil.ReplaceNaN(ChartDirector.Internal.MathUtil.CloneArray(data), Chart.NoValue);
             this.fillColor = color;
             this.dataSetName = name;
         }
@@ -350,7 +350,7 @@ namespace ChartDirector
         /// <param name="angles">The angles for the data points.</param>
         public virtual void setAngles(double[] angles)
         {
-            this.angles = ChartDirector.Internal.MathUtil.ReplaceNaN(ChartDirector.Internal.MathUtil.CloneArray(angles), 1.7e308);
+            this.angles = ChartDirector.Internal.MathUtil.ReplaceNaN(ChartDirector.Internal.MathUtil.CloneArray(angles), Chart.NoValue);
         }
 
         /// <summary>

@@ -19,9 +19,9 @@ namespace ChartDirector
 			defaultBox.setFontSize(8, 8);
 			defaultBox.setFontStyle(null, 0);
 			defaultBox.setFontAngle(0);
-			defaultBox.setFontColor(unchecked((int)0xFFFF0002));
-			defaultBox.setAlignment(5);
-			defaultBox.setBackground(unchecked((int)0xFF000000), -1, 0);
+			defaultBox.setFontColor(ChartDirector.Chart.TextColor);
+			defaultBox.setAlignment(ChartDirector.Chart.Center);
+			defaultBox.setBackground(ChartDirector.Chart.Transparent, -1, 0);
 			defaultBox.setMargin(-1);
 			defaultBox.setPos(0, 0);
 			defaultBox.setSize(0, 0);

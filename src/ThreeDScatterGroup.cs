@@ -38,11 +38,11 @@ namespace ChartDirector {
         }
 
         internal void SetData(double[] xData, double[] yData, double[] zData) {
-            this.XData = xData == null ? null : MathUtil.ReplaceNaN((double[])xData.Clone(),
+            this.XData = MathUtil.ReplaceNaN(MathUtil.CloneArray(xData),
                     Chart.NoValue);
-            this.YData = yData == null ? null : MathUtil.ReplaceNaN((double[])yData.Clone(),
+            this.YData = MathUtil.ReplaceNaN(MathUtil.CloneArray(yData),
                     Chart.NoValue);
-            this.ZData = zData == null ? null : MathUtil.ReplaceNaN((double[])zData.Clone(),
+            this.ZData = MathUtil.ReplaceNaN(MathUtil.CloneArray(zData),
                     Chart.NoValue);
         }
 

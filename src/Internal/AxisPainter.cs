@@ -73,7 +73,7 @@ namespace ChartDirector.Internal
         /// </summary>
         private void DrawTick(DrawArea drawArea, int pos, int length, int color, int width)
         {
-            if ((color == -16777216) || (length == 0) || (width == 0))
+            if ((color == Chart.Transparent) || (length == 0) || (width == 0))
             {
                 return;
             }
@@ -132,7 +132,7 @@ namespace ChartDirector.Internal
         /// </summary>
         private void DrawAngledTick(DrawArea drawArea, double pos, double sin, double cos, int length, int color, int width)
         {
-            if ((color == -16777216) || (length == 0) || (width == 0))
+            if ((color == Chart.Transparent) || (length == 0) || (width == 0))
             {
                 return;
             }
@@ -160,7 +160,7 @@ namespace ChartDirector.Internal
         /// </summary>
         private void DrawTick3D(Scene3D scene, DrawArea drawArea, double pos, int length, int color, int width)
         {
-            if ((color == -16777216) || (length == 0) || (width == 0))
+            if ((color == Chart.Transparent) || (length == 0) || (width == 0))
             {
                 return;
             }
@@ -1211,7 +1211,7 @@ namespace ChartDirector.Internal
 
             // place the labels
             double firstTick = axis.GetIndentEdgeValue();
-            if (labelBox.getTextColor() != -16777216)
+            if (labelBox.getTextColor() != Chart.Transparent)
             {
                 int labelAlignment = GetEffectiveAlignment(labelBox, upper, horizontal);
                 // step 1: calc the coordinates of all text boxes.
@@ -1676,7 +1676,7 @@ namespace ChartDirector.Internal
                 }
             }
 
-            if (labelBox.getTextColor() != -16777216)
+            if (labelBox.getTextColor() != Chart.Transparent)
             {
                 for (int i = 0; i < ticks.Length; i++)
                 {
@@ -1777,7 +1777,7 @@ namespace ChartDirector.Internal
             }
 
             double firstTick = axis.GetIndentEdgeValue();
-            if (labelBox.getTextColor() != -16777216)
+            if (labelBox.getTextColor() != Chart.Transparent)
             {
                 TextBoxImpl2 box = null;
                 int labelAlignment = GetEffectiveAlignment(labelBox, upper, true);

@@ -371,7 +371,7 @@ namespace ChartDirector.Internal
          */
         internal RadialGradientLayer(SvgCanvas drawArea, int[] colors, int x, int y, int radius, int height, bool periodic)
         {
-            if (MathUtil.ArrayLength((Array)colors) == 0 || height <= 0 || radius <= 0) return;
+            if (MathUtil.ArrayLength(colors) == 0 || height <= 0 || radius <= 0) return;
             MarkupWriter buffer = new MarkupWriter();
             WriteRadialHeader(buffer, GetId(), x, y, radius, height, periodic);
             LinearGradientLayer.WriteStops(buffer, colors);
@@ -416,7 +416,7 @@ namespace ChartDirector.Internal
         {
             m_baseColor = baseColor;
 
-            if (MathUtil.ArrayLength((Array)colors) > 0)
+            if (MathUtil.ArrayLength(colors) > 0)
                 drawArea.AddDefinition(BuildAlphaGradient(GetId(), x0, y0, x1, y1, colors, periodic));
         }
 
@@ -493,7 +493,7 @@ namespace ChartDirector.Internal
         internal RadialGradientAlphaLayer(SvgCanvas drawArea, int[] radialFill, int color, int dx, int dy, int radius, int height)
         {
             m_baseColor = color;
-            if (MathUtil.ArrayLength((Array)radialFill) <= 0 || height <= 0 || radius <= 0) return;
+            if (MathUtil.ArrayLength(radialFill) <= 0 || height <= 0 || radius <= 0) return;
             MarkupWriter buffer = new MarkupWriter();
             RadialGradientLayer.WriteRadialHeader(buffer, GetId(), dx, dy, radius, height, false);
             LinearGradientAlphaLayer.WriteAlphaStops(buffer, radialFill);
@@ -1069,7 +1069,7 @@ namespace ChartDirector.Internal
         }
 
         private JsonWriter AppendNumber(double value) {
-            if ((value == 1.7e+308) || double.IsNaN(value) || double.IsInfinity(value))
+            if ((value == Chart.NoValue) || double.IsNaN(value) || double.IsInfinity(value))
                 this.buffer.Append("null");
             else
                 this.buffer.Append(MathUtil.b(value));
