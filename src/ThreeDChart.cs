@@ -56,13 +56,13 @@ namespace ChartDirector
 		private double xyYzBrightness;
 		internal abstract void onLayoutContents();
 		internal abstract void onPaintContents(int origin);
-		internal ThreeDChart(int A_0, int A_1, int A_2, int A_3, int A_4)
+		internal ThreeDChart(int width, int height, int bgColor, int edgeColor, int raisedEffect)
 		{
-			centerX = A_0 / 2;
-			centerY = A_1 / 2;
-			PlotWidth = A_0 / 2;
-			PlotHeight = A_1 / 2;
-			PlotDepth = A_0 / 2;
+			centerX = width / 2;
+			centerY = height / 2;
+			PlotWidth = width / 2;
+			PlotHeight = height / 2;
+			PlotDepth = width / 2;
 			elevationAngle = 30;
 			rotationAngle = -45;
 			twistAngle = 0;
@@ -114,16 +114,16 @@ namespace ChartDirector
 			minorXGridColor = 14540253;
 			minorYGridColor = 14540253;
 			minorZGridColor = 14540253;
-			setSize(A_0, A_1);
-			setBackground(A_2, A_3, A_4);
+			setSize(width, height);
+			setBackground(bgColor, edgeColor, raisedEffect);
 		}
-		internal ThreeDChart(int A_0, int A_1, int A_2, int A_3) : this(A_0, A_1, A_2, A_3, 0)
+		internal ThreeDChart(int width, int height, int bgColor, int edgeColor) : this(width, height, bgColor, edgeColor, 0)
 		{
 		}
-		internal ThreeDChart(int A_0, int A_1, int A_2) : this(A_0, A_1, A_2, Chart.Transparent, 0)
+		internal ThreeDChart(int width, int height, int bgColor) : this(width, height, bgColor, Chart.Transparent, 0)
 		{
 		}
-		internal ThreeDChart(int A_0, int A_1) : this(A_0, A_1, Chart.BackgroundColor, Chart.Transparent, 0)
+		internal ThreeDChart(int width, int height) : this(width, height, Chart.BackgroundColor, Chart.Transparent, 0)
 		{
 		}
 		public virtual void setPlotRegion(int cx, int cy, int xWidth, int yDepth, int zHeight)
@@ -136,11 +136,11 @@ namespace ChartDirector
 		}
 		public virtual ColorAxis setColorAxis(int x, int y, int alignment, int length, int orientation)
 		{
-			ColorAxis ax = colorAxis();
-			ax.setAxisPos(x, y, alignment);
-			ax.setLength(length);
-			ax.SetAlignmentCode(orientation);
-			return ax;
+			ColorAxis axis = colorAxis();
+			axis.setAxisPos(x, y, alignment);
+			axis.setLength(length);
+			axis.SetAlignmentCode(orientation);
+			return axis;
 		}
 		public virtual Axis xAxis()
 		{
@@ -283,10 +283,10 @@ namespace ChartDirector
 			if (perspective != Chart.NoValue)
 				perspectiveLevel = perspective;
 		}
-		private Vector3 ToProjected(double A_0, double A_1, double A_2)
+		private Vector3 ToProjected(double xValue, double yValue, double zValue)
 		{
-			Vector3 ax = new Vector3(xAxisObj.ToCoordinate(A_0), zAxisObj.ToCoordinate(A_2), yAxisObj.GetLength() - yAxisObj.ToCoordinate(A_1));
-			return Projector.ProjectPoint(ax);
+			Vector3 point = new Vector3(xAxisObj.ToCoordinate(xValue), zAxisObj.ToCoordinate(zValue), yAxisObj.GetLength() - yAxisObj.ToCoordinate(yValue));
+			return Projector.ProjectPoint(point);
 		}
 		public virtual int getXCoor(double xValue, double yValue, double zValue)
 		{
@@ -307,17 +307,17 @@ namespace ChartDirector
 		{
 			Projector = new Scene3D();
 			Projector.SetOrigin(- PlotWidth / 2.0, - PlotHeight / 2.0, - PlotDepth / 2.0);
-			double ax = elevationAngle;
-			if (ax == 90)
-				ax = 89.999;
+			double elevation = elevationAngle;
+			if (elevation == 90)
+				elevation = 89.999;
 			else
-				if (ax == 270)
-					ax = 269.999;
-			Matrix3 ay = new Matrix3().RotateZ(MathUtil.toRadians(- twistAngle)).RotateX(MathUtil.toRadians(- ax)).RotateY(MathUtil.toRadians(- rotationAngle));
-			Projector.SetTransform(ay);
-			double az = ComputeFocalDistance();
-			if (az != 0)
-				Projector.SetFocalDistance(az);
+				if (elevation == 270)
+					elevation = 269.999;
+			Matrix3 transform = new Matrix3().RotateZ(MathUtil.toRadians(- twistAngle)).RotateX(MathUtil.toRadians(- elevation)).RotateY(MathUtil.toRadians(- rotationAngle));
+			Projector.SetTransform(transform);
+			double focalDistance = ComputeFocalDistance();
+			if (focalDistance != 0)
+				Projector.SetFocalDistance(focalDistance);
 			Projector.SetViewport(1, - 1, centerX, centerY);
 			xAxisObj.setLength(PlotWidth);
 			yAxisObj.setLength(PlotDepth);
@@ -498,136 +498,136 @@ namespace ChartDirector
 		}
 		private double ComputeFocalDistance()
 		{
-			double ax = Math.Sqrt(PlotDepth * PlotDepth + PlotWidth * PlotWidth) / 2;
-			double ay = 1 + perspectiveLevel / 100;
+			double halfDiagonal = Math.Sqrt(PlotDepth * PlotDepth + PlotWidth * PlotWidth) / 2;
+			double perspectiveRatio = 1 + perspectiveLevel / 100;
 			if (perspectiveLevel != 0)
-				return ay * ax / (ay - 1);
+				return perspectiveRatio * halfDiagonal / (perspectiveRatio - 1);
 			else
 				return 0;
 		}
-		private void FillPolygon(Vector3[] A_0, int A_1, int A_2)
+		private void FillPolygon(Vector3[] points, int edgeColor, int fillColor)
 		{
-			double[] ax = new double[A_0.Length];
-			double[] ay = new double[ax.Length];
-			for (int az = 0; az < A_0.Length; ++az)
+			double[] xCoords = new double[points.Length];
+			double[] yCoords = new double[xCoords.Length];
+			for (int i = 0; i < points.Length; ++i)
 			{
-				Vector3 ba = Projector.ProjectPoint(A_0[az].Clone());
-				ax[az] = Projector.MapX(ba.X);
-				ay[az] = Projector.MapY(ba.Y);
+				Vector3 projected = Projector.ProjectPoint(points[i].Clone());
+				xCoords[i] = Projector.MapX(projected.X);
+				yCoords[i] = Projector.MapY(projected.Y);
 			}
-			drawArea.polygon(ax, ay, A_1, A_2);
+			drawArea.polygon(xCoords, yCoords, edgeColor, fillColor);
 		}
-		private void FillQuad(Vector3 A_0, Vector3 A_1, Vector3 A_2, Vector3 A_3, int A_4, int A_5)
+		private void FillQuad(Vector3 point0, Vector3 point1, Vector3 point2, Vector3 point3, int edgeColor, int fillColor)
 		{
-			FillPolygon(new Vector3[] {A_0, A_1, A_2, A_3}, A_4, A_5);
+			FillPolygon(new Vector3[] {point0, point1, point2, point3}, edgeColor, fillColor);
 		}
-		private void DrawWallEdges(Vector3 A_0, Vector3 A_1, Vector3 A_2, Vector3 A_3, Vector3 A_4, int A_5, int A_6, double A_7)
+		private void DrawWallEdges(Vector3 startCorner, Vector3 midCorner, Vector3 endCorner, Vector3 firstOffset, Vector3 secondOffset, int firstColor, int secondColor, double brightness)
 		{
-			if (A_4 == null && A_3 == null)
+			if (secondOffset == null && firstOffset == null)
 				return ;
-			if (A_5 == A_6)
-				A_5 = A_6 = drawArea.adjustBrightness(A_5, A_7);
+			if (firstColor == secondColor)
+				firstColor = secondColor = drawArea.adjustBrightness(firstColor, brightness);
 			else
 			{
-				if (A_3 != null)
-					A_5 = drawArea.adjustBrightness(A_5, A_7);
-				if (A_4 != null)
-					A_6 = drawArea.adjustBrightness(A_6, A_7);
+				if (firstOffset != null)
+					firstColor = drawArea.adjustBrightness(firstColor, brightness);
+				if (secondOffset != null)
+					secondColor = drawArea.adjustBrightness(secondColor, brightness);
 			}
-			Vector3[] ax;
-			if (A_4 == null)
+			Vector3[] firstEdge;
+			if (secondOffset == null)
 			{
-				ax = new Vector3[] {A_0, A_0.Clone().Add(A_3), A_1.Clone().Add(A_3), A_1};
-				FillPolygon(ax, Chart.Transparent, A_5);
-				DrawPolyline(ax, wallBorderColor, WallBorderWidth);
+				firstEdge = new Vector3[] {startCorner, startCorner.Clone().Add(firstOffset), midCorner.Clone().Add(firstOffset), midCorner};
+				FillPolygon(firstEdge, Chart.Transparent, firstColor);
+				DrawPolyline(firstEdge, wallBorderColor, WallBorderWidth);
 				return ;
 			}
-			Vector3[] ay;
-			if (A_3 == null)
+			Vector3[] secondEdge;
+			if (firstOffset == null)
 			{
-				ay = new Vector3[] {A_1, A_1.Clone().Add(A_4), A_2.Clone().Add(A_4), A_2};
-				FillPolygon(ay, Chart.Transparent, A_6);
-				DrawPolyline(ay, wallBorderColor, WallBorderWidth);
+				secondEdge = new Vector3[] {midCorner, midCorner.Clone().Add(secondOffset), endCorner.Clone().Add(secondOffset), endCorner};
+				FillPolygon(secondEdge, Chart.Transparent, secondColor);
+				DrawPolyline(secondEdge, wallBorderColor, WallBorderWidth);
 				return ;
 			}
-			Vector3[] az;
-			if (A_5 == A_6)
+			Vector3[] jointEdge;
+			if (firstColor == secondColor)
 			{
-				az = new Vector3[] {A_0, A_0.Clone().Add(A_3), A_1.Clone().Add(A_3).Add(A_4), A_2.Clone().Add(A_4), A_2, A_1};
-				FillPolygon(az, Chart.Transparent, A_5);
-				az = new Vector3[] {az[0], az[1], az[2], az[3]};
-				DrawPolyline(az, wallBorderColor, WallBorderWidth);
+				jointEdge = new Vector3[] {startCorner, startCorner.Clone().Add(firstOffset), midCorner.Clone().Add(firstOffset).Add(secondOffset), endCorner.Clone().Add(secondOffset), endCorner, midCorner};
+				FillPolygon(jointEdge, Chart.Transparent, firstColor);
+				jointEdge = new Vector3[] {jointEdge[0], jointEdge[1], jointEdge[2], jointEdge[3]};
+				DrawPolyline(jointEdge, wallBorderColor, WallBorderWidth);
 				return ;
 			}
-			Vector3[] ba = new Vector3[] {A_0, A_0.Clone().Add(A_3), A_1.Clone().Add(A_3), A_1};
-			FillPolygon(ba, Chart.Transparent, A_5);
-			DrawPolyline(ba, wallBorderColor, WallBorderWidth);
-			ba = new Vector3[] {A_2, A_2.Clone().Add(A_4), A_1.Clone().Add(A_3).Add(A_4), A_1.Clone().Add(A_3)};
-			FillPolygon(ba, Chart.Transparent, A_6);
-			DrawPolyline(ba, wallBorderColor, WallBorderWidth);
+			Vector3[] edgePolygon = new Vector3[] {startCorner, startCorner.Clone().Add(firstOffset), midCorner.Clone().Add(firstOffset), midCorner};
+			FillPolygon(edgePolygon, Chart.Transparent, firstColor);
+			DrawPolyline(edgePolygon, wallBorderColor, WallBorderWidth);
+			edgePolygon = new Vector3[] {endCorner, endCorner.Clone().Add(secondOffset), midCorner.Clone().Add(firstOffset).Add(secondOffset), midCorner.Clone().Add(firstOffset)};
+			FillPolygon(edgePolygon, Chart.Transparent, secondColor);
+			DrawPolyline(edgePolygon, wallBorderColor, WallBorderWidth);
 		}
-		private void DrawXGridLine(double A_0, int A_1, int A_2, int A_3)
+		private void DrawXGridLine(double value, int nearest, int color, int width)
 		{
-			A_0 = xAxisObj.ToCoordinate(A_0);
+			value = xAxisObj.ToCoordinate(value);
 			if (xyWallVisible)
 			{
-				int ax = (A_1 & 1) == 0 ? 0 : PlotHeight;
-				DrawLine3D(A_0, ax, 0, A_0, ax, PlotDepth, A_2, A_3);
+				int heightPos = (nearest & 1) == 0 ? 0 : PlotHeight;
+				DrawLine3D(value, heightPos, 0, value, heightPos, PlotDepth, color, width);
 			}
 			if (zxWallVisible)
 			{
-				int ay = (A_1 & 2) == 0 ? 0 : PlotDepth;
-				DrawLine3D(A_0, 0, ay, A_0, PlotHeight, ay, A_2, A_3);
+				int depthPos = (nearest & 2) == 0 ? 0 : PlotDepth;
+				DrawLine3D(value, 0, depthPos, value, PlotHeight, depthPos, color, width);
 			}
 		}
-		private void DrawZGridLine(double A_0, int A_1, int A_2, int A_3)
+		private void DrawZGridLine(double value, int nearest, int color, int width)
 		{
-			A_0 = zAxisObj.ToCoordinate(A_0);
+			value = zAxisObj.ToCoordinate(value);
 			if (yzWallVisible)
 			{
-				int ax = (A_1 & 4) == 0 ? 0 : PlotWidth;
-				DrawLine3D(ax, A_0, 0, ax, A_0, PlotDepth, A_2, A_3);
+				int widthPos = (nearest & 4) == 0 ? 0 : PlotWidth;
+				DrawLine3D(widthPos, value, 0, widthPos, value, PlotDepth, color, width);
 			}
 			if (zxWallVisible)
 			{
-				int ay = (A_1 & 2) == 0 ? 0 : PlotDepth;
-				DrawLine3D(0, A_0, ay, PlotWidth, A_0, ay, A_2, A_3);
+				int depthPos = (nearest & 2) == 0 ? 0 : PlotDepth;
+				DrawLine3D(0, value, depthPos, PlotWidth, value, depthPos, color, width);
 			}
 		}
-		private void DrawYGridLine(double A_0, int A_1, int A_2, int A_3)
+		private void DrawYGridLine(double value, int nearest, int color, int width)
 		{
-			A_0 = yAxisObj.GetLength() - yAxisObj.ToCoordinate(A_0);
+			value = yAxisObj.GetLength() - yAxisObj.ToCoordinate(value);
 			if (yzWallVisible)
 			{
-				int ax = (A_1 & 4) == 0 ? 0 : PlotWidth;
-				DrawLine3D(ax, 0, A_0, ax, PlotHeight, A_0, A_2, A_3);
+				int widthPos = (nearest & 4) == 0 ? 0 : PlotWidth;
+				DrawLine3D(widthPos, 0, value, widthPos, PlotHeight, value, color, width);
 			}
 			if (xyWallVisible)
 			{
-				int ay = (A_1 & 1) == 0 ? 0 : PlotHeight;
-				DrawLine3D(0, ay, A_0, PlotWidth, ay, A_0, A_2, A_3);
+				int heightPos = (nearest & 1) == 0 ? 0 : PlotHeight;
+				DrawLine3D(0, heightPos, value, PlotWidth, heightPos, value, color, width);
 			}
 		}
-		private void DrawLine(Vector3 A_0, Vector3 A_1, int A_2, int A_3)
+		private void DrawLine(Vector3 start, Vector3 end, int color, int width)
 		{
-			Projector.DrawLine(drawArea, A_0, A_1, A_2, A_3);
+			Projector.DrawLine(drawArea, start, end, color, width);
 		}
-		private void DrawLine3D(double A_0, double A_1, double A_2, double A_3, double A_4, double A_5, int A_6, int A_7)
+		private void DrawLine3D(double x0, double y0, double z0, double x1, double y1, double z1, int color, int width)
 		{
-			Vector3 ax = Projector.ProjectPoint(new Vector3(A_0, A_1, A_2));
-			Vector3 ay = Projector.ProjectPoint(new Vector3(A_3, A_4, A_5));
-			DrawLine(ax, ay, A_6, A_7);
+			Vector3 start = Projector.ProjectPoint(new Vector3(x0, y0, z0));
+			Vector3 end = Projector.ProjectPoint(new Vector3(x1, y1, z1));
+			DrawLine(start, end, color, width);
 		}
-		private void DrawPolyline(Vector3[] A_0, int A_1, int A_2)
+		private void DrawPolyline(Vector3[] points, int color, int width)
 		{
-			if (MathUtil.ArrayLength((Array)A_0) == 0 || A_1 == Chart.Transparent || A_2 <= 0)
+			if (MathUtil.ArrayLength(points) == 0 || color == Chart.Transparent || width <= 0)
 				return ;
-			Vector3 ax = Projector.ProjectPoint(A_0[0].Clone());
-			for (int ay = 1; ay < A_0.Length; ++ay)
+			Vector3 previous = Projector.ProjectPoint(points[0].Clone());
+			for (int i = 1; i < points.Length; ++i)
 			{
-				Vector3 az = Projector.ProjectPoint(A_0[ay].Clone());
-				DrawLine(ax, az, A_1, A_2);
-				ax = az;
+				Vector3 current = Projector.ProjectPoint(points[i].Clone());
+				DrawLine(previous, current, color, width);
+				previous = current;
 			}
 		}
 		internal override string onGetHTMLImageMap(string url, string queryFormat, string extraAttr, int offsetX, int offsetY)
