@@ -555,22 +555,22 @@ namespace ChartDirector
                 this.points = points;
             }
 
-            public int Compare(int A_0, int A_1)
+            public int Compare(int x, int y)
             {
-                double ax = points[A_0].ScreenPoint.Z;
-                double ay = points[A_1].ScreenPoint.Z;
+                double ax = points[x].ScreenPoint.Z;
+                double ay = points[y].ScreenPoint.Z;
                 if (ax < ay) return -1;
                 if (ax > ay) return 1;
 
                 //
                 // Break ties using the data item index, then the array index.
                 //
-                int az = points[A_0].DataItemNo;
-                int ba = points[A_1].DataItemNo;
+                int az = points[x].DataItemNo;
+                int ba = points[y].DataItemNo;
                 if (az < ba) return -1;
                 if (az > ba) return 1;
-                if (A_0 < A_1) return -1;
-                if (A_0 > A_1) return 1;
+                if (x < y) return -1;
+                if (x > y) return 1;
                 return 0;
             }
         }

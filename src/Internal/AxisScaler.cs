@@ -808,19 +808,19 @@ namespace ChartDirector.Internal
         /// <summary>
         /// Set whether the axis ends are rounded to ticks.
         /// </summary>
-        internal void SetOverrides(bool A_0, bool A_1)
+        internal void SetOverrides(bool roundMin, bool roundMax)
         {
-            minZigZagMode_ = A_0 ? 1 : 0;
-            maxZigZagMode_ = A_1 ? 1 : 0;
+            minZigZagMode_ = roundMin ? 1 : 0;
+            maxZigZagMode_ = roundMax ? 1 : 0;
         }
 
         /// <summary>
         /// Set the default for rounding the axis ends to ticks.
         /// </summary>
-        internal void SetDefaults(bool A_0, bool A_1)
+        internal void SetDefaults(bool roundMin, bool roundMax)
         {
-            minWrapMode_ = A_0 ? 1 : 0;
-            maxWrapMode_ = A_1 ? 1 : 0;
+            minWrapMode_ = roundMin ? 1 : 0;
+            maxWrapMode_ = roundMax ? 1 : 0;
         }
 
         private int minZigZagMode()

@@ -10,14 +10,14 @@ namespace ChartDirector.Internal
         /// <summary>
         /// Creates a new chart point.
         /// </summary>
-        /// <param name="A_0">X coordinate of the point</param>
-        /// <param name="A_1">Y coordinate of the point</param>
-        /// <param name="A_2">Chart the point belongs to</param>
-        internal ChartPoint(int A_0, int A_1, BaseChart A_2)
+        /// <param name="x">X coordinate of the point</param>
+        /// <param name="y">Y coordinate of the point</param>
+        /// <param name="chart">Chart the point belongs to</param>
+        internal ChartPoint(int x, int y, BaseChart chart)
         {
-            this.X = A_0;
-            this.Y = A_1;
-            this.Chart = A_2;
+            this.X = x;
+            this.Y = y;
+            this.Chart = chart;
         }
     }
 }

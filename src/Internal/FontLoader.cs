@@ -11,7 +11,7 @@ namespace ChartDirector.Internal
     /// </summary>
     internal abstract class FontNode
     {
-        internal abstract TextFontInfo resolveFont(string A_0, int A_1);
+        internal abstract TextFontInfo resolveFont(string text, int renderMode);
 
         internal int fontId;
 
@@ -26,58 +26,58 @@ namespace ChartDirector.Internal
 
     internal class FontLoader
     {
-        internal static string getOpenLog(string A_0, int A_1, double A_2, double A_3)
+        internal static string getOpenLog(string fontName, int fontStyle, double fontHeight, double fontWidth)
         {
             StringBuilder sb = new StringBuilder();
-            open(A_0, A_1, A_2, A_3, sb);
+            open(fontName, fontStyle, fontHeight, fontWidth, sb);
             return sb.ToString();
         }
 
-        internal static FontNode openFont(string A_0, int A_1, double A_2, double A_3)
+        internal static FontNode openFont(string fontName, int fontStyle, double fontHeight, double fontWidth)
         {
             lock (typeof(FontLoader))
             {
                 // The font name may be a semi-colon delimited list of font names
 
-                if (A_0.IndexOf(';') >= 0)
+                if (fontName.IndexOf(';') >= 0)
                 {
                     // Contain a list. Use a font chain.
-                    FontChain layered = new FontChain(A_0, A_1, A_2, A_3);
+                    FontChain layered = new FontChain(fontName, fontStyle, fontHeight, fontWidth);
                     return (layered.hasFonts()) ? layered : null;
                 }
 
-                return open(A_0, A_1, A_2, A_3, null);
+                return open(fontName, fontStyle, fontHeight, fontWidth, null);
             }
         }
 
-        private static FontNode open(string A_0, int A_1, double A_2, double A_3, StringBuilder A_4)
+        private static FontNode open(string fontName, int fontStyle, double fontHeight, double fontWidth, StringBuilder log)
         {
-            if (MathUtil.IsNullOrEmpty(A_0))
-                A_0 = "Arial";
+            if (MathUtil.IsNullOrEmpty(fontName))
+                fontName = "Arial";
             else
-                A_0 = A_0.Trim();
+                fontName = fontName.Trim();
 
-            double systemFont = (A_2 <= 0) ? A_3 : A_2;
+            double systemFont = (fontHeight <= 0) ? fontWidth : fontHeight;
             if (systemFont <= 0)
                 systemFont = 8;
 
             // Log the attempt if a log is requested
-            if (A_4 != null)
-                A_4.Append("Trying to open font " + A_0 + " at " + systemFont.ToString() + " pts.");
+            if (log != null)
+                log.Append("Trying to open font " + fontName + " at " + systemFont.ToString() + " pts.");
 
-            // If font cache size is requested (A_1 < 0), dump the font cache to the log
-            if (A_4 != null && A_1 < 0)
-                A_4.Append("\nCurrent font cache = " + FontCache.getCacheSize().ToString()
+            // If font cache size is requested (fontStyle < 0), dump the font cache to the log
+            if (log != null && fontStyle < 0)
+                log.Append("\nCurrent font cache = " + FontCache.getCacheSize().ToString()
                     + " bytes, number of cached fonts = " + FontCache.getFontCount().ToString() + ".");
 
             try
             {
-                return FontCache.open(A_0, A_1, systemFont, A_4);
+                return FontCache.open(fontName, fontStyle, systemFont, log);
             }
             catch (Exception de)
             {
-                if (A_4 != null)
-                    A_4.Append("\n" + MathUtil.stacktrace(de));
+                if (log != null)
+                    log.Append("\n" + MathUtil.stacktrace(de));
                 return null;
             }
         }
@@ -88,17 +88,17 @@ namespace ChartDirector.Internal
 
         private class FontChain : FontNode
         {
-            internal FontChain(string A_0, int A_1, double A_2, double A_3)
+            internal FontChain(string fontName, int style, double fontHeight, double fontWidth)
             {
-                if (MathUtil.IsNullOrEmpty(A_0))
-                    A_0 = "Arial";
+                if (MathUtil.IsNullOrEmpty(fontName))
+                    fontName = "Arial";
 
-                this.systemFontList = A_0;
+                this.systemFontList = fontName;
 
-                this.fontStyle = A_1;
+                this.fontStyle = style;
 
-                this.requestedSize = A_2;
-                this.defaultSize = A_3;
+                this.requestedSize = fontHeight;
+                this.defaultSize = fontWidth;
 
                 // The first font in the list is used to set up the metrics
                 FontNode firstFont = this.loadNextFont();
@@ -117,12 +117,12 @@ namespace ChartDirector.Internal
                 return fonts.Count > 0;
             }
 
-            internal override TextFontInfo resolveFont(string A_0, int A_1)
+            internal override TextFontInfo resolveFont(string text, int renderMode)
             {
                 for (int i = 0; i < fonts.Count; ++i)
                     {
                     // Find character in a layer
-                    TextFontInfo ret = fonts[i].resolveFont(A_0, A_1);
+                    TextFontInfo ret = fonts[i].resolveFont(text, renderMode);
                     if (ret != null)
                         return ret;
                 }
@@ -133,7 +133,7 @@ namespace ChartDirector.Internal
                 while ((sub = loadNextFont()) != null)
                     {
                     // Find character in a layer
-                    TextFontInfo ret = sub.resolveFont(A_0, A_1);
+                    TextFontInfo ret = sub.resolveFont(text, renderMode);
                     if (ret != null)
                         return ret;
                 }

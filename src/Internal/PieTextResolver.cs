@@ -7,15 +7,15 @@ namespace ChartDirector.Internal
         PieChart parent1;
         int sectorNo;
 
-        internal PieTextResolver(PieChart A_0, int A_1)
+        internal PieTextResolver(PieChart pieChart, int sectorIndex)
         {
-            parent1 = A_0;
-            sectorNo = A_1;
+            parent1 = pieChart;
+            sectorNo = sectorIndex;
         }
 
-        internal override string ResolveText(string A_0, int A_1)
+        internal override string ResolveText(string template, int mode)
         {
-            return parent1.GetSectorLabel(sectorNo, A_0, A_1);
+            return parent1.GetSectorLabel(sectorNo, template, mode);
         }
     }
 }
