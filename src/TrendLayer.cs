@@ -331,7 +331,7 @@ namespace ChartDirector {
          */
         public virtual double getCorrelation() {
             calcConstants();
-            return utilRegress.StdError2();
+            return utilRegress.Correlation();
         }
 
         /**
@@ -433,8 +433,8 @@ namespace ChartDirector {
                     for (int xPixel = 0; xPixel < PlotWidth; ++xPixel) {
                         double x = regression.Predict(xPixel + PlotX);
                         double r = bandData.isConfidence
-                            ? regression.PredictionError(xPixel + PlotX)
-                            : regression.ConfidenceError(xPixel + PlotX);
+                            ? regression.ConfidenceError(xPixel + PlotX)
+                            : regression.PredictionError(xPixel + PlotX);
                         if ((x == Chart.NoValue) || (r == Chart.NoValue)) {
                             upperBand[xPixel] = lowerBand[xPixel] = Chart.NoValue;
                         } else {

@@ -54,7 +54,7 @@ namespace ChartDirector.Internal
             this.count++;
         }
 
-        public double ConfidenceError(double x)
+        public double Predict(double x)
         {
             x -= this.meanX;
             if (this.sumXX == 0.0)
@@ -76,7 +76,7 @@ namespace ChartDirector.Internal
 
         double IRegression.Predict(double x)
         {
-            return this.ConfidenceError(x);
+            return this.Predict(x);
         }
 
         public int DegreesOfFreedom()
@@ -132,7 +132,7 @@ namespace ChartDirector.Internal
             }
         }
 
-        public double StdError()
+        public double Correlation()
         {
             double denominator = this.sumXX * ((double)this.count * this.sumYY - this.sumY * this.sumY);
             if (denominator == 0.0)
@@ -145,12 +145,12 @@ namespace ChartDirector.Internal
             }
         }
 
-        double IRegression.StdError2()
+        double IRegression.Correlation()
         {
-            return this.StdError();
+            return this.Correlation();
         }
 
-        public double StdError2()
+        public double StdError()
         {
             double variance = this.ResidualVariance();
             if (variance != 1.7e+308)
@@ -165,10 +165,10 @@ namespace ChartDirector.Internal
 
         double IRegression.StdError()
         {
-            return this.StdError2();
+            return this.StdError();
         }
 
-        public double PredictionError(double x)
+        public double ConfidenceError(double x)
         {
             x -= this.meanX;
             double variance = this.ResidualVariance();
@@ -182,7 +182,7 @@ namespace ChartDirector.Internal
             }
         }
 
-        public double Predict(double x)
+        public double PredictionError(double x)
         {
             x -= this.meanX;
             double variance = this.ResidualVariance();
@@ -196,9 +196,9 @@ namespace ChartDirector.Internal
             }
         }
 
-        double IRegression.ConfidenceError(double x)
+        double IRegression.PredictionError(double x)
         {
-            return this.Predict(x);
+            return this.PredictionError(x);
         }
 
         private double meanX;
@@ -358,7 +358,7 @@ namespace ChartDirector.Internal
             }
         }
 
-        double IRegression.StdError2()
+        double IRegression.Correlation()
         {
             return this.RSquared();
         }
@@ -399,7 +399,7 @@ namespace ChartDirector.Internal
             }
         }
 
-        double IRegression.PredictionError(double x)
+        double IRegression.ConfidenceError(double x)
         {
             return this.ConfidenceError2(x);
         }
@@ -417,7 +417,7 @@ namespace ChartDirector.Internal
             }
         }
 
-        double IRegression.ConfidenceError(double x)
+        double IRegression.PredictionError(double x)
         {
             return this.PredictionError2(x);
         }
@@ -886,7 +886,7 @@ namespace ChartDirector.Internal
             }
         }
 
-        double IRegression.StdError2()
+        double IRegression.Correlation()
         {
             return this.RSquared();
         }
@@ -938,7 +938,7 @@ namespace ChartDirector.Internal
             return Math.Sqrt(this.PredictionVariance(x)) * this.StdError();
         }
 
-        double IRegression.PredictionError(double x)
+        double IRegression.ConfidenceError(double x)
         {
             return this.ConfidenceError(x);
         }
@@ -948,7 +948,7 @@ namespace ChartDirector.Internal
             return Math.Sqrt(this.PredictionVariance(x) + 1) * this.StdError();
         }
 
-        double IRegression.ConfidenceError(double x)
+        double IRegression.PredictionError(double x)
         {
             return this.PredictionError(x);
         }

@@ -32,14 +32,14 @@ namespace ChartDirector.Internal {
         //
         // Correlation coefficient.
         //
-        double StdError2();
+        double Correlation();
 
         //
         // Standard error.
         //
         double StdError();
-        double PredictionError(double x);
         double ConfidenceError(double x);
+        double PredictionError(double x);
     }
 
     internal enum DeflateStrategy {
