@@ -1069,20 +1069,20 @@ namespace ChartDirector
         }
 
         private static int getBaseColor(DrawArea d, int color) {
-            int ba = (color & 0xF000) >> 12;
-            if (ba == 15) {
+            int alpha = (color & 0xF000) >> 12;
+            if (alpha == 15) {
                 return ((color & 0x800) != 0) ? d.getARGBColor(unchecked((int)0xFFFF0000) | (
                     color & 0x7FF)) : unchecked((int)0xFFFE0000) | (color & 0x7FF);
             } else {
-                int bb = (color & 0xF00) >> 8;
-                int bc = (color & 0xF0) >> 4;
-                int bd = color & 0xF;
-                ba = ba << 4 | ba;
-                bb = bb << 4 | bb;
-                bc = bc << 4 | bc;
-                bd = bd << 4 | bd;
+                int red = (color & 0xF00) >> 8;
+                int green = (color & 0xF0) >> 4;
+                int blue = color & 0xF;
+                alpha = alpha << 4 | alpha;
+                red = red << 4 | red;
+                green = green << 4 | green;
+                blue = blue << 4 | blue;
 
-                return ba << 24 | bb << 16 | bc << 8 | bd;
+                return alpha << 24 | red << 16 | green << 8 | blue;
             }
         }
 
@@ -1189,8 +1189,8 @@ namespace ChartDirector
         /// <returns>The flat border value.</returns>
 
         public static int flatBorder(int thickness) {
-            int ba = MathUtil.Clamp(0, Math.Abs(thickness), 4095) | 4194304 | 2097152;
-            return (thickness >= 0) ? ba : -ba;
+            int borderValue = MathUtil.Clamp(0, Math.Abs(thickness), 4095) | 4194304 | 2097152;
+            return (thickness >= 0) ? borderValue : -borderValue;
         }
 
         internal static bool isFlatLighting(int effect) {
@@ -1511,14 +1511,14 @@ namespace ChartDirector
             }
 
             radius *= 500;
-            int[] ba = new int[sides * 2];
-            for (int i = 0; i < ba.Length; i += 2) {
-                double bb = Math.PI * i / sides + startAngle;
-                ba[i] = (int)MathUtil.Round(radius * Math.Sin(bb));
-                ba[i + 1] = 500 + (int)MathUtil.Round(radius * Math.Cos(bb));
+            int[] points = new int[sides * 2];
+            for (int i = 0; i < points.Length; i += 2) {
+                double angle = Math.PI * i / sides + startAngle;
+                points[i] = (int)MathUtil.Round(radius * Math.Sin(angle));
+                points[i + 1] = 500 + (int)MathUtil.Round(radius * Math.Cos(angle));
             }
 
-            return ba;
+            return points;
         }
 
         private static int[] getNgon(int sides) {
@@ -1536,8 +1536,8 @@ namespace ChartDirector
                 case 4: return squarePoints;
             }
 
-            double bb = Math.PI / sides;
-            return getPolygon(sides, bb, 1.0);
+            double startAngle = Math.PI / sides;
+            return getPolygon(sides, startAngle, 1.0);
         }
 
         private static int[] getStarPolygon(int points, double innerRadius) {
@@ -1546,18 +1546,18 @@ namespace ChartDirector
             }
 
             innerRadius *= 500;
-            int[] ba = new int[points * 4];
-            for (int i = 0; i < ba.Length; i += 4) {
-                double bb = (Math.PI * i) / points / 2;
-                ba[i] = (int)MathUtil.Round(500 * Math.Sin(bb));
-                ba[i + 1] = 500 + (int)MathUtil.Round(500 * Math.Cos(bb));
+            int[] coords = new int[points * 4];
+            for (int i = 0; i < coords.Length; i += 4) {
+                double angle = (Math.PI * i) / points / 2;
+                coords[i] = (int)MathUtil.Round(500 * Math.Sin(angle));
+                coords[i + 1] = 500 + (int)MathUtil.Round(500 * Math.Cos(angle));
 
-                bb += Math.PI / points;
-                ba[i + 2] = (int)MathUtil.Round(innerRadius * Math.Sin(bb));
-                ba[i + 3] = 500 + (int)MathUtil.Round(innerRadius * Math.Cos(bb));
+                angle += Math.PI / points;
+                coords[i + 2] = (int)MathUtil.Round(innerRadius * Math.Sin(angle));
+                coords[i + 3] = 500 + (int)MathUtil.Round(innerRadius * Math.Cos(angle));
             }
 
-            return (ba);
+            return (coords);
         }
 
         private static int[] getStar(int points) {
@@ -1573,75 +1573,75 @@ namespace ChartDirector
         }
 
         private static int[] getCross(int width) {
-            int ba = width * 500 / 4095;
-            int bc = 500 - ba;
-            int bd = 500 + ba;
+            int halfWidth = width * 500 / 4095;
+            int armStart = 500 - halfWidth;
+            int armEnd = 500 + halfWidth;
 
-            return (new int[] { -ba, 0, ba, 0, ba, bc, 500, bc, 500, bd, ba, bd, ba, 1000,
-                -ba, 1000, -ba, bd, -500, bd, -500, bc, -ba, bc });
+            return (new int[] { -halfWidth, 0, halfWidth, 0, halfWidth, armStart, 500, armStart, 500, armEnd, halfWidth, armEnd, halfWidth, 1000,
+                -halfWidth, 1000, -halfWidth, armEnd, -500, armEnd, -500, armStart, -halfWidth, armStart });
         }
 
         private static int[] getCross2(int width) {
-            int ba = width * 500 / 4095;
-            int bc = 500 - ba;
+            int halfWidth = width * 500 / 4095;
+            int bc = 500 - halfWidth;
 
-            return (new int[] { -bc, 0, 0, bc, bc, 0, 500, ba, ba, 500, 500, 500 + bc, bc,
-                1000, 0, 1000 - bc, -bc, 1000, -500, 500 + bc, -ba, 500, -500, ba });
+            return (new int[] { -bc, 0, 0, bc, bc, 0, 500, halfWidth, halfWidth, 500, 500, 500 + bc, bc,
+                1000, 0, 1000 - bc, -bc, 1000, -500, 500 + bc, -halfWidth, 500, -500, halfWidth });
         }
 
         private static int[] getArrow(double angle, double widthRatio, double stemWidthRatio, double stemLengthRatio) {
-            double bh = widthRatio * 500;
-            double bb = 1000 - ((1 - stemLengthRatio) * 1000);
-            double bff = stemWidthRatio * bh;
-            double[] bj;
-            if (bh == 0) {
+            double headHalfWidth = widthRatio * 500;
+            double stemLength = 1000 - ((1 - stemLengthRatio) * 1000);
+            double stemHalfWidth = stemWidthRatio * headHalfWidth;
+            double[] coords;
+            if (headHalfWidth == 0) {
                 if (stemWidthRatio == 0) {
-                    bj = (new double[] { 0, bb, 0, bb, 0, bb, 0, bb });
+                    coords = (new double[] { 0, stemLength, 0, stemLength, 0, stemLength, 0, stemLength });
                 } else {
-                    bj = (new double[] { bff, bb, bff, 0, -bff, 0, -bff, bb });
+                    coords = (new double[] { stemHalfWidth, stemLength, stemHalfWidth, 0, -stemHalfWidth, 0, -stemHalfWidth, stemLength });
                 }
             } else if (stemWidthRatio == 0) {
-                bj = (new double[] { 0, 1000, bh, bb, -bh, bb });
+                coords = (new double[] { 0, 1000, headHalfWidth, stemLength, -headHalfWidth, stemLength });
             } else {
-                bj = (new double[] { 0, 1000, bh, bb, bff, bb, bff, 0, -bff, 0, -bff, bb,
-                    -bh, bb });
+                coords = (new double[] { 0, 1000, headHalfWidth, stemLength, stemHalfWidth, stemLength, stemHalfWidth, 0, -stemHalfWidth, 0, -stemHalfWidth, stemLength,
+                    -headHalfWidth, stemLength });
             }
 
             if (angle != 0) {
                 angle = MathUtil.toRadians(angle);
-                double be = Math.Cos(angle);
-                double bg = Math.Sin(angle);
+                double cosAngle = Math.Cos(angle);
+                double sinAngle = Math.Sin(angle);
 
-                double bk = 0;
-                for (int bl = 0; bl < bj.Length; bl += 2) {
-                    double bm = bj[bl];
-                    double bn = bj[bl + 1] - 500;
-                    double bo = be * bm + bg * bn;
-                    bn = -bg * bm + be * bn;
-                    bm = bo;
-                    bk = Math.Max(bk, Math.Max(Math.Abs(bm), Math.Abs(bn)));
-                    bj[bl] = bm;
-                    bj[bl + 1] = bn;
+                double maxExtent = 0;
+                for (int xIndex = 0; xIndex < coords.Length; xIndex += 2) {
+                    double x = coords[xIndex];
+                    double y = coords[xIndex + 1] - 500;
+                    double rotatedX = cosAngle * x + sinAngle * y;
+                    y = -sinAngle * x + cosAngle * y;
+                    x = rotatedX;
+                    maxExtent = Math.Max(maxExtent, Math.Max(Math.Abs(x), Math.Abs(y)));
+                    coords[xIndex] = x;
+                    coords[xIndex + 1] = y;
                 }
 
-                if (bk > 500) {
-                    double bp = 500 / bk;
-                    for (int bq = 0; bq < bj.Length; bq++) {
-                        bj[bq] *= bp;
+                if (maxExtent > 500) {
+                    double scale = 500 / maxExtent;
+                    for (int index = 0; index < coords.Length; index++) {
+                        coords[index] *= scale;
                     }
                 }
 
-                for (int br = 1; br < bj.Length; br += 2) {
-                    bj[br] += 500;
+                for (int yIndex = 1; yIndex < coords.Length; yIndex += 2) {
+                    coords[yIndex] += 500;
                 }
             }
 
-            int[] bi = new int[bj.Length];
-            for (int ip = 0; ip < bi.Length; ip++) {
-                bi[ip] = (int)MathUtil.Round(bj[ip]);
+            int[] points = new int[coords.Length];
+            for (int ip = 0; ip < points.Length; ip++) {
+                points[ip] = (int)MathUtil.Round(coords[ip]);
             }
 
-            return (bi);
+            return (points);
         }
 
         internal static int[] GetShapePoints(int shape) {
@@ -1685,8 +1685,8 @@ namespace ChartDirector
         }
 
         private static int encodeFilter(int type, int step, double margin) {
-            int ba = (int)MathUtil.Round(MathUtil.Clamp(0.0, margin, 1.0) * 4095);
-            return (type << 28) | (ba << 16) | (step & 0xFFFF);
+            int scaledMargin = (int)MathUtil.Round(MathUtil.Clamp(0.0, margin, 1.0) * 4095);
+            return (type << 28) | (scaledMargin << 16) | (step & 0xFFFF);
         }
 
         /// <summary>
