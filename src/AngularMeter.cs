@@ -397,15 +397,15 @@ namespace ChartDirector
             }
             else
             {
-                var a5 = Math.Min(m_startAngle, m_endAngle);
-                var a6 = Math.Max(m_startAngle, m_endAngle);
+                var minAngle = Math.Min(m_startAngle, m_endAngle);
+                var maxAngle = Math.Max(m_startAngle, m_endAngle);
                 if (axisWidth == 1)
                 {
-                    d.arc(m_cx, m_cy, m_radius, m_radius, a5, a6, axisColor);
+                    d.arc(m_cx, m_cy, m_radius, m_radius, minAngle, maxAngle, axisColor);
                 }
                 else
                 {
-                    d.DrawSectorRaw(m_cx, m_cy, m_radius, m_radius, m_radius - axisWidth + 1, m_radius - axisWidth + 1, a5, a6, axisColor,
+                    d.DrawSectorRaw(m_cx, m_cy, m_radius, m_radius, m_radius - axisWidth + 1, m_radius - axisWidth + 1, minAngle, maxAngle, axisColor,
                         axisColor);
                 }
             }
@@ -423,9 +423,9 @@ namespace ChartDirector
             var mb = getExactCoor(v);
 
             // Map the angle to inner and outer radius
-            var w5 = MathUtil.toRadians(mb);
-            var dir0 = Math.Sin(w5);
-            var dir1 = Math.Cos(w5);
+            var radians = MathUtil.toRadians(mb);
+            var dir0 = Math.Sin(radians);
+            var dir1 = Math.Cos(radians);
 
             var innerx = m_cx + m_radius * dir0;
             var innery = m_cy - m_radius * dir1;
@@ -439,11 +439,11 @@ namespace ChartDirector
             else
             {
                 tickWidth--;
-                var v4 = new int[]
+                var tickShape = new int[]
                 {
                     -tickWidth, 0, tickWidth, 0, tickWidth, tickLength * 2, -tickWidth, tickLength * 2
                 };
-                d.DrawPolyShape(v4, innerx, innery, mb, 0.5, 0.5, tickColor, tickColor);
+                d.DrawPolyShape(tickShape, innerx, innery, mb, 0.5, 0.5, tickColor, tickColor);
             }
         }
 
@@ -800,17 +800,17 @@ namespace ChartDirector
 
             internal override void paint(DrawArea drawArea)
             {
-                var t4 = meter.getExactCoor(startValue);
-                var t5 = meter.getExactCoor(endValue);
+                var startAngle = meter.getExactCoor(startValue);
+                var endAngle = meter.getExactCoor(endValue);
 
-                if (t4 > t5)
+                if (startAngle > endAngle)
                 {
-                    var temp = t4;
-                    t4 = t5;
-                    t5 = temp;
+                    var temp = startAngle;
+                    startAngle = endAngle;
+                    endAngle = temp;
                 }
 
-                drawArea.DrawSectorRaw(meter.m_cx, meter.m_cy, outerRadius, outerRadius, innerRadius, innerRadius, t4, t5, edgeColor, fillColor);
+                drawArea.DrawSectorRaw(meter.m_cx, meter.m_cy, outerRadius, outerRadius, innerRadius, innerRadius, startAngle, endAngle, edgeColor, fillColor);
             }
         }
 
@@ -987,32 +987,32 @@ namespace ChartDirector
             }
 
             internal override void paint(DrawArea drawArea) {
-                var t5 = (scaleRadius == -2147483647) ? meter.m_radius : scaleRadius;
-                var a8 = ImageMapUtil.a(startAngle, meter.m_startAngle);
-                var a9 = ImageMapUtil.a(endAngle, meter.m_endAngle);
+                var actualScaleRadius = (scaleRadius == -2147483647) ? meter.m_radius : scaleRadius;
+                var arcStartAngle = ImageMapUtil.a(startAngle, meter.m_startAngle);
+                var arcEndAngle = ImageMapUtil.a(endAngle, meter.m_endAngle);
 
                 // Widen the arc so that its edge meets the scale radius
-                var t6 = bgRadius - t5;
-                if (t6 != 0)
+                var radiusDiff = bgRadius - actualScaleRadius;
+                if (radiusDiff != 0)
                 {
-                    var u6 = MathUtil.Mod(a9 - a8, 360);
-                    if ((u6 == 0) && (a8 != a9))
+                    var arcSpan = MathUtil.Mod(arcEndAngle - arcStartAngle, 360);
+                    if ((arcSpan == 0) && (arcStartAngle != arcEndAngle))
                     {
-                        u6 = 360;
+                        arcSpan = 360;
                     }
 
-                    var u0 = (t5 * MathUtil.CosDeg(u6 / 2) - t6) / (t5 + t6);
-                    if (Math.Abs(u0) > 1.0)
+                    var cosAngle = (actualScaleRadius * MathUtil.CosDeg(arcSpan / 2) - radiusDiff) / (actualScaleRadius + radiusDiff);
+                    if (Math.Abs(cosAngle) > 1.0)
                     {
                         return;
                     }
 
-                    var u1 = MathUtil.ToDegrees(Math.Acos(u0)) - u6 / 2;
-                    a8 -= u1;
-                    a9 += u1;
+                    var angleAdjust = MathUtil.ToDegrees(Math.Acos(cosAngle)) - arcSpan / 2;
+                    arcStartAngle -= angleAdjust;
+                    arcEndAngle += angleAdjust;
                 }
 
-                drawArea.circleSegment(meter.m_cx, meter.m_cy, bgRadius, a8, a9, fillColor, edgeColor, edgeWidth);
+                drawArea.circleSegment(meter.m_cx, meter.m_cy, bgRadius, arcStartAngle, arcEndAngle, fillColor, edgeColor, edgeWidth);
             }
         }
 
@@ -1114,9 +1114,9 @@ namespace ChartDirector
                 var yy = (double)meter.m_cy;
                 if (0 != StartOffset)
                 {
-                    var u4 = MathUtil.toRadians(angle);
-                    xx += StartOffset * meter.m_radius * Math.Sin(u4);
-                    yy -= StartOffset * meter.m_radius * Math.Cos(u4);
+                    var radians = MathUtil.toRadians(angle);
+                    xx += StartOffset * meter.m_radius * Math.Sin(radians);
+                    yy -= StartOffset * meter.m_radius * Math.Cos(radians);
                 }
 
                 // Draw the pointer

@@ -612,12 +612,12 @@ namespace ChartDirector
                         // The coordinates are cast to integer and limited to 1073741823 in absolute
                         // values to avoid runtime errors.
                         // 
-                        int xxx1a = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p1.X, 1073741823);
-                        int yyy1a = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p1.Y, 1073741823);
-                        int xxx2a = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p2.X, 1073741823);
-                        int yyy2a = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p2.Y, 1073741823);
+                        int x1 = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p1.X, 1073741823);
+                        int y1 = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p1.Y, 1073741823);
+                        int x2 = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p2.X, 1073741823);
+                        int y2 = (int)ChartDirector.Internal.MathUtil.Clamp(- 1073741823, p2.Y, 1073741823);
                         
-                        painter.DrawSurface(xxx1a, yyy1a, xxx2a, yyy2a, edgeColor, lineColor);
+                        painter.DrawSurface(x1, y1, x2, y2, edgeColor, lineColor);
                     }
                 }
             }

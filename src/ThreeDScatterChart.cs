@@ -218,33 +218,33 @@ namespace ChartDirector
             //
             // Get the actual data size
             //
-            int ax = ChartDirector.Internal.MathUtil.ArrayLength(yData);
-            int ay = ChartDirector.Internal.MathUtil.ArrayLength(zData);
-            int az = ChartDirector.Internal.MathUtil.ArrayLength(xData);
-            bool ba = ((long)az) * ((long)ax) > ay;
-            if (ba)
+            int yCount = ChartDirector.Internal.MathUtil.ArrayLength(yData);
+            int zCount = ChartDirector.Internal.MathUtil.ArrayLength(zData);
+            int xCount = ChartDirector.Internal.MathUtil.ArrayLength(xData);
+            bool isTriplets = ((long)xCount) * ((long)yCount) > zCount;
+            if (isTriplets)
             {
                 //
                 // The x,y,z arrays contain the dataset as x,y,z triplets
                 //
-                ay = System.Math.Min(ay, System.Math.Min(az, ax));
+                zCount = System.Math.Min(zCount, System.Math.Min(xCount, yCount));
             }
             else
             {
                 //
                 // The x,y,z contains x[],y[] and z[][] arrays. 
                 //
-                if ((az == 0) && (ax != 0))
-                    az = ay / ax;
-                if ((ax == 0) && (az != 0))
-                    ax = ay / az;
-                ay = az * ax;
+                if ((xCount == 0) && (yCount != 0))
+                    xCount = zCount / yCount;
+                if ((yCount == 0) && (xCount != 0))
+                    yCount = zCount / xCount;
+                zCount = xCount * yCount;
             }
 
             //
             // No data to plot
             //
-            if (ay <= 0)
+            if (zCount <= 0)
                 return;
 
             //
@@ -256,12 +256,12 @@ namespace ChartDirector
             double yMax = yAxis().getMaxValue();
             double zMin = zAxis().getMinValue();
             double zMax = zAxis().getMaxValue();
-            if (ba)
+            if (isTriplets)
             {
                 //
                 // The x,y,z arrays contain the dataset as x,y,z triplets
                 //
-                for (int i = 0; i < ay; ++i)
+                for (int i = 0; i < zCount; ++i)
                 {
                     double x = xData[i];
                     if ((x != Chart.NoValue) && ChartDirector.Internal.MathUtil.a(xMin, x, xMax, 0.0001))
@@ -281,13 +281,13 @@ namespace ChartDirector
                 //
                 // The x,y,z contains x[],y[] and z[][] arrays. 
                 //
-                for (int j = 0; j < ax; ++j)
+                for (int j = 0; j < yCount; ++j)
                 {
-                    int index0 = j * az;
+                    int index0 = j * xCount;
                     double y = ChartDirector.Internal.MathUtil.get(yData, j, (double)j);
                     if ((y != Chart.NoValue) && ChartDirector.Internal.MathUtil.a(yMin, y, yMax, 0.0001))
                     {
-                        for (int i = 0; i < az; ++i)
+                        for (int i = 0; i < xCount; ++i)
                         {
                             double x = ChartDirector.Internal.MathUtil.get(xData, i, (double)i);
                             if ((x != Chart.NoValue) && ChartDirector.Internal.MathUtil.a(xMin, x, xMax, 0.0001))
@@ -533,16 +533,16 @@ namespace ChartDirector
 
             public int CompareTo(ScatterPoint other)
             {
-                double ax = other.Z;
-                if (Z < ax) return -1;
-                if (Z > ax) return 1;
+                double otherZ = other.Z;
+                if (Z < otherZ) return -1;
+                if (Z > otherZ) return 1;
 
                 //
                 // Break ties using the data item index.
                 //
-                int ay = other.DataItemNo;
-                if (DataItemNo < ay) return -1;
-                if (DataItemNo > ay) return 1;
+                int otherItemNo = other.DataItemNo;
+                if (DataItemNo < otherItemNo) return -1;
+                if (DataItemNo > otherItemNo) return 1;
                 return 0;
             }
         }
@@ -557,18 +557,18 @@ namespace ChartDirector
 
             public int Compare(int x, int y)
             {
-                double ax = points[x].ScreenPoint.Z;
-                double ay = points[y].ScreenPoint.Z;
-                if (ax < ay) return -1;
-                if (ax > ay) return 1;
+                double xScreenZ = points[x].ScreenPoint.Z;
+                double yScreenZ = points[y].ScreenPoint.Z;
+                if (xScreenZ < yScreenZ) return -1;
+                if (xScreenZ > yScreenZ) return 1;
 
                 //
                 // Break ties using the data item index, then the array index.
                 //
-                int az = points[x].DataItemNo;
-                int ba = points[y].DataItemNo;
-                if (az < ba) return -1;
-                if (az > ba) return 1;
+                int xItemNo = points[x].DataItemNo;
+                int yItemNo = points[y].DataItemNo;
+                if (xItemNo < yItemNo) return -1;
+                if (xItemNo > yItemNo) return 1;
                 if (x < y) return -1;
                 if (x > y) return 1;
                 return 0;
