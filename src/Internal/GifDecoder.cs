@@ -113,9 +113,7 @@ namespace ChartDirector.Internal
 
 		private int ReadBytes(int count)
 		{
-			int read = 0, n;
-			while (read < count && (n = input.Read(block, read, count - read)) > 0)
-				read += n;
+			int read = MathUtil.ReadFully(input, block, count);
 			if (read < count)
 				throw new IOException("Invalid GIF format - unexpected EOF");
 			return read;

@@ -24,6 +24,16 @@ namespace ChartDirector.Internal
             y = temp;
         }
 
+        // Reads count bytes into buffer, calling Read until they have all come or the stream ends (a
+        // stream may deliver its data in chunks). Returns the number of bytes read.
+        internal static int ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            int total = 0, n;
+            while (total < count && (n = stream.Read(buffer, total, count - total)) > 0)
+                total += n;
+            return total;
+        }
+
         // The length of an array, 0 for null.
         internal static int ArrayLength(Array array)
         {

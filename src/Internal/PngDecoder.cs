@@ -132,10 +132,7 @@ namespace ChartDirector.Internal
 		{
 			if (buffer.Length < count)
 				buffer = new byte[count];
-			int total = 0, n;
-			while (total < count && (n = input.Read(buffer, total, count - total)) > 0)
-				total += n;
-			if (total != count)
+			if (MathUtil.ReadFully(input, buffer, count) != count)
 				throw new IOException("Unexpected EOF");
 			crc.Update(buffer, 0, count);
 		}

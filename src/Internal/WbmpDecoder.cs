@@ -40,10 +40,7 @@ namespace ChartDirector.Internal
 
 			int rowBytes = (width + 7) / 8;
 			byte[] buffer = new byte[rowBytes * height];
-			int total = 0, n;
-			while (total < buffer.Length && (n = stream.Read(buffer, total, buffer.Length - total)) > 0)
-				total += n;
-			if (total != buffer.Length)
+			if (MathUtil.ReadFully(stream, buffer, buffer.Length) != buffer.Length)
 				throw new System.IO.IOException("Invalid WBMP format - unexpected EOF");
 
 			int index = 0;		// array index
