@@ -609,7 +609,7 @@ namespace ChartDirector.Internal
                     ops.Append("0 J ");
                 }
             }
-            ops.AppendFormat(CultureInfo.InvariantCulture, "{0} {1} m {2} {3} l {4} w ", new object[] { this.MapX(x1), this.MapY(y1), this.MapX(x2), this.MapY(y2), this.ScaleX((double)thickness) });
+            ops.AppendFormat(CultureInfo.InvariantCulture, "{4} w {0} {1} m {2} {3} l ", new object[] { this.MapX(x1), this.MapY(y1), this.MapX(x2), this.MapY(y2), this.ScaleX((double)thickness) });
             this.AppendOp(this.BuildPaintOp(ops.ToString(), color, -16777216));
         }
 
@@ -881,7 +881,7 @@ namespace ChartDirector.Internal
                 }
             }
             text.AppendToken(">]").AppendToken("TJ").AppendToken("ET");
-            this.AppendOp(this.BuildPaintOp(text.ToString(), -16777216, color));
+            this.AppendOp(this.BuildPaintOp(text.ToString(), pdfFont.IsItalic() ? color : -16777216, color));
         }
 
         private PdfCanvas.PdfFontBase GetFont(string family, int style)
@@ -2364,7 +2364,7 @@ namespace ChartDirector.Internal
                     this.locaOffset = record.offset;
                     this.glyphCount = record.length / (this.shortLoca ? 2 : 4);
                 }
-                if (0 > glyph || glyph >= this.glyphCount - 1)
+                if (0 > glyph || glyph >= this.glyphCount)
                 {
                     return this.glyfOffset;
                 }

@@ -146,12 +146,15 @@ namespace ChartDirector.Tests
                 streams.Add(text);
                 if (dict.Contains("/Length1") || dict.Contains("/Image") || dict.Contains("/FunctionType") || text.Contains("beginbfchar"))
                     continue;
-                // Content: q and Q pair up, and each cm has its six numbers.
+                // Content: q and Q pair up, each cm has its six numbers, and no w stands inside a path.
                 string[] tokens = Regex.Split(text.Trim(), @"\s+");
                 int depth = 0;
+                bool inPath = false;
                 for (int i = 0; i < tokens.Length; ++i)
                 {
                     depth += tokens[i] == "q" ? 1 : tokens[i] == "Q" ? -1 : 0;
+                    inPath = tokens[i] == "m" || tokens[i] == "re" || (inPath && !Regex.IsMatch(tokens[i], @"^([SsfBbn]\*?|W)$"));
+                    Assert.False(inPath && tokens[i] == "w", "w inside a path");
                     Assert.True(depth >= 0, "Q without q");
                     if (tokens[i] == "cm")
                         for (int j = i - 6; j < i; ++j)
@@ -212,6 +215,13 @@ namespace ChartDirector.Tests
             Assert.Contains(streams, st => st.StartsWith("q 2 0 0 2 0 0 cm /X0 Do Q"));
             Assert.Contains(streams, st => Regex.IsMatch(st, @"0 0 1 rg 0 -300 400 \d+ re W n"));
             Assert.Contains(streams, st => Regex.IsMatch(st, @"1 0 0 rg 0 -\d+ 400 \d+ re W n"));
+
+            // A font with no bold file: the simulated bold strokes the glyphs in the text colour. The
+            // character on the font's last glyph is embedded too.
+            c = new XYChart(200, 100);
+            c.addTitle("Sales\u2064", "DejaVu Math TeX Gyre Bold", 16, 0xcc0000);
+            streams = Pdf(c.makeChart(Chart.PDF));
+            Assert.Contains(streams, st => Regex.IsMatch(st, @"0\.8 0 0 rg 0\.8 0 0 RG BT [^Q]* 2 Tr "));
         }
 
         [Fact]
